@@ -1,0 +1,14 @@
+using FenneRo;
+
+namespace isyncu
+{
+	/// <summary>
+	/// Has no state or behaviour yet.
+	/// </summary>
+	public class FilesystemWatcher
+	{
+		public FilesystemWatcher ()
+		{
+		}
+	}
+}

@@ -1,0 +1,7 @@
+namespace BatchPDFCommand.Core
+{
+	public class BurstOption : BaseOption
+	{	
+		public int Step;
+	}
+}

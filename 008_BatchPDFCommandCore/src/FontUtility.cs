@@ -1,0 +1,40 @@
+using iTextSharp.text;
+
+
+namespace BatchPDFCommand.Core
+{
+    public static class FontUtility
+    {
+        private static bool _isRegistered = false;
+
+        private static readonly string[] FontDirectoriesOnMac =  {
+            "/Library/Fonts/",
+            "~/Library/Fonts/",
+            "/System/Library/Fonts/",
+            "/System Folder/Fonts/",
+            "/Network/Library/Fonts/"
+        };
+
+        /// <summary>
+        /// Registration runs at most once per process, and later calls return at once.
+        /// </summary>
+        public static void RegisterFontDirectory()
+        {
+            if (_isRegistered)
+            {
+                return;
+            }
+            // The flag is set before registering, so a failed registration is not tried again.
+            _isRegistered = true;
+            RegisterFontDirectories();   
+        }
+
+        private static void RegisterFontDirectories()
+        {
+            foreach (var fontDirectory in FontDirectoriesOnMac)
+            {
+                iTextSharp.text.FontFactory.RegisterDirectory(fontDirectory);
+            }
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace BatchPDFCommand.Core
+{
+	public class SplitOption : BaseOption
+	{
+		public int SplitAt { get; set; }
+	}
+}

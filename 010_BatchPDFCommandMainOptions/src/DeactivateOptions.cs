@@ -1,0 +1,21 @@
+using CommandLine;
+
+namespace BatchPDFCommand.Main.Options
+{
+    /// <summary>
+    /// Options for "bpc deactivate", which takes no arguments beyond help.
+    /// </summary>
+    internal class DeactivateOptions
+    {
+        public DeactivateOptions()
+        {
+            
+        }
+
+        [HelpOption]
+        public string GetUsage()
+        {
+            return "This command deactivates your copy of Batch PDF Command on this machine so that you can reactivate on another machine. Usage: bpc deactivate";
+        }
+    }
+}

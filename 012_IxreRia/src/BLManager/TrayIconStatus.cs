@@ -1,0 +1,14 @@
+namespace IxreRia.BLManager
+{
+    /// <summary>
+    /// NoChange is first, so it is the default value 0.
+    /// </summary>
+    public enum TrayIconStatus
+    {
+        NoChange,
+        Ok,
+        UnknownDevices,
+        NoDevices,
+        ApplicationBusy
+    }
+}

@@ -1,0 +1,73 @@
+using System;
+using MonoMac.WebKit;
+
+namespace RenmeRia.HtmlControls
+{
+    public class SVGImage : Control
+    {
+        public SVGImage(DomElement bound)
+            : base(bound)
+        {
+        }
+
+        public double X
+        {
+            set { this.bound.SetAttribute("x", value.ToString()); }
+        }
+
+        public double Y
+        {
+            set { this.bound.SetAttribute("y", value.ToString()); }
+        }
+
+        /// <summary>
+        /// Setting a center positions the top-left corner by half the current size and rounds it;
+        /// width 20 and CenterX 50 give x 40.
+        /// </summary>
+        public double CenterX
+        {
+            set
+            {
+                // Width must already be set, since it is parsed from the attribute.
+                double offset = Width / 2;
+                this.X = Math.Round(value - offset);
+            }
+        }
+
+        public double CenterY
+        {
+            set
+            {
+                double offset = Height / 2;
+                this.Y = Math.Round(value - offset);
+            }
+        }
+
+        public double Width
+        {
+            // Parsed with the current culture, matching how ToString writes it; a missing or
+            // non-numeric attribute throws.
+            get { return double.Parse(this.bound.GetAttribute("width")); }
+            set { this.bound.SetAttribute("width", value.ToString()); }
+        }
+
+        public double Height
+        {
+            get { return double.Parse(this.bound.GetAttribute("height")); }
+            set { this.bound.SetAttribute("height", value.ToString()); }
+        }
+
+        public string href
+        {
+            // href is written in the XLink namespace for SVG image references.
+            set { this.bound.SetAttributeNS("http://www.w3.org/1999/xlink", "xlink:href", value); }
+        }
+
+        override protected void Bind(DomDocument document)
+        {
+            base.Bind(document);
+
+            this.HandlePostBind(document);
+        }
+    }
+}
