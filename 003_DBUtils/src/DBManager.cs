@@ -3,13 +3,13 @@ using System.IO;
 using System.Reflection;
 using System.Xml.Serialization;
 using Utilities;
-using DBUtils;
+using IxreRia.DBUtils;
 using System.Data;
 using System.Data.SQLite;
 using System.Data.Common;
 
 
-namespace DBUtils
+namespace IxreRia.DBUtils
 {
 	public class DBManager
 	{

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Xml.Serialization;
 
 
-namespace DBUtils
+namespace IxreRia.DBUtils
 {
 	/// <summary>
 	/// Items returns the same list passed in, so later changes to it show here.

@@ -8,7 +8,7 @@ using System.Xml;
 using System.Data.Common;
 using Utilities;
 
-namespace DBUtils
+namespace IxreRia.DBUtils
 {
     /// <summary>
     /// Instances hold one DBManager. Every dbPath overload creates it only when it is still null,

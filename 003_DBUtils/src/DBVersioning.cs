@@ -1,7 +1,7 @@
 using System;
 using System.Data.SQLite;
 
-namespace DBUtils
+namespace IxreRia.DBUtils
 {
     public class DBVersioning
     {

@@ -595,6 +595,8 @@ namespace System.Data.SQLite  {
 	}
 }
 
+// Placeholders of SharpZipLib types; the build takes the real SharpZipLib package instead.
+#if WINDOWS_SHARPZIPLIB_PLACEHOLDERS
 namespace ICSharpCode.SharpZipLib.Zip
 {
 	public class Test
@@ -679,3 +681,4 @@ namespace ICSharpCode.SharpZipLib.Zip
 		}
 	}
 }
+#endif

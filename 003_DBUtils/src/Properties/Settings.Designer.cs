@@ -1,4 +1,4 @@
-namespace DBUtils.Properties {
+namespace IxreRia.DBUtils.Properties {
     
     
     [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
