@@ -77,6 +77,25 @@ namespace DraneFen
             public int Y2 { get; set; }
         }
 
+        public class MesureMouseEventInfo
+        {
+            public MesureMouseEventInfo(uint id, int x, int y, int w)
+            {
+                ID = id;
+                X = x;
+                Y = y;
+                W = w;
+            }
+
+            public uint ID { get; set; }
+
+            public int X { get; set; }
+
+            public int Y { get; set; }
+
+            public int W { get; set; }
+        }
+
         public class RecordEventInfo
         {
             public RecordEventInfo(uint id, uint usagePage, uint usageID, bool isPress)
@@ -184,6 +203,7 @@ namespace DraneFen
             measureDispatcher = new EventDispatcher<MeasureEventInfo>(ForwardMeasureKeyEvent);
             actionDispatcher = new EventDispatcher<ActionEventInfo>(ForwardActionEvent);
             mesureFreeDispatcher = new EventDispatcher<MesureFreeEventInfo>(ForwardMesureFreeEvent);
+            mesureMouseDispatcher = new EventDispatcher<MesureMouseEventInfo>(ForwardMesureMouseEvent);
         }
 
         int driver_handle;
@@ -268,7 +288,6 @@ namespace DraneFen
 
         public uint get_KKDUsbPoolingRate(uint id)
         {
-            id = 0;
             uint rez = 0;
             DraneFen.WithLog.BelneNorLinkMacNativeWrapper.get_KKDUsbPoolingRate(driver_handle, id, ref rez);
             return rez;
@@ -511,6 +530,7 @@ namespace DraneFen
 
         public void ActionListAddMouseMovment(uint p, int p_2, bool p_3)
         {
+            DraneFen.WithLog.BelneNorLinkMacNativeWrapper.ActionListAddMouseMovment(driver_handle, p, p_2, p_3);
         }
 
         public void ActionListAddDelay(uint p)
@@ -520,10 +540,12 @@ namespace DraneFen
 
         public void ActionListAddSpecial(uint p, uint p_2, uint p_3)
         {
+            DraneFen.WithLog.BelneNorLinkMacNativeWrapper.ActionListAddSpecial(driver_handle, p, p_2, p_3);
         }
 
         public void ActionListAddRepeat()
         {
+            DraneFen.WithLog.BelneNorLinkMacNativeWrapper.ActionListAddRepeat(driver_handle);
         }
 
         public void ActionListAddEvent(uint p, bool p_2)
@@ -804,7 +826,7 @@ namespace DraneFen
         public uint EnumerateDevices()
         {
             uint count = 0;
-            this._mutexLock.ExecuteCodeUsingLock(() => { count = this.EnumerateDevicesNoLock(); });
+            _mutexLock.ExecuteCodeUsingLock(() => { count = this.EnumerateDevicesNoLock(); });
             return count;
         }
 
@@ -833,17 +855,20 @@ namespace DraneFen
             }
 
             DraneFen.WithLog.BelneNorLinkMacNativeWrapper.SetRecordKeyCallbackFnc(driver_handle,
-                FireRecordKeyEventHandler);
+                recordKeyCallback);
             DraneFen.WithLog.BelneNorLinkMacNativeWrapper.SetMesureKeyCallbackFnc(driver_handle,
-                FireMesureKeyEvent);
+                mesureKeyCallback);
             DraneFen.WithLog.BelneNorLinkMacNativeWrapper.SetConnectCallbackFnc(driver_handle,
-                FireConnectEventHandler);
+                connectCallback);
             DraneFen.WithLog.BelneNorLinkMacNativeWrapper.SetActionEventCallbackFnc(driver_handle,
-                FireActionEventEventHandler);
+                actionEventCallback);
             DraneFen.WithLog.BelneNorLinkMacNativeWrapper.SetMesureFreeCallbackFnc(driver_handle,
-                FireMesureFreeEventHandler);
+                mesureFreeCallback);
+            DraneFen.WithLog.BelneNorLinkMacNativeWrapper.SetMesureMouseCallbackFnc(driver_handle,
+                mesureMouseCallback);
 
-            DraneFen.WithLog.BelneNorLinkMacNativeWrapper.CallMe((Test));
+            notifyCallback = Test;
+            DraneFen.WithLog.BelneNorLinkMacNativeWrapper.CallMe(notifyCallback);
 
             SystemOutput.WriteLine("Callback5");
         }
@@ -1021,6 +1046,23 @@ namespace DraneFen
             return true;
         }
 
+        void ForwardMesureMouseEvent(MesureMouseEventInfo e)
+        {
+            _mutexLock.ExecuteCodeUsingLock(() =>
+            {
+                if (BusDriver.Instance.MesureMouse != null)
+                    BusDriver.Instance.MesureMouse(e.ID, e.X, e.Y, e.W);
+            });
+        }
+
+        /// <summary>
+        /// Native callback. It only queues the movement for ForwardMesureMouseEvent.
+        /// </summary>
+        static void FireMesureMouseEventHandler(uint ID, int MoveX, int MoveY, int MoveW)
+        {
+            BusDriver.Instance.mesureMouseDispatcher.AddEvent(new MesureMouseEventInfo(ID, MoveX, MoveY, MoveW));
+        }
+
         /// <summary>
         /// Native callback with no return value. It only queues the movement for
         /// ForwardMesureFreeEvent.
@@ -1179,6 +1221,17 @@ namespace DraneFen
 
 
         EventDispatcher<MesureFreeEventInfo> mesureFreeDispatcher;
+        EventDispatcher<MesureMouseEventInfo> mesureMouseDispatcher;
+
+        // The native side keeps only the function pointers, so the delegates are held here for
+        // the life of the process.
+        static readonly NoLog.BelneNorLinkMacNativeWrapper.RecordKeyCallbackFnc recordKeyCallback = FireRecordKeyEventHandler;
+        static readonly NoLog.BelneNorLinkMacNativeWrapper.MesureKeyCallbackFnc mesureKeyCallback = FireMesureKeyEvent;
+        static readonly NoLog.BelneNorLinkMacNativeWrapper.ConnectCallbackFnc connectCallback = FireConnectEventHandler;
+        static readonly NoLog.BelneNorLinkMacNativeWrapper.ActionEventCallbackFnc actionEventCallback = FireActionEventEventHandler;
+        static readonly NoLog.BelneNorLinkMacNativeWrapper.MesureFreeCallbackFnc mesureFreeCallback = FireMesureFreeEventHandler;
+        static readonly NoLog.BelneNorLinkMacNativeWrapper.MesureMouseCallbackFnc mesureMouseCallback = FireMesureMouseEventHandler;
+        static NoLog.BelneNorLinkMacNativeWrapper.NotifyFunc notifyCallback;
 
         /// <summary>
         /// Static, so every path that takes it shares a single lock, matching the single-instance

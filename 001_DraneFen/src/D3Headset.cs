@@ -32,6 +32,9 @@ namespace DraneFen
 
         static D3Headset instance = null;
 
+        // Held here so the garbage collector keeps the delegate the native side calls.
+        static readonly NoLog.BelneNorLinkMacNativeWrapper.D3HeasetConnectCallbackFnc connectCallback = FireConnectEventHandler;
+
         EventDispatcher<ConnectEventInfo> connectDispatcher;
 
         public D3Headset()
@@ -56,7 +59,7 @@ namespace DraneFen
 
             // Registered last, after the handle is stored, so a notice cannot arrive before the
             // driver exists.
-            WithLog.BelneNorLinkMacNativeWrapper.D3HSetConnectCallback(driver_handle, FireConnectEventHandler);
+            WithLog.BelneNorLinkMacNativeWrapper.D3HSetConnectCallback(driver_handle, connectCallback);
         }
 
         public event _ID3HeadsetEvents_ConnectEventHandler Connect;
