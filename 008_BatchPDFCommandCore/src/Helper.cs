@@ -267,7 +267,7 @@ namespace BatchPDFCommand.Core
         {
             // Missing is checked before in-use because the in-use probe also reports missing files
             // as in use.
-            return File.Exists(fileName) ? (IsFileInUse(fileName) ? FileStatus.FileInUse : FileStatus.Normal) : FileStatus.FileDoesNotExist;
+            return File.Exists(fileName) ? (IsFileInUse(fileName) ? FileStatus.InUse : FileStatus.Normal) : FileStatus.NotExist;
         }
 
         private static bool CheckExistsAndAccessible(string fileName)

@@ -47,7 +47,7 @@ namespace BatchPDFCommand.Core
             if (doc == null)
             {
                 doc = new Document(size, 0f, 0f, 0f, 0f);
-                writer = PdfWriter.GetInstance(doc, File.OpenWrite(destination));
+                writer = PdfWriter.GetInstance(doc, File.Create(destination));
                 // The writer owns the file stream and closes it when it is closed.
                 writer.CloseStream = true;
                 doc.Open();
@@ -60,7 +60,9 @@ namespace BatchPDFCommand.Core
                 doc.NewPage();
             }
 
-            var img = iTextSharp.text.Image.GetInstance(image, image.RawFormat);
+            var imageBytes = new MemoryStream();
+            image.Save(imageBytes, System.Drawing.Imaging.ImageFormat.Png);
+            var img = iTextSharp.text.Image.GetInstance(imageBytes.ToArray());
             doc.Add(img);
         }
 

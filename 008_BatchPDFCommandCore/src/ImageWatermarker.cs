@@ -34,7 +34,9 @@ namespace BatchPDFCommand.Core
 
         protected override void DrawMark(PdfWriter writer, Document document)
         {
-            document.Add(iTextSharp.text.Image.GetInstance(WaterImage, WaterImage.RawFormat));
+            var imageBytes = new System.IO.MemoryStream();
+            WaterImage.Save(imageBytes, System.Drawing.Imaging.ImageFormat.Png);
+            document.Add(iTextSharp.text.Image.GetInstance(imageBytes.ToArray()));
         }
     }
 }

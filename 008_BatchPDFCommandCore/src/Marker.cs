@@ -90,7 +90,7 @@ namespace BatchPDFCommand.Core
                 var matrix = Layout.PerformLayoutOnPdfPage(actualBox, _elementSize);
                 // Transform concatenates onto the page's current matrix, so it applies only within
                 // this content layer.
-                content.Transform(matrix);
+                content.ConcatCtm(matrix.Elements[0], matrix.Elements[1], matrix.Elements[2], matrix.Elements[3], matrix.Elements[4], matrix.Elements[5]);
                 content.AddTemplate(markPage, 0, 0);
             }
         }

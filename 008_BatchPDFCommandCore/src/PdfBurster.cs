@@ -26,9 +26,9 @@ namespace BatchPDFCommand.Core
             // Determine the output folder
             var directory = Path.GetDirectoryName(WorkItem.Destination);
             var filenameWOext = Path.GetFileNameWithoutExtension(WorkItem.Source);
-            // The timestamp begins with a dot, giving e.g. "Report.Bursted.2024.03.07.09.05.02\",
+            // The timestamp begins with a dot, giving e.g. "Report.Bursted.2024.03.07.09.05.02/",
             // so repeated runs write to different folders.
-            var outFolder = Path.Combine(directory, filenameWOext + _outputFolderSuffix + Helper.TimeStamp + "\\");
+            var outFolder = Path.Combine(directory, filenameWOext + _outputFolderSuffix + Helper.TimeStamp + Helper.DirectorySeparator);
 
             // Create the output folder
             Directory.CreateDirectory(outFolder);

@@ -18,14 +18,14 @@ namespace BatchPDFCommand.Core
 
 		protected override void ReadPdf(string path)
 		{
-			FileStream fs = File.OpenRead(path);
+			using FileStream fs = File.OpenRead(path);
 			if (IsPasswordSecurity)
 			{
 				try
 				{
 					// The owner password is passed as ISO bytes. Any reader failure, not only a
 					// wrong password, is reported as "Invalid password".
-					Reader = new PdfReader(fs, DocWriter.GetISOBytes(Password));
+					Reader = new PdfReader(fs, DocWriter.GetIsoBytes(Password), true);
 				}
 				catch
 				{

@@ -15,7 +15,7 @@ namespace BatchPDFCommand.Core
 
 		protected override void ReadPdf(string path)
 		{
-			Reader = new PdfReader(File.OpenRead(path));
+			Reader = new PdfReader(File.ReadAllBytes(path));
 		}
 
 		protected override void Manipulate()

@@ -3,6 +3,7 @@ using iTextSharp.text.pdf;
 using NLog;
 using System.Collections.Generic;
 using System.IO;
+using System.util;
 
 namespace BatchPDFCommand.Core
 {
@@ -12,7 +13,7 @@ namespace BatchPDFCommand.Core
 		private FileStream _outputStream;
 		private PdfCopy _copyCat;
 		private Document _document;
-		private IList<Dictionary<string, object>> _bookmarks;
+		private IList<INullValueDictionary<string, object>> _bookmarks;
 		private int _totalNumOfPages;
 
 		protected override void Prepare()
@@ -39,7 +40,7 @@ namespace BatchPDFCommand.Core
 			}
 			// With overwrite on, File.Create truncates an existing file of that name.
 			_outputStream = File.Create(fileFullName);
-			_bookmarks = new List<Dictionary<string, object>>();
+			_bookmarks = new List<INullValueDictionary<string, object>>();
 			_totalNumOfPages = 0;
 		}
 
@@ -68,15 +69,15 @@ namespace BatchPDFCommand.Core
 				// bookmarks.
 				try
 				{
-					Dictionary<string, string> destinations = PdfPageRearranger.GetNamedDestinations(reader);
-					IList<Dictionary<string, object>> bookmarks = SimpleBookmark.GetBookmark(reader);
+					INullValueDictionary<string, string> destinations = PdfPageRearranger.GetNamedDestinations(reader);
+					IList<INullValueDictionary<string, object>> bookmarks = SimpleBookmark.GetBookmark(reader);
 					// All pages were copied, so every bookmark is kept and shifted by the pages
 					// already written. After two files of 5 and 3 pages, page 2 of the third
 					// becomes page 10.
-					IList<Dictionary<string, object>> newList = PdfPageRearranger.ProcessBookmarks(bookmarks, destinations, 1, count, _totalNumOfPages);
+					IList<INullValueDictionary<string, object>> newList = PdfPageRearranger.ProcessBookmarks(bookmarks, destinations, 1, count, _totalNumOfPages);
 					if (newList != null && newList.Count > 0)
 					{
-						foreach (Dictionary<string, object> item in newList)
+						foreach (INullValueDictionary<string, object> item in newList)
 						{
 							_bookmarks.Add(item);
 						}
@@ -126,7 +127,7 @@ namespace BatchPDFCommand.Core
 		/// An explicit Page wins over Named. A name missing from destinations throws
 		/// KeyNotFoundException.
 		/// </summary>
-		private static string GetPageString(Dictionary<string, object> map, Dictionary<string, string> destinations)
+		private static string GetPageString(INullValueDictionary<string, object> map, INullValueDictionary<string, string> destinations)
 		{
 			string pageStr = map.ContainsKey("Page") ? (string)map["Page"] : null;
 			string namedStr = map.ContainsKey("Named") ? (string)map["Named"] : null;
@@ -165,7 +166,7 @@ namespace BatchPDFCommand.Core
 		/// Bookmarks without an action, or with any action other than GoTo, are always kept. A GoTo
 		/// page that fails to parse gives 0, which falls outside a range starting at 1.
 		/// </summary>
-		private static bool CheckHit(Dictionary<string, object> map, Dictionary<string, string> destinations, int from, int to)
+		private static bool CheckHit(INullValueDictionary<string, object> map, INullValueDictionary<string, string> destinations, int from, int to)
 		{
 			const string keyAction = "Action";
 			if (!map.ContainsKey(keyAction))
@@ -191,10 +192,10 @@ namespace BatchPDFCommand.Core
 		/// <summary>
 		/// Joins both sources of named destinations. A name present in both throws on Add.
 		/// </summary>
-		public static Dictionary<string, string> GetNamedDestinations(PdfReader reader)
+		public static INullValueDictionary<string, string> GetNamedDestinations(PdfReader reader)
 		{
-			Dictionary<string, string> names = iTextSharp.text.pdf.SimpleNamedDestination.GetNamedDestination(reader, false);
-			Dictionary<string, string> names2 = iTextSharp.text.pdf.SimpleNamedDestination.GetNamedDestination(reader, true);
+			INullValueDictionary<string, string> names = iTextSharp.text.pdf.SimpleNamedDestination.GetNamedDestination(reader, false);
+			INullValueDictionary<string, string> names2 = iTextSharp.text.pdf.SimpleNamedDestination.GetNamedDestination(reader, true);
 			foreach (KeyValuePair<string, string> entry in names2)
 			{
 				names.Add(entry.Key, entry.Value);
@@ -202,7 +203,7 @@ namespace BatchPDFCommand.Core
 			return names;
 		}
 
-		private static void ShiftBookmarkNode(ref Dictionary<string, object> node, Dictionary<string, string> destinations, int shiftOffset)
+		private static void ShiftBookmarkNode(ref INullValueDictionary<string, object> node, INullValueDictionary<string, string> destinations, int shiftOffset)
 		{
 			string pageStr = GetPageString(node, destinations);
 			int pageNo = GetPageNo(ref pageStr);
@@ -222,7 +223,7 @@ namespace BatchPDFCommand.Core
 		/// Edits the list in place. An out-of-range node is removed and its children take its
 		/// place, already filtered and shifted by the recursive call.
 		/// </summary>
-		public static IList<Dictionary<string, object>> ProcessBookmarks(IList<Dictionary<string, object>> list, Dictionary<string, string> destinations, int from, int to, int shiftOffset)
+		public static IList<INullValueDictionary<string, object>> ProcessBookmarks(IList<INullValueDictionary<string, object>> list, INullValueDictionary<string, string> destinations, int from, int to, int shiftOffset)
 		{
 			if (list == null)
 			{
@@ -235,9 +236,9 @@ namespace BatchPDFCommand.Core
 				// dropped and given 2 kids, the list becomes [A,K1,K2,C] and move becomes 1, so
 				// i=2 reads C at index 3.
 				int index = i + move;
-				Dictionary<string, object> node = list[index];
+				INullValueDictionary<string, object> node = list[index];
 				bool hit = CheckHit(node, destinations, from, to);
-				IList<Dictionary<string, object>> kids = node.ContainsKey("Kids") ? (IList<Dictionary<string, object>>)node["Kids"] : null;
+				IList<INullValueDictionary<string, object>> kids = node.ContainsKey("Kids") ? (IList<INullValueDictionary<string, object>>)node["Kids"] : null;
 				if (kids != null)
 				{
 					node["Kids"] = ProcessBookmarks(kids, destinations, from, to, shiftOffset);
@@ -249,7 +250,7 @@ namespace BatchPDFCommand.Core
 					if (kids != null && kids.Count > 0)
 					{
 						int insertPoint = index;
-						foreach (Dictionary<string, object> item in kids)
+						foreach (INullValueDictionary<string, object> item in kids)
 						{
 							list.Insert(insertPoint, item);
 							insertPoint++;

@@ -1,16 +1,16 @@
-using System.Collections.Generic;
 using System.IO;
+using System.util;
 using iTextSharp.text.xml.xmp;
 
 namespace BatchPDFCommand.Core
 {
 	/// <summary>
 	/// Each property can be set only once, because a second set hits Dictionary.Add with an
-	/// existing key and throws. Reading a property that was never set throws KeyNotFoundException.
+	/// existing key and throws. Reading a property that was never set gives null.
 	/// </summary>
 	public class PdfMetadata : BaseOption
 	{
-		private readonly Dictionary<string, string> _info = new Dictionary<string, string>();
+		private readonly NullValueDictionary<string, string> _info = new NullValueDictionary<string, string>();
 
 		public string Author
 		{
@@ -48,7 +48,7 @@ namespace BatchPDFCommand.Core
 			set { _info.Add("Producer", value); }
 		}
 
-		public Dictionary<string, string> Data { get { return _info; } }
+		public NullValueDictionary<string, string> Data { get { return _info; } }
 
 		public byte[] GetStreamedMetadata()
 		{

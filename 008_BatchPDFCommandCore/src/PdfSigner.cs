@@ -36,7 +36,7 @@ namespace BatchPDFCommand.Core
 				{
 					Image img = Option.Image;
 					appearance.SignatureGraphic = img;
-					appearance.SignatureRenderingMode = PdfSignatureAppearance.RenderingMode.GRAPHIC;
+					appearance.Render = PdfSignatureAppearance.SignatureRender.GraphicAndDescription;
 					float x0 = img.Width;
 					float y0 = img.Height;
 					// The rectangle takes the image's size, starting at (X, Y).
@@ -54,7 +54,7 @@ namespace BatchPDFCommand.Core
 			IExternalSignature pks = new PrivateKeySignature(cert.PrivateKey, "SHA-256");
 			// SHA-256, detached CMS, with no CRL, OCSP or timestamp. An estimated size of 0 lets
 			// iText choose the reserved space.
-			MakeSignature.SignDetached(appearance, pks, cert.Chain, null, null, null, 0, CryptoStandard.CMS);
+			MakeSignature.SignDetached(appearance, pks, cert.Chain, null, null, null, 0, CryptoStandard.Cms);
 		}
 	}
 }

@@ -14,7 +14,8 @@ namespace BatchPDFCommand.Core
         public PfxCertificate(byte[] data, string password)
         {
             string alias = null;
-            Pkcs12Store pfx = new Pkcs12Store(new MemoryStream(data), password.ToCharArray());
+            Pkcs12Store pfx = new Pkcs12StoreBuilder().Build();
+            pfx.Load(new MemoryStream(data), password.ToCharArray());
             // The first alias that has a private key is used. If none has a key, the last alias is
             // left and GetKey gives null, which throws below.
             foreach (var de in pfx.Aliases)

@@ -9,8 +9,6 @@ using iTextSharp.text.xml;
 using iTextSharp.text.xml.simpleparser;
 using Font = iTextSharp.text.Font;
 using Rectangle = iTextSharp.text.Rectangle;
-using iTextSharp.text.pdf.parser;
-using iTextSharp.text.error_messages;
 
 namespace BatchPDFCommand.Core
 {
@@ -124,7 +122,7 @@ namespace BatchPDFCommand.Core
         public static void DrawTextOntoPdfCanvas(PdfContentByte canvas, string[] lines, Font font, float lineSpacing, bool alignCenterVertically)
         {
             // The lines are reversed because y grows upward from the bottom of the mark.
-            string[] linesReveresed = lines.Reverse().ToArray();
+            string[] linesReveresed = Enumerable.Reverse(lines).ToArray();
             Rectangle[] sizes = linesReveresed.Select(line => MeasureLineText(font, line)).ToArray();
             float maxLineWidth = sizes.Max(size => size.Width);
             
@@ -164,7 +162,7 @@ namespace BatchPDFCommand.Core
 
 
                 canvas.SetFontAndSize(baseFont, font.Size);
-                canvas.SetColorFill(font.Color ?? BaseColor.BLACK);
+                canvas.SetColorFill(font.Color ?? BaseColor.Black);
                 canvas.ShowText(line);
 
 
@@ -242,23 +240,23 @@ namespace BatchPDFCommand.Core
             PdfArray box = null;
 
             // Art box has the priority, so check it first
-            box = GetXBox(page, PdfName.ARTBOX);
+            box = GetXBox(page, PdfName.Artbox);
             if (box != null) return GetPageActualSizeWithRotation(reader, pageNo, GetRectFromBox(box));
 
             // The trim box is the prefered one as a default context
-            box = GetXBox(page, PdfName.TRIMBOX);
+            box = GetXBox(page, PdfName.Trimbox);
             if (box != null) return GetPageActualSizeWithRotation(reader, pageNo, GetRectFromBox(box));
 
             // Bleed box is still prefered to CropBox and MediaBox, so check it secondly
-            box = GetXBox(page, PdfName.BLEEDBOX);
+            box = GetXBox(page, PdfName.Bleedbox);
             if (box != null) return GetPageActualSizeWithRotation(reader, pageNo, GetRectFromBox(box));
 
             // CropBox may be useful but I worry it could cut off something that users want to have printed
-            box = GetXBox(page, PdfName.CROPBOX);
+            box = GetXBox(page, PdfName.Cropbox);
             if (box != null) return GetPageActualSizeWithRotation(reader, pageNo, GetRectFromBox(box));
 
             // Finally goes to the MediaBox if all the others do not avaiable
-            box = GetXBox(page, PdfName.MEDIABOX);
+            box = GetXBox(page, PdfName.Mediabox);
             if (box != null) return GetPageActualSizeWithRotation(reader, pageNo, GetRectFromBox(box));
 
             return reader.GetPageSizeWithRotation(pageNo);
@@ -273,9 +271,8 @@ namespace BatchPDFCommand.Core
         /// </returns>
         public static PdfReader GetPdfReader(string filePath)
         {
-            // The stream is left open, and the caller closes it through the reader.
-            var stream = File.OpenRead(filePath);
-            return new PdfReader(stream);
+            // The file is read whole, so no stream is left open.
+            return new PdfReader(File.ReadAllBytes(filePath));
         }
 
         /// <summary>

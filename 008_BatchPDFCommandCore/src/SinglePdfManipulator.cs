@@ -28,7 +28,7 @@ namespace BatchPDFCommand.Core
 		protected override void PreProcess()
 		{
 			Helper.VerifyItem(WorkItem.Source, ref WorkItem.Destination);
-			DestFileStream = File.OpenWrite(WorkItem.Destination);
+			DestFileStream = File.Create(WorkItem.Destination);
 			ReadPdf();
 			OpenStamper();
 		}
