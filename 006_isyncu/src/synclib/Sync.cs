@@ -11,7 +11,7 @@ using Mylib;
 
 namespace synclib
 {
-    class Sync
+    public class Sync
     {
         static DateTime startup_time = DateTime.MinValue;
         public static string gui_alert = "";
@@ -501,7 +501,7 @@ namespace synclib
         public static bool webdav_mkdir_one(Iface myrmt, Finfo finfo, Folder f)
         {
             string reason;
-            if (!myrmt.mkdir(finfo.relname, out reason))
+            if (!myrmt.MakeDirectory(finfo.relname, out reason))
             {
                 f.log("remote:mkdir failed {0} {1}", finfo.relname, reason);
                 f.nbad++;
@@ -1093,7 +1093,7 @@ namespace synclib
             reason = "";
             folders = null;
             bool ok;
-            Tree me = myrmt.scan(f.rem_path, out ok, true,true);
+            Tree me = myrmt.Scan(f.rem_path, out ok, true,true);
             if (!ok) 
             {
                 clib.imsg("run_test: reason2 is {0}", reason);
@@ -1121,7 +1121,7 @@ namespace synclib
             f.oldlcl = new OldIdx(f.url, "lcl", f.user); // last lcl file sync
             f.oldrmt = new OldIdx(f.url, "rmt", f.user); // last svr file sync
             f.uploading = new OldIdx(f.url, "up", f.user); // last svr file sync
-            f.downloading = new OldIdx(f.url, "up", f.user); // last svr file sync
+            f.downloading = new OldIdx(f.url, "down", f.user); // last svr file sync
 
             f.last_sync = DateTime.Now;
             if (!is_online)
@@ -1263,7 +1263,7 @@ namespace synclib
             Tree oldftlcl = f.oldrmt.scan();
             if (clib.is_exit() || f.stop_sync) return false;
 
-            oldtolcl = locals.not_in(f.oldlcl.t);
+            oldtolcl = locals.not_in(f.oldlcl.Items);
             clib.imsg("addold: found {0} to add to oldlcl", oldtolcl.count());
 
 
@@ -1291,7 +1291,7 @@ namespace synclib
             clib.imsg("SCANNING REMOTE SERVER =========");
             if (get_isyncu_changed)
             {
-                svrfiles = myrmt.scan(isyncu_changed, out ok, false, false);
+                svrfiles = myrmt.Scan(isyncu_changed, out ok, false, false);
                 if ( (svrfiles == null) || (!ok))
                 {
                     f.log("Aborting sync as remote scan returned null, check user/password and url, ports, firewall etc");
@@ -1355,7 +1355,7 @@ namespace synclib
             f.last_remote = DateTime.Now;
             f.log("Scanning remote server this time");
             f.check_remote = false;
-            svrfiles = myrmt.scan("/", out ok, true, false);
+            svrfiles = myrmt.Scan("/", out ok, true, false);
             if (svrfiles != null) svrfiles.show("RemoteTree");
             clib.imsg("SCANNING REMOTE SERVER =========done");
             if (!ok)
@@ -1375,7 +1375,7 @@ namespace synclib
                 f.log("Warning no files found on remote server");
             }
 
-            oldreftp = svrfiles.not_in(f.oldrmt.t);
+            oldreftp = svrfiles.not_in(f.oldrmt.Items);
             clib.imsg("addoldrmt: found {0} to add", oldreftp.count());
 
             is_online = true;

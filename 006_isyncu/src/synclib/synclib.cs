@@ -2,7 +2,7 @@ namespace synclib {
     using System;
     using FenneRo;
 
-    public enum SyncMode {
+    public enum En {
         autosync_off,
         bad_modified,
         automodify,
@@ -13,7 +13,7 @@ namespace synclib {
     public enum FState {
         unknown,
         good,
-        Bad,
+        bad,
         updating
     }
 
