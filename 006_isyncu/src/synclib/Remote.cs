@@ -256,7 +256,7 @@ namespace synclib
     }
 
     /// <summary>
-    /// Depth is 2 when listing folders, otherwise infinity when deeper, else 0 for the resource
+    /// Depth is 1 when listing folders, otherwise infinity when deeper, else 0 for the resource
     /// alone. A 404 counts as an empty remote folder (scanok true, empty tree). Any status other
     /// than 207 fails.
     /// </summary>
@@ -270,7 +270,7 @@ namespace synclib
       if (deeper && !url.EndsWith("/")) url += "/";
       clib.imsg("scan: Webdav SCAN FOLDER {0}", url);
       WebDavRequest req = new WebDavRequest(url, "PROPFIND", f.user, f.pass);
-      if (list_folders) req.theRequest.Headers.Add("Depth", "2");
+      if (list_folders) req.theRequest.Headers.Add("Depth", "1");
       else if (deeper) req.theRequest.Headers.Add("Depth", "infinity");
       else req.theRequest.Headers.Add("Depth", "0");
       string response = req.GetResponse(out code);
@@ -330,13 +330,14 @@ namespace synclib
     }
 
     /// <summary>
-    /// Each child of the root is one response entry. The href text past the base URL's length
+    /// Each child of the root is one response entry. The href path past the base URL path's length
     /// becomes the entry name. Entries without getlastmodified are skipped. An href that does not
     /// contain the encoded base URL fails the whole scan.
     /// </summary>
     private bool read_xml(Tree t, XmlNode rootxml, string xbaseurl, bool deeper, out string reason)
     {
-      string baseurl = stringextensions.trimslash(xbaseurl);
+      // Servers answer with the path part of the URL, so only the base URL's path is compared.
+      string baseurl = stringextensions.trimslash(clib.url_decode(new Uri(xbaseurl).AbsolutePath));
       baseurl = clib.myurl_encode(baseurl);
       reason = "none";
       foreach (XmlNode node in rootxml.ChildNodes)
@@ -363,15 +364,20 @@ namespace synclib
               // Keeps the later of getlastmodified and xgetlastmodified.
               if (dt.CompareTo(xdt) < 0) dt = xdt;
             }
+            string hrefpath = href.InnerText;
+            int at = hrefpath.IndexOf("://");
+            if (at >= 0) hrefpath = hrefpath.IndexOf('/', at + 3) < 0 ? "/" : hrefpath.Substring(hrefpath.IndexOf('/', at + 3));
             clib.imsg("href {0} baseurl {1}", href.InnerText, baseurl);
-            if (baseurl.Length > href.InnerText.Length) continue;
-            if (!href.InnerText.Contains(baseurl))
+            if (baseurl.Length > hrefpath.Length) continue;
+            if (!hrefpath.Contains(baseurl))
             {
               clib.imsg("xml: baseurl not found in href {0} {1}, maybe a badly formatted url?", baseurl, href.InnerText);
               reason = "xml: baseurl not found in href bad url maybe? " + baseurl + " " + href.InnerText;
               return false;
             }
-            string name = href.InnerText.Substring(baseurl.Length);
+            // Folders come with a trailing "/"; names are kept without it, as the local scan
+            // gives them.
+            string name = clib.trim_trailing(hrefpath.Substring(baseurl.Length), "/");
             // An empty name is the scanned folder itself: it is skipped when deeper, and named
             // "this" for a depth-0 scan.
             if (deeper && name.Length == 0) continue;

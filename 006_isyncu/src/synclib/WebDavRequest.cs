@@ -436,7 +436,6 @@ if (timeout_disabled) request.ReadWriteTimeout = -1; // added test sat 8dec2018
 			xs.Append ("<?xml version=\"1.0\" encoding=\"utf-8\" ?>"); // withOUT this line nextcloud server return a processing instruction error
 			xs.Append ("<D:propertyupdate xmlns:D=\"DAV:\">");
 			xs.Append ("<D:set><D:prop>");
-			xs.Append (string.Format ("<D:getlastmodified>{0}</D:getlastmodified>", modified.ToHttpDate()));
 
 			// 8aug09 cheweb has some bug which insists on producing getlastmodified, even if you send no value, so disable it if the server doesn't behave
 			if (Ini.istrue(En.bad_modified)) {
