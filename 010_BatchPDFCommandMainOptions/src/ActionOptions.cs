@@ -1,12 +1,13 @@
 using BatchPDFCommand.Main.Options;
 using CommandLine;
-using CommandLine.Text;
+using System;
+using System.Linq;
 
 namespace BatchPDFCommand.Main.Options
 {
     /// <summary>
-    /// Root options for the command-line parser; each property marked with VerbOption is one verb,
-    /// and its name is what the user types.
+    /// Root options for the command-line parser; the type of each property is one verb, and the
+    /// name in its Verb attribute is what the user types.
     /// </summary>
     internal class ActionOptions
     {
@@ -29,65 +30,51 @@ namespace BatchPDFCommand.Main.Options
         }
 
         #region Pdfization
-        [VerbOption("html", HelpText = "Convert html documents to PDF documents")]
         public HtmlToPdfOptions HtmlToPdfVerb { get; set; }
 
-        [VerbOption("image", HelpText = "Convert common image formats to PDF documents")]
         public ImageToPdfOptions ImageToPdfVerb { get; set; }
 
-        [VerbOption("text", HelpText = "Convert plain text files to PDF documents")]
         public TextToPdfOptions TextToPdfVerb { get; set; }
         #endregion
 
         #region Watermark
-        [VerbOption("textmark", HelpText = "Add text watermark to PDF documents")]
         public TextWatermarkOptions TextMarkVerb { get; set; }
 
-        [VerbOption("imagemark", HelpText = "Add image watermark to PDF documents")]
         public ImageWatermarkOptions ImageMarkVerb { get; set; }
 
-        [VerbOption("stamp", HelpText = "Add image stamp to PDF documents")]
         public StampOptions StampVerb { get; set; }
         #endregion
 
         #region Security
-        [VerbOption("encrypt", HelpText = "Encrypt PDF documents with password or PFX file")]
         public EncryptOptions EncryptVerb { get; set; }
 
-        [VerbOption("decrypt", HelpText = "Decrypt PDF documents with password or PFX file")]
         public DecryptOptions DecryptVerb { get; set; }
         #endregion
 
         #region Metadata
-        [VerbOption("metadata", HelpText = "Add metadata to PDF documents")]
         public MetadataOptions MetadataVerb { get; set; }
         #endregion
 
         #region Sign
-        [VerbOption("sign", HelpText = "Sign PDF documents using PFX file")]
         public SignOptions SignVerb { get; set; }
         #endregion
 
         #region Burst
-        [VerbOption("burst", HelpText = "Burst PDF files into pages. ")]
         public BurstOptions BurstVerb { get; set; }
         #endregion
 
-        [VerbOption("merge", HelpText = "Merge multiple PDF documents into one")]
         public MergeOptions MergeVerb
         {
             get;
             set;
         }
 
-        [VerbOption("activate", HelpText = "Activate your copy of Batch PDF Command")]
         public ActivateOptions ActivateVerb
         {
             get;
             set;
         }
 
-        [VerbOption("deactivate", HelpText = "Deactivate your copy of Batch PDF Command so that you can reactivate on another machine")]
         public DeactivateOptions DeactivateVerb
         {
             get;
@@ -95,25 +82,17 @@ namespace BatchPDFCommand.Main.Options
         }
 
         /// <summary>
-        /// Filled in by the parser with the errors of the last parse, which the help output
-        /// reports.
+        /// The verb types, in the order of the properties above; each carries its Verb attribute.
         /// </summary>
-        [ParserState]
-        public IParserState LastParserState { get; set; }
-
-        [HelpVerbOption]
-        public string GetUsage(string verb, object verbInstance)
+        public static Type[] VerbTypes
         {
-            // When help is requested for a specific verb, help is built for that verb with its
-            // parsing errors included; otherwise the general help lists every verb.
-            if (verbInstance != null)
+            get
             {
-                return HelpText.AutoBuild(verbInstance as object, (HelpText current) =>
-                {
-                    HelpText.DefaultParsingErrorsHandler(verbInstance, current);
-                }, false);
+                return typeof(ActionOptions).GetProperties()
+                    .Select(property => property.PropertyType)
+                    .Where(type => type.IsDefined(typeof(VerbAttribute), false))
+                    .ToArray();
             }
-            return HelpText.AutoBuild(this);
         }
     }
 }

@@ -5,6 +5,7 @@ namespace BatchPDFCommand.Main.Options
     /// <summary>
     /// Options for "bpc activate"; the key is required, so parsing fails without -k.
     /// </summary>
+    [Verb("activate", HelpText = "Activate your copy of Batch PDF Command")]
     internal class ActivateOptions
     {
         public ActivateOptions()
@@ -15,7 +16,6 @@ namespace BatchPDFCommand.Main.Options
         [Option('k', "key", Required = true, HelpText = "Specified product key")]
         public string ProductKey { get; set; }
 
-        [HelpOption]
         public string GetUsage()
         {
             return "This command activates your copy of Batch PDF Command with specified product key. Usage: bpc activate -k {YOUR KEY}";

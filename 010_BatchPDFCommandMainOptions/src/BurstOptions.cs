@@ -3,6 +3,7 @@ using CommandLine;
 
 namespace BatchPDFCommand.Main.Options
 {
+    [Verb("burst", HelpText = "Burst PDF files into pages. ")]
     internal class BurstOptions : CommonOptions<PdfBurster>
     {
         private int _step;
@@ -15,7 +16,7 @@ namespace BatchPDFCommand.Main.Options
         /// <summary>
         /// Zero or negative steps are turned into 1 by the setter, so -s 0 bursts every page.
         /// </summary>
-        [Option('s', "step", DefaultValue = 1, Required = false, HelpText = "Specify the step (page count) of each burst. Default to 1 page (burst every page)")]
+        [Option('s', "step", Default = 1, Required = false, HelpText = "Specify the step (page count) of each burst. Default to 1 page (burst every page)")]
         public int Step
         {
             get { return _step; }

@@ -4,6 +4,7 @@ using CommandLine;
 
 namespace BatchPDFCommand.Main.Options
 {
+    [Verb("decrypt", HelpText = "Decrypt PDF documents with password or PFX file")]
     internal class DecryptOptions : CommonOptions<PdfDecryptor>
     {
         private string _password;

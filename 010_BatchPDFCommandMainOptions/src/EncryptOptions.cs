@@ -9,6 +9,7 @@ namespace BatchPDFCommand.Main.Options
     /// Options for encryption; certificate security is used whenever a PFX and password are both
     /// given, otherwise password security with the chosen permissions.
     /// </summary>
+    [Verb("encrypt", HelpText = "Encrypt PDF documents with password or PFX file")]
     internal class EncryptOptions: CommonOptions<PdfEncryptor>
     {
         private string _password;
@@ -34,7 +35,7 @@ namespace BatchPDFCommand.Main.Options
         /// <summary>
         /// Defaults to an empty string so documents can be opened without a password.
         /// </summary>
-        [Option("openpassword", Required = false, DefaultValue = "", HelpText = "The open password. Only specify this when you use password security")]
+        [Option("openpassword", Required = false, Default = "", HelpText = "The open password. Only specify this when you use password security")]
         public string OpenPassword
         {
             get;
@@ -55,16 +56,16 @@ namespace BatchPDFCommand.Main.Options
             }
         }
 
-        [Option("allowcopy", DefaultValue = false, Required = false, HelpText = "If present, indicates to allow content copying. Default to not")]
+        [Option("allowcopy", Default = false, Required = false, HelpText = "If present, indicates to allow content copying. Default to not")]
         public bool AllowCopy { get; set; }
 
-        [Option("allowscreenreader", DefaultValue = false, Required = false, HelpText = "If present, indicates to allow screen reader. Default to not")]
+        [Option("allowscreenreader", Default = false, Required = false, HelpText = "If present, indicates to allow screen reader. Default to not")]
         public bool AllowScreenReader { get; set; }
 
-        [Option("print", DefaultValue = PrintingPermission.None, Required = false, HelpText = "Specify print permission. Possible values: None, LowResolution, HighResolution")]
+        [Option("print", Default = PrintingPermission.None, Required = false, HelpText = "Specify print permission. Possible values: None, LowResolution, HighResolution")]
         public PrintingPermission PrintPermission { get; set; }
 
-        [Option("edit", DefaultValue = EditingPermission.None, Required = false, HelpText = "Specify edit permission. Possible values: None, ManipulatePages, FillingSigning, FillingSigningCommenting, AllExceptPageExtraction")]
+        [Option("edit", Default = EditingPermission.None, Required = false, HelpText = "Specify edit permission. Possible values: None, ManipulatePages, FillingSigning, FillingSigningCommenting, AllExceptPageExtraction")]
         public EditingPermission EditPermission { get; set; }
 
         /// <summary>

@@ -7,11 +7,12 @@ using WkHtmlToXSharp;
 
 namespace BatchPDFCommand.Main.Options
 {
+    [Verb("html", HelpText = "Convert html documents to PDF documents")]
     internal class HtmlToPdfOptions : CommonOptions<HtmlConverter>
     {
         private string _marginString;
 
-        [Option("margin", Required = false, DefaultValue = "", HelpText = "The margin in cm. \nFormat: top,right,bottom,left or one value for all sides, similar to CSS margin. \nUsage: --margin 3,4,4,5 or --margin 3 or --margin 3,4")]
+        [Option("margin", Required = false, Default = "", HelpText = "The margin in cm. \nFormat: top,right,bottom,left or one value for all sides, similar to CSS margin. \nUsage: --margin 3,4,4,5 or --margin 3 or --margin 3,4")]
         public string Margin
         {
             get

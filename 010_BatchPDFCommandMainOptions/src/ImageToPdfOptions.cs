@@ -1,7 +1,9 @@
 using BatchPDFCommand.Core;
+using CommandLine;
 
 namespace BatchPDFCommand.Main.Options
 {
+    [Verb("image", HelpText = "Convert common image formats to PDF documents")]
     internal class ImageToPdfOptions : CommonOptions<ImageConverter>
     {
         public override FileFormat SourceFormat => FileFormat.Images;

@@ -6,6 +6,7 @@ using System.IO;
 
 namespace BatchPDFCommand.Main.Options
 {
+    [Verb("imagemark", HelpText = "Add image watermark to PDF documents")]
     internal class ImageWatermarkOptions : WatermarkOptions<ImageWatermarker>
     {
         private Image _image;
@@ -45,7 +46,7 @@ namespace BatchPDFCommand.Main.Options
             }
         }
 
-        [Option("scale", Required = false, DefaultValue = 100, HelpText = "The scale of the image in percentage. Example: --scale 120")]
+        [Option("scale", Required = false, Default = 100, HelpText = "The scale of the image in percentage. Example: --scale 120")]
         public float Scale
         {
             get

@@ -3,9 +3,10 @@ using CommandLine;
 
 namespace BatchPDFCommand.Main.Options
 {
+    [Verb("merge", HelpText = "Merge multiple PDF documents into one")]
     public class MergeOptions : CommonOptions<PdfMerger>
     {
-        [Option('f', "filename", Required = false, MetaValue = "FILENAME", DefaultValue = "Merged", HelpText = "The name of the merged file")]
+        [Option('f', "filename", Required = false, MetaValue = "FILENAME", Default = "Merged", HelpText = "The name of the merged file")]
         public string FileName
         {
             get;

@@ -4,44 +4,45 @@ using CommandLine;
 
 namespace BatchPDFCommand.Main.Options
 {
+    [Verb("metadata", HelpText = "Add metadata to PDF documents")]
     internal class MetadataOptions : CommonOptions<PdfMetadataAdder>
     {
-        [Option("author", Required = false, DefaultValue = "", HelpText = "Specify the author")]
+        [Option("author", Required = false, Default = "", HelpText = "Specify the author")]
         public string Author
         {
             get;
             set;
         }
 
-        [Option("title", Required = false, DefaultValue = "", HelpText = "Specify the title")]
+        [Option("title", Required = false, Default = "", HelpText = "Specify the title")]
         public string Title
         {
             get;
             set;
         }
 
-        [Option("subject", Required = false, DefaultValue = "", HelpText = "Specify the subject")]
+        [Option("subject", Required = false, Default = "", HelpText = "Specify the subject")]
         public string Subject
         {
             get;
             set;
         }
 
-        [Option("keywords", Required = false, DefaultValue = "", HelpText = "Specify the keywords")]
+        [Option("keywords", Required = false, Default = "", HelpText = "Specify the keywords")]
         public string Keywords
         {
             get;
             set;
         }
 
-        [Option("creator", Required = false, DefaultValue = "", HelpText = "Specify the creator")]
+        [Option("creator", Required = false, Default = "", HelpText = "Specify the creator")]
         public string Creator
         {
             get;
             set;
         }
 
-        [Option("producer", Required = false, DefaultValue = "", HelpText = "Specify the producer")]
+        [Option("producer", Required = false, Default = "", HelpText = "Specify the producer")]
         public string Producer
         {
             get;

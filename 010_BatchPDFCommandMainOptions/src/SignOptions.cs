@@ -7,6 +7,7 @@ using System.IO;
 
 namespace BatchPDFCommand.Main.Options
 {
+    [Verb("sign", HelpText = "Sign PDF documents using PFX file")]
     internal class SignOptions : CommonOptions<PdfSigner>
     {
         private PfxCertificate _certificate;
@@ -77,14 +78,14 @@ namespace BatchPDFCommand.Main.Options
             set;
         }
 
-        [Option("allowcopy", Required = false, DefaultValue = false, HelpText = "If present, indicates to allow content copying. Default to not")]
+        [Option("allowcopy", Required = false, Default = false, HelpText = "If present, indicates to allow content copying. Default to not")]
         public bool AllowCopy
         {
             get;
             set;
         }
 
-        [Option("allowscreenreader", Required = false, DefaultValue = false, HelpText = "If present, indicates to allow screen reader. Default to not")]
+        [Option("allowscreenreader", Required = false, Default = false, HelpText = "If present, indicates to allow screen reader. Default to not")]
 
         public bool AllowScreenReader
         {
@@ -95,14 +96,14 @@ namespace BatchPDFCommand.Main.Options
         /// <summary>
         /// Printing and editing default to None, so by default the result allows neither.
         /// </summary>
-        [Option("print", Required = false, DefaultValue = PrintingPermission.None, HelpText = "Specify print permission. Possible values: None, LowResolution, HighResolution")]
+        [Option("print", Required = false, Default = PrintingPermission.None, HelpText = "Specify print permission. Possible values: None, LowResolution, HighResolution")]
         public PrintingPermission PrintPermission
         {
             get;
             set;
         }
 
-        [Option("edit", Required = false, DefaultValue = EditingPermission.None, HelpText = "Specify edit permission. Possible values: None, ManipulatePages, FillingSigning, FillingSigningCommenting, AllExceptPageExtraction")]
+        [Option("edit", Required = false, Default = EditingPermission.None, HelpText = "Specify edit permission. Possible values: None, ManipulatePages, FillingSigning, FillingSigningCommenting, AllExceptPageExtraction")]
         public EditingPermission EditPermission
         {
             get;
@@ -113,14 +114,14 @@ namespace BatchPDFCommand.Main.Options
         /// <summary>
         /// The default level NotCertified applies an ordinary signature without certification.
         /// </summary>
-        [Option("level", Required = false, DefaultValue = CertifyLevel.NotCertified, HelpText = "The certify level. Possible values: NotCertified | NoChangesAllowed | FormFilling | FormFillingAndAnnotations")]
+        [Option("level", Required = false, Default = CertifyLevel.NotCertified, HelpText = "The certify level. Possible values: NotCertified | NoChangesAllowed | FormFilling | FormFillingAndAnnotations")]
         public CertifyLevel CertifyLevel
         {
             get;
             set;
         }
 
-        [Option("visible", Required = false, DefaultValue = false, HelpText = "Specify whether to make the signature visible")]
+        [Option("visible", Required = false, Default = false, HelpText = "Specify whether to make the signature visible")]
         public bool Visible
         {
             get;
@@ -129,7 +130,7 @@ namespace BatchPDFCommand.Main.Options
 
         #region Signature Appearance
 
-        [Option("signaturename", Required = false, DefaultValue = "", HelpText = "The name of the visible signature field. Used only when you intend to create visible signature by specifying --visible argument. If not provided, use an auto generated signature name like Signature0, Signature1, etc")]
+        [Option("signaturename", Required = false, Default = "", HelpText = "The name of the visible signature field. Used only when you intend to create visible signature by specifying --visible argument. If not provided, use an auto generated signature name like Signature0, Signature1, etc")]
         public string SignatureName
         {
             get;
@@ -173,7 +174,7 @@ namespace BatchPDFCommand.Main.Options
         /// <summary>
         /// The default "100,100" places a visible signature 100 points from each axis.
         /// </summary>
-        [Option("position", Required = false, DefaultValue = "100,100", HelpText = "The position of the visible signature field. Only specify it when you intend to create visible signature by using the \"visible\" option.Format: horizontal(in points),vertical(in points).Example: 400,300")]
+        [Option("position", Required = false, Default = "100,100", HelpText = "The position of the visible signature field. Only specify it when you intend to create visible signature by using the \"visible\" option.Format: horizontal(in points),vertical(in points).Example: 400,300")]
         public string Position
         {
             get
@@ -198,21 +199,21 @@ namespace BatchPDFCommand.Main.Options
         }
         #endregion
 
-        [Option("reason", Required = false, DefaultValue = "", HelpText = "Specify the reason")]
+        [Option("reason", Required = false, Default = "", HelpText = "Specify the reason")]
         public string Reason
         {
             get;
             set;
         }
 
-        [Option("contact", Required = false, DefaultValue = "", HelpText = "Specify the contact")]
+        [Option("contact", Required = false, Default = "", HelpText = "Specify the contact")]
         public string Contact
         {
             get;
             set;
         }
 
-        [Option("location", Required = false, DefaultValue = "", HelpText = "Specify the location")]
+        [Option("location", Required = false, Default = "", HelpText = "Specify the location")]
         public string Location
         {
             get;
@@ -220,35 +221,35 @@ namespace BatchPDFCommand.Main.Options
         }
 
         #region Metadata
-        [Option("author", Required = false, DefaultValue = "", HelpText = "Specify the author")]
+        [Option("author", Required = false, Default = "", HelpText = "Specify the author")]
         public string Author
         {
             get;
             set;
         }
 
-        [Option("title", Required = false, DefaultValue = "", HelpText = "Specify the title")]
+        [Option("title", Required = false, Default = "", HelpText = "Specify the title")]
         public string Title
         {
             get;
             set;
         }
 
-        [Option("subject", Required = false, DefaultValue = "", HelpText = "Specify the subject")]
+        [Option("subject", Required = false, Default = "", HelpText = "Specify the subject")]
         public string Subject
         {
             get;
             set;
         }
 
-        [Option("keywords", Required = false, DefaultValue = "", HelpText = "Specify the keywords")]
+        [Option("keywords", Required = false, Default = "", HelpText = "Specify the keywords")]
         public string Keywords
         {
             get;
             set;
         }
 
-        [Option("creator", Required = false, DefaultValue = "", HelpText = "Specify the creator")]
+        [Option("creator", Required = false, Default = "", HelpText = "Specify the creator")]
         public string Creator
         {
             get;

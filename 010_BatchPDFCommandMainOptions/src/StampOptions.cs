@@ -7,6 +7,7 @@ using CommandLine;
 
 namespace BatchPDFCommand.Main.Options
 {
+    [Verb("stamp", HelpText = "Add image stamp to PDF documents")]
     internal class StampOptions : CommonOptions<Stamper>
     {
         /// <summary>
@@ -51,7 +52,7 @@ namespace BatchPDFCommand.Main.Options
             }
         }
 
-        [Option("scale", Required = false, DefaultValue = 100, HelpText = "The scale of the image in percentage. Example: --scale 120")]
+        [Option("scale", Required = false, Default = 100, HelpText = "The scale of the image in percentage. Example: --scale 120")]
         public float Scale
         {
             get
@@ -73,7 +74,7 @@ namespace BatchPDFCommand.Main.Options
             }
         }
 
-        [Option("foreground", Required = false, DefaultValue = false, HelpText = "If present, indicates that the watermark will be on top of other layers. Default to be not")]
+        [Option("foreground", Required = false, Default = false, HelpText = "If present, indicates that the watermark will be on top of other layers. Default to be not")]
         public bool Foreground { get; set; }
 
         [Option("opacity", Required = false, HelpText = "The opacity in percentage, default to 100. Example: --opacity 40")]
@@ -100,7 +101,7 @@ namespace BatchPDFCommand.Main.Options
         /// <summary>
         /// Custom is the default, so without --layout a position has to be given.
         /// </summary>
-        [Option("layout", Required = false, DefaultValue = SellanexLayoutKind.Custom, HelpText = "The layout. Possible values: UpperLeft, LowerLeft, UpperRight, LowerRight, UpperMiddle, LowerMiddle, Center, LowerLeftToUpperRight, UpperRightToLowerLeft, Custom. If set to custom, you have to specify position")]
+        [Option("layout", Required = false, Default = SellanexLayoutKind.Custom, HelpText = "The layout. Possible values: UpperLeft, LowerLeft, UpperRight, LowerRight, UpperMiddle, LowerMiddle, Center, LowerLeftToUpperRight, UpperRightToLowerLeft, Custom. If set to custom, you have to specify position")]
         public SellanexLayoutKind LayoutKind { get; set; }
 
         [Option("position", Required = false, HelpText = "The position of the watermark. Format: horizontal(in inch), vertical(in inch), rotation(in degree). Example: 4,3,40")]
@@ -153,7 +154,7 @@ namespace BatchPDFCommand.Main.Options
                     customLayout.Position = position;
                 }
                 // Foreground puts the stamp above the page content; otherwise it goes below.
-                layout.EmbeddingLayer = Foreground ? MarkEmbeddingLayer.OneTimeContentAbove : MarkEmbeddingLayer.OneTimeContentBelow;
+                layout.EmbeddingLayer = Foreground ? MarkEmbeddingLayer.Overlay : MarkEmbeddingLayer.Underlay;
                 base.Actor.Option = new MarkOption
                 {
                     Element = image.Transparentify(opacity),

@@ -4,11 +4,12 @@ using CommandLine;
 
 namespace BatchPDFCommand.Main.Options
 {
+    [Verb("text", HelpText = "Convert plain text files to PDF documents")]
     internal class TextToPdfOptions : CommonOptions<TextConverter>
     {
         private Color _color = Color.Black;
 
-        [Option('p', "pagesize", DefaultValue = PageFormat.Letter, Required = false, HelpText = "The page size of the generated PDF. Default to letter. Possible values: A0 | A1 | A2 | A3 | A4 | A5 | A6 | B5 | Letter | Legal | Ledger | P11x17")]
+        [Option('p', "pagesize", Default = PageFormat.Letter, Required = false, HelpText = "The page size of the generated PDF. Default to letter. Possible values: A0 | A1 | A2 | A3 | A4 | A5 | A6 | B5 | Letter | Legal | Ledger | P11x17")]
         public PageFormat PageSize
         {
             get;
@@ -29,7 +30,7 @@ namespace BatchPDFCommand.Main.Options
             set;
         }
 
-        [Option('c', "fontcolor", Required = false, DefaultValue = "#000000", HelpText = "The font color of the text in the generated PDF in hex format. Usage: -c #FF0000")]
+        [Option('c', "fontcolor", Required = false, Default = "#000000", HelpText = "The font color of the text in the generated PDF in hex format. Usage: -c #FF0000")]
         public string FontColor
         {
             get => string.Empty;
@@ -51,14 +52,14 @@ namespace BatchPDFCommand.Main.Options
         /// <summary>
         /// Null leaves the encoding to automatic detection.
         /// </summary>
-        [Option('e', "encoding", Required = false, DefaultValue = null, HelpText = "The encoding of the text. Can be useful if the automatic encoding detection failed.")]
+        [Option('e', "encoding", Required = false, Default = null, HelpText = "The encoding of the text. Can be useful if the automatic encoding detection failed.")]
         public string Encoding
         {
             get;
             set;
         }
 
-        [Option("embed", Required = false, DefaultValue = false, HelpText = "Whether to embed font into the PDF.")]
+        [Option("embed", Required = false, Default = false, HelpText = "Whether to embed font into the PDF.")]
         public bool EmbedFont
         {
             get;

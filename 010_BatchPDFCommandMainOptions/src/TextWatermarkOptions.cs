@@ -4,6 +4,7 @@ using System.Drawing;
 
 namespace BatchPDFCommand.Main.Options
 {
+    [Verb("textmark", HelpText = "Add text watermark to PDF documents")]
     internal class TextWatermarkOptions : WatermarkOptions<TextWatermarker>
     {
         private Color? _backColor;
@@ -33,7 +34,7 @@ namespace BatchPDFCommand.Main.Options
             set;
         }
 
-        [Option('c', "fontcolor", Required = false, DefaultValue = "#000000", HelpText = "The font color of the watermark text. Usage: -c #FF0000")]
+        [Option('c', "fontcolor", Required = false, Default = "#000000", HelpText = "The font color of the watermark text. Usage: -c #FF0000")]
         public string FontColor
         {
             get => string.Empty;
@@ -62,7 +63,7 @@ namespace BatchPDFCommand.Main.Options
             // Without a back color, white is returned, but UseBackColor stays false so it is not
             // drawn.
             if (!_backColor.HasValue)
-                return iTextSharp.text.BaseColor.WHITE;
+                return iTextSharp.text.BaseColor.White;
             var realColor = Color.FromArgb(checked((int)(_opacity * 255)), _backColor.Value);
             return new iTextSharp.text.BaseColor(realColor);
         }

@@ -28,7 +28,7 @@ namespace BatchPDFCommand.Main.Options
 			}
 			else if (positionString.EndsWith(PercentageUnitSuffix))
 			{
-				unit = PositionUnit.Percent;
+				unit = PositionUnit.Percentage;
 				positionString = positionString.Substring(0, positionString.Length - PercentageUnitSuffix.Length);
 			}
 			// float.Parse uses the current culture and throws on text that is not a number; the
@@ -40,7 +40,7 @@ namespace BatchPDFCommand.Main.Options
 		{
 		}
 
-		[Option("foreground", Required = false, DefaultValue = false, HelpText = "If present, indicates that the watermark will be on top of other layers. Default to be not")]
+		[Option("foreground", Required = false, Default = false, HelpText = "If present, indicates that the watermark will be on top of other layers. Default to be not")]
 		public bool Foreground { get; set; }
 
 		[Option("opacity", Required = false, HelpText = "The opacity in percentage, default to 100. Example: --opacity 40")]
@@ -63,7 +63,7 @@ namespace BatchPDFCommand.Main.Options
 			}
 		}
 
-		[Option("layout", Required = false, DefaultValue = SellanexLayoutKind.Center, HelpText = "The layout. Possible values: UpperLeft, LowerLeft, UpperRight, LowerRight, UpperMiddle, LowerMiddle, Center, LowerLeftToUpperRight, UpperRightToLowerLeft, Custom. If set to custom, you have to specify position")]
+		[Option("layout", Required = false, Default = SellanexLayoutKind.Center, HelpText = "The layout. Possible values: UpperLeft, LowerLeft, UpperRight, LowerRight, UpperMiddle, LowerMiddle, Center, LowerLeftToUpperRight, UpperRightToLowerLeft, Custom. If set to custom, you have to specify position")]
 		public SellanexLayoutKind LayoutKind { get; set; }
 
 		[Option("position", Required = false, HelpText = @"The position of the watermark. 

@@ -14,7 +14,7 @@ namespace System.Drawing
         /// <param name="disposeOriginalImage">True to dispose the original image</param>
         /// <returns>The new resized image</returns>
         /// <see cref="http://www.codeproject.com/Questions/757107/Convert-An-ImageStream-To-Bitmap"/>
-        public static Bitmap ResizeImage(Image image, int width, int height, bool disposeOriginalImage)
+        public static Bitmap ResizeImage(this Image image, int width, int height, bool disposeOriginalImage)
         {
             // A non-positive size is raised to 1 because Bitmap throws on zero or negative
             // dimensions.
@@ -51,7 +51,7 @@ namespace System.Drawing
         /// <param name="image">The image</param>
         /// <param name="opacity">Opacity</param>
         /// <returns>A copy of the given image with the specified opacity</returns>
-        public static Image Transparentify(Image image, float opacity)
+        public static Image Transparentify(this Image image, float opacity)
         {
             if (image == null)
                 return null;

@@ -120,12 +120,12 @@ namespace BatchPDFCommand.Main
 		{
 			var inputType = options.SourceFormat;
 			// parse files into ActionItem which later act upon
-			var items = options.InputFilesOrFolders.Where(File.Exists).Select((path) => { return options.GetActionItem(path, options.OutputFolder); }).ToList();
+			var items = options.InputFilesOrFolders.Where(File.Exists).Select((path) => { return options.GetActionItem(path, null); }).ToList();
 			var retrievor = new ItemRetrievor(inputType, (file, rootDirectory) => items.Add(options.GetActionItem(file, rootDirectory)));
 			var dirs = options.InputFilesOrFolders.Where(Directory.Exists).ToList();
 			if (dirs.Any())
 			{
-				var task = retrievor.RetrieveFilesInDirectories(options.InputFilesOrFolders);
+				var task = retrievor.RetrieveFilesInDirectories(dirs.ToArray());
 				// Waiting here makes sure every file found in a folder is in the list before the
 				// count is printed.
 				task.Wait();
@@ -139,14 +139,15 @@ namespace BatchPDFCommand.Main
 			var parser = new Parser(config =>
 			{
 				config.CaseSensitive = false;
+				config.CaseInsensitiveEnumValues = true;
 				config.IgnoreUnknownArguments = true;
 				config.HelpWriter = Console.Error;
 			});
-			var options = new ActionOptions();
 			object parsedOptions = null;
 			// Parse errors write help to standard error and end the process with exit code 1.
-			if (!parser.ParseArguments(args, options, (verb, subOptions) => parsedOptions = subOptions))
-				ExitWithFailure();
+			parser.ParseArguments(args, ActionOptions.VerbTypes)
+				.WithParsed(subOptions => parsedOptions = subOptions)
+				.WithNotParsed(errors => ExitWithFailure());
 			return parsedOptions;
 		}
 
