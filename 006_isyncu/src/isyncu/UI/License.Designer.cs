@@ -28,7 +28,7 @@ namespace isyncu.UI
         /// </summary>
         private void InitializeComponent()
         {
-            this.web = new System.Windows.Forms.WebBrowser();
+            this.web = new System.Windows.Forms.TextBox();
             this.agree = new System.Windows.Forms.Button();
             this.cancel = new System.Windows.Forms.Button();
             this.SuspendLayout();
@@ -39,11 +39,13 @@ namespace isyncu.UI
             | System.Windows.Forms.AnchorStyles.Left)
             | System.Windows.Forms.AnchorStyles.Right)));
             this.web.Location = new System.Drawing.Point(1, 2);
-            this.web.MinimumSize = new System.Drawing.Size(20, 20);
+            this.web.Multiline = true;
             this.web.Name = "web";
+            this.web.ReadOnly = true;
+            this.web.ScrollBars = System.Windows.Forms.ScrollBars.Vertical;
             this.web.Size = new System.Drawing.Size(661, 290);
             this.web.TabIndex = 0;
-            this.web.DocumentCompleted += new System.Windows.Forms.WebBrowserDocumentCompletedEventHandler(this.web_DocumentCompleted);
+            this.web.TabStop = false;
             // 
             // agree
             // 
@@ -83,7 +85,7 @@ namespace isyncu.UI
 
         #endregion
 
-        private System.Windows.Forms.WebBrowser web;
+        private System.Windows.Forms.TextBox web;
         private System.Windows.Forms.Button agree;
         private System.Windows.Forms.Button cancel;
     }
