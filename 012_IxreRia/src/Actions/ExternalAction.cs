@@ -19,17 +19,17 @@ namespace IxreRia.Actions
 		public ExternalAction(string command, bool executeWithNext) : base(executeWithNext)
 		{
 			this.command = command;
-			MyType = ActionAbstract.ActionType.ActionExternal;
+			MyType = ActionType.ActionExternal;
 		}
 		public ExternalAction() : base()
 		{
-			MyType = ActionAbstract.ActionType.ActionExternal;
+			MyType = ActionType.ActionExternal;
 		}
 		/// <summary>
 		/// Reads only the command after the base fields, so Id is not restored from the stream and
 		/// stays zero.
 		/// </summary>
-		public ExternalAction(BinaryReader reader) : base(reader, ActionAbstract.ActionType.ActionExternal)
+		public ExternalAction(BinaryReader reader) : base(reader, ActionType.ActionExternal)
 		{
 			command = reader.ReadString();
 		}

@@ -22,11 +22,11 @@ namespace IxreRia.Actions
 			this.hidPage = hidPage;
 			this.pressKey = pressKey;
 			genericName = rgenericName;
-			MyType = ActionAbstract.ActionType.ActionKeyboard;
+			MyType = ActionType.ActionKeyboard;
 		}
 		public KeyboardAction() : base()
 		{
-			MyType = ActionAbstract.ActionType.ActionKeyboard;
+			MyType = ActionType.ActionKeyboard;
 		}
 		public override bool Equals(ActionAbstract other)
 		{
@@ -35,7 +35,7 @@ namespace IxreRia.Actions
 		/// <summary>
 		/// Field order must match Serialize: id, then page, then the press flag.
 		/// </summary>
-		public KeyboardAction(BinaryReader read) : base(read, ActionAbstract.ActionType.ActionKeyboard)
+		public KeyboardAction(BinaryReader read) : base(read, ActionType.ActionKeyboard)
 		{
 			hidId = read.ReadUInt32();
 			hidPage = read.ReadUInt32();

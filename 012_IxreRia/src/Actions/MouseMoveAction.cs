@@ -25,7 +25,7 @@ namespace IxreRia.Actions
 		{
 			this.deltaX = deltaX;
 			this.deltaY = deltaY;
-			MyType = ActionAbstract.ActionType.ActionMouseMove;
+			MyType = ActionType.ActionMouseMove;
 		}
 		public override bool Equals(ActionAbstract other)
 		{
@@ -34,7 +34,7 @@ namespace IxreRia.Actions
 		/// <summary>
 		/// Reads the X delta and then the Y delta, matching the order Serialize writes them.
 		/// </summary>
-		public MouseMoveAction(BinaryReader read) : base(read, ActionAbstract.ActionType.ActionMouseMove)
+		public MouseMoveAction(BinaryReader read) : base(read, ActionType.ActionMouseMove)
 		{
 			deltaX = read.ReadDouble();
 			deltaY = read.ReadDouble();

@@ -15,9 +15,9 @@ namespace IxreRia.Actions
 		/// </summary>
 		public RepeatAction() : base(false)
 		{
-			MyType = ActionAbstract.ActionType.ActionRepeat;
+			MyType = ActionType.ActionRepeat;
 		}
-		public RepeatAction(BinaryReader read) : base(read, ActionAbstract.ActionType.ActionRepeat)
+		public RepeatAction(BinaryReader read) : base(read, ActionType.ActionRepeat)
 		{
 		}
 		public override bool IsActionValid()

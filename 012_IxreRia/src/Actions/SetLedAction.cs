@@ -18,7 +18,7 @@ namespace IxreRia.Actions
 		/// <summary>
 		/// Reads state before the LED number, the same order Serialize writes them.
 		/// </summary>
-		public SetLedAction(BinaryReader reader) : base(reader, ActionAbstract.ActionType.ActionLed)
+		public SetLedAction(BinaryReader reader) : base(reader, ActionType.ActionLed)
 		{
 			state = reader.ReadBoolean();
 			led = reader.ReadUInt64();
@@ -31,7 +31,7 @@ namespace IxreRia.Actions
 		{
 			this.state = state;
 			this.led = led;
-			MyType = ActionAbstract.ActionType.ActionLed;
+			MyType = ActionType.ActionLed;
 		}
 		public bool State
 		{

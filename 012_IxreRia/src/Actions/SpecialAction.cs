@@ -22,11 +22,11 @@ namespace IxreRia.Actions
 			this.specialHidID = specialHidID;
 			this.a = a;
 			this.b = b;
-			MyType = ActionAbstract.ActionType.ActionSpecial;
+			MyType = ActionType.ActionSpecial;
 		}
 		public SpecialAction() : base()
 		{
-			MyType = ActionAbstract.ActionType.ActionSpecial;
+			MyType = ActionType.ActionSpecial;
 		}
 		public SpecialAction(XmlNode rXmlNode)
 		{
@@ -34,7 +34,7 @@ namespace IxreRia.Actions
 		/// <summary>
 		/// Reads the id, then a, then b, matching Serialize.
 		/// </summary>
-		public SpecialAction(BinaryReader read) : base(read, ActionAbstract.ActionType.ActionSpecial)
+		public SpecialAction(BinaryReader read) : base(read, ActionType.ActionSpecial)
 		{
 			specialHidID = read.ReadUInt32();
 			a = read.ReadUInt32();
@@ -128,6 +128,10 @@ namespace IxreRia.Actions
 		public override ActionAbstract Clone()
 		{
 			return new SpecialAction(specialHidID, a, b, ExecuteWithNext);
+		}
+		public override bool Equals(ActionAbstract other)
+		{
+			return IsEqual(other);
 		}
 	}
 }

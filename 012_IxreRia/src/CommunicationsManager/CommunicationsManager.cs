@@ -12,12 +12,12 @@ using ISSPlugin;
 using System.Threading;
 using IxreRia.Devices;
 using DriverCommunication;
-using DriverCommunication.ActionMemmory;
+using static DriverCommunication.ActionMemmory;
 using Utilities;
 using ZEngineLib.CommunicationsManager;
 using RenmeRia;
 using IxreRia.MivoVex;
-using DriverCommunication.BusDriverWrapper;
+using static DriverCommunication.BusDriverWrapper;
 
 namespace IxreRia.CommunicationsManager
 {
@@ -119,7 +119,7 @@ namespace IxreRia.CommunicationsManager
         {
             // Only the change from Recording to Idle carries a finished macro. Every other state
             // change is ignored.
-            if (e.NewState != ExecutionEngineManagedWrapper.RecordState.Idle)
+            if (e.NewState != ExecutionEngineManagedWrapper.RecordState.None)
                 return;
 
             if (e.OldState != ExecutionEngineManagedWrapper.RecordState.Recording)

@@ -13,7 +13,7 @@ using IxreRia.CommunicationsManager.HotspotActions;
 using IxreRia.Actions;
 using System.Threading;
 using System.Timers;
-using DriverCommunication.ActionMemmory;
+using static DriverCommunication.ActionMemmory;
 using X2MappingAbstract = DriverCommunication.BusDriverWrapper.X2MappingAbstract;
 using X2KeyButtonMapping = DriverCommunication.BusDriverWrapper.X2KeyButtonMapping;
 using X2MacroButtonMapping = DriverCommunication.BusDriverWrapper.X2MacroButtonMapping;
@@ -23,8 +23,6 @@ using X2MacroEvent = DriverCommunication.BusDriverWrapper.X2MacroEvent;
 
 namespace IxreRia.CommunicationsManager
 {
-    public delegate void ShowResultMessageBoxFromOtherThreadEventHandler(string message);
-
     public class ExecutionEngineManagedWrapper
     {
         public delegate void OnExternalExitRequestHandler();

@@ -5,7 +5,7 @@ using System.IO;
 using System.Threading;
 using System.Xml.Serialization;
 using Utilities;
-using DBUtils;
+using IxreRia.DBUtils;
 using System.Runtime.Serialization.Json;
 using System.Text;
 using ICSharpCode.SharpZipLib.Zip;
@@ -226,7 +226,7 @@ namespace IxreRia.DownloaderDB
 
         private static string GetCurrentDBFileName()
         {
-            return DBManager.getWritableDatabaseFileAuto();
+            return IxreRia.DBUtils.DBManager.getWritableDatabaseFileAuto();
         }
 
         private static bool ReadUpdate(string updateFrom, out byte[] updateContentsDevices, out byte[] updateContentsProfiles, out byte[] updateContentsMasterProfiles)
@@ -437,7 +437,7 @@ namespace IxreRia.DownloaderDB
         private static string FormatID(ItemVersion item)
         {
             string itemType = "D";
-            if (item.Item == ItemVersion.ItemType.Device)
+            if (item.Item == ItemVersion.ItemType.Driver)
             {
                 itemType = "D";
             }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Localization;
-using WindowsReplacements;
 
 namespace IxreRia.MivoVex
 {

@@ -1,0 +1,22 @@
+using System;
+
+namespace IxreRia.BLManager.Entities
+{
+    /// <summary>
+    /// Light listing entry for a (master) profile, without its mappings.
+    /// </summary>
+    public struct ProfileInfoStruct
+    {
+        public Guid ID;
+        public string Name;
+        public ProfileStateEnum State;
+        public ProfileDisplayTypeEnum DisplayType;
+
+        public override string ToString()
+        {
+            if (Name == null)
+                return "Unnamed";
+            return Name;
+        }
+    }
+}
