@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using CommandLine;
 
 namespace BatchPDFCommand.Core
@@ -21,7 +22,7 @@ namespace BatchPDFCommand.Core
 		}
 
 		[Option('i', "input", Required = true, MetaValue = "FILES OR FOLDERS", HelpText = "The input files and/or folders. Folders are searched with their sub-folders")]
-		public string[] InputFilesOrFolders { get; set; }
+		public IEnumerable<string> InputFilesOrFolders { get; set; }
 
 		[Option('o', "output", Required = true, MetaValue = "FOLDER", HelpText = "The output folder")]
 		public string OutputFolder { get; set; }
