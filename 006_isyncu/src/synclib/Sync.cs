@@ -45,6 +45,8 @@ namespace synclib
    
         static bool is_pause = false;
         public static bool enable_upgrade = false;
+        // version check and upgrade download server, set from the program's settings
+        public static string update_server = "http://127.0.0.1";
 
         public static void notify_solvofen(string email)
         {
@@ -99,7 +101,7 @@ namespace synclib
         }
 
         public static string get_version() {
-            string url = String.Format("http://updates.example/app/version.dat");
+            string url = String.Format("{0}/app/version.dat", update_server);
             
             WebRequest fw = WebRequest.Create(url);
             try { 
@@ -308,7 +310,7 @@ namespace synclib
 
                 }
 
-                if (f.needsync)
+                if (f.needsync && !f.is_pause && !is_pause)
                 {
                     f.needsync = false;
                     clib.imsg("sync_do starting folder {0}", f.lclpath);
@@ -1031,7 +1033,9 @@ namespace synclib
                     Finfo info = kvp.Value;
                     kvp.Value.newname = kvp.Value.relname + "_ISYNC_RMT_" + kvp.Value.modified.ToString("yyyy_MMM_dd_hh_mm");
                     if (info.isfolder) continue;
-                    Finfo newinfo = new Finfo(kvp.Value.newname, kvp.Value.modified, kvp.Value.size,false);
+                    // the renamed server copy is fetched with the server's date and size
+                    Finfo rmt = changed.tree[kvp.Value.relname];
+                    Finfo newinfo = new Finfo(kvp.Value.newname, rmt.modified, rmt.size,false);
                     changed.tree.Remove(kvp.Value.relname);
                     changed.tree.Add(newinfo.relname, newinfo);
 
@@ -1482,7 +1486,20 @@ namespace synclib
             {
                 if (todelete_from_lcl.total_size() > 0)
                 {
-      
+                    // The main form's timer shows the Changes dialog for ask_delete and holds
+                    // Sync.list locked until ask_result is set.
+                    f.ask_result = Folder.AskResult.none;
+                    f.ask_delete = todelete_from_lcl;
+                    f.set_state("Confirm deletes");
+                    while (f.ask_delete != null && !clib.is_exit() && !f.stop_sync) Thread.Sleep(100);
+                    lock (list) { }
+                    if (f.ask_result == Folder.AskResult.retry)
+                    {
+                        ltosvr.add_tree(todelete_from_lcl);
+                        f.tosync += todelete_from_lcl.total_size();
+                    }
+                    if (f.ask_result != Folder.AskResult.ok)
+                        todelete_from_lcl = new Tree();
                 }
                 else
                 {

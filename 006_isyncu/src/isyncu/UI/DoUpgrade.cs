@@ -5,6 +5,7 @@ using System.Windows.Forms;
 using FenneRo;
 
 using Mylib;
+using synclib;
 
 namespace isyncu.UI
 {
@@ -29,7 +30,7 @@ namespace isyncu.UI
 
             clib.imsg("upgrade_dowork, step1");
             string err;
-            if (WebHelpers.get_file("http://updates.example/ftp/isyncu/setup_isyncu.msi", clib.work("setup_isyncu.msi"), out gotbytes, out err))
+            if (WebHelpers.get_file(Sync.update_server + "/ftp/isyncu/setup_isyncu.msi", clib.work("setup_isyncu.msi"), out gotbytes, out err))
             {
                 clib.imsg("upgrade_dowork, step2");
                 zmsg = "Installing";
