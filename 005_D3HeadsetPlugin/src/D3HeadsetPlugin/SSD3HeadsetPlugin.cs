@@ -21,7 +21,7 @@ namespace D3HeadsetPlugin
 		{
 			// The model is decided by the device identifier containing "_8888"; that result
 			// chooses the D3 defaults.
-			return new D3HeadsetDetector(DriverInstance, DeviceID.Contains("_8888"));
+			return new D3HeadsetDetector((ISSDriverWrapper)DriverInstance, DeviceID.Contains("_8888"));
 		}
 
 	    public override bool TestPrerequisities(out Dictionary<int, string> testResults)
