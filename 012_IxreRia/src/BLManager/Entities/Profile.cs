@@ -453,7 +453,9 @@ namespace IxreRia.BLManager.Entities
                 parms = new SQLiteParameter[]
                 {
                     new SQLiteParameter("@id", _id),
-                    new SQLiteParameter("@name", Name),
+                    // A profile made for a master profile without a name of its own takes the
+                    // master profile's name.
+                    new SQLiteParameter("@name", Name ?? (Parent == null ? string.Empty : Parent.Name)),
                     new SQLiteParameter("@state", (int)State),
                     new SQLiteParameter("@deviceId", _deviceId),
                     new SQLiteParameter("@categoryId", CategoryID),
