@@ -281,7 +281,8 @@ namespace DriverCommunication
             {
                 if (driver == null)
                 {
-                    driver = new BusDriver();
+                    // The bus driver allows one instance per process.
+                    driver = BusDriver.Instance ?? new BusDriver();
                     driver.Connect += driver_Connect;
                     driver.MesureKey += driver_MesureKey;
                     driver.MesureMouse += driver_MesureMouse;

@@ -1,0 +1,236 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Runtime.InteropServices;
+using System.Threading;
+using DriverCommunication;
+using ISSPlugin;
+using Xunit;
+
+namespace Device.Tests
+{
+    /// <summary>
+    /// The driver layer (004) over the bus driver (001) down to the native device stand-in,
+    /// whose test hooks plug devices in, press keys and read back what the driver stored.
+    /// </summary>
+    [Collection("Device driver")]
+    public class DriverLayerTests
+    {
+        const string Lib = "BelneNorLinkMac.dll";
+        [DllImport(Lib)] static extern uint SimConnect(string hwid, bool connected);
+        [DllImport(Lib)] static extern bool SimGet(uint id, string name, ulong idx, out long val);
+        [DllImport(Lib)] static extern void SimSet(uint id, string name, ulong idx, long val);
+        [DllImport(Lib)] static extern ulong SimEntryKey(uint layer, uint page, uint usage, bool press);
+        [DllImport(Lib)] static extern void SimKey(uint id, uint page, uint usage, bool press, uint clickTime);
+        [DllImport(Lib)] static extern void SimHeadset(bool connected);
+
+        static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
+
+        static BusDriverWrapper Driver
+        {
+            get
+            {
+                Assert.True(BusDriverWrapper.InitializeBusDriver());
+                return BusDriverWrapper.BusDriverInstance;
+            }
+        }
+
+        static long Get(uint id, string name, ulong idx)
+        {
+            long v;
+            Assert.True(SimGet(id, name, idx, out v), name);
+            return v;
+        }
+
+        /// <summary>Driver id of the first connected device of that kind.</summary>
+        static uint Find(BusDriverWrapper d, DeviceHID hid)
+        {
+            for (uint i = 0; i < d.EnumerateDevices(); i++)
+            {
+                uint id = d.GetDeviceID(i);
+                if (new DeviceHID(d.GetHardwareID(id)).Equals(hid))
+                    return id;
+            }
+            throw new Exception("not connected: " + hid);
+        }
+
+        static void AwaitConnect(BlockingCollection<Tuple<int, bool>> events, uint id, bool isConnect)
+        {
+            // Connects of the stand-in's own devices may still be arriving from Open.
+            Tuple<int, bool> e;
+            while (events.TryTake(out e, Wait))
+                if (e.Item1 == (int)id && e.Item2 == isConnect)
+                    return;
+            Assert.Fail("no connect event " + id + " " + isConnect);
+        }
+
+        [Fact]
+        public void PluggedDeviceArrivesAsOnConnectWithItsPhysID()
+        {
+            var d = Driver;
+            Assert.True(d.BusDriverState);
+            var seen = new BlockingCollection<Tuple<int, bool>>();
+            ConnectEventHandler onConnect = (id, on, nr) => seen.Add(Tuple.Create(id, on));
+            d.OnConnect += onConnect;
+            try
+            {
+                const string hw = "USB\\VID_1038&PID_136B&MI_00";
+                uint dev = SimConnect(hw, true);
+                AwaitConnect(seen, dev, true);
+                Assert.Equal("VID_1038&PID_136B", new DeviceHID(d.GetHardwareID(dev)).MakeHardwareSID());
+                Assert.True(d.IsConnected(BusDriverWrapper.zMLGSensei));
+
+                SimConnect(hw, false);
+                AwaitConnect(seen, dev, false);
+                Assert.False(d.IsConnected(BusDriverWrapper.zMLGSensei));
+            }
+            finally
+            {
+                d.OnConnect -= onConnect;
+            }
+        }
+
+        [Fact]
+        public void ActionListReachesDeviceAndRunsFromItsKeyEntry()
+        {
+            var d = Driver;
+            uint dev = Find(d, BusDriverWrapper.zD3PID);
+            var actions = new BlockingCollection<uint>();
+            BusDriverWrapper.ActionEventEventHandler onAction = code => actions.Add(code);
+            d.OnExternalAction += onAction;
+            try
+            {
+                d.ActionListCreate();
+                d.ActionListAddPress(7, 0x04, true);
+                d.ActionListAddDelay(20);
+                d.ActionListAddRelease(7, 0x04, false);
+                d.ActionListAddMouseMovment(2, -3.0, false);
+                d.ActionListAddEvent(42, false);
+                uint list = d.ActionListClose();
+                d.ClearDeviceEntry(dev, 0, 7, 0x1e, true);
+                d.SetDeviceEntry(dev, 0, 7, 0x1e, true, list);
+
+                Assert.Equal(5, Get(0, "list.len", list));
+                ulong step = (ulong)list << 32;
+                Assert.Equal(new long[] { 1, 7, 0x04 }, new[] { Get(0, "step.type", step), Get(0, "step.a", step), Get(0, "step.b", step) });
+                Assert.Equal(20, Get(0, "step.a", step + 1));
+                Assert.Equal(-3, Get(0, "step.b", step + 3));
+                ulong key = SimEntryKey(0, 7, 0x1e, true);
+                Assert.Equal(1, Get(dev, "entry.kind", key));
+                Assert.Equal(list, (uint)Get(dev, "entry.a", key));
+
+                SimKey(dev, 7, 0x1e, true, 0);
+                uint code;
+                Assert.True(actions.TryTake(out code, Wait));
+                Assert.Equal(42u, code);
+            }
+            finally
+            {
+                d.OnExternalAction -= onAction;
+            }
+        }
+
+        [Fact]
+        public void KeyLinkAndLayerChangeKeyAreWhatTheDeviceHolds()
+        {
+            var d = Driver;
+            uint dev = SimConnect("USB\\VID_1038&PID_1100&MI_00", true);
+            d.SetDeviceEntryDirect(dev, 0, 7, 0x05, true, 7, 0x06, true);
+            d.SetDeviceEntryDirect(dev, 0, 7, 0x05, false, 7, 0x06, false);
+            d.SetKeyLink(dev, 0, 7, 0x07, 0x05);
+            foreach (bool press in new[] { true, false })
+            {
+                Assert.Equal(2, Get(dev, "entry.kind", SimEntryKey(0, 7, 0x07, press)));
+                Assert.Equal(0x06, Get(dev, "entry.b", SimEntryKey(0, 7, 0x07, press)));
+            }
+
+            d.ClearDeviceEntry(dev, 0, 7, 0x05, false);
+            d.SetKeyLink(dev, 0, 7, 0x08, 0x05);
+            Assert.Equal(0, Get(dev, "entry.kind", SimEntryKey(0, 7, 0x05, false)));
+            long unset;
+            Assert.False(SimGet(dev, "entry.kind", SimEntryKey(0, 7, 0x08, false), out unset));
+
+            d.SetLayerAndLed(dev, 0, 0, 0);
+            d.SetLayerChangeKey(dev, 0, 7, 0x90, true, 2, true, 1u << 5, 1u << 7);
+            Assert.Equal(4, Get(dev, "entry.kind", SimEntryKey(0, 7, 0x90, true)));
+            SimKey(dev, 7, 0x90, true, 0);
+            Assert.Equal(2u, d.GetCurrentLayer(dev));
+            d.SetLayerAndLed(dev, 0, 1u << 3, 0);
+            Assert.Equal(0u, d.GetCurrentLayer(dev));
+            Assert.True(d.GetLedState(dev, 3));
+        }
+
+        [Fact]
+        public void HeadsetAndWirelessMouseChangesArriveAsTheirEvents()
+        {
+            var d = Driver;
+            Assert.Equal(BusDriverWrapper.HeadsetTypeEnum.FrosT, d.ConnectedHeadsetType);
+            var changes = new BlockingCollection<string>();
+            BusDriverWrapper.NonIDDeviceStateChange onHeadset = (sid, o, n) => changes.Add(sid + " " + o + ">" + n);
+            EventHandler<BusDriverWrapper.WirelessDeviceStateChangeArgs> onWireless =
+                (s, e) => changes.Add(e.DeviceID + " " + e.NewState);
+            d.OnNonIDDeviceStateChange += onHeadset;
+            d.WirelessDeviceStateChange += onWireless;
+            try
+            {
+                SimHeadset(false);
+                string change;
+                Assert.True(changes.TryTake(out change, Wait));
+                Assert.Equal("VID_1038&PID_8888 True>False", change);
+                Assert.Equal(0, d.GetD3HeadsetFWVersion());
+                SimHeadset(true);
+                Assert.True(changes.TryTake(out change, Wait));
+                Assert.Equal("VID_1038&PID_8888 False>True", change);
+
+                uint mouse = SimConnect("USB\\VID_1038&PID_1332&MI_00", true);
+                SimSet(mouse, "rfstatus", 0, 1);
+                SimSet(mouse, "charging", 0, 1);
+                SimSet(mouse, "battery", 0, 80);
+                Assert.Equal(BusDriverWrapper.WirelessDeviceState.Connected, d.GetWirelessDeviceState(mouse));
+                uint charging = 0, battery = 0;
+                d.WoWWirelessGetBatteryParams(ref charging, ref battery);
+                Assert.Equal(new uint[] { 1, 80 }, new[] { charging, battery });
+                SimSet(mouse, "rfstatus", 0, 0);
+                int mode = -1, status = -1;
+                d.WoWWirelessGetWirelessParams(ref mode, ref status);
+                Assert.Equal(0, status);
+                Assert.True(changes.TryTake(out change, Wait));
+                Assert.Equal(mouse + " Disconnected", change);
+                SimConnect("USB\\VID_1038&PID_1332&MI_00", false);
+            }
+            finally
+            {
+                d.OnNonIDDeviceStateChange -= onHeadset;
+                d.WirelessDeviceStateChange -= onWireless;
+            }
+        }
+
+        [Fact]
+        public void DeviceHIDReadsHardwareIdsAndPhysIDsAlike()
+        {
+            var parsed = DeviceHID.SplitString("USB\\VID_1038&PID_136B&KID_00001A");
+            Assert.Equal(new[] { "1038", "136B", "00001A" }, new[] { parsed["vid"], parsed["pid"], parsed["kid"] });
+
+            var hw = new DeviceHID("USB\\VID_1038&PID_136B&MI_00");
+            Assert.Equal("VID_1038&PID_136B", hw.MakeHardwareSID());
+            Assert.Equal(0x136B, hw.Pid);
+            Assert.True(hw.Equals(new DeviceHID("VID_1038&PID_136b")));
+            Assert.Equal(hw.GetHashCode(), new DeviceHID(0x136B, 0x1038).GetHashCode());
+            Assert.False(hw.Equals(new DeviceHID(0x136B, 0x1039)));
+            Assert.True(hw.CompareTo(new DeviceHID(0x1362, 0x1038)) > 0);
+            Assert.Equal("VID_1038&PID_0012", new DeviceHID(0x12, 0x1038).MakeHardwareSID());
+            Assert.Equal(0, new DeviceHID("").Pid);
+            Assert.Equal("1A", DeviceHID.IntToHexString(DeviceHID.HexStringToInt("1a")));
+        }
+
+        [Fact]
+        public void HIDNamesCoverKeyboardConsumerAndMousePagesOnly()
+        {
+            Assert.Equal("KEY_A", HardcodedHIDNames.GetName(new KeyIdentified(HardcodedHIDNames.KeyboardPage, 0x04)));
+            Assert.Equal("Mute", HardcodedHIDNames.GetName(new KeyIdentified(0x0C, 0xE2)));
+            Assert.Equal("Mouse Button 2", HardcodedHIDNames.GetName(new KeyIdentified(9, 2)));
+            Assert.Throws<KeyNotFoundException>(() => HardcodedHIDNames.GetName(new KeyIdentified(7, 0x03)));
+            Assert.Throws<KeyNotFoundException>(() => HardcodedHIDNames.GetName(new KeyIdentified(9, 8)));
+        }
+    }
+}
