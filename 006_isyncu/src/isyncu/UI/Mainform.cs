@@ -23,6 +23,7 @@ namespace isyncu.UI
             InitializeComponent();
             init_clib();
             Ini.init(clib.work("config.dat"));
+            Sync.update_server = System.Configuration.ConfigurationManager.AppSettings["update_server"] ?? Sync.update_server;
             try
             {
                 // FileShare.None keeps this handle open and exclusive for the life of the process,

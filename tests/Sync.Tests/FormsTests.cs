@@ -1,0 +1,197 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using FenneRo;
+using isyncu.UI;
+using synclib;
+using Xunit;
+
+// Sync, Ini and clib are static: the test classes take turns.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Sync.Tests
+{
+  /// <summary>
+  /// The Windows Forms program's own forms and handlers (run under xvfb-run). Each test has a
+  /// fresh config folder, so the main form's work folder and main.lock are its own.
+  /// </summary>
+  public class FormsTests : IDisposable
+  {
+    readonly string root = Path.Combine(Path.GetTempPath(), "formstest_" + Guid.NewGuid().ToString("N"));
+    readonly string work;
+    Mainform main;
+
+    public FormsTests()
+    {
+      Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", root);
+      work = Path.Combine(root, "isyncu");
+      Directory.CreateDirectory(work);
+      clib.set_work(work);
+      synclib.Sync.list.Clear();
+      synclib.Sync.is_online = true;
+      Ini.init(Path.Combine(work, "config.dat"));
+      Ini.do_set(En.paused, false);
+    }
+
+    public void Dispose()
+    {
+      if (main != null)
+      {
+        // as the Exit item does: save, set the exit flag, wait for the sync threads
+        call(main, "Mainform_FormClosing", null, null);
+        main.Dispose();
+        // sync_idle sees the exit flag within its 1 s sleep; then the other tests may sync again
+        Thread.Sleep(1200);
+        foreach (string n in new[] { "do_close", "allow_close", "in_close" }) set(typeof(Mainform), n, false);
+        set(typeof(clib), "exit_flag", false);
+      }
+      synclib.Sync.list.Clear();
+      Directory.Delete(root, true);
+    }
+
+    static MemberInfo member(object o, string name)
+    {
+      for (Type t = o.GetType(); ; t = t.BaseType)
+      {
+        MemberInfo m = t.GetMember(name, BindingFlags.NonPublic | BindingFlags.Instance).FirstOrDefault();
+        if (m != null) return m;
+      }
+    }
+
+    static object get(object o, string name)
+    {
+      return ((FieldInfo)member(o, name)).GetValue(o);
+    }
+
+    static void set(Type t, string name, object v)
+    {
+      t.GetField(name, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, v);
+    }
+
+    static void call(object o, string name, params object[] args)
+    {
+      ((MethodInfo)member(o, name)).Invoke(o, args);
+    }
+
+    /// <summary>
+    /// Runs act on the dialog of type T once its modal loop shows it.
+    /// </summary>
+    static void answer<T>(Action<T> act) where T : Form
+    {
+      System.Windows.Forms.Timer t = new System.Windows.Forms.Timer { Interval = 50 };
+      t.Tick += (s, e) =>
+      {
+        T d = Application.OpenForms.OfType<T>().FirstOrDefault();
+        if (d == null) return;
+        t.Stop();
+        act(d);
+      };
+      t.Start();
+    }
+
+    string dir(string name, params string[] files)
+    {
+      string d = Path.Combine(root, name);
+      Directory.CreateDirectory(d);
+      foreach (string f in files) File.WriteAllText(Path.Combine(d, f), f);
+      return d;
+    }
+
+    static bool wait_for(Func<bool> done)
+    {
+      for (int i = 0; i < 150 && !done(); i++)
+      {
+        Application.DoEvents();
+        Thread.Sleep(100);
+      }
+      return done();
+    }
+
+    void start(params Folder[] folders)
+    {
+      File.WriteAllText(Path.Combine(work, "sync.dat"), string.Concat(folders.Select(f => f.tofile() + "\n")));
+      main = new Mainform();
+    }
+
+    [Fact]
+    public void MainForm_ListsAndDrawsTheFoldersOfSyncDat()
+    {
+      Exception error = null;
+      ThreadExceptionEventHandler h = (s, e) => error = e.Exception;
+      Application.ThreadException += h;
+      try
+      {
+        start(new Folder { lclpath = dir("a", "a.txt"), rem_url = dir("b") });
+        ListBox list = (ListBox)get(main, "list");
+        Assert.Equal(dir("a"), ((Folder)Assert.Single(list.Items.Cast<object>())).lclpath);
+        main.WindowState = FormWindowState.Normal;
+        main.Show();
+        // the ticks draw the row and set the tray icon while the folder syncs
+        Assert.True(wait_for(() => synclib.Sync.list[0].fstate == FState.good));
+        Application.DoEvents();
+        Assert.Null(error);
+        Assert.Equal("All folders synced ok", ((NotifyIcon)get(main, "taskbar")).Text);
+      }
+      finally
+      {
+        Application.ThreadException -= h;
+      }
+    }
+
+    [Fact]
+    public void AddLocal_TestedAndSavedFolderIsListedSavedAndSynced()
+    {
+      start();
+      string lcl = dir("lcl", "one.txt"), target = dir("target");
+      string status = null;
+      answer<AddLocal>(d =>
+      {
+        ((TextBox)get(d, "t_lclpath")).Text = lcl;
+        ((TextBox)get(d, "t_url")).Text = target;
+        call(d, "test_Click", null, null);
+        status = ((Label)get(d, "l_status")).Text;
+        call(d, "save_Click", null, null);
+      });
+      call(main, "addlocal_Click", null, null);
+
+      Assert.StartsWith("Connection ok", status);
+      Assert.Single(((ListBox)get(main, "list")).Items);
+      Folder saved = Folder.fromstring(File.ReadAllLines(Path.Combine(work, "sync.dat")).Single());
+      Assert.Equal(lcl, saved.lclpath);
+      Assert.Equal(target, saved.url);
+      Assert.True(wait_for(() => File.Exists(Path.Combine(target, "one.txt"))));
+    }
+
+    [Fact]
+    public void Config_SaveWritesTheSettingsFile()
+    {
+      Config c = new Config();
+      ((CheckBox)get(c, "c_automodify")).Checked = true;
+      ((CheckBox)get(c, "c_autosync_off")).Checked = true;
+      call(c, "save_Click", null, null);
+      Assert.Equal(DialogResult.OK, c.DialogResult);
+      Ini.do_set(En.automodify, false);
+      Ini.init(Path.Combine(work, "config.dat"));
+      Assert.True(Ini.istrue(En.automodify));
+      Assert.True(Ini.istrue(En.autosync_off));
+      Assert.False(Ini.istrue(En.bad_modified));
+      Ini.do_set(En.autosync_off, false);
+    }
+
+    [Fact]
+    public void PauseThisOne_StopsOnlyThatFolder()
+    {
+      string t1 = dir("t1"), t2 = dir("t2");
+      start(new Folder { lclpath = dir("l1", "p.txt"), rem_url = t1 }, new Folder { lclpath = dir("l2", "q.txt"), rem_url = t2 });
+      ((FieldInfo)member(main, "myselect")).SetValue(main, 0);
+      call(main, "pausethis_Click", null, null);
+
+      Assert.True(wait_for(() => File.Exists(Path.Combine(t2, "q.txt"))));
+      Assert.False(File.Exists(Path.Combine(t1, "p.txt")));
+      Assert.Contains("pause:True", File.ReadAllText(Path.Combine(work, "sync.dat")));
+    }
+  }
+}
