@@ -59,16 +59,17 @@ namespace PluginAbstract
 
             MemoryStream ms = new MemoryStream(bytes);
 
-            using (BZip2InputStream bzippedStream = new BZip2InputStream(ms))
+            // The BZip2 stream reads its header when constructed, so plain data fails there.
+            try
             {
-                try
+                using (BZip2InputStream bzippedStream = new BZip2InputStream(ms))
                 {
                     return DeserializeFromStream(bzippedStream);
                 }
-                catch (Exception ex)
-                {
-                    LogWriter.LogSystem(ex.ToString());
-                }
+            }
+            catch (Exception ex)
+            {
+                LogWriter.LogSystem(ex.ToString());
             }
 
             ms = new MemoryStream(bytes);

@@ -22,7 +22,7 @@
 #define HEADSET 0xFFFFu /* store id of the headset */
 
 static const char *default_devices =
-    "USB\\VID_1038&PID_1362&MI_00;USB\\VID_1038&PID_1364&MI_00;USB\\VID_1038&PID_1100&MI_00";
+    "USB\\VID_1038&PID_1362&MI_00;USB\\VID_1038&PID_1311&MI_00;USB\\VID_1038&PID_1412&MI_00";
 
 typedef BOOL (*connect_cb)(uint32_t, BOOL, int32_t);
 typedef BOOL (*record_cb)(uint32_t, uint32_t, uint32_t, BOOL);

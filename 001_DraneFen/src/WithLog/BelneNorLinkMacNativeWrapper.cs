@@ -1061,12 +1061,10 @@ namespace DraneFen.WithLog
             return result;
         }
 
-        /// <summary>
-        /// Logs the request only.
-        /// </summary>
         public static void SetMesureMouseCallbackFnc(Int32 driver_handle, DraneFen.NoLog.BelneNorLinkMacNativeWrapper.MesureMouseCallbackFnc fnc)
         {
             Log("SetMesureMouseCallbackFnc(driver_handle=" + driver_handle + ")");
+            DraneFen.NoLog.BelneNorLinkMacNativeWrapper.SetMesureMouseCallbackFnc(driver_handle, fnc);
         }
         public static void SetMesureFreeCallbackFnc(Int32 driver_handle, DraneFen.NoLog.BelneNorLinkMacNativeWrapper.MesureFreeCallbackFnc fnc)
         {

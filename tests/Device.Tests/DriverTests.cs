@@ -1,0 +1,145 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Runtime.InteropServices;
+using D3MousePlugin;
+using DriverCommunication;
+using ISSPlugin;
+using Xunit;
+
+namespace Device.Tests
+{
+	/// <summary>
+	/// Driver (001) and plugins (002, 005, 016) over the device stand-in, with its default
+	/// devices: D3 mouse PID_1362, WoW Gold mouse PID_1311, FREE controller PID_1412.
+	/// </summary>
+	[Collection("Device driver")]
+	public class DriverTests
+	{
+		[DllImport("BelneNorLinkMac.dll")] static extern uint SimConnect(string hwid, bool connected);
+		[DllImport("BelneNorLinkMac.dll")] static extern bool SimGet(uint id, string name, ulong idx, out long val);
+		[DllImport("BelneNorLinkMac.dll")] static extern void SimMouse(uint id, int x, int y, int w);
+
+		static ISSDriverWrapper Driver()
+		{
+			Assert.True(BusDriverWrapper.InitializeBusDriver());
+			return BusDriverWrapper.BusDriverInstance;
+		}
+
+		static uint IdOf(ISSDriverWrapper driver, string pid)
+		{
+			for (uint i = 0; i < driver.EnumerateDevices(); i++)
+			{
+				uint id = driver.GetDeviceID(i);
+				if (driver.GetHardwareID(id).Contains(pid))
+					return id;
+			}
+			throw new Exception(pid + " not listed");
+		}
+
+		static long Held(uint id, string name, ulong idx)
+		{
+			long val;
+			Assert.True(SimGet(id, name, idx, out val), name);
+			return val;
+		}
+
+		[Fact]
+		public void DriverListsTheDevicesAndDropsARepeatedConnect()
+		{
+			ISSDriverWrapper driver = Driver();
+			foreach (string pid in new[] { "PID_1362", "PID_1311", "PID_1412" })
+				IdOf(driver, pid);
+
+			const string hwid = @"USB\VID_1038&PID_7777&MI_00";
+			var seen = new BlockingCollection<bool>();
+			ConnectEventHandler handler = (id, isConnect, nr) => { if (driver.GetHardwareID((uint)id) == hwid) seen.Add(isConnect); };
+			driver.Connect += handler;
+			try
+			{
+				SimConnect(hwid, true);
+				bool e;
+				Assert.True(seen.TryTake(out e, 5000) && e);
+				Assert.Equal(hwid, driver.GetHardwareID(IdOf(driver, "PID_7777")));
+
+				SimConnect(hwid, true);
+				System.Threading.Thread.Sleep(300);
+				SimConnect(hwid, false);
+				Assert.True(seen.TryTake(out e, 5000));
+				Assert.False(e);
+				Assert.Throws<Exception>(() => IdOf(driver, "PID_7777"));
+			}
+			finally
+			{
+				driver.Connect -= handler;
+			}
+		}
+
+		[Fact]
+		public void D3MouseDetectorPushesItsSettingsToTheMouse()
+		{
+			ISSDriverWrapper driver = Driver();
+			var plugin = new D3Plugin { DriverInstance = driver, DeviceID = "VID_1038&PID_1362" };
+			// Polling index 1 is driver code 3 (250 Hz).
+			var settings = new D3MousePluginSettings(800, 1600, 1, 5, 3);
+
+			plugin.GetDetector().Initialize(new Dictionary<object, int>(), null, null, settings, false);
+
+			uint mouse = IdOf(driver, "PID_1362");
+			Assert.Equal(800, Held(mouse, "resolution", 1));
+			Assert.Equal(1600, Held(mouse, "resolution", 2));
+			Assert.Equal(5, Held(mouse, "led", 2));
+			Assert.Equal(3, Held(mouse, "pulsation", 1));
+			Assert.Equal(3, Held(mouse, "polling", 0));
+			long untouched;
+			Assert.False(SimGet(IdOf(driver, "PID_1311"), "resolution", 1, out untouched));
+		}
+
+		[Fact]
+		public void WoWGoldMeasuresItsMouseAndD3MouseMovementReachesThePlugin()
+		{
+			ISSDriverWrapper driver = Driver();
+			var wow = new WoWGoldPlugin.Plugin { DriverInstance = driver, DeviceID = "VID_1038&PID_1311" };
+			wow.GetDetector().Initialize(new Dictionary<object, int>(), null, null, new WoWGoldPlugin.MousePluginSettings(4, 2, 1200, 1), true);
+			uint wowMouse = IdOf(driver, "PID_1311");
+			Assert.Equal(1, Held(wowMouse, "mesure", 0));
+			Assert.Equal(1200, Held(wowMouse, "resolution", 1));
+			Assert.Equal(1, Held(wowMouse, "listen", 0));
+
+			uint mouse = IdOf(driver, "PID_1362");
+			var moves = new BlockingCollection<int[]>();
+			DriverWrapper wrapper = new D3Plugin { DriverInstance = driver, DeviceID = "VID_1038&PID_1362" }.GetDriverWrapper();
+			wrapper.MeasureMouseMovement += (id, x, y, w) => moves.Add(new[] { (int)id, x, y, w });
+			driver.SetMesureMode(mouse, true);
+			try
+			{
+				SimMouse(wowMouse, 9, 9, 9);
+				SimMouse(mouse, 5, -3, 1);
+				int[] move;
+				Assert.True(moves.TryTake(out move, 5000));
+				Assert.Equal(new[] { (int)mouse, 5, -3, 1 }, move);
+			}
+			finally
+			{
+				driver.SetMesureMode(mouse, false);
+			}
+		}
+
+		[Fact]
+		public void PluginSettingsSurviveSerializeAndPlainBytesStillDeserialize()
+		{
+			var plugin = new D3HeadsetPlugin.SSD3HeadsetPlugin();
+			var mixer = new Dictionary<int, int> { { 0, 10 }, { 4, 90 } };
+			byte[] data = plugin.Serialize(new D3HeadsetPlugin.D3.D3HeadsetSettings(mixer, 7, 1, 40, 3, 2, true));
+
+			var back = (D3HeadsetPlugin.D3.D3HeadsetSettings)plugin.Deserialize(data);
+			Assert.Equal(mixer, back.Mixer);
+			Assert.Equal(new[] { 7, 1, 40, 3, 2 }, new[] { back.Preamp, back.Preset, back.Mic, back.Intensity, back.Pulsation });
+
+			var plain = new System.IO.MemoryStream();
+			new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Serialize(plain, new D3MousePluginSettings(1, 2, 3, 4, 5));
+			var mouse = (D3MousePluginSettings)new D3Plugin().Deserialize(plain.ToArray());
+			Assert.Equal(2u, mouse.CpiLed2Off);
+		}
+	}
+}
