@@ -20,7 +20,7 @@ namespace BatchPDFCommand.Core
         /// </summary>
         NotCertified = 0,
         NoChangesAllowed = 1,
-        FormFilling = 1,
+        FormFilling = 2,
         FormFillingAndAnnotations = 3
     }
     public enum EditingPermission

@@ -1,3 +1,5 @@
+using System.IO;
+using System.Linq;
 using iTextSharp.text;
 
 
@@ -13,6 +15,14 @@ namespace BatchPDFCommand.Core
             "/System/Library/Fonts/",
             "/System Folder/Fonts/",
             "/Network/Library/Fonts/"
+        };
+
+        /// <summary>
+        /// Font folders on Linux; their sub-folders are registered too.
+        /// </summary>
+        private static readonly string[] FontDirectoriesOnLinux =  {
+            "/usr/share/fonts/",
+            "/usr/local/share/fonts/"
         };
 
         /// <summary>
@@ -34,6 +44,14 @@ namespace BatchPDFCommand.Core
             foreach (var fontDirectory in FontDirectoriesOnMac)
             {
                 iTextSharp.text.FontFactory.RegisterDirectory(fontDirectory);
+            }
+            foreach (var fontDirectory in FontDirectoriesOnLinux.Where(Directory.Exists))
+            {
+                // The library's own sub-folder scan finds nothing, so each folder is registered.
+                foreach (var directory in Directory.GetDirectories(fontDirectory, "*", SearchOption.AllDirectories).Concat(new[] { fontDirectory }))
+                {
+                    iTextSharp.text.FontFactory.RegisterDirectory(directory);
+                }
             }
         }
     }

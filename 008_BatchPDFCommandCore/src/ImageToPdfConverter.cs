@@ -25,10 +25,11 @@ namespace BatchPDFCommand.Core
             Document doc = null;
             PdfWriter writer = null;
             using (var stream = File.OpenRead(imageFilePath))
+            using (var output = File.Create(destination))
             {
                 // The doc and writer start as null, so the call creates them with a page sized to
                 // the image.
-                ConvertImageToPdfPage(ref doc, ref writer, stream, destination);
+                ConvertImageToPdfPage(ref doc, ref writer, stream, output);
                 doc.Close();
                 writer.Close();
             }
@@ -36,10 +37,10 @@ namespace BatchPDFCommand.Core
 
         /// <summary>
         /// Adds one image as a full-bleed page. If doc is null, it creates the document and writer
-        /// on the destination file. Otherwise it appends a new page sized to this image. The caller
-        /// must close both.
+        /// on the destination stream. Otherwise it appends a new page sized to this image. The caller
+        /// must close both, and then the destination stream.
         /// </summary>
-        public static void ConvertImageToPdfPage(ref Document doc, ref PdfWriter writer, Stream stream, string destination)
+        public static void ConvertImageToPdfPage(ref Document doc, ref PdfWriter writer, Stream stream, Stream destination)
         {
             Rectangle size;
             Image image = ConvertToTempPngImage(stream, out size);
@@ -47,9 +48,7 @@ namespace BatchPDFCommand.Core
             if (doc == null)
             {
                 doc = new Document(size, 0f, 0f, 0f, 0f);
-                writer = PdfWriter.GetInstance(doc, File.Create(destination));
-                // The writer owns the file stream and closes it when it is closed.
-                writer.CloseStream = true;
+                writer = PdfWriter.GetInstance(doc, destination);
                 doc.Open();
             }
             else

@@ -8,10 +8,8 @@ namespace BatchPDFCommand.Core
 	{
 		protected override void OpenStamper()
 		{
-			string tempStampFile = Helper.GetTemporaryFile(FileFormat.PdfFiles.Extension);
-			// '\0' keeps the source PDF version. The temporary file holds the signed document
-			// instead of memory.
-			Stamper = PdfStamper.CreateSignature(Reader, DestFileStream, '\0', tempStampFile, false);
+			// '\0' keeps the source PDF version. The signed document is held in memory.
+			Stamper = PdfStamper.CreateSignature(Reader, DestFileStream, '\0', null, false);
 			if (!string.IsNullOrEmpty(Option.OpenPassword))
 			{
 				Stamper.SetEncryption(true, Option.OpenPassword, Option.OwnerPassword, Option.Permission.AllPermissions);
@@ -45,9 +43,8 @@ namespace BatchPDFCommand.Core
 				}
 				else
 				{
-					// Without an image, the upper-right corner is fixed at (250, 150) whatever X
-					// and Y are.
-					appearance.SetVisibleSignature(new Rectangle(Option.X, Option.Y, 250f, 150f), 1, signatureName);
+					// Without an image, the box is 150 x 50 points, starting at (X, Y).
+					appearance.SetVisibleSignature(new Rectangle(Option.X, Option.Y, Option.X + 150f, Option.Y + 50f), 1, signatureName);
 				}
 			}
 			PfxCertificate cert = (PfxCertificate)Option.Certificate;

@@ -132,7 +132,8 @@ namespace BatchPDFCommand.Core
             // MeasureMultilineText.
             float y = lineSpacing; // a bit of spacing between the lines
             int index = 0;
-            BaseFont baseFont = font.BaseFont;
+            // The fallback font may have no base font of its own; it is then drawn in Helvetica.
+            BaseFont baseFont = font.GetCalculatedBaseFont(false);
 
             #region Lag
             // pdfcontentbyte.moveto(x, y) 函数会重置馆用的坐标, 故在移动前需把现在活用的坐标先记下来
@@ -198,7 +199,7 @@ namespace BatchPDFCommand.Core
         /// </summary>
         public static Rectangle MeasureLineText(Font font, string line)
         {
-            var baseFont = font.BaseFont;
+            var baseFont = font.GetCalculatedBaseFont(false);
             float width = baseFont.GetWidthPoint(line, font.Size);
             float ascent = baseFont.GetAscentPoint(line, font.Size);
             float descent = baseFont.GetDescentPoint(line, font.Size);
@@ -303,7 +304,11 @@ namespace BatchPDFCommand.Core
             FontUtility.RegisterFontDirectory();
             try
             {
-                return FontFactory.GetFont(fontName, BaseFont.IDENTITY_H, embed, fontSize, style, fontColor);
+                var font = FontFactory.GetFont(fontName, BaseFont.IDENTITY_H, embed, fontSize, style, fontColor);
+                // An unknown family gives a font without a base font instead of an exception.
+                if (font.BaseFont == null)
+                    throw new DocumentException("Unknown font family " + fontName);
+                return font;
             }
             catch 
             {

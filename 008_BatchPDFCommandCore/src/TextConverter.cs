@@ -38,15 +38,17 @@ namespace BatchPDFCommand.Core
 				}
 			}
 			// A byte order mark in the file still overrides readEndcoding in StreamReader.
-			StreamReader reader = new StreamReader(sourceFile, readEndcoding);
-			// Converter is static and shared, so these settings are written immediately before
-			// each Convert call.
-			Converter.PageFormat = Option.PageFormat;
-			Converter.FontName = Option.FontName;
-			Converter.FontSize = Option.FontSize;
-			Converter.FontColor = Option.FontColor;
-			Converter.EmbedFont = Option.EmbedFont;
-			Converter.Convert(reader, destFile);
+			using (StreamReader reader = new StreamReader(sourceFile, readEndcoding))
+			{
+				// Converter is static and shared, so these settings are written immediately before
+				// each Convert call.
+				Converter.PageFormat = Option.PageFormat;
+				Converter.FontName = Option.FontName;
+				Converter.FontSize = Option.FontSize;
+				Converter.FontColor = Option.FontColor;
+				Converter.EmbedFont = Option.EmbedFont;
+				Converter.Convert(reader, destFile);
+			}
 		}
 
 		/// <summary>

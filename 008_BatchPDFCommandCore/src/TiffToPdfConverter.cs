@@ -22,6 +22,7 @@ namespace BatchPDFCommand.Core
             int count = TiffImageSplitter.GetPageCount(imageFilePath);
 
             using (var stream = File.OpenRead(imageFilePath))
+            using (var output = File.Create(destination))
             {
                 using(var image = Image.FromStream(stream))
                 {
@@ -31,7 +32,7 @@ namespace BatchPDFCommand.Core
                     {
                         using (var imageStream = TiffImageSplitter.GetTiffImage(image, i))
                         {
-                            ImageToPdfConverter.ConvertImageToPdfPage(ref doc, ref writer, imageStream, destination);
+                            ImageToPdfConverter.ConvertImageToPdfPage(ref doc, ref writer, imageStream, output);
                         }
                     }
 

@@ -81,10 +81,10 @@ namespace BatchPDFCommand.Main.Options
             {
                 base.Actor.Option = new HtmlToPdfOption()
                 {
-                    MarginTop = MarginTop.ToString(System.Globalization.CultureInfo.InvariantCulture),
-                    MarginBottom = MarginBottom.ToString(System.Globalization.CultureInfo.InvariantCulture),
-                    MarginLeft = MarginLeft.ToString(System.Globalization.CultureInfo.InvariantCulture),
-                    MarginRight = MarginRight.ToString(System.Globalization.CultureInfo.InvariantCulture),
+                    MarginTop = MarginTop.ToString(System.Globalization.CultureInfo.InvariantCulture) + "cm",
+                    MarginBottom = MarginBottom.ToString(System.Globalization.CultureInfo.InvariantCulture) + "cm",
+                    MarginLeft = MarginLeft.ToString(System.Globalization.CultureInfo.InvariantCulture) + "cm",
+                    MarginRight = MarginRight.ToString(System.Globalization.CultureInfo.InvariantCulture) + "cm",
                     Orientation = Landscape ? PdfOrientation.Landscape : PdfOrientation.Portrait,
                     CanBeParallel = false
                 };

@@ -101,7 +101,7 @@ namespace BatchPDFCommand.Main.Options
         /// <summary>
         /// Custom is the default, so without --layout a position has to be given.
         /// </summary>
-        [Option("layout", Required = false, Default = SellanexLayoutKind.Custom, HelpText = "The layout. Possible values: UpperLeft, LowerLeft, UpperRight, LowerRight, UpperMiddle, LowerMiddle, Center, LowerLeftToUpperRight, UpperRightToLowerLeft, Custom. If set to custom, you have to specify position")]
+        [Option("layout", Required = false, Default = SellanexLayoutKind.Custom, HelpText = "The layout. Possible values: UpperLeft, LowerLeft, UpperRight, LowerRight, UpperMiddle, LowerMiddle, Center, LowerLeftToUpperRight, UpperLeftToLowerRight, Custom. If set to custom, you have to specify position")]
         public SellanexLayoutKind LayoutKind { get; set; }
 
         [Option("position", Required = false, HelpText = "The position of the watermark. Format: horizontal(in inch), vertical(in inch), rotation(in degree). Example: 4,3,40")]
@@ -119,7 +119,9 @@ namespace BatchPDFCommand.Main.Options
                     position = new SellanexPosition
                     {
                         X = Helper.InchToPoints(parts[0]),
+                        XUnit = PositionUnit.Point,
                         Y = Helper.InchToPoints(parts[1]),
+                        YUnit = PositionUnit.Point,
                         Rotation = parts[2]
                     };
                 }

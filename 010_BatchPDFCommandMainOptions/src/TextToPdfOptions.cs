@@ -77,7 +77,9 @@ namespace BatchPDFCommand.Main.Options
                     FontName = FontName,
                     FontSize = (float)new Unit(FontSize),
                     Encoding = Encoding,
-                    EmbedFont = EmbedFont
+                    EmbedFont = EmbedFont,
+                    // The converter is shared by all items.
+                    CanBeParallel = false
                 };
                 return base.Actor;
             }

@@ -7,7 +7,7 @@ namespace BatchPDFCommand.Main.Options
 {
 	internal class WatermarkOptions<TActor> : CommonOptions<TActor> where TActor : Marker, new()
 	{
-		protected float _opacity;
+		protected float _opacity = 1f;
 		protected SellanexPosition? _position;
 		private const string PointUnitSuffix = "pt";
 		private const string PercentageUnitSuffix = "%";
@@ -63,7 +63,7 @@ namespace BatchPDFCommand.Main.Options
 			}
 		}
 
-		[Option("layout", Required = false, Default = SellanexLayoutKind.Center, HelpText = "The layout. Possible values: UpperLeft, LowerLeft, UpperRight, LowerRight, UpperMiddle, LowerMiddle, Center, LowerLeftToUpperRight, UpperRightToLowerLeft, Custom. If set to custom, you have to specify position")]
+		[Option("layout", Required = false, Default = SellanexLayoutKind.Center, HelpText = "The layout. Possible values: UpperLeft, LowerLeft, UpperRight, LowerRight, UpperMiddle, LowerMiddle, Center, LowerLeftToUpperRight, UpperLeftToLowerRight, Custom. If set to custom, you have to specify position")]
 		public SellanexLayoutKind LayoutKind { get; set; }
 
 		[Option("position", Required = false, HelpText = @"The position of the watermark. 
@@ -98,6 +98,29 @@ Example: 4,3,40 or 40%, 400pt, 20 or 25%, 45%, 60 or 3, 70pt, 75")]
 					// position" message.
 					throw new Exception("Invalid position");
 				}
+			}
+		}
+
+		/// <summary>
+		/// The mark's layout comes from --layout (with --position for Custom) and --foreground;
+		/// subclasses add the mark itself as the option's Element.
+		/// </summary>
+		public override TActor Actor
+		{
+			get
+			{
+				var layout = SellanexLayout.CreateLayout(LayoutKind);
+				if (LayoutKind == SellanexLayoutKind.Custom)
+				{
+					((SellanexCustomLayout)layout).Position = _position.Value;
+				}
+				layout.EmbeddingLayer = Foreground ? MarkEmbeddingLayer.Overlay : MarkEmbeddingLayer.Underlay;
+				base.Actor.Option = new MarkOption
+				{
+					Layout = layout,
+					CanBeParallel = false,
+				};
+				return base.Actor;
 			}
 		}
 	}
