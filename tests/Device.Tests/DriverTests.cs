@@ -126,6 +126,19 @@ namespace Device.Tests
 		}
 
 		[Fact]
+		public void EngineLoadsEachPluginDllOnItsOwn()
+		{
+			string dir = System.IO.Path.GetDirectoryName(typeof(DriverTests).Assembly.Location);
+			var engine = new IxreRia.Utils.PluginEngine();
+			foreach (var dll in new[] { "D3MousePlugin", "D3HeadsetPlugin", "WoWGoldPlugin" })
+			{
+				ISSPlugin.ISSPlugin plugin = engine.LoadPlugin(System.IO.Path.Combine(dir, dll + ".dll"));
+				Assert.Equal(dll, plugin.GetType().Assembly.GetName().Name);
+				Assert.Equal("00013440-10A3-11DF-9845-429656D89593", plugin.GetDriverID());
+			}
+		}
+
+		[Fact]
 		public void PluginSettingsSurviveSerializeAndPlainBytesStillDeserialize()
 		{
 			var plugin = new D3HeadsetPlugin.SSD3HeadsetPlugin();
