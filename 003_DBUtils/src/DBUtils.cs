@@ -48,13 +48,6 @@ namespace IxreRia.DBUtils
 
         public byte[] RetrieveDevices(Dictionary<Guid, int> ids)
         {
-            // An empty map yields an empty array, which the Store methods treat as nothing to
-            // import.
-            if (ids.Count == 0)
-            { 
-                return new byte[0]; 
-            }
-
             string sqlIn = string.Empty;
             string sqlNotIn = string.Empty;
             int cnt = 1;
@@ -71,9 +64,9 @@ namespace IxreRia.DBUtils
                 cnt++;
             }
             // Cuts the trailing " or " (4 characters) and " and " (5 characters) left by the loop.
-            // The empty case never reaches here because of the early return.
-            sqlIn = sqlIn.Substring(0, sqlIn.Length - 4);
-            sqlNotIn = sqlNotIn.Substring(0, sqlNotIn.Length - 5);
+            // An empty map (the user holds no item of this kind) selects every base item.
+            sqlIn = ids.Count == 0 ? "0" : sqlIn.Substring(0, sqlIn.Length - 4);
+            sqlNotIn = ids.Count == 0 ? "1" : sqlNotIn.Substring(0, sqlNotIn.Length - 5);
             using (MemoryStream stream = new MemoryStream())
             {
                 XmlTextWriter w = new XmlTextWriter(stream, Encoding.Unicode);
@@ -233,11 +226,6 @@ namespace IxreRia.DBUtils
 
         public byte[] RetrieveProfiles(Dictionary<Guid, int> ids)
         {
-            if (ids.Count == 0)
-            { 
-                return new byte[0]; 
-            }
-
             string sqlIn = string.Empty;
             string sqlNotIn = string.Empty;
             int cnt = 1;
@@ -252,8 +240,8 @@ namespace IxreRia.DBUtils
                 cnt++;
             }
 
-            sqlIn = sqlIn.Substring(0, sqlIn.Length - 4);
-            sqlNotIn = sqlNotIn.Substring(0, sqlNotIn.Length - 5);
+            sqlIn = ids.Count == 0 ? "0" : sqlIn.Substring(0, sqlIn.Length - 4);
+            sqlNotIn = ids.Count == 0 ? "1" : sqlNotIn.Substring(0, sqlNotIn.Length - 5);
             using (MemoryStream stream = new MemoryStream())
             {
                 XmlTextWriter w = new XmlTextWriter(stream, Encoding.Unicode);
@@ -261,7 +249,7 @@ namespace IxreRia.DBUtils
 
                 w.WriteStartElement("root");
 
-                string sql = "select * from Profiles where State = 1 and " + sqlIn + " or (" + sqlNotIn + ")";
+                string sql = "select * from Profiles where State = 1 and (" + sqlIn + " or (" + sqlNotIn + "))";
 
                 // Unlike devices, a failed profile query is logged rather than thrown, and the
                 // caller still receives a compressed document.
@@ -398,11 +386,6 @@ namespace IxreRia.DBUtils
 
         public byte[] RetrieveMasterProfiles(Dictionary<Guid, int> ids)
         {
-            if (ids.Count == 0)
-            { 
-                return new byte[0]; 
-            }
-
             string sqlIn = string.Empty;
             string sqlNotIn = string.Empty;
             int cnt = 1;
@@ -417,8 +400,8 @@ namespace IxreRia.DBUtils
                 cnt++;
             }
 
-            sqlIn = sqlIn.Substring(0, sqlIn.Length - 4);
-            sqlNotIn = sqlNotIn.Substring(0, sqlNotIn.Length - 5);
+            sqlIn = ids.Count == 0 ? "0" : sqlIn.Substring(0, sqlIn.Length - 4);
+            sqlNotIn = ids.Count == 0 ? "1" : sqlNotIn.Substring(0, sqlNotIn.Length - 5);
             using (MemoryStream stream = new MemoryStream())
             {
                 XmlTextWriter w = new XmlTextWriter(stream, Encoding.Unicode);
@@ -426,7 +409,7 @@ namespace IxreRia.DBUtils
 
                 w.WriteStartElement("root");
 
-                string sql = "select * from MasterProfiles where State = 1 and " + sqlIn + " or (" + sqlNotIn + ")";
+                string sql = "select * from MasterProfiles where State = 1 and (" + sqlIn + " or (" + sqlNotIn + "))";
 
                 try
                 {

@@ -77,10 +77,8 @@ namespace IxreRia.DBManager
 
         private static string getDatabaseFile()
         {
-            String baseFolder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal);
-            baseFolder = Path.Combine(baseFolder, "Library", "Application Support", "SteelSeries Engine");
-
-            FileInfo fi = new FileInfo(Path.Combine(baseFolder, "SS.db"));
+            // The same user file that BLManager.PrepareDatabaseForUser copies and brings up to date.
+            FileInfo fi = new FileInfo(DBUtils.DBManager.getDatabaseFile());
             if (!fi.Exists)
             {
                 if (!fi.Directory.Exists)

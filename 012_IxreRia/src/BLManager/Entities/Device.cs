@@ -225,12 +225,10 @@ namespace IxreRia.BLManager.Entities
                     hotspot.Coordinates.Add(point);
                 }
                 var lCoords = (string)rdr["LabelCoords"];
-                // LabelCoords holds x|y|width|height (see GetLabelCoordString), yet the last two
-                // values are used here as a second corner point. For example "10|20|30|40" gives a
-                // Rect from (10,20) to (30,40), which is 20 wide and 20 high.
+                // LabelCoords holds x|y|width|height (see GetLabelCoordString).
                 var lp = lCoords.Split('|');
-                hotspot.LabelRectangle = new Rect(new Point(int.Parse(lp[0]), int.Parse(lp[1])),
-                    new Point(int.Parse(lp[2]), int.Parse(lp[3])));
+                hotspot.LabelRectangle = new Rect(int.Parse(lp[0]), int.Parse(lp[1]),
+                    int.Parse(lp[2]), int.Parse(lp[3]));
                 hotspot.Type = (HotspotTypeEnum)Enum.Parse(typeof(HotspotTypeEnum), 
                     ((int)rdr["HotspotType"]).ToString());
 

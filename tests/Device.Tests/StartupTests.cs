@@ -1,0 +1,162 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.InteropServices;
+using System.Threading;
+using DriverCommunication;
+using IxreRia.BLManager;
+using IxreRia.DBUtils;
+using Mono.Data.Sqlite;
+using Xunit;
+using DBManager = IxreRia.DBUtils.DBManager;
+
+namespace Device.Tests
+{
+    /// <summary>
+    /// Starts the device core once per test run, as the app does, with the user's config folder
+    /// (where the user's database lives) in a temporary folder. Tests that need the started core
+    /// or the database call Start first.
+    /// </summary>
+    public static class DeviceCore
+    {
+        static readonly Lazy<string> userDb = new Lazy<string>(() =>
+        {
+            string config = Path.Combine(Path.GetTempPath(), "device-core-" + Guid.NewGuid().ToString("N"));
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", config);
+            BLManager.InitCore(true);
+            return DBManager.getDatabaseFile();
+        });
+
+        /// <summary>Returns the user's database file.</summary>
+        public static string Start()
+        {
+            return userDb.Value;
+        }
+    }
+
+    /// <summary>
+    /// Start-up of the device core: the base database SS.db beside the program, the user's copy
+    /// (synced and upgraded), plugins and the master profile fed to the simulated devices.
+    /// </summary>
+    [Collection("Device driver")]
+    public class StartupTests
+    {
+        const string Lib = "BelneNorLinkMac.dll";
+        [DllImport(Lib)] static extern bool SimGet(uint id, string name, ulong idx, out long val);
+        [DllImport(Lib)] static extern ulong SimEntryKey(uint layer, uint page, uint usage, bool press);
+
+        static readonly string BaseDb = Path.Combine(Path.GetDirectoryName(typeof(BLManager).Assembly.Location), "SS.db");
+
+        static string TempDir()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "device-startup-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            return dir;
+        }
+
+        /// <summary>Runs SQL on a file without the schema check the DB managers do on open.</summary>
+        static object Sql(string file, string sql)
+        {
+            using (SqliteConnection c = new SqliteConnection("Data Source = " + file + ";"))
+            {
+                c.Open();
+                object ret = null;
+                foreach (string s in sql.Split(';').Where(s => s.Trim() != ""))
+                {
+                    var cmd = c.CreateCommand();
+                    cmd.CommandText = s;
+                    ret = cmd.ExecuteScalar();
+                }
+                return ret;
+            }
+        }
+
+        /// <summary>Key entry the driver holds for a device, once it is there.</summary>
+        static long[] Entry(string pid, uint page, uint usage)
+        {
+            BusDriverWrapper d = BusDriverWrapper.BusDriverInstance;
+            DateTime end = DateTime.Now.AddSeconds(10);
+            while (DateTime.Now < end)
+            {
+                for (uint i = 0; i < d.EnumerateDevices(); i++)
+                {
+                    uint id = d.GetDeviceID(i);
+                    ulong key = SimEntryKey(0, page, usage, true);
+                    long kind, a, b;
+                    if (d.GetHardwareID(id).Contains(pid) && SimGet(id, "entry.kind", key, out kind)
+                        && SimGet(id, "entry.a", key, out a) && SimGet(id, "entry.b", key, out b))
+                        return new[] { kind, a, b };
+                }
+                Thread.Sleep(50);
+            }
+            throw new Exception("no key entry on " + pid);
+        }
+
+        [Fact]
+        public void InitCoreConnectsTheSimulatedDevicesAndFeedsThemTheMasterProfile()
+        {
+            string userDb = DeviceCore.Start();
+
+            // The plugins named in Devices.PluginDLL, loaded from the DLLs beside the program,
+            // share the bus driver.
+            Assert.Equal(new[] { "VID_1038&PID_1311", "VID_1038&PID_1362", "VID_1038&PID_8888" }, BLManager.Plugins.Keys.OrderBy(k => k));
+            Assert.All(BLManager.Plugins.Values, p => Assert.Same(BusDriverWrapper.BusDriverInstance, p.DriverInstance));
+
+            // The master profile's mappings reach the devices: the mouse keeps its buttons, the
+            // FREE controller's button A sends Escape (page 7, usage 0x29) as its defaults say.
+            Assert.Equal(new long[] { 2, 9, 2 }, Entry("PID_1362", 9, 2));
+            Assert.Equal(new long[] { 2, 7, 0x29 }, Entry("PID_1412", 9, 1));
+            Assert.Equal("Default", BLManager.DriverProfile.Name);
+            Assert.Contains(BLManager.ConnectedDevices, d => d.PhysicalID == "VID_1038&PID_1412");
+
+            // One database file: the copy start-up prepared from SS.db is the one the core writes to.
+            Assert.Equal((long)1, Sql(userDb, "select count(*) from UserSettings where Key = 'LastDevice'"));
+        }
+
+        [Fact]
+        public void BaseSyncImportsNewAndNewerItemsAndKeepsTheUsers()
+        {
+            string user = Path.Combine(TempDir(), "SS.db");
+            File.Copy(BaseDb, user);
+            // An older user copy: the headset is missing, the mouse is an older version, the
+            // base master profile was deleted, and the user made a master profile of their own.
+            Sql(user, @"delete from Devices where PhysID = 'VID_1038&PID_8888';
+                update Devices set Name = 'old', Version = 0 where PhysID = 'VID_1038&PID_1362';
+                delete from MasterProfiles; delete from MasterProfileProfiles;
+                insert into MasterProfiles(id, Name, State, Version) values(X'01000000000000000000000000000001', 'Mine', 2, 0)");
+
+            DBUtils.UpdateUserDatabase(BaseDb, user);
+
+            Assert.Equal((long)4, Sql(user, "select count(*) from Devices"));
+            Assert.Equal("D3 Mouse", Sql(user, "select Name from Devices where PhysID = 'VID_1038&PID_1362'"));
+            Assert.Equal("Default", Sql(user, "select Name from MasterProfiles where State = 1"));
+            Assert.Equal("Mine", Sql(user, "select Name from MasterProfiles where State = 2"));
+            Assert.Equal((long)3, Sql(user, "select count(*) from MasterProfileProfiles"));
+        }
+
+        [Fact]
+        public void AnOlderUserDatabaseIsUpgradedBeforeItIsSynced()
+        {
+            string user = Path.Combine(TempDir(), "SS.db");
+            File.Copy(BaseDb, user);
+            // Back to the schema before DBInfo existed.
+            Sql(user, @"drop table DBInfo; drop table CustomDeviceData;
+                alter table Devices drop column Version; alter table DeviceHotspots drop column HotspotType;
+                alter table Profiles drop column Version; alter table Profiles drop column IsLeftHanded;
+                alter table Profiles drop column IsInGameMode");
+
+            DBUtils.UpdateUserDatabase(BaseDb, user);
+
+            Assert.Equal(4, new DBUtils().GetDBVersion2(user));
+            // The added columns start at their defaults, so the base's newer items replace the old.
+            Assert.Equal((long)16, Sql(user, "select count(*) from DeviceHotspots where HotspotType > 0"));
+            Assert.Equal((long)1, Sql(user, "select min(Version) from Profiles"));
+
+            // A file without the device tables cannot be brought up to date.
+            string empty = Path.Combine(TempDir(), "SS.db");
+            Assert.Throws<ApplicationException>(() => new DBManager(empty));
+        }
+    }
+}
