@@ -33,8 +33,10 @@ namespace BatchPDFCommand.Core
 				if (Option.Image != null)
 				{
 					Image img = Option.Image;
-					appearance.SignatureGraphic = img;
-					appearance.Render = PdfSignatureAppearance.SignatureRender.GraphicAndDescription;
+					// Graphic only: the image fills the box, with no description text.
+					appearance.Image = img;
+					appearance.Layer2Text = " ";
+					appearance.Render = PdfSignatureAppearance.SignatureRender.Description;
 					float x0 = img.Width;
 					float y0 = img.Height;
 					// The rectangle takes the image's size, starting at (X, Y).

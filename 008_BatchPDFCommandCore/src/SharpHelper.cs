@@ -127,6 +127,10 @@ namespace BatchPDFCommand.Core
             float maxLineWidth = sizes.Max(size => size.Width);
             
             canvas.SaveState();
+            // The library drops the colour's alpha, so the opacity it carries is set here.
+            int alpha = (font.Color ?? BaseColor.Black).ToArgb() >> 24 & 0xFF;
+            if (alpha < 255)
+                canvas.SetGState(new PdfGState { FillOpacity = alpha / 255f });
             canvas.BeginText();
             // Starts one line spacing above the bottom, matching the (lines+1) spacing counted in
             // MeasureMultilineText.

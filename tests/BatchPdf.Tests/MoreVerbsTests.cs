@@ -173,7 +173,7 @@ namespace BatchPdf.Tests
 
 		/// <summary>
 		/// A custom position in percent centres the mark like the Center layout; points are taken
-		/// as they are, measured from the top.
+		/// as they are, measured from the top. The opacity becomes the text's fill opacity.
 		/// </summary>
 		[Fact]
 		public void TextMarkCustomPositionUnits()
@@ -183,7 +183,7 @@ namespace BatchPdf.Tests
 
 			Run(mark.Concat(new[] { "-o", Path.Combine(_dir, "c") }).ToArray());
 			Run(mark.Concat(new[] { "-o", Path.Combine(_dir, "p"), "--layout", "Custom", "--position", "50%,50%,0" }).ToArray());
-			Run(mark.Concat(new[] { "-o", _out, "--layout", "custom", "--position", "10pt,20pt,0", "--foreground" }).ToArray());
+			Run(mark.Concat(new[] { "-o", _out, "--layout", "custom", "--position", "10pt,20pt,0", "--foreground", "--opacity", "40" }).ToArray());
 
 			string[] center = Placements(new PdfReader(File.ReadAllBytes(Path.Combine(_dir, "c", "doc.pdf"))), 1);
 			Assert.Equal(center, Placements(new PdfReader(File.ReadAllBytes(Path.Combine(_dir, "p", "doc.pdf"))), 1));
@@ -192,6 +192,7 @@ namespace BatchPdf.Tests
 			// --foreground draws the mark after the page's own text.
 			string content = Latin1.GetString(reader.GetPageContent(1));
 			Assert.True(content.IndexOf(" cm") > content.IndexOf("Tj"));
+			Assert.Contains("/ca 0.4", Latin1.GetString(File.ReadAllBytes(Path.Combine(_out, "doc.pdf"))));
 		}
 
 		[Fact]
@@ -233,6 +234,13 @@ namespace BatchPdf.Tests
 			return path;
 		}
 
+		private static float[] SignatureBox(PdfReader reader)
+		{
+			var box = reader.GetPageN(1).GetAsArray(PdfName.Annots).ArrayList
+				.Select(a => ((PdfDictionary)PdfReader.GetPdfObject(a)).GetAsArray(PdfName.Rect)).Single();
+			return box.ArrayList.Select(n => ((PdfNumber)n).FloatValue).ToArray();
+		}
+
 		[Fact]
 		public void SignWithPfxGivesValidCertifiedVisibleSignature()
 		{
@@ -248,12 +256,18 @@ namespace BatchPdf.Tests
 			var signature = fields.VerifySignature(name);
 			Assert.True(signature.Verify());
 			Assert.Equal("Approved", signature.Reason);
-			var box = reader.GetPageN(1).GetAsArray(PdfName.Annots).ArrayList
-				.Select(a => ((PdfDictionary)PdfReader.GetPdfObject(a)).GetAsArray(PdfName.Rect)).Single();
-			Assert.Equal(new[] { 400f, 300f, 550f, 350f }, box.ArrayList.Select(n => ((PdfNumber)n).FloatValue));
+			Assert.Equal(new[] { 400f, 300f, 550f, 350f }, SignatureBox(reader));
 			var reference = (PdfDictionary)((PdfArray)((PdfDictionary)PdfReader.GetPdfObject(
 				((PdfDictionary)reader.Catalog.Get(PdfName.Perms)).Get(PdfName.Docmdp))).Get(PdfName.Reference)).ArrayList[0];
 			Assert.Equal(2, ((PdfNumber)reference.GetAsDict(PdfName.Transformparams).Get(PdfName.P)).IntValue);
+
+			// With an image the box takes the image's size.
+			string withImage = Path.Combine(_dir, "image");
+			Run("sign", "-i", doc, "-o", withImage, "--pfx", pfx, "--password", "secret", "--visible", "--position", "10,20",
+				"--image", MakePng("sign.png", 80, 30));
+			reader = new PdfReader(File.ReadAllBytes(Path.Combine(withImage, "doc.pdf")));
+			Assert.True(reader.AcroFields.VerifySignature(reader.AcroFields.GetSignatureNames().Single()).Verify());
+			Assert.Equal(new[] { 10f, 20f, 90f, 50f }, SignatureBox(reader));
 		}
 
 		[Fact]
@@ -272,18 +286,21 @@ namespace BatchPdf.Tests
 
 		/// <summary>
 		/// A number given as the encoding is a code page, anything else an encoding name; an
-		/// unknown one fails the item.
+		/// unknown one fails the item. An unknown font family falls back with a warning.
 		/// </summary>
 		[Fact]
-		public void TextEncodingOption()
+		public void TextEncodingAndFontFallback()
 		{
 			string latin = MakeFile("latin.txt", "Straße", Encoding.GetEncoding(1252));
 
 			Run("text", "-i", latin, "-o", _out, "-f", "DejaVu Sans", "-s", "12", "-e", "1252");
 			string failed = Run("text", "-i", latin, "-o", _out, "-f", "DejaVu Sans", "-s", "12", "-e", "no-such-charset");
+			string fallback = Run("text", "-i", latin, "-o", Path.Combine(_dir, "f"), "-f", "No Such Family", "-s", "12", "-e", "windows-1252");
 
 			Assert.Contains("Straße", PageTexts(Path.Combine(_out, "latin.pdf")).Single());
 			Assert.Contains("0 items done, 1 items failed", failed);
+			Assert.Contains("Cannot create font family No Such Family", fallback);
+			Assert.Contains("Straße", PageTexts(Path.Combine(_dir, "f", "latin.pdf")).Single());
 		}
 
 		[Fact]
