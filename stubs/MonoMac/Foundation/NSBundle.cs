@@ -1,9 +1,10 @@
 // Stand-in for MonoMac.Foundation.NSBundle (Cocoa host): the main bundle is the program's own folder.
 using System;
+using System.IO;
 
 namespace MonoMac.Foundation
 {
-	public class NSBundle
+	public partial class NSBundle : NSObject
 	{
 		public static NSBundle MainBundle { get; } = new NSBundle(AppDomain.CurrentDomain.BaseDirectory);
 
@@ -13,5 +14,17 @@ namespace MonoMac.Foundation
 		}
 
 		public string ResourcePath { get; private set; }
+		public string BundlePath => ResourcePath;
+
+		/// <summary>The file's path when it exists under the resource folder (optionally in a subfolder), else null.</summary>
+		public string PathForResource(string name, string ofType, string subpath, string localizationName)
+		{
+			string file = string.IsNullOrEmpty(ofType) ? name : name + "." + ofType;
+			string path = Path.Combine(ResourcePath, subpath ?? "", file);
+			return File.Exists(path) ? path : null;
+		}
+
+		public string PathForResource(string name, string ofType, string subpath) => PathForResource(name, ofType, subpath, null);
+		public string PathForResource(string name, string ofType) => PathForResource(name, ofType, null, null);
 	}
 }

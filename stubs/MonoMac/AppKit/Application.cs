@@ -1,0 +1,311 @@
+// Stand-in for MonoMac.AppKit's application layer (Cocoa AppKit bindings): NSApplication with its
+// start-up, main-thread run loop, modal runs and termination; the nib loader that stands in for
+// XIB files; events, screen, pasteboard, running application and workspace. Nothing is drawn:
+// what a user would see is written to stdout, one line per window, alert, panel or menu shown.
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Threading;
+using MonoMac.Foundation;
+
+namespace MonoMac.AppKit
+{
+	public partial class NSResponder : NSObject
+	{
+		public NSResponder () { }
+		public NSResponder (IntPtr handle) : base (handle) { }
+		public NSResponder (NSCoder coder) : base (coder) { }
+
+		public virtual bool AcceptsFirstResponder () => false;
+		public virtual bool BecomeFirstResponder () => true;
+		public virtual bool ResignFirstResponder () => true;
+		public virtual void KeyDown (NSEvent theEvent) { }
+		public virtual void KeyUp (NSEvent theEvent) { }
+		public virtual void MouseDown (NSEvent theEvent) { }
+		public virtual void MouseUp (NSEvent theEvent) { }
+	}
+
+	public partial class NSApplicationDelegate : NSObject
+	{
+		public virtual void FinishedLaunching (NSObject notification) { }
+		public virtual void WillTerminate (NSNotification notification) { }
+		public virtual bool ApplicationShouldTerminateAfterLastWindowClosed (NSApplication sender) => false;
+	}
+
+	public partial class NSApplication : NSResponder
+	{
+		/// <summary>What a modal run returns when nothing stops it (a test may set it).</summary>
+		public static int DefaultModalResponse { get; set; } = (int) NSRunResponse.Stopped;
+
+		readonly Stack<ModalSession> modals = new Stack<ModalSession> ();
+		internal readonly List<NSWindow> windows = new List<NSWindow> ();
+		volatile bool terminated;
+
+		class ModalSession { public bool Stopped; public int Code; }
+
+		public static NSApplication SharedApplication { get; } = new NSApplication ();
+
+		public NSApplicationDelegate Delegate { get; set; }
+		public bool Active { get; private set; }
+		public bool Running { get; private set; }
+		public NSWindow KeyWindow { get; internal set; }
+		public NSWindow MainWindow { get; internal set; }
+		public NSWindow ModalWindow { get; private set; }
+		public NSWindow [] Windows { get { lock (windows) return windows.ToArray (); } }
+		public NSEvent CurrentEvent { get; } = new NSEvent ();
+		public NSMenu MainMenu { get; set; }
+
+		/// <summary>Makes the calling thread the main thread.</summary>
+		public static void Init ()
+		{
+			if (MainLoop.MainThread == null)
+				MainLoop.MainThread = Thread.CurrentThread;
+		}
+
+		/// <summary>Creates the application delegate (unless one is set), as the main nib would: the
+		/// NSApplicationDelegate subclass in the assembly that calls Main (the program's), the one
+		/// registered as "AppDelegate" first. Its outlets are filled and AwakeFromNib called, then
+		/// FinishedLaunching; then the main-thread queue runs until Terminate.</summary>
+		[MethodImpl (MethodImplOptions.NoInlining)]
+		public static void Main (string [] args)
+		{
+			var program = Assembly.GetCallingAssembly ();
+			Init ();
+			var app = SharedApplication;
+			if (app.Delegate == null) {
+				var type = program.GetTypes ()
+					.Where (t => typeof (NSApplicationDelegate).IsAssignableFrom (t) && !t.IsAbstract)
+					.OrderBy (t => t.GetCustomAttribute<RegisterAttribute> ()?.Name == "AppDelegate" ? 0 : 1)
+					.FirstOrDefault ();
+				if (type != null) {
+					app.Delegate = (NSApplicationDelegate) Activator.CreateInstance (type);
+					Nib.Load (app.Delegate);
+				}
+			}
+			app.Running = true;
+			app.Active = true;
+			app.Delegate?.FinishedLaunching (new NSNotification ("NSApplicationDidFinishLaunchingNotification", app, null));
+			MainLoop.Run (() => app.terminated, DateTime.MaxValue, false);
+			app.Running = false;
+		}
+
+		public void Terminate (NSObject sender)
+		{
+			if (terminated)
+				return;
+			Delegate?.WillTerminate (new NSNotification ("NSApplicationWillTerminateNotification", this, null));
+			terminated = true;
+			MainLoop.Wake ();
+		}
+
+		/// <summary>Shows the window and runs the main-thread queue until StopModal; when nothing is
+		/// left to run and nobody stopped it, returns DefaultModalResponse.</summary>
+		public int RunModalForWindow (NSWindow theWindow)
+		{
+			var session = new ModalSession ();
+			var outer = ModalWindow;
+			modals.Push (session);
+			ModalWindow = theWindow;
+			theWindow?.Show ();
+			try {
+				MainLoop.Run (() => session.Stopped || terminated, DateTime.MaxValue, true);
+			} finally {
+				modals.Pop ();
+				ModalWindow = outer;
+			}
+			return session.Stopped ? session.Code : DefaultModalResponse;
+		}
+
+		public void StopModal () => StopModalWithCode ((int) NSRunResponse.Stopped);
+		public void AbortModal () => StopModalWithCode ((int) NSRunResponse.Aborted);
+
+		public void StopModalWithCode (int returnCode)
+		{
+			if (modals.Count == 0)
+				return;
+			var s = modals.Peek ();
+			s.Stopped = true;
+			s.Code = returnCode;
+			MainLoop.Wake ();
+		}
+
+		public void BeginSheet (NSWindow sheet, NSWindow docWindow) => sheet?.Show ();
+		public void EndSheet (NSWindow sheet) { }
+		public void EndSheet (NSWindow sheet, int returnCode) { }
+
+		public void ActivateIgnoringOtherApps (bool flag) => Active = true;
+		public void Hide (NSObject sender) => Active = false;
+		public void Unhide (NSObject sender) => Active = true;
+
+		/// <summary>Called when a window closes: quits after the last one if the delegate says so.</summary>
+		internal void WindowClosed (NSWindow w)
+		{
+			if (KeyWindow == w) KeyWindow = null;
+			if (MainWindow == w) MainWindow = null;
+			if (Windows.All (x => !x.IsVisible) && Delegate != null && Delegate.ApplicationShouldTerminateAfterLastWindowClosed (this))
+				Terminate (this);
+		}
+	}
+
+	public enum NSRunResponse { Stopped = -1000, Aborted = -1001, Continues = -1002 }
+
+	/// <summary>Builds what a nib would: each [Outlet] property left empty gets a new instance of its
+	/// type (made with its NSCoder constructor, as unarchiving does), outlets of those in turn; then
+	/// every object made gets AwakeFromNib, the owner last.</summary>
+	internal static class Nib
+	{
+		internal static void Load (NSObject owner, params NSObject [] topLevel)
+		{
+			var made = new List<NSObject> ();
+			foreach (var o in topLevel) {
+				Fill (o, made, new HashSet<Type> { owner.GetType () });
+				made.Add (o);
+			}
+			Fill (owner, made, new HashSet<Type> ());
+			foreach (var o in made)
+				o.AwakeFromNib ();
+			owner.AwakeFromNib ();
+		}
+
+		/// <summary>The class the nib names: a type in the owner's assembly registered (or named) as
+		/// <paramref name="name"/> that derives from <paramref name="baseType"/>; else the base type.</summary>
+		internal static Type Find (string name, Type owner, Type baseType)
+		{
+			return owner.Assembly.GetTypes ().FirstOrDefault (t => baseType.IsAssignableFrom (t) && !t.IsAbstract
+				&& (t.GetCustomAttribute<RegisterAttribute> (false)?.Name ?? t.Name) == name) ?? baseType;
+		}
+
+		internal static object Create (Type t)
+		{
+			if (t.IsAbstract || t.IsInterface)
+				return null;
+			const BindingFlags all = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+			var c = t.GetConstructor (all, null, new [] { typeof (NSCoder) }, null);
+			if (c != null)
+				return c.Invoke (new object [] { new NSCoder () });
+			c = t.GetConstructor (all, null, Type.EmptyTypes, null);
+			if (c != null)
+				return c.Invoke (null);
+			c = t.GetConstructor (all, null, new [] { typeof (IntPtr) }, null);
+			return c?.Invoke (new object [] { IntPtr.Zero });
+		}
+
+		static void Fill (NSObject o, List<NSObject> made, HashSet<Type> path)
+		{
+			path = new HashSet<Type> (path) { o.GetType () };
+			const BindingFlags all = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+			for (var t = o.GetType (); t != null && t != typeof (NSObject); t = t.BaseType) {
+				foreach (var p in t.GetProperties (all)) {
+					if (!p.IsDefined (typeof (OutletAttribute)) || !p.CanWrite || !p.CanRead || p.GetIndexParameters ().Length > 0
+						|| !typeof (NSObject).IsAssignableFrom (p.PropertyType) || path.Contains (p.PropertyType) || p.GetValue (o) != null)
+						continue;
+					if (Create (p.PropertyType) is NSObject child) {
+						p.SetValue (o, child);
+						Fill (child, made, path);
+						made.Add (child);
+					}
+				}
+			}
+		}
+	}
+
+	[Flags]
+	public enum NSEventModifierMask : uint
+	{
+		AlphaShiftKeyMask = 1 << 16, ShiftKeyMask = 1 << 17, ControlKeyMask = 1 << 18,
+		AlternateKeyMask = 1 << 19, CommandKeyMask = 1 << 20, NumericPadKeyMask = 1 << 21,
+		HelpKeyMask = 1 << 22, FunctionKeyMask = 1 << 23,
+	}
+
+	public partial class NSEvent : NSObject
+	{
+		public NSEventModifierMask ModifierFlags { get; set; }
+		public string Characters { get; set; } = "";
+		public string CharactersIgnoringModifiers => Characters;
+		public ushort KeyCode { get; set; }
+
+		public static PointF CurrentMouseLocation => CoreGraphics.CGEvent.Pointer;
+		public static uint CurrentPressedMouseButtons { get; set; }
+	}
+
+	public partial class NSScreen : NSObject
+	{
+		/// <summary>One screen; no display is attached, so it has a common laptop size.</summary>
+		public static NSScreen MainScreen { get; } = new NSScreen ();
+		public static NSScreen [] Screens => new [] { MainScreen };
+		public RectangleF Frame => new RectangleF (0, 0, 1440, 900);
+		public RectangleF VisibleFrame => new RectangleF (0, 0, 1440, 878);
+	}
+
+	public partial class NSPasteboard : NSObject
+	{
+		readonly Dictionary<string, string> items = new Dictionary<string, string> ();
+
+		public static NSPasteboard GeneralPasteboard { get; } = new NSPasteboard ();
+		public static readonly string NSStringType = "NSStringPboardType";
+
+		public int DeclareTypes (string [] newTypes, NSObject newOwner)
+		{
+			items.Clear ();
+			foreach (var t in newTypes)
+				items [t] = null;
+			return items.Count;
+		}
+
+		public bool SetStringForType (string str, string dataType)
+		{
+			items [dataType] = str;
+			return true;
+		}
+
+		public string GetStringForType (string dataType) => items.TryGetValue (dataType, out var s) ? s : null;
+	}
+
+	[Flags]
+	public enum NSApplicationActivationOptions : uint { ActivateAllWindows = 1, ActivateIgnoringOtherApps = 2 }
+
+	public partial class NSRunningApplication : NSObject
+	{
+		/// <summary>This process: its entry assembly's path and name.</summary>
+		public static NSRunningApplication CurrentApplication { get; } = new NSRunningApplication ();
+
+		NSRunningApplication ()
+		{
+			var exe = Assembly.GetEntryAssembly ()?.Location ?? System.Diagnostics.Process.GetCurrentProcess ().MainModule.FileName;
+			ExecutableUrl = NSUrl.FromFilename (exe);
+			BundleUrl = NSUrl.FromFilename (System.IO.Path.GetDirectoryName (exe));
+			LocalizedName = System.IO.Path.GetFileNameWithoutExtension (exe);
+			BundleIdentifier = LocalizedName;
+		}
+
+		public NSUrl ExecutableUrl { get; private set; }
+		public NSUrl BundleUrl { get; private set; }
+		public string BundleIdentifier { get; private set; }
+		public string LocalizedName { get; private set; }
+		public bool Active => NSApplication.SharedApplication.Active;
+
+		public bool Activate (NSApplicationActivationOptions options)
+		{
+			NSApplication.SharedApplication.ActivateIgnoringOtherApps (true);
+			return true;
+		}
+	}
+
+	public partial class NSWorkspace : NSObject
+	{
+		public static NSWorkspace SharedWorkspace { get; } = new NSWorkspace ();
+		public NSNotificationCenter NotificationCenter { get; } = new NSNotificationCenter ();
+
+		/// <summary>Mounted removable volumes: the folders under /media and /Volumes.</summary>
+		public string [] MountedRemovableMedia => new [] { "/Volumes", "/media/" + Environment.UserName, "/media" }
+			.Where (System.IO.Directory.Exists).SelectMany (System.IO.Directory.GetDirectories).ToArray ();
+
+		/// <summary>Ejecting needs the host's disk service, which is absent: the device stays mounted.</summary>
+		public bool UnmountAndEjectDevice (string path) => false;
+
+		public bool OpenFile (string fullPath) => System.IO.File.Exists (fullPath) || System.IO.Directory.Exists (fullPath);
+	}
+}

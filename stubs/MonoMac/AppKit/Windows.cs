@@ -1,0 +1,578 @@
+// Stand-in for MonoMac.AppKit's windows, controllers, views and controls (Cocoa AppKit bindings):
+// their state is kept in memory; showing a window writes its title to stdout. Controllers made
+// from a nib name build their window or view with the nib loader (see Application.cs).
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Linq;
+using MonoMac.Foundation;
+using MonoMac.ObjCRuntime;
+
+namespace MonoMac.AppKit
+{
+	[Flags]
+	public enum NSWindowStyle : uint
+	{
+		Borderless = 0, Titled = 1, Closable = 2, Miniaturizable = 4, Resizable = 8,
+		Utility = 16, DocModal = 64, NonactivatingPanel = 128, TexturedBackground = 256, Unscaled = 2048,
+		UnifiedTitleAndToolbar = 4096, Hud = 8192,
+	}
+
+	public enum NSBackingStore : uint { Retained = 0, Nonretained = 1, Buffered = 2 }
+
+	public enum NSWindowLevel : long
+	{
+		Normal = 0, Dock = 20, Floating = 3, ModalPanel = 8, MainMenu = 24, Status = 25,
+		PopUpMenu = 101, ScreenSaver = 1000,
+	}
+
+	public enum NSWindowOrderingMode { Below = -1, Out = 0, Above = 1 }
+
+	public partial class NSWindow : NSResponder
+	{
+		RectangleF frame = new RectangleF (0, 0, 480, 360);
+		NSView contentView;
+
+		public NSWindow () { Register (); }
+		public NSWindow (IntPtr handle) : base (handle) { Register (); }
+		public NSWindow (NSCoder coder) : base (coder) { Register (); }
+
+		public NSWindow (RectangleF contentRect, NSWindowStyle aStyle, NSBackingStore bufferingType, bool deferCreation)
+		{
+			frame = contentRect;
+			StyleMask = aStyle;
+			Register ();
+		}
+
+		void Register ()
+		{
+			var app = NSApplication.SharedApplication;
+			lock (app.windows) app.windows.Add (this);
+		}
+
+		public string Title { get; set; } = "";
+		public NSWindowStyle StyleMask { get; set; } = NSWindowStyle.Titled | NSWindowStyle.Closable | NSWindowStyle.Miniaturizable | NSWindowStyle.Resizable;
+		public NSColor BackgroundColor { get; set; }
+		public bool HasShadow { get; set; } = true;
+		public bool IsOpaque { get; set; } = true;
+		public NSWindowLevel Level { get; set; }
+		bool visible;
+
+		public bool IsVisible {
+			get => visible;
+			set { if (value) Show (); else OrderOut (this); }
+		}
+		public bool IsMiniaturized { get; private set; }
+		public bool IsKeyWindow => NSApplication.SharedApplication.KeyWindow == this;
+		public bool IsMainWindow => NSApplication.SharedApplication.MainWindow == this;
+		public NSObject Delegate { get; set; }
+		public NSWindowController WindowController { get; internal set; }
+		public virtual bool PreventsApplicationTerminationWhenModal { get; set; } = true;
+		public virtual bool CanBecomeKeyWindow => true;
+		public virtual bool CanBecomeMainWindow => true;
+		public virtual bool WorksWhenModal () => false;
+		public RectangleF Frame => frame;
+
+		public NSView ContentView {
+			get {
+				if (contentView == null)
+					ContentView = new NSView (new RectangleF (PointF.Empty, frame.Size));
+				return contentView;
+			}
+			set {
+				contentView = value;
+				if (value != null)
+					value.window = this;
+			}
+		}
+
+		public event EventHandler WillClose;
+		public event EventHandler DidResize;
+		public event EventHandler DidMove;
+
+		/// <summary>Puts the window on screen: one line with its title (or its class's name).</summary>
+		internal void Show ()
+		{
+			IsMiniaturized = false;
+			if (visible)
+				return;
+			visible = true;
+			var name = Title;
+			if (string.IsNullOrEmpty (name))
+				name = GetType ().Name;
+			Console.WriteLine ("[window] " + name);
+		}
+
+		public void MakeKeyAndOrderFront (NSObject sender)
+		{
+			Show ();
+			MakeKeyWindow ();
+			BecomeMainWindow ();
+		}
+
+		public void OrderFront (NSObject sender) => Show ();
+		public void OrderFrontRegardless () => Show ();
+		public void MakeKeyWindow () { if (CanBecomeKeyWindow) NSApplication.SharedApplication.KeyWindow = this; }
+		public void BecomeMainWindow () { if (CanBecomeMainWindow) NSApplication.SharedApplication.MainWindow = this; }
+		public void Miniaturize (NSObject sender) => IsMiniaturized = true;
+		public void Deminiaturize (NSObject sender) => IsMiniaturized = false;
+
+		public void OrderOut (NSObject sender)
+		{
+			visible = false;
+			var app = NSApplication.SharedApplication;
+			if (app.KeyWindow == this) app.KeyWindow = null;
+			if (app.MainWindow == this) app.MainWindow = null;
+		}
+
+		public void Close ()
+		{
+			WillClose?.Invoke (this, EventArgs.Empty);
+			visible = false;
+			NSApplication.SharedApplication.WindowClosed (this);
+		}
+
+		public void PerformClose (NSObject sender) => Close ();
+
+		public virtual void SetFrame (RectangleF frameRect, bool display)
+		{
+			bool resized = frameRect.Size != frame.Size, moved = frameRect.Location != frame.Location;
+			frame = frameRect;
+			if (resized) DidResize?.Invoke (this, EventArgs.Empty);
+			if (moved) DidMove?.Invoke (this, EventArgs.Empty);
+		}
+
+		public void SetFrame (RectangleF frameRect, bool display, bool animate) => SetFrame (frameRect, display);
+		public void SetFrameOrigin (PointF aPoint) => SetFrame (new RectangleF (aPoint, frame.Size), true);
+		public void SetFrameTopLeftPoint (PointF aPoint) => SetFrameOrigin (new PointF (aPoint.X, aPoint.Y - frame.Height));
+		public void SetContentSize (SizeF aSize) => SetFrame (new RectangleF (frame.Location, aSize), true);
+
+		public void Center ()
+		{
+			var s = NSScreen.MainScreen.VisibleFrame;
+			SetFrameOrigin (new PointF (s.X + (s.Width - frame.Width) / 2, s.Y + (s.Height - frame.Height) * 2 / 3));
+		}
+
+		public PointF ConvertBaseToScreen (PointF aPoint) => new PointF (aPoint.X + frame.X, aPoint.Y + frame.Y);
+		public PointF ConvertScreenToBase (PointF aPoint) => new PointF (aPoint.X - frame.X, aPoint.Y - frame.Y);
+		public bool MakeFirstResponder (NSResponder aResponder) => true;
+	}
+
+	public partial class NSPanel : NSWindow
+	{
+		public NSPanel () { }
+		public NSPanel (IntPtr handle) : base (handle) { }
+		public NSPanel (NSCoder coder) : base (coder) { }
+		public NSPanel (RectangleF contentRect, NSWindowStyle aStyle, NSBackingStore bufferingType, bool deferCreation) : base (contentRect, aStyle, bufferingType, deferCreation) { }
+	}
+
+	/// <summary>With a nib name, the window is built on first use of Window: an instance of the
+	/// NSWindow subclass registered under the nib's name (else a plain NSWindow).</summary>
+	public partial class NSWindowController : NSResponder
+	{
+		NSWindow window;
+		bool loaded;
+
+		public NSWindowController () { }
+		public NSWindowController (IntPtr handle) : base (handle) { }
+		public NSWindowController (NSCoder coder) : base (coder) { }
+		public NSWindowController (string windowNibName) { WindowNibName = windowNibName; }
+		public NSWindowController (NSWindow window) { Window = window; }
+
+		public string WindowNibName { get; private set; }
+		public bool IsWindowLoaded => loaded;
+
+		public NSWindow Window {
+			get {
+				if (!loaded && window == null && WindowNibName != null) {
+					loaded = true;
+					LoadWindow ();
+					WindowDidLoad ();
+				}
+				return window;
+			}
+			set {
+				window = value;
+				loaded = true;
+				if (value != null)
+					value.WindowController = this;
+			}
+		}
+
+		public virtual void LoadWindow ()
+		{
+			var w = (NSWindow) Nib.Create (Nib.Find (WindowNibName, GetType (), typeof (NSWindow)));
+			Window = w;
+			Nib.Load (this, w);
+		}
+
+		public virtual void WindowDidLoad () { }
+		public virtual void ShowWindow (NSObject sender) => Window?.MakeKeyAndOrderFront (sender);
+		public virtual void Close () => Window?.Close ();
+	}
+
+	/// <summary>With a nib name, the view is built on first use of View: an instance of the NSView
+	/// subclass registered under the nib's name (else a plain NSView).</summary>
+	public partial class NSViewController : NSResponder
+	{
+		NSView view;
+		bool loaded;
+
+		public NSViewController () { }
+		public NSViewController (IntPtr handle) : base (handle) { }
+		public NSViewController (NSCoder coder) : base (coder) { }
+		public NSViewController (string nibNameOrNull, NSBundle nibBundleOrNull) { NibName = nibNameOrNull; }
+
+		public string NibName { get; private set; }
+		public string Title { get; set; }
+		public NSObject RepresentedObject { get; set; }
+
+		public NSView View {
+			get {
+				if (!loaded && view == null) {
+					loaded = true;
+					LoadView ();
+				}
+				return view;
+			}
+			set {
+				view = value;
+				loaded = true;
+			}
+		}
+
+		public virtual void LoadView ()
+		{
+			var v = (NSView) Nib.Create (Nib.Find (NibName ?? GetType ().Name, GetType (), typeof (NSView)));
+			View = v;
+			Nib.Load (this, v);
+		}
+	}
+
+	public partial class NSView : NSResponder
+	{
+		internal NSWindow window;
+		readonly List<NSView> subviews = new List<NSView> ();
+
+		public NSView () { }
+		public NSView (IntPtr handle) : base (handle) { }
+		public NSView (NSCoder coder) : base (coder) { }
+		public NSView (RectangleF frameRect) { Frame = frameRect; }
+
+		public virtual RectangleF Frame { get; set; }
+		public RectangleF Bounds { get => new RectangleF (PointF.Empty, Frame.Size); set => Frame = new RectangleF (Frame.Location, value.Size); }
+		public NSWindow Window => window ?? Superview?.Window;
+		public NSView Superview { get; private set; }
+		public NSView [] Subviews => subviews.ToArray ();
+		public bool Hidden { get; set; }
+		public bool NeedsDisplay { get; set; }
+		public string ToolTip { get; set; }
+		public NSMenu Menu { get; set; }
+		public bool WantsLayer { get; set; }
+
+		public virtual void DrawRect (RectangleF dirtyRect) { }
+
+		public void AddSubview (NSView aView)
+		{
+			aView.RemoveFromSuperview ();
+			subviews.Add (aView);
+			aView.Superview = this;
+		}
+
+		public void AddSubview (NSView aView, NSWindowOrderingMode place, NSView otherView)
+		{
+			aView.RemoveFromSuperview ();
+			int i = otherView == null ? (place == NSWindowOrderingMode.Below ? 0 : subviews.Count)
+				: subviews.IndexOf (otherView) + (place == NSWindowOrderingMode.Below ? 0 : 1);
+			subviews.Insert (Math.Max (0, i), aView);
+			aView.Superview = this;
+		}
+
+		public void RemoveFromSuperview ()
+		{
+			Superview?.subviews.Remove (this);
+			Superview = null;
+		}
+
+		public void SetNeedsDisplayInRect (RectangleF invalidRect) => NeedsDisplay = true;
+		public void Display () => NeedsDisplay = false;
+	}
+
+	public enum NSCellStateValue { Mixed = -1, Off = 0, On = 1 }
+
+	public partial class NSCell : NSObject
+	{
+		public string StringValue { get; set; } = "";
+		public string Title { get => StringValue; set => StringValue = value; }
+		public bool Enabled { get; set; } = true;
+		public NSCellStateValue State { get; set; }
+	}
+
+	public partial class NSTextFieldCell : NSCell
+	{
+		public NSColor TextColor { get; set; } = NSColor.Black;
+		public NSColor BackgroundColor { get; set; }
+		public bool DrawsBackground { get; set; }
+		public string PlaceholderString { get; set; }
+	}
+
+	/// <summary>A control keeps its value; Activated is raised by PerformClick, as by a user's click.</summary>
+	public partial class NSControl : NSView
+	{
+		public NSControl () { }
+		public NSControl (IntPtr handle) : base (handle) { }
+		public NSControl (NSCoder coder) : base (coder) { }
+		public NSControl (RectangleF frameRect) : base (frameRect) { }
+
+		public virtual string StringValue { get; set; } = "";
+		public int IntValue { get => int.TryParse (StringValue, out var i) ? i : 0; set => StringValue = value.ToString (); }
+		public bool Enabled { get; set; } = true;
+		public NSObject Target { get; set; }
+		public Selector Action { get; set; }
+		public NSCell Cell { get; set; } = new NSTextFieldCell ();
+
+		public event EventHandler Activated;
+
+		/// <summary>Does what a click does: nothing while disabled, else raises Activated and sends
+		/// the action to the target.</summary>
+		public virtual void PerformClick (NSObject sender)
+		{
+			if (!Enabled)
+				return;
+			Activated?.Invoke (this, EventArgs.Empty);
+			PerformSelector (Target, Action?.Name, this);
+		}
+	}
+
+	public enum NSButtonType { MomentaryLightButton = 0, PushOnPushOff = 1, Toggle = 2, Switch = 3, Radio = 4 }
+
+	public partial class NSButton : NSControl
+	{
+		public NSButton () { }
+		public NSButton (IntPtr handle) : base (handle) { }
+		public NSButton (NSCoder coder) : base (coder) { }
+		public NSButton (RectangleF frameRect) : base (frameRect) { }
+
+		public string Title { get; set; } = "";
+		public NSCellStateValue State { get; set; }
+		public NSImage Image { get; set; }
+		public bool Bordered { get; set; } = true;
+		public string KeyEquivalent { get; set; } = "";
+
+		public void SetButtonType (NSButtonType aType) { }
+	}
+
+	public partial class NSTextField : NSControl
+	{
+		public NSTextField () { }
+		public NSTextField (IntPtr handle) : base (handle) { }
+		public NSTextField (NSCoder coder) : base (coder) { }
+		public NSTextField (RectangleF frameRect) : base (frameRect) { }
+
+		public NSColor TextColor { get; set; } = NSColor.ControlText;
+		public NSColor BackgroundColor { get; set; }
+		public bool DrawsBackground { get; set; }
+		public bool Editable { get; set; } = true;
+		public bool Selectable { get; set; } = true;
+		public bool Bordered { get; set; } = true;
+		public string PlaceholderString { get; set; }
+
+		public event EventHandler Changed;
+		public event EventHandler EditingEnded;
+
+		/// <summary>What typing into the field does (the stand-in's way in for a user): sets the text
+		/// and raises Changed, then EditingEnded.</summary>
+		public void TypeText (string text)
+		{
+			StringValue = text;
+			Changed?.Invoke (this, EventArgs.Empty);
+			EditingEnded?.Invoke (this, EventArgs.Empty);
+		}
+	}
+
+	public partial class NSSecureTextField : NSTextField
+	{
+		public NSSecureTextField () { }
+		public NSSecureTextField (IntPtr handle) : base (handle) { }
+		public NSSecureTextField (NSCoder coder) : base (coder) { }
+	}
+
+	public partial class NSPopUpButton : NSButton
+	{
+		readonly List<NSMenuItem> items = new List<NSMenuItem> ();
+
+		public NSPopUpButton () { }
+		public NSPopUpButton (IntPtr handle) : base (handle) { }
+		public NSPopUpButton (NSCoder coder) : base (coder) { }
+
+		public int IndexOfSelectedItem { get; private set; } = -1;
+		public int ItemCount => items.Count;
+		public NSMenuItem SelectedItem => IndexOfSelectedItem >= 0 && IndexOfSelectedItem < items.Count ? items [IndexOfSelectedItem] : null;
+		public string TitleOfSelectedItem => SelectedItem?.Title;
+		public string [] ItemTitles => items.Select (i => i.Title).ToArray ();
+		public NSMenuItem ItemAt (int index) => items [index];
+		public string ItemTitle (int index) => items [index].Title;
+		public int IndexOfItem (string title) => items.FindIndex (i => i.Title == title);
+
+		public void AddItem (string title)
+		{
+			items.Add (new NSMenuItem (title));
+			if (IndexOfSelectedItem < 0) IndexOfSelectedItem = 0;
+		}
+
+		public void AddItems (string [] itemTitles) { foreach (var t in itemTitles) AddItem (t); }
+		public void InsertItem (string title, int index) { items.Insert (index, new NSMenuItem (title)); if (IndexOfSelectedItem < 0) IndexOfSelectedItem = 0; }
+		public void RemoveItem (int index) { items.RemoveAt (index); if (IndexOfSelectedItem >= items.Count) IndexOfSelectedItem = items.Count - 1; }
+		public void RemoveAllItems () { items.Clear (); IndexOfSelectedItem = -1; }
+		public void SelectItem (int index) => IndexOfSelectedItem = index;
+		public void SelectItem (string title) => IndexOfSelectedItem = IndexOfItem (title);
+		public void SelectItemWithTitle (string title) => SelectItem (title);
+	}
+
+	public partial class NSProgressIndicator : NSView
+	{
+		public NSProgressIndicator () { }
+		public NSProgressIndicator (IntPtr handle) : base (handle) { }
+		public NSProgressIndicator (NSCoder coder) : base (coder) { }
+
+		public double DoubleValue { get; set; }
+		public double MinValue { get; set; }
+		public double MaxValue { get; set; } = 100;
+		public bool Indeterminate { get; set; } = true;
+		public bool IsDisplayedWhenStopped { get; set; } = true;
+		public bool Animating { get; private set; }
+		public void StartAnimation (NSObject sender) => Animating = true;
+		public void StopAnimation (NSObject sender) => Animating = false;
+	}
+
+	public partial class NSBox : NSView
+	{
+		public NSBox () { }
+		public NSBox (IntPtr handle) : base (handle) { }
+		public NSBox (NSCoder coder) : base (coder) { }
+		public string Title { get; set; } = "";
+		public NSView ContentView { get; set; }
+	}
+
+	public partial class NSScrollView : NSView
+	{
+		public NSScrollView () { }
+		public NSScrollView (IntPtr handle) : base (handle) { }
+		public NSScrollView (NSCoder coder) : base (coder) { }
+		public NSView DocumentView { get; set; }
+		public bool HasVerticalScroller { get; set; }
+		public NSScroller VerticalScroller { get; set; } = new NSScroller ();
+		public void FlashScrollers () { }
+	}
+
+	/// <summary>FloatValue is the knob position, 0 (top) to 1 (end).</summary>
+	public partial class NSScroller : NSControl
+	{
+		public float FloatValue { get; set; } = 1;
+	}
+
+	public partial class NSText : NSView
+	{
+		public NSText () { }
+		public NSText (IntPtr handle) : base (handle) { }
+		public NSText (NSCoder coder) : base (coder) { }
+		public string Value { get; set; } = "";
+		public bool Editable { get; set; } = true;
+		public NSRange SelectedRange { get; set; }
+		public void ScrollRangeToVisible (NSRange range) { }
+	}
+
+	public partial class NSTextView : NSText
+	{
+		public NSTextView () { }
+		public NSTextView (IntPtr handle) : base (handle) { }
+		public NSTextView (NSCoder coder) : base (coder) { }
+	}
+
+	public partial class NSTableColumn : NSObject
+	{
+		public NSTableColumn () { }
+		public NSTableColumn (string identifier) { Identifier = new NSString (identifier); }
+		public NSObject Identifier { get; set; }
+		public float Width { get; set; } = 100;
+	}
+
+	public partial class NSTableViewDataSource : NSObject { }
+
+	public partial class NSTableViewDelegate : NSObject
+	{
+		public virtual void SelectionDidChange (NSNotification notification) { }
+		public virtual void WillDisplayCell (NSTableView tableView, NSObject cell, NSTableColumn tableColumn, int row) { }
+	}
+
+	/// <summary>Rows come from the data source's exported row-count and object-value methods.</summary>
+	public partial class NSTableView : NSControl
+	{
+		readonly List<NSTableColumn> columns = new List<NSTableColumn> ();
+
+		public NSTableView () { }
+		public NSTableView (IntPtr handle) : base (handle) { }
+		public NSTableView (NSCoder coder) : base (coder) { }
+
+		public NSTableViewDataSource DataSource { get; set; }
+		public NSTableViewDelegate Delegate { get; set; }
+		public SizeF IntercellSpacing { get; set; }
+		readonly SortedSet<int> selected = new SortedSet<int> ();
+		readonly Dictionary<string, (NSObject observable, string keyPath, NSDictionary options)> bindings = new Dictionary<string, (NSObject, string, NSDictionary)> ();
+
+		public int SelectedRow => selected.Count == 0 ? -1 : selected.Min;
+		public NSIndexSet SelectedRows => new NSIndexSet (selected);
+		public int ClickedRow { get; set; } = -1;
+		public NSTableColumn [] TableColumns () => columns.ToArray ();
+		public void AddColumn (NSTableColumn column) => columns.Add (column);
+
+		public int RowCount => DataSource == null ? 0 : Convert.ToInt32 (PerformSelector (DataSource, "numberOfRowsInTableView:", this) ?? 0);
+
+		public NSObject ObjectValue (NSTableColumn column, int row) => PerformSelector (DataSource, "tableView:objectValueForTableColumn:row:", this, column, row) as NSObject;
+
+		public void ReloadData () => selected.RemoveWhere (r => r >= RowCount);
+
+		public void SelectRow (int row, bool byExtendingSelection)
+		{
+			if (!byExtendingSelection)
+				selected.Clear ();
+			selected.Add (row);
+			Delegate?.SelectionDidChange (new NSNotification ("NSTableViewSelectionDidChangeNotification", this, null));
+		}
+
+		public void DeselectAll (NSObject sender) => selected.Clear ();
+
+		public void Bind (string binding, NSObject observable, string keyPath, NSDictionary options)
+		{
+			bindings [binding] = (observable, keyPath, options);
+		}
+	}
+
+	public partial class NSIndexSet : NSObject, IEnumerable<int>
+	{
+		readonly int [] indexes;
+		public NSIndexSet (IEnumerable<int> indexes) { this.indexes = indexes.OrderBy (i => i).ToArray (); }
+		public int Count => indexes.Length;
+		public IEnumerator<int> GetEnumerator () => ((IEnumerable<int>) indexes).GetEnumerator ();
+		System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator () => GetEnumerator ();
+	}
+
+	public partial class NSToolbarItem : NSObject
+	{
+		public NSToolbarItem () { }
+		public NSToolbarItem (IntPtr handle) : base (handle) { }
+		public NSToolbarItem (NSCoder coder) : base (coder) { }
+		public string Label { get; set; } = "";
+		public string ToolTip { get; set; }
+		public NSImage Image { get; set; }
+		public bool Enabled { get; set; } = true;
+		public event EventHandler Activated;
+	}
+
+	public partial class NSArrayController : NSObject
+	{
+		public NSArrayController () { }
+		public NSArrayController (IntPtr handle) : base (handle) { }
+		public NSArrayController (NSCoder coder) : base (coder) { }
+	}
+}
