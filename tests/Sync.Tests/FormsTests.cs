@@ -1,7 +1,10 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
+using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using FenneRo;
@@ -34,6 +37,7 @@ namespace Sync.Tests
       synclib.Sync.is_online = true;
       Ini.init(Path.Combine(work, "config.dat"));
       Ini.do_set(En.paused, false);
+      Ini.do_set(En.automodify, false);
     }
 
     public void Dispose()
@@ -192,6 +196,77 @@ namespace Sync.Tests
       Assert.True(wait_for(() => File.Exists(Path.Combine(t2, "q.txt"))));
       Assert.False(File.Exists(Path.Combine(t1, "p.txt")));
       Assert.Contains("pause:True", File.ReadAllText(Path.Combine(work, "sync.dat")));
+    }
+
+    [Fact]
+    public void Changes_AnswersReUploadThenDeleteFiles()
+    {
+      string lcl = dir("lcl", "a.txt"), target = dir("target");
+      start(new Folder { lclpath = lcl, rem_url = target });
+      string a = Path.Combine(target, "a.txt");
+      Folder f = synclib.Sync.list[0];
+      // a Sync Now while the folder is busy is dropped, so each round waits for the sync to end
+      Assert.True(wait_for(() => File.Exists(a) && !f.busy));
+      foreach (string button in new[] { "reupload", "accept" })
+      {
+        File.Delete(a);
+        answer<Changes>(d => ((Button)get(d, button)).PerformClick());
+        call(main, "m_syncnow_Click", null, null);
+        if (button == "reupload")
+          Assert.True(wait_for(() => File.Exists(a) && !f.busy));
+        else
+          Assert.True(wait_for(() => !File.Exists(Path.Combine(lcl, "a.txt"))));
+      }
+    }
+
+    [Fact]
+    public void License_ShowsTheTextOnFirstRunAndCancelCloses()
+    {
+      main = new Mainform();
+      string text = null;
+      answer<License>(d =>
+      {
+        text = ((TextBox)get(d, "web")).Text;
+        ((Button)get(d, "cancel")).PerformClick();
+      });
+      main.Show();
+      Assert.True(wait_for(() => !main.Visible));
+      Assert.StartsWith("End User License Agreement", text);
+      Misc.set_startup(false);
+    }
+
+    [Fact]
+    public void Upgrade_OfferedWhenTheServedVersionIsNewer()
+    {
+      TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+      l.Start();
+      int port = ((IPEndPoint)l.LocalEndpoint).Port;
+      l.Stop();
+      HttpListener http = new HttpListener();
+      http.Prefixes.Add("http://127.0.0.1:" + port + "/");
+      http.Start();
+      http.GetContextAsync().ContinueWith(t =>
+      {
+        byte[] b = Encoding.ASCII.GetBytes(t.Result.Request.Url.AbsolutePath == "/app/version.dat" ? "9.5" : "");
+        t.Result.Response.OutputStream.Write(b, 0, b.Length);
+        t.Result.Response.Close();
+      });
+      set(typeof(synclib.Sync), "done_check_version", false);
+      synclib.Sync.enable_upgrade = false;
+      string server = synclib.Sync.update_server;
+      try
+      {
+        start();
+        synclib.Sync.update_server = "http://127.0.0.1:" + port;
+        main.WindowState = FormWindowState.Normal;
+        main.Show();
+        Assert.True(wait_for(() => ((Button)get(main, "m_upgrade")).Visible));
+      }
+      finally
+      {
+        synclib.Sync.update_server = server;
+        http.Close();
+      }
     }
   }
 }
