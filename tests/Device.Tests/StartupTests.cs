@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -6,6 +7,7 @@ using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Threading;
 using DriverCommunication;
+using IxreRia;
 using IxreRia.BLManager;
 using IxreRia.DBUtils;
 using Mono.Data.Sqlite;
@@ -46,6 +48,7 @@ namespace Device.Tests
         const string Lib = "BelneNorLinkMac.dll";
         [DllImport(Lib)] static extern bool SimGet(uint id, string name, ulong idx, out long val);
         [DllImport(Lib)] static extern ulong SimEntryKey(uint layer, uint page, uint usage, bool press);
+        [DllImport(Lib)] static extern uint SimConnect(string hwid, bool connected);
 
         static readonly string BaseDb = Path.Combine(Path.GetDirectoryName(typeof(BLManager).Assembly.Location), "SS.db");
 
@@ -74,7 +77,7 @@ namespace Device.Tests
         }
 
         /// <summary>Key entry the driver holds for a device, once it is there.</summary>
-        static long[] Entry(string pid, uint page, uint usage)
+        static long[] Entry(string hwid, uint page, uint usage)
         {
             BusDriverWrapper d = BusDriverWrapper.BusDriverInstance;
             DateTime end = DateTime.Now.AddSeconds(10);
@@ -85,13 +88,27 @@ namespace Device.Tests
                     uint id = d.GetDeviceID(i);
                     ulong key = SimEntryKey(0, page, usage, true);
                     long kind, a, b;
-                    if (d.GetHardwareID(id).Contains(pid) && SimGet(id, "entry.kind", key, out kind)
+                    if (d.GetHardwareID(id).Contains(hwid) && SimGet(id, "entry.kind", key, out kind)
                         && SimGet(id, "entry.a", key, out a) && SimGet(id, "entry.b", key, out b))
                         return new[] { kind, a, b };
                 }
                 Thread.Sleep(50);
             }
-            throw new Exception("no key entry on " + pid);
+            throw new Exception("no key entry on " + hwid);
+        }
+
+        /// <summary>Events up to and including the first one equal to last.</summary>
+        static List<string> Take(BlockingCollection<string> events, string last)
+        {
+            var seen = new List<string>();
+            string e;
+            while (events.TryTake(out e, 10000))
+            {
+                seen.Add(e);
+                if (e == last)
+                    return seen;
+            }
+            throw new Exception("no " + last + " event after: " + string.Join(", ", seen));
         }
 
         [Fact]
@@ -116,6 +133,34 @@ namespace Device.Tests
         }
 
         [Fact]
+        public void ADeviceConnectingLaterGetsTheProfileAndTheListsAreReloaded()
+        {
+            DeviceCore.Start();
+            var events = new BlockingCollection<string>();
+            ReloadDeviceListEventHandler onList = () => events.Add("devices");
+            OnTrayNotificationChangedHandler onTray = (message, status) => events.Add("tray " + status);
+            BLManager.OnReloadDeviceListEvent += onList;
+            BLManager.OnTrayNotificationChanged += onTray;
+            string hwid = "USB\\VID_1038&PID_1311&MI_02";
+            try
+            {
+                // The tray is told, then the device list is reloaded, on connect and disconnect.
+                SimConnect(hwid, true);
+                Assert.Equal(new long[] { 2, 9, 3 }, Entry(hwid, 9, 3));
+                Assert.Contains(Take(events, "devices"), e => e.StartsWith("tray"));
+
+                SimConnect(hwid, false);
+                Take(events, "devices");
+                Assert.NotNull(BLManager.DriverProfile);
+            }
+            finally
+            {
+                BLManager.OnReloadDeviceListEvent -= onList;
+                BLManager.OnTrayNotificationChanged -= onTray;
+            }
+        }
+
+        [Fact]
         public void BaseSyncImportsNewAndNewerItemsAndKeepsTheUsers()
         {
             string user = Path.Combine(TempDir(), "SS.db");
@@ -129,11 +174,12 @@ namespace Device.Tests
 
             DBUtils.UpdateUserDatabase(BaseDb, user);
 
-            Assert.Equal((long)4, Sql(user, "select count(*) from Devices"));
+            Assert.Equal((long)1, Sql(user, "select count(*) from Devices where PhysID = 'VID_1038&PID_8888'"));
             Assert.Equal("D3 Mouse", Sql(user, "select Name from Devices where PhysID = 'VID_1038&PID_1362'"));
             Assert.Equal("Default", Sql(user, "select Name from MasterProfiles where State = 1"));
             Assert.Equal("Mine", Sql(user, "select Name from MasterProfiles where State = 2"));
-            Assert.Equal((long)3, Sql(user, "select count(*) from MasterProfileProfiles"));
+            string links = "select count(*) from MasterProfileProfiles";
+            Assert.Equal(Sql(BaseDb, links), Sql(user, links));
         }
 
         [Fact]

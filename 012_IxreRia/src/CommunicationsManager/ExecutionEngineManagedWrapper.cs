@@ -895,10 +895,12 @@ namespace IxreRia.CommunicationsManager
 
         private bool TryConnect()
         {
-            // Each connect attempt subscribes these handlers again, so repeated attempts produce
-            // duplicate callbacks.
+            // The handlers are removed first, so repeated attempts keep one subscription each.
             connectedDevices = new Dictionary<uint, ConnectedDevice>();
 
+            busDriver.OnConnect -= new ConnectEventHandler(busDriver_Connect);
+            busDriver.WirelessDeviceStateChange -= new EventHandler<BusDriverWrapper.WirelessDeviceStateChangeArgs>(busDriver_WirelessDeviceStateChange);
+            busDriver.OnZBoardKeyset -= new BusDriverWrapper.ZBoardKeysetEventHandler(BusDriverWrapper_OnZBoardKeyset);
             busDriver.OnConnect += new ConnectEventHandler(busDriver_Connect);
             busDriver.WirelessDeviceStateChange += new EventHandler<BusDriverWrapper.WirelessDeviceStateChangeArgs>(busDriver_WirelessDeviceStateChange);
             busDriver.OnZBoardKeyset += new BusDriverWrapper.ZBoardKeysetEventHandler(BusDriverWrapper_OnZBoardKeyset);

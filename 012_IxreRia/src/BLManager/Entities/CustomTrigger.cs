@@ -205,7 +205,8 @@ namespace IxreRia.BLManager.Entities
         {
             // Data is opaque to this class; only the plugin for the profile's device knows its
             // format. With no plugin the Data column is written as null.
-            ISSPlugin.ISSPlugin pl = BLManager.Plugins[_prof.Device.PhysicalID];
+            ISSPlugin.ISSPlugin pl;
+            BLManager.Plugins.TryGetValue(_prof.Device.PhysicalID, out pl);
             if (pl != null)
                 return pl.Serialize(obj);
             else
@@ -216,7 +217,8 @@ namespace IxreRia.BLManager.Entities
         {
             // Deserialization failures are logged and yield null rather than throwing, so one
             // unreadable trigger does not stop loading.
-            ISSPlugin.ISSPlugin pl = BLManager.Plugins[_prof.Device.PhysicalID];
+            ISSPlugin.ISSPlugin pl;
+            BLManager.Plugins.TryGetValue(_prof.Device.PhysicalID, out pl);
             if (pl != null)
                 try
                 {
