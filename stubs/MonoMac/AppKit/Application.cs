@@ -21,11 +21,7 @@ namespace MonoMac.AppKit
 
 		public virtual bool AcceptsFirstResponder () => false;
 		public virtual bool BecomeFirstResponder () => true;
-		public virtual bool ResignFirstResponder () => true;
 		public virtual void KeyDown (NSEvent theEvent) { }
-		public virtual void KeyUp (NSEvent theEvent) { }
-		public virtual void MouseDown (NSEvent theEvent) { }
-		public virtual void MouseUp (NSEvent theEvent) { }
 	}
 
 	public partial class NSApplicationDelegate : NSObject
@@ -50,13 +46,11 @@ namespace MonoMac.AppKit
 
 		public NSApplicationDelegate Delegate { get; set; }
 		public bool Active { get; private set; }
-		public bool Running { get; private set; }
 		public NSWindow KeyWindow { get; internal set; }
 		public NSWindow MainWindow { get; internal set; }
 		public NSWindow ModalWindow { get; private set; }
 		public NSWindow [] Windows { get { lock (windows) return windows.ToArray (); } }
 		public NSEvent CurrentEvent { get; } = new NSEvent ();
-		public NSMenu MainMenu { get; set; }
 
 		/// <summary>Makes the calling thread the main thread.</summary>
 		public static void Init ()
@@ -85,11 +79,9 @@ namespace MonoMac.AppKit
 					Nib.Load (app.Delegate);
 				}
 			}
-			app.Running = true;
 			app.Active = true;
 			app.Delegate?.FinishedLaunching (new NSNotification ("NSApplicationDidFinishLaunchingNotification", app, null));
 			MainLoop.Run (() => app.terminated, DateTime.MaxValue, false);
-			app.Running = false;
 		}
 
 		public void Terminate (NSObject sender)
@@ -120,7 +112,6 @@ namespace MonoMac.AppKit
 		}
 
 		public void StopModal () => StopModalWithCode ((int) NSRunResponse.Stopped);
-		public void AbortModal () => StopModalWithCode ((int) NSRunResponse.Aborted);
 
 		public void StopModalWithCode (int returnCode)
 		{
@@ -138,7 +129,6 @@ namespace MonoMac.AppKit
 
 		public void ActivateIgnoringOtherApps (bool flag) => Active = true;
 		public void Hide (NSObject sender) => Active = false;
-		public void Unhide (NSObject sender) => Active = true;
 
 		/// <summary>Called when a window closes: quits after the last one if the delegate says so.</summary>
 		internal void WindowClosed (NSWindow w)
@@ -223,9 +213,7 @@ namespace MonoMac.AppKit
 	public partial class NSEvent : NSObject
 	{
 		public NSEventModifierMask ModifierFlags { get; set; }
-		public string Characters { get; set; } = "";
-		public string CharactersIgnoringModifiers => Characters;
-		public ushort KeyCode { get; set; }
+		public string CharactersIgnoringModifiers { get; set; } = "";
 
 		public static PointF CurrentMouseLocation => CoreGraphics.CGEvent.Pointer;
 		public static uint CurrentPressedMouseButtons { get; set; }
@@ -235,7 +223,6 @@ namespace MonoMac.AppKit
 	{
 		/// <summary>One screen; no display is attached, so it has a common laptop size.</summary>
 		public static NSScreen MainScreen { get; } = new NSScreen ();
-		public static NSScreen [] Screens => new [] { MainScreen };
 		public RectangleF Frame => new RectangleF (0, 0, 1440, 900);
 		public RectangleF VisibleFrame => new RectangleF (0, 0, 1440, 878);
 	}
@@ -277,14 +264,12 @@ namespace MonoMac.AppKit
 			var exe = Assembly.GetEntryAssembly ()?.Location ?? System.Diagnostics.Process.GetCurrentProcess ().MainModule.FileName;
 			ExecutableUrl = NSUrl.FromFilename (exe);
 			BundleUrl = NSUrl.FromFilename (System.IO.Path.GetDirectoryName (exe));
-			LocalizedName = System.IO.Path.GetFileNameWithoutExtension (exe);
-			BundleIdentifier = LocalizedName;
+			BundleIdentifier = System.IO.Path.GetFileNameWithoutExtension (exe);
 		}
 
 		public NSUrl ExecutableUrl { get; private set; }
 		public NSUrl BundleUrl { get; private set; }
 		public string BundleIdentifier { get; private set; }
-		public string LocalizedName { get; private set; }
 		public bool Active => NSApplication.SharedApplication.Active;
 
 		public bool Activate (NSApplicationActivationOptions options)
@@ -306,6 +291,11 @@ namespace MonoMac.AppKit
 		/// <summary>Ejecting needs the host's disk service, which is absent: the device stays mounted.</summary>
 		public bool UnmountAndEjectDevice (string path) => false;
 
-		public bool OpenFile (string fullPath) => System.IO.File.Exists (fullPath) || System.IO.Directory.Exists (fullPath);
+		/// <summary>Opening a URL would start a browser: the stand-in shows it as one line instead.</summary>
+		public bool OpenUrl (NSUrl url)
+		{
+			Console.WriteLine ("[open] " + url);
+			return true;
+		}
 	}
 }

@@ -22,12 +22,7 @@ namespace MonoMac.AppKit
 		public NSMenuItem [] ItemArray () => items.ToArray ();
 		public int Count => items.Count;
 		public NSMenuItem ItemAt (int index) => items [index];
-		public NSMenuItem ItemWithTitle (string title) => items.FirstOrDefault (i => i.Title == title);
 		public void AddItem (NSMenuItem newItem) => items.Add (newItem);
-		public void InsertItem (NSMenuItem newItem, int index) => items.Insert (index, newItem);
-		public void RemoveItem (NSMenuItem item) => items.Remove (item);
-		public void RemoveItemAt (int index) => items.RemoveAt (index);
-		public void RemoveAllItems () => items.Clear ();
 
 		/// <summary>Does what choosing the item does: raises its Activated event and sends its action.</summary>
 		public void PerformActionForItem (int index) => items [index].Perform ();
@@ -38,23 +33,15 @@ namespace MonoMac.AppKit
 		public NSMenuItem () { }
 		public NSMenuItem (string title) { Title = title; }
 		public NSMenuItem (string title, EventHandler handler) : this (title) { Activated += handler; }
-		public NSMenuItem (string title, string charCode, EventHandler handler) : this (title, handler) { KeyEquivalent = charCode; }
-		public NSMenuItem (string title, Selector selectorAction, string charCode) : this (title) { Action = selectorAction; KeyEquivalent = charCode; }
+		public NSMenuItem (string title, string charCode, EventHandler handler) : this (title, handler) { }
 
 		public static NSMenuItem SeparatorItem => new NSMenuItem { IsSeparatorItem = true };
 
 		public string Title { get; set; } = "";
 		public NSAttributedString AttributedTitle { get => new NSAttributedString (Title); set => Title = value?.ToString (); }
-		public string KeyEquivalent { get; set; } = "";
 		public bool IsSeparatorItem { get; private set; }
 		public bool Enabled { get; set; } = true;
-		public bool Hidden { get; set; }
-		public NSCellStateValue State { get; set; }
-		public NSMenu Submenu { get; set; }
-		public NSImage Image { get; set; }
 		public int Tag { get; set; }
-		public string ToolTip { get; set; }
-		public NSObject RepresentedObject { get; set; }
 		public NSObject Target { get; set; }
 		public Selector Action { get; set; }
 
@@ -74,7 +61,6 @@ namespace MonoMac.AppKit
 		readonly List<NSStatusItem> items = new List<NSStatusItem> ();
 
 		public static NSStatusBar SystemStatusBar { get; } = new NSStatusBar ();
-		public float Thickness => 22;
 
 		public NSStatusItem CreateStatusItem (float length)
 		{
@@ -97,7 +83,6 @@ namespace MonoMac.AppKit
 		public NSMenu Menu { get; set; }
 		public bool HighlightMode { get; set; }
 		public string ToolTip { get; set; }
-		public NSImage AlternateImage { get; set; }
 		public NSImage Image { get => image; set { image = value; Show (); } }
 		public string Title { get => title; set { title = value; Show (); } }
 
@@ -116,7 +101,6 @@ namespace MonoMac.AppKit
 		}
 	}
 
-	public enum NSAlertStyle { Warning = 0, Informational = 1, Critical = 2 }
 	public enum NSAlertButtonReturn { First = 1000, Second = 1001, Third = 1002 }
 
 	/// <summary>RunModal and sheets answer with DefaultResponse (first button unless a test sets it).</summary>
@@ -128,14 +112,12 @@ namespace MonoMac.AppKit
 
 		public string MessageText { get; set; } = "";
 		public string InformativeText { get; set; } = "";
-		public NSAlertStyle AlertStyle { get; set; }
-		public NSImage Icon { get; set; }
 		public NSButton [] Buttons => buttons.ToArray ();
 		public NSWindow Window { get; } = new NSPanel ();
 
 		public NSButton AddButton (string title)
 		{
-			var b = new NSButton { Title = title, Tag = (int) NSAlertButtonReturn.First + buttons.Count };
+			var b = new NSButton { Title = title };
 			buttons.Add (b);
 			return b;
 		}
@@ -158,11 +140,6 @@ namespace MonoMac.AppKit
 		}
 	}
 
-	public partial class NSButton
-	{
-		public int Tag { get; set; }
-	}
-
 	public enum NSPanelButtonType { Cancel = 0, Ok = 1 }
 
 	public delegate void NSSavePanelComplete (int result);
@@ -176,11 +153,7 @@ namespace MonoMac.AppKit
 		public NSSavePanel (IntPtr handle) : base (handle) { }
 		public NSSavePanel (NSCoder coder) : base (coder) { }
 
-		public static NSSavePanel SavePanel => new NSSavePanel ();
-
 		public string Message { get; set; } = "";
-		public string Prompt { get; set; } = "";
-		public NSUrl DirectoryUrl { get; set; }
 		public virtual NSUrl Url { get; protected set; }
 		public bool CanCreateDirectories { get; set; }
 
@@ -213,8 +186,6 @@ namespace MonoMac.AppKit
 		public NSOpenPanel (IntPtr handle) : base (handle) { }
 		public NSOpenPanel (NSCoder coder) : base (coder) { }
 
-		public static NSOpenPanel OpenPanel => new NSOpenPanel ();
-
 		public bool CanChooseFiles { get; set; } = true;
 		public bool CanChooseDirectories { get; set; }
 		public bool AllowsMultipleSelection { get; set; }
@@ -240,18 +211,15 @@ namespace MonoMac.AppKit
 		public float AlphaComponent { get; private set; }
 
 		public static NSColor FromCalibratedRgba (float red, float green, float blue, float alpha) => new NSColor (red, green, blue, alpha);
-		public static NSColor FromDeviceRgba (float red, float green, float blue, float alpha) => new NSColor (red, green, blue, alpha);
 
 		public static NSColor Black => new NSColor (0, 0, 0, 1);
 		public static NSColor White => new NSColor (1, 1, 1, 1);
 		public static NSColor Red => new NSColor (1, 0, 0, 1);
 		public static NSColor Green => new NSColor (0, 1, 0, 1);
-		public static NSColor Blue => new NSColor (0, 0, 1, 1);
 		public static NSColor Yellow => new NSColor (1, 1, 0, 1);
 		public static NSColor Gray => new NSColor (0.5f, 0.5f, 0.5f, 1);
 		public static NSColor DarkGray => new NSColor (1 / 3f, 1 / 3f, 1 / 3f, 1);
 		public static NSColor Clear => new NSColor (0, 0, 0, 0);
-		public static NSColor ControlText => Black;
 
 		/// <summary>The colour drawing uses next.</summary>
 		public static NSColor Current { get; private set; } = Black;
@@ -300,8 +268,6 @@ namespace MonoMac.AppKit
 	{
 		readonly List<List<PointF>> figures = new List<List<PointF>> ();
 
-		public float LineWidth { get; set; } = 1;
-
 		public void MoveTo (PointF point) => figures.Add (new List<PointF> { point });
 
 		public void LineTo (PointF point)
@@ -317,7 +283,7 @@ namespace MonoMac.AppKit
 				MoveTo (figures [figures.Count - 1] [0]);
 		}
 
-		public void AppendPathWithRect (RectangleF rect)
+		void AppendPathWithRect (RectangleF rect)
 		{
 			MoveTo (rect.Location);
 			LineTo (new PointF (rect.Right, rect.Top));

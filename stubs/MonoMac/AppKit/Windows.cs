@@ -63,9 +63,6 @@ namespace MonoMac.AppKit
 			set { if (value) Show (); else OrderOut (this); }
 		}
 		public bool IsMiniaturized { get; private set; }
-		public bool IsKeyWindow => NSApplication.SharedApplication.KeyWindow == this;
-		public bool IsMainWindow => NSApplication.SharedApplication.MainWindow == this;
-		public NSObject Delegate { get; set; }
 		public NSWindowController WindowController { get; internal set; }
 		public virtual bool PreventsApplicationTerminationWhenModal { get; set; } = true;
 		public virtual bool CanBecomeKeyWindow => true;
@@ -85,10 +82,6 @@ namespace MonoMac.AppKit
 					value.window = this;
 			}
 		}
-
-		public event EventHandler WillClose;
-		public event EventHandler DidResize;
-		public event EventHandler DidMove;
 
 		/// <summary>Puts the window on screen: one line with its title (or its class's name).</summary>
 		internal void Show ()
@@ -110,12 +103,9 @@ namespace MonoMac.AppKit
 			BecomeMainWindow ();
 		}
 
-		public void OrderFront (NSObject sender) => Show ();
-		public void OrderFrontRegardless () => Show ();
 		public void MakeKeyWindow () { if (CanBecomeKeyWindow) NSApplication.SharedApplication.KeyWindow = this; }
 		public void BecomeMainWindow () { if (CanBecomeMainWindow) NSApplication.SharedApplication.MainWindow = this; }
 		public void Miniaturize (NSObject sender) => IsMiniaturized = true;
-		public void Deminiaturize (NSObject sender) => IsMiniaturized = false;
 
 		public void OrderOut (NSObject sender)
 		{
@@ -127,25 +117,17 @@ namespace MonoMac.AppKit
 
 		public void Close ()
 		{
-			WillClose?.Invoke (this, EventArgs.Empty);
 			visible = false;
 			NSApplication.SharedApplication.WindowClosed (this);
 		}
 
 		public void PerformClose (NSObject sender) => Close ();
 
-		public virtual void SetFrame (RectangleF frameRect, bool display)
-		{
-			bool resized = frameRect.Size != frame.Size, moved = frameRect.Location != frame.Location;
-			frame = frameRect;
-			if (resized) DidResize?.Invoke (this, EventArgs.Empty);
-			if (moved) DidMove?.Invoke (this, EventArgs.Empty);
-		}
+		public virtual void SetFrame (RectangleF frameRect, bool display) => frame = frameRect;
 
 		public void SetFrame (RectangleF frameRect, bool display, bool animate) => SetFrame (frameRect, display);
 		public void SetFrameOrigin (PointF aPoint) => SetFrame (new RectangleF (aPoint, frame.Size), true);
 		public void SetFrameTopLeftPoint (PointF aPoint) => SetFrameOrigin (new PointF (aPoint.X, aPoint.Y - frame.Height));
-		public void SetContentSize (SizeF aSize) => SetFrame (new RectangleF (frame.Location, aSize), true);
 
 		public void Center ()
 		{
@@ -155,7 +137,6 @@ namespace MonoMac.AppKit
 
 		public PointF ConvertBaseToScreen (PointF aPoint) => new PointF (aPoint.X + frame.X, aPoint.Y + frame.Y);
 		public PointF ConvertScreenToBase (PointF aPoint) => new PointF (aPoint.X - frame.X, aPoint.Y - frame.Y);
-		public bool MakeFirstResponder (NSResponder aResponder) => true;
 	}
 
 	public partial class NSPanel : NSWindow
@@ -180,14 +161,12 @@ namespace MonoMac.AppKit
 		public NSWindowController (NSWindow window) { Window = window; }
 
 		public string WindowNibName { get; private set; }
-		public bool IsWindowLoaded => loaded;
 
 		public NSWindow Window {
 			get {
 				if (!loaded && window == null && WindowNibName != null) {
 					loaded = true;
 					LoadWindow ();
-					WindowDidLoad ();
 				}
 				return window;
 			}
@@ -206,7 +185,6 @@ namespace MonoMac.AppKit
 			Nib.Load (this, w);
 		}
 
-		public virtual void WindowDidLoad () { }
 		public virtual void ShowWindow (NSObject sender) => Window?.MakeKeyAndOrderFront (sender);
 		public virtual void Close () => Window?.Close ();
 	}
@@ -224,8 +202,6 @@ namespace MonoMac.AppKit
 		public NSViewController (string nibNameOrNull, NSBundle nibBundleOrNull) { NibName = nibNameOrNull; }
 
 		public string NibName { get; private set; }
-		public string Title { get; set; }
-		public NSObject RepresentedObject { get; set; }
 
 		public NSView View {
 			get {
@@ -263,12 +239,10 @@ namespace MonoMac.AppKit
 		public RectangleF Bounds { get => new RectangleF (PointF.Empty, Frame.Size); set => Frame = new RectangleF (Frame.Location, value.Size); }
 		public NSWindow Window => window ?? Superview?.Window;
 		public NSView Superview { get; private set; }
-		public NSView [] Subviews => subviews.ToArray ();
 		public bool Hidden { get; set; }
 		public bool NeedsDisplay { get; set; }
 		public string ToolTip { get; set; }
 		public NSMenu Menu { get; set; }
-		public bool WantsLayer { get; set; }
 
 		public virtual void DrawRect (RectangleF dirtyRect) { }
 
@@ -294,21 +268,11 @@ namespace MonoMac.AppKit
 			Superview = null;
 		}
 
-		public void SetNeedsDisplayInRect (RectangleF invalidRect) => NeedsDisplay = true;
-		public void Display () => NeedsDisplay = false;
 	}
 
 	public enum NSCellStateValue { Mixed = -1, Off = 0, On = 1 }
 
-	public partial class NSCell : NSObject
-	{
-		public string StringValue { get; set; } = "";
-		public string Title { get => StringValue; set => StringValue = value; }
-		public bool Enabled { get; set; } = true;
-		public NSCellStateValue State { get; set; }
-	}
-
-	public partial class NSTextFieldCell : NSCell
+	public partial class NSTextFieldCell : NSObject
 	{
 		public NSColor TextColor { get; set; } = NSColor.Black;
 		public NSColor BackgroundColor { get; set; }
@@ -329,7 +293,6 @@ namespace MonoMac.AppKit
 		public bool Enabled { get; set; } = true;
 		public NSObject Target { get; set; }
 		public Selector Action { get; set; }
-		public NSCell Cell { get; set; } = new NSTextFieldCell ();
 
 		public event EventHandler Activated;
 
@@ -344,8 +307,6 @@ namespace MonoMac.AppKit
 		}
 	}
 
-	public enum NSButtonType { MomentaryLightButton = 0, PushOnPushOff = 1, Toggle = 2, Switch = 3, Radio = 4 }
-
 	public partial class NSButton : NSControl
 	{
 		public NSButton () { }
@@ -356,10 +317,6 @@ namespace MonoMac.AppKit
 		public string Title { get; set; } = "";
 		public NSCellStateValue State { get; set; }
 		public NSImage Image { get; set; }
-		public bool Bordered { get; set; } = true;
-		public string KeyEquivalent { get; set; } = "";
-
-		public void SetButtonType (NSButtonType aType) { }
 	}
 
 	public partial class NSTextField : NSControl
@@ -369,24 +326,19 @@ namespace MonoMac.AppKit
 		public NSTextField (NSCoder coder) : base (coder) { }
 		public NSTextField (RectangleF frameRect) : base (frameRect) { }
 
-		public NSColor TextColor { get; set; } = NSColor.ControlText;
+		public NSColor TextColor { get; set; } = NSColor.Black;
 		public NSColor BackgroundColor { get; set; }
 		public bool DrawsBackground { get; set; }
-		public bool Editable { get; set; } = true;
-		public bool Selectable { get; set; } = true;
-		public bool Bordered { get; set; } = true;
 		public string PlaceholderString { get; set; }
 
 		public event EventHandler Changed;
-		public event EventHandler EditingEnded;
 
 		/// <summary>What typing into the field does (the stand-in's way in for a user): sets the text
-		/// and raises Changed, then EditingEnded.</summary>
+		/// and raises Changed.</summary>
 		public void TypeText (string text)
 		{
 			StringValue = text;
 			Changed?.Invoke (this, EventArgs.Empty);
-			EditingEnded?.Invoke (this, EventArgs.Empty);
 		}
 	}
 
@@ -406,13 +358,8 @@ namespace MonoMac.AppKit
 		public NSPopUpButton (NSCoder coder) : base (coder) { }
 
 		public int IndexOfSelectedItem { get; private set; } = -1;
-		public int ItemCount => items.Count;
 		public NSMenuItem SelectedItem => IndexOfSelectedItem >= 0 && IndexOfSelectedItem < items.Count ? items [IndexOfSelectedItem] : null;
-		public string TitleOfSelectedItem => SelectedItem?.Title;
-		public string [] ItemTitles => items.Select (i => i.Title).ToArray ();
 		public NSMenuItem ItemAt (int index) => items [index];
-		public string ItemTitle (int index) => items [index].Title;
-		public int IndexOfItem (string title) => items.FindIndex (i => i.Title == title);
 
 		public void AddItem (string title)
 		{
@@ -420,13 +367,9 @@ namespace MonoMac.AppKit
 			if (IndexOfSelectedItem < 0) IndexOfSelectedItem = 0;
 		}
 
-		public void AddItems (string [] itemTitles) { foreach (var t in itemTitles) AddItem (t); }
-		public void InsertItem (string title, int index) { items.Insert (index, new NSMenuItem (title)); if (IndexOfSelectedItem < 0) IndexOfSelectedItem = 0; }
-		public void RemoveItem (int index) { items.RemoveAt (index); if (IndexOfSelectedItem >= items.Count) IndexOfSelectedItem = items.Count - 1; }
 		public void RemoveAllItems () { items.Clear (); IndexOfSelectedItem = -1; }
 		public void SelectItem (int index) => IndexOfSelectedItem = index;
-		public void SelectItem (string title) => IndexOfSelectedItem = IndexOfItem (title);
-		public void SelectItemWithTitle (string title) => SelectItem (title);
+		public void SelectItem (string title) => IndexOfSelectedItem = items.FindIndex (i => i.Title == title);
 	}
 
 	public partial class NSProgressIndicator : NSView
@@ -435,11 +378,6 @@ namespace MonoMac.AppKit
 		public NSProgressIndicator (IntPtr handle) : base (handle) { }
 		public NSProgressIndicator (NSCoder coder) : base (coder) { }
 
-		public double DoubleValue { get; set; }
-		public double MinValue { get; set; }
-		public double MaxValue { get; set; } = 100;
-		public bool Indeterminate { get; set; } = true;
-		public bool IsDisplayedWhenStopped { get; set; } = true;
 		public bool Animating { get; private set; }
 		public void StartAnimation (NSObject sender) => Animating = true;
 		public void StopAnimation (NSObject sender) => Animating = false;
@@ -459,7 +397,6 @@ namespace MonoMac.AppKit
 		public NSScrollView () { }
 		public NSScrollView (IntPtr handle) : base (handle) { }
 		public NSScrollView (NSCoder coder) : base (coder) { }
-		public NSView DocumentView { get; set; }
 		public bool HasVerticalScroller { get; set; }
 		public NSScroller VerticalScroller { get; set; } = new NSScroller ();
 		public void FlashScrollers () { }
@@ -477,8 +414,6 @@ namespace MonoMac.AppKit
 		public NSText (IntPtr handle) : base (handle) { }
 		public NSText (NSCoder coder) : base (coder) { }
 		public string Value { get; set; } = "";
-		public bool Editable { get; set; } = true;
-		public NSRange SelectedRange { get; set; }
 		public void ScrollRangeToVisible (NSRange range) { }
 	}
 
@@ -494,7 +429,6 @@ namespace MonoMac.AppKit
 		public NSTableColumn () { }
 		public NSTableColumn (string identifier) { Identifier = new NSString (identifier); }
 		public NSObject Identifier { get; set; }
-		public float Width { get; set; } = 100;
 	}
 
 	public partial class NSTableViewDataSource : NSObject { }
@@ -508,8 +442,6 @@ namespace MonoMac.AppKit
 	/// <summary>Rows come from the data source's exported row-count and object-value methods.</summary>
 	public partial class NSTableView : NSControl
 	{
-		readonly List<NSTableColumn> columns = new List<NSTableColumn> ();
-
 		public NSTableView () { }
 		public NSTableView (IntPtr handle) : base (handle) { }
 		public NSTableView (NSCoder coder) : base (coder) { }
@@ -522,13 +454,7 @@ namespace MonoMac.AppKit
 
 		public int SelectedRow => selected.Count == 0 ? -1 : selected.Min;
 		public NSIndexSet SelectedRows => new NSIndexSet (selected);
-		public int ClickedRow { get; set; } = -1;
-		public NSTableColumn [] TableColumns () => columns.ToArray ();
-		public void AddColumn (NSTableColumn column) => columns.Add (column);
-
 		public int RowCount => DataSource == null ? 0 : Convert.ToInt32 (PerformSelector (DataSource, "numberOfRowsInTableView:", this) ?? 0);
-
-		public NSObject ObjectValue (NSTableColumn column, int row) => PerformSelector (DataSource, "tableView:objectValueForTableColumn:row:", this, column, row) as NSObject;
 
 		public void ReloadData () => selected.RemoveWhere (r => r >= RowCount);
 

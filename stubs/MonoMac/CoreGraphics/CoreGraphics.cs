@@ -31,7 +31,5 @@ namespace MonoMac.CoreGraphics
 		public static float GetMaxX (this RectangleF r) => r.Right;
 		public static float GetMinY (this RectangleF r) => r.Top;
 		public static float GetMaxY (this RectangleF r) => r.Bottom;
-		public static float GetMidX (this RectangleF r) => r.Left + r.Width / 2;
-		public static float GetMidY (this RectangleF r) => r.Top + r.Height / 2;
 	}
 }

@@ -204,20 +204,12 @@ namespace MonoMac.Foundation
 		public NSNumber (double value) { this.value = value; }
 		public NSNumber (bool value) { this.value = value ? 1 : 0; }
 
-		public static NSNumber FromInt32 (int value) => new NSNumber (value);
-		public static NSNumber FromFloat (float value) => new NSNumber (value);
-		public static NSNumber FromDouble (double value) => new NSNumber (value);
 		public static NSNumber FromBoolean (bool value) => new NSNumber (value);
 
 		public int IntValue => (int) value;
 		public int Int32Value => (int) value;
 		public float FloatValue => (float) value;
-		public double DoubleValue => value;
-		public bool BoolValue => value != 0;
 		public static explicit operator int (NSNumber n) => n.IntValue;
-		public static explicit operator float (NSNumber n) => n.FloatValue;
-		public static explicit operator double (NSNumber n) => n.DoubleValue;
-		public static explicit operator bool (NSNumber n) => n.BoolValue;
 		public override string ToString () => value.ToString (CultureInfo.InvariantCulture);
 		public override bool Equals (object obj) => obj is NSNumber n && n.value == value;
 		public override int GetHashCode () => value.GetHashCode ();
@@ -250,7 +242,6 @@ namespace MonoMac.Foundation
 		public NSDate (DateTime value) { this.value = value; }
 
 		public static NSDate Now => new NSDate (DateTime.Now);
-		public static NSDate DistantFuture => new NSDate (DateTime.MaxValue);
 		public NSDate AddSeconds (double seconds) => new NSDate (value.AddSeconds (seconds));
 
 		public static implicit operator DateTime (NSDate d) => d.value;
@@ -261,7 +252,6 @@ namespace MonoMac.Foundation
 	public partial class NSRunLoop : NSObject
 	{
 		public static NSRunLoop Main { get; } = new NSRunLoop ();
-		public static NSRunLoop Current => Main;
 
 		/// <summary>Runs the main-thread queue and timers until the date has passed.</summary>
 		public void RunUntil (NSDate date)
@@ -288,7 +278,6 @@ namespace MonoMac.Foundation
 
 		internal DateTime Due { get; private set; }
 		public bool IsValid { get; private set; }
-		public TimeSpan TimeInterval => interval;
 
 		public static NSTimer CreateRepeatingScheduledTimer (double seconds, NSAction action) => new NSTimer (TimeSpan.FromSeconds (seconds), action, true);
 		public static NSTimer CreateRepeatingScheduledTimer (TimeSpan when, NSAction action) => new NSTimer (when, action, true);
@@ -359,18 +348,7 @@ namespace MonoMac.Foundation
 		public override NSObject ValueForKey (NSString key) => ObjectForKey (key);
 	}
 
-	public partial class NSArray : NSObject
-	{
-		readonly NSObject [] items;
-
-		public NSArray () { items = new NSObject [0]; }
-		NSArray (NSObject [] items) { this.items = items; }
-
-		public static NSArray FromObjects (params NSObject [] items) => new NSArray (items);
-		public static NSArray FromStrings (params string [] items) => new NSArray (items.Select (s => (NSObject) new NSString (s)).ToArray ());
-		public uint Count => (uint) items.Length;
-		public T GetItem<T> (int index) where T : NSObject => items [index] as T;
-	}
+	public partial class NSArray : NSObject { }
 
 	public partial class NSNotification : NSObject
 	{
@@ -392,8 +370,6 @@ namespace MonoMac.Foundation
 	{
 		readonly List<(NSObject observer, string selector, string name, NSObject obj)> observers = new List<(NSObject, string, string, NSObject)> ();
 
-		public static NSNotificationCenter DefaultCenter { get; } = new NSNotificationCenter ();
-
 		public void AddObserver (NSObject observer, ObjCRuntime.Selector aSelector, NSString aName, NSObject anObject)
 		{
 			lock (observers) observers.Add ((observer, aSelector.Name, aName, anObject));
@@ -404,16 +380,6 @@ namespace MonoMac.Foundation
 			lock (observers) observers.RemoveAll (o => o.observer == observer && (aName == null || o.name == aName));
 		}
 
-		public void RemoveObserver (NSObject observer) => RemoveObserver (observer, null);
-
-		public void PostNotification (NSNotification notification)
-		{
-			List<(NSObject observer, string selector, string name, NSObject obj)> targets;
-			lock (observers)
-				targets = observers.Where (o => (o.name == null || o.name == notification.Name) && (o.obj == null || o.obj == notification.Object)).ToList ();
-			foreach (var o in targets)
-				PerformSelector (o.observer, o.selector, notification);
-		}
 	}
 
 	/// <summary>Defaults kept in memory for the run; AppleLanguages comes from the process culture.</summary>
@@ -430,8 +396,5 @@ namespace MonoMac.Foundation
 		}
 
 		public NSObject [] ArrayForKey (string key) => store.TryGetValue (key, out var v) ? v as NSObject [] : null;
-		public string StringForKey (string key) => store.TryGetValue (key, out var v) ? v?.ToString () : null;
-		public void SetString (string value, string key) => store [key] = value;
-		public bool Synchronize () => true;
 	}
 }

@@ -14,7 +14,6 @@ namespace MonoMac.Foundation
 		}
 
 		public string ResourcePath { get; private set; }
-		public string BundlePath => ResourcePath;
 
 		/// <summary>The file's path when it exists under the resource folder (optionally in a subfolder), else null.</summary>
 		public string PathForResource(string name, string ofType, string subpath, string localizationName)

@@ -10,7 +10,6 @@ namespace MonoMac.Sparkle
 		public static SUUpdater SharedUpdater { get; } = new SUUpdater ();
 
 		public bool AutomaticallyChecksForUpdates { get; set; }
-		public NSUrl FeedURL { get; set; }
 
 		public void CheckForUpdates ()
 		{
