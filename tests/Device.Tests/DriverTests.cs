@@ -19,6 +19,7 @@ namespace Device.Tests
 		[DllImport("BelneNorLinkMac.dll")] static extern uint SimConnect(string hwid, bool connected);
 		[DllImport("BelneNorLinkMac.dll")] static extern bool SimGet(uint id, string name, ulong idx, out long val);
 		[DllImport("BelneNorLinkMac.dll")] static extern void SimMouse(uint id, int x, int y, int w);
+		[DllImport("BelneNorLinkMac.dll")] static extern void SimKey(uint id, uint page, uint usage, bool press, uint clickTime);
 
 		static ISSDriverWrapper Driver()
 		{
@@ -96,7 +97,7 @@ namespace Device.Tests
 		}
 
 		[Fact]
-		public void WoWGoldMeasuresItsMouseAndD3MouseMovementReachesThePlugin()
+		public void WoWGoldMeasuresItsMouseAndD3MovesAndKeysReachThePlugin()
 		{
 			ISSDriverWrapper driver = Driver();
 			var wow = new WoWGoldPlugin.Plugin { DriverInstance = driver, DeviceID = "VID_1038&PID_1311" };
@@ -110,6 +111,7 @@ namespace Device.Tests
 			var moves = new BlockingCollection<int[]>();
 			DriverWrapper wrapper = new D3Plugin { DriverInstance = driver, DeviceID = "VID_1038&PID_1362" }.GetDriverWrapper();
 			wrapper.MeasureMouseMovement += (id, x, y, w) => moves.Add(new[] { (int)id, x, y, w });
+			wrapper.MeasureKey += (id, page, usage, press, time) => moves.Add(new[] { (int)id, (int)page, (int)usage, press ? 1 : 0, (int)time });
 			driver.SetMesureMode(mouse, true);
 			try
 			{
@@ -118,6 +120,9 @@ namespace Device.Tests
 				int[] move;
 				Assert.True(moves.TryTake(out move, 5000));
 				Assert.Equal(new[] { (int)mouse, 5, -3, 1 }, move);
+				SimKey(mouse, 9, 3, true, 40);
+				Assert.True(moves.TryTake(out move, 5000));
+				Assert.Equal(new[] { (int)mouse, 9, 3, 1, 40 }, move);
 			}
 			finally
 			{
