@@ -67,10 +67,11 @@ namespace MonoMac.AppKit
 		public static void Main (string [] args)
 		{
 			var program = Assembly.GetCallingAssembly ();
-			Init ();
+			MainLoop.MainThread = Thread.CurrentThread;
 			var app = SharedApplication;
+			app.terminated = false;
 			if (app.Delegate == null) {
-				var type = program.GetTypes ()
+				var type = Nib.Types (program)
 					.Where (t => typeof (NSApplicationDelegate).IsAssignableFrom (t) && !t.IsAbstract)
 					.OrderBy (t => t.GetCustomAttribute<RegisterAttribute> ()?.Name == "AppDelegate" ? 0 : 1)
 					.FirstOrDefault ();
@@ -82,6 +83,7 @@ namespace MonoMac.AppKit
 			app.Active = true;
 			app.Delegate?.FinishedLaunching (new NSNotification ("NSApplicationDidFinishLaunchingNotification", app, null));
 			MainLoop.Run (() => app.terminated, DateTime.MaxValue, false);
+			MainLoop.MainThread = null;
 		}
 
 		public void Terminate (NSObject sender)
@@ -164,8 +166,17 @@ namespace MonoMac.AppKit
 		/// <paramref name="name"/> that derives from <paramref name="baseType"/>; else the base type.</summary>
 		internal static Type Find (string name, Type owner, Type baseType)
 		{
-			return owner.Assembly.GetTypes ().FirstOrDefault (t => baseType.IsAssignableFrom (t) && !t.IsAbstract
+			return Types (owner.Assembly).FirstOrDefault (t => baseType.IsAssignableFrom (t) && !t.IsAbstract
 				&& (t.GetCustomAttribute<RegisterAttribute> (false)?.Name ?? t.Name) == name) ?? baseType;
+		}
+
+		internal static IEnumerable<Type> Types (Assembly a)
+		{
+			try {
+				return a.GetTypes ();
+			} catch (ReflectionTypeLoadException e) {
+				return e.Types.Where (t => t != null);
+			}
 		}
 
 		internal static object Create (Type t)
