@@ -9,6 +9,7 @@ using System.Threading;
 using DriverCommunication;
 using IxreRia;
 using IxreRia.BLManager;
+using IxreRia.BLManager.Entities;
 using IxreRia.DBUtils;
 using Mono.Data.Sqlite;
 using Xunit;
@@ -49,6 +50,7 @@ namespace Device.Tests
         [DllImport(Lib)] static extern bool SimGet(uint id, string name, ulong idx, out long val);
         [DllImport(Lib)] static extern ulong SimEntryKey(uint layer, uint page, uint usage, bool press);
         [DllImport(Lib)] static extern uint SimConnect(string hwid, bool connected);
+        [DllImport(Lib)] static extern void SimHeadset(bool connected);
 
         static readonly string BaseDb = Path.Combine(Path.GetDirectoryName(typeof(BLManager).Assembly.Location), "SS.db");
 
@@ -95,6 +97,14 @@ namespace Device.Tests
                 Thread.Sleep(50);
             }
             throw new Exception("no key entry on " + hwid);
+        }
+
+        static bool Until(Func<bool> condition)
+        {
+            DateTime end = DateTime.Now.AddSeconds(10);
+            while (!condition() && DateTime.Now < end)
+                Thread.Sleep(50);
+            return condition();
         }
 
         /// <summary>Events up to and including the first one equal to last.</summary>
@@ -152,12 +162,60 @@ namespace Device.Tests
                 SimConnect(hwid, false);
                 Take(events, "devices");
                 Assert.NotNull(BLManager.DriverProfile);
+
+                // When the last known device goes, the active profile is cleared; a device coming
+                // back gets it again.
+                BusDriverWrapper d = BusDriverWrapper.BusDriverInstance;
+                var known = new List<string>();
+                for (uint i = 0; i < d.EnumerateDevices(); i++)
+                {
+                    string hw = d.GetHardwareID(d.GetDeviceID(i));
+                    if (BLManager.AvailableDevices.Any(a => a.PhysicalID == new DeviceHID(hw).MakeHardwareSID()))
+                        known.Add(hw);
+                }
+                known.ForEach(hw => SimConnect(hw, false));
+                SimHeadset(false);
+                Assert.True(Until(() => BLManager.DriverProfile == null));
+                known.ForEach(hw => SimConnect(hw, true));
+                SimHeadset(true);
+                Assert.True(Until(() => BLManager.DriverProfile != null));
             }
             finally
             {
                 BLManager.OnReloadDeviceListEvent -= onList;
                 BLManager.OnTrayNotificationChanged -= onTray;
             }
+        }
+
+        [Fact]
+        public void MasterProfilesAreSavedCopiedFoundByApplicationAndDeleted()
+        {
+            DeviceCore.Start();
+            Guid mouse = BLManager.AvailableDevices.First(d => d.PhysicalID == "VID_1038&PID_1362").ID;
+            MasterProfile mp = MasterProfile.CreateMasterProfile(mouse);
+            mp.Name = "Game";
+            mp.State = ProfileStateEnum.User;
+            mp.ActivationApps.Add("My Game.app");
+            Assert.True(mp.Save());
+
+            Assert.Equal(mp.ID, MasterProfile.GetMasterProfileByAppName("my game.app").ID);
+            Assert.Equal(mp.ID, MasterProfile.GetMasterProfileByAppNameRemoveSpaces("MyGame.app", mouse).ID);
+            Assert.Contains(MasterProfile.GetMasterProfilesForConnectedDevices(), p => p.ID == mp.ID);
+
+            // A copy gets a new id, a unique name and a profile of its own.
+            MasterProfile copy = new MasterProfile(mp.ID, mouse);
+            Assert.True(copy.CreateCopy());
+            Assert.Equal("Game (1)", copy.Name);
+            Assert.NotEqual(mp.Profile.ID, new MasterProfile(copy.ID, mouse).Profile.ID);
+
+            // The base master profile stays; the user's go with their profiles and applications.
+            Assert.False(MasterProfile.Delete(MasterProfile.GetMasterProfiles().First(p => p.Name == "Default").ID));
+            Assert.True(MasterProfile.Delete(copy.ID));
+            Assert.True(MasterProfile.Delete(mp.ID));
+            Assert.Null(MasterProfile.GetMasterProfileByAppName("My Game.app"));
+            Assert.DoesNotContain(MasterProfile.GetMasterProfiles(), p => p.Name.StartsWith("Game"));
+            string profileId = BitConverter.ToString(mp.Profile.ID.ToByteArray()).Replace("-", "");
+            Assert.Equal((long)0, Sql(DeviceCore.Start(), "select count(*) from Profiles where id = X'" + profileId + "'"));
         }
 
         [Fact]
