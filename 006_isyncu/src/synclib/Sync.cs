@@ -176,7 +176,7 @@ namespace synclib
         }
         public static void add(Folder f)
         {
-            list.Add(f);
+            lock (list) list.Add(f);
         }
         public static List<Folder> display_list()
         {
@@ -258,6 +258,8 @@ namespace synclib
             if (do_test) {
                 do_test = false;
             }
+            // the UI adds folders, and holds the list while it shows a dialog
+            lock (list)
             foreach (Folder f in list)
             {
 
