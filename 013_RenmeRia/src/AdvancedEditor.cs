@@ -7,6 +7,7 @@ using MonoMac.AppKit;
 using MonoMac.WebKit;
 using RenmeRia.HtmlControls;
 using RenmeRia.Controllers.advanced;
+using WindowCornerResize = RenmeRia.Controllers.modal.WindowCornerResize;
 using IxreRia.Actions;
 using IxreRia;
 namespace RenmeRia

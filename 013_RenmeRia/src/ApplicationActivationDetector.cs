@@ -2,6 +2,7 @@ using System;
 using MonoMac.AppKit;
 using MonoMac.CoreGraphics;
 using MonoMac.Foundation;
+using MonoMac.ObjCRuntime;
 using IxreRia.BLManager;
 using IxreRia.BLManager.Entities;
 using System.Collections.Generic;

@@ -6,13 +6,11 @@ using System.Windows;
 using BoneSoft.CSS;
 using MonoMac.WebKit;
 using MonoMac.AppKit;
-using MonoMac.CoreAnimation;
 using MonoMac.CoreGraphics;
 using MonoMac.Foundation;
 using IxreRia;
 using IxreRia.BLManager;
 using IxreRia.BLManager.Entities;
-using IxreRia.DLManager;
 using Localization;
 using Action = IxreRia.BLManager.Entities.Action;
 

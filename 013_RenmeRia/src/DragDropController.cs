@@ -3,8 +3,6 @@ using System.Drawing;
 using Localization;
 using MonoMac.AppKit;
 using MonoMac.Foundation;
-using SteelSeriesControls;
-using RenmeRia.Controllers.keypad;
 using IxreRia;
 using IxreRia.BLManager.Entities;
 using Utilities;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 
 using IxreRia.BLManager.Entities;
-using RenmeRia.Controllers.index.FreeTabs;
+using static RenmeRia.Controllers.index.FreeTabs;
 using IxreRia.Actions;
 using Action = IxreRia.BLManager.Entities.Action;
 

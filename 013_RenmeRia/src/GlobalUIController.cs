@@ -7,7 +7,6 @@ using MonoMac.Foundation;
 using RenmeRia.Controllers.index;
 using IxreRia.BLManager;
 using IxreRia.Utils;
-using RenmeRia.js;
 using IxreRia.BLManager.Entities;
 using DriverCommunication;
 using System.Drawing;
@@ -84,7 +83,7 @@ namespace RenmeRia
 
                 if (window is MainWindow)
                 {
-                    (window as MainWindow).SetFrameOriginal(new RectangleF(newPos, newSize));
+                    (window as MainWindow).SetFrameOriginal(new RectangleF(newPos, newSize), true);
                 }
                 else
                 {

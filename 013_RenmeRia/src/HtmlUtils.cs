@@ -188,7 +188,7 @@ namespace RenmeRia {
 
         }
 
-        public static string GetStringAttributeValueJSByID(DomNode bound, string id, string attrib) {
+        public static string GetStringAttributeValueJSByID(this DomNode bound, string id, string attrib) {
             try {
                 // Any failure, a null element, or a value that is neither a string, a number nor a
                 // style yields an empty string.
@@ -210,7 +210,7 @@ namespace RenmeRia {
             return returnDefault;
         }
 
-        public static int GetIntAttributeValueJSByID(DomNode bound, string id, string attrib) {
+        public static int GetIntAttributeValueJSByID(this DomNode bound, string id, string attrib) {
             try {
                 NSNumber value = GetAttributeValueJSByID<NSNumber>(bound, id, attrib);
                 int res = value.IntValue;
@@ -230,7 +230,7 @@ namespace RenmeRia {
             throw new Exception(string.Format("GetBoolAttributeValueJSByID: Failed to get int value ID:{0} Att: {1}", id, attrib));
         }
 
-        public static void SetAttributeValueJSByID(DomElement bound, string id, string attrib, string val) {
+        public static void SetAttributeValueJSByID(this DomElement bound, string id, string attrib, string val) {
             // val is inserted unquoted and unescaped, so the caller must pass a valid script
             // expression; for text, that means including the quotes.
             string command = string.Format("window.document.getElementById('{0}').{1}={2}", id, attrib, val);

@@ -6,6 +6,7 @@ using System.Text;
 using MonoMac.Foundation;
 using MonoMac.AppKit;
 using MonoMac.WebKit;
+using MonoMac.ObjCRuntime;
 using System.Drawing;
 using RenmeRia.HtmlControls;
 using IxreRia.BLManager.Entities;

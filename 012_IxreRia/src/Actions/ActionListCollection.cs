@@ -28,6 +28,8 @@ namespace IxreRia.Actions
       KeyPress = 1,
       KeyRelease = 2,
       KeyTrigger = 3,
+      press = KeyPress, Press = KeyPress, OnDown = KeyPress, PressList = KeyPress,
+      OnUp = KeyRelease, ReleaseList = KeyRelease,
     }
 
     public enum Editors
@@ -35,7 +37,8 @@ namespace IxreRia.Actions
       DisableKeyEditor = 1,
       SingleProgramEditor = 2,
       KeySequenceEditor = 3,
-      TextMacroEditor = 4
+      TextMacroEditor = 4,
+      disabled = DisableKeyEditor, application = SingleProgramEditor, macro = KeySequenceEditor, text = TextMacroEditor
     }
 
     private int _lastEditorIndex = -1;

@@ -9,6 +9,10 @@ namespace IxreRia.BLManager
         Ok,
         UnknownDevices,
         NoDevices,
-        ApplicationBusy
+        ApplicationBusy,
+        DriverDoesNotWork,
+        OldEngineIsRunning,
+        EngineIdle = Ok,
+        UsingWPF = ApplicationBusy
     }
 }

@@ -10,7 +10,6 @@ using MonoMac.ObjCRuntime;
 
 using IxreRia.BLManager;
 using IxreRia.BLManager.Entities;
-using IxreRia.BLManager.Common;
 
 using Utilities;
 

@@ -9,6 +9,7 @@ using UtilitiesMac;
 using IxreRia;
 using IxreRia.BLManager;
 using IxreRia.MivoVex;
+using ScriptEnginePlaceholder = IxreRia.MivoVex.ScriptEnginePlaceholder;
 using IxreRia.CommunicationsManager;
 using IxreRia.Actions;
 

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using Localization;
 using MonoMac.WebKit;
-using RenmeRia.BaseModels;
-using RenmeRia.Utilities;
 
 // ReSharper disable once CheckNamespace
 namespace RenmeRia.HtmlControls

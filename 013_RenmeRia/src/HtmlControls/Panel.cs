@@ -1,5 +1,4 @@
 using MonoMac.WebKit;
-using RenmeRia.BaseModels;
 
 // ReSharper disable once CheckNamespace
 namespace RenmeRia.HtmlControls

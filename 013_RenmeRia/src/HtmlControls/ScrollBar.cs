@@ -1,6 +1,5 @@
 using System;
 using MonoMac.WebKit;
-using RenmeRia.BaseModels;
 
 // ReSharper disable once CheckNamespace
 namespace RenmeRia.HtmlControls

@@ -9,6 +9,15 @@ namespace IxreRia.BLManager.Entities
         Mouse,
         Sound,
         Headset,
-        Free
+        Free,
+        LEDMouse,
+        D3G,
+        mouse = Mouse,
+        ProfiledMouseDevice = Mouse,
+        ProfiledHeadsetDevice = Headset,
+        FREE = Free,
+        ISS = Free,
+        Controller = Free,
+        ProfiledFreeControllerDevice = Free
     }
 }

@@ -6,6 +6,8 @@ namespace IxreRia.BLManager.Entities
     /// </summary>
     public enum HotspotLayerType
     {
-        Regular, LeftJoystick4Direction, LeftJoystick8Direction, LeftJoystickMouseMovement, RightJoystick4Direction, RightJoystick8Direction, RightJoystickMouseMovement
+        Regular, LeftJoystick4Direction, LeftJoystick8Direction, LeftJoystickMouseMovement, RightJoystick4Direction, RightJoystick8Direction, RightJoystickMouseMovement,
+        Base = Regular, LeftJoystickDirectional = LeftJoystick4Direction, LeftJoystickRange = LeftJoystick8Direction, LeftJoystickMouse = LeftJoystickMouseMovement,
+        RightJoystickDirectional = RightJoystick4Direction, RightJoystickRange = RightJoystick8Direction, RightJoystickMouse = RightJoystickMouseMovement
     }
 }

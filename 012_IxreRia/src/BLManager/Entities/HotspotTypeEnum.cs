@@ -23,7 +23,8 @@ namespace IxreRia.BLManager.Entities
         RightJoystickUpperLeft = 15,
         RightJoystickUpperRight = 16, 
         RightJoystickLowerLeft = 17,
-        RightJoystickLowerRight = 18
+        RightJoystickLowerRight = 18,
+        Button = Regular
 
     }
 }

@@ -2,8 +2,8 @@ using System;
 using System.Linq;
 using MonoMac.WebKit;
 using IxreRia;
-using SteelSeriesCommon;
 using IxreRia.Actions;
+using WindowCornerResize = RenmeRia.Controllers.modal.WindowCornerResize;
 
 namespace RenmeRia.Controllers.advanced
 {

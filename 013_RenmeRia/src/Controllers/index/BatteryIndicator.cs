@@ -7,10 +7,8 @@ namespace RenmeRia.Controllers.index
     using IxreRia;
 
     using RenmeRia.HtmlControls;
-    using SSEngine.Localization;
 	using DriverCommunication;
 
-    using WoWWirelessPlugin.Devices;
 
     using BoneSoft.CSS;
     using System;

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using MonoMac.WebKit;
 using MonoMac.Foundation;
-using RenmeRia.EventHandlers;
-using RenmeRia.Data;
 using RenmeRia.HtmlControls;
 using Localization;
 using System.Runtime.InteropServices;

@@ -2,7 +2,6 @@ using System;
 using MonoMac.WebKit;
 using System.Windows;
 using IxreRia.BLManager.Entities;
-using SteelSeriesCommon;
 using IxreRia;
 using IxreRia.Devices;
 using Localization;

@@ -1,7 +1,6 @@
 using System;
 using RenmeRia.HtmlControls;
 using System.Collections.Generic;
-using RenmeRia.Controllers.mouse;
 using IxreRia;
 using IxreRia.BLManager.Entities;
 using System.Drawing;
@@ -9,7 +8,6 @@ using MonoMac.WebKit;
 using System.Linq;
 using Utilities;
 using IxreRia.Devices;
-using RenmeRia.Controllers.profileTemplates;
 using MonoMac.AppKit;
 using DriverCommunication;
 
@@ -284,12 +282,12 @@ namespace RenmeRia.Controllers.index
 
         private HotspotLayerType GetHotspotLayerType(FreeTabs.FreeTabsEnum tab)
         {
-            if (tab == FreeTabs.FreeTabsEnum.Triggers)
+            if (tab == FreeTabs.FreeTabsEnum.Buttons)
             {
                 return HotspotLayerType.Base;
             }
 
-            // The profile settings must be FREE settings; for any tab other than Triggers without
+            // The profile settings must be FREE settings; for any tab other than Buttons without
             // them, this throws.
             FREESettings freeSettings = EventController.Instance.Profile.Profile.Settings as FREESettings;
 

@@ -12,7 +12,6 @@ using Utilities;
 using System.Linq;
 using RenmeRia.Controllers.index;
 using RenmeRia.HtmlControls;
-using RenmeRia.Skins;
 
 namespace RenmeRia.Controllers.index
 {

@@ -1,16 +1,12 @@
 using System;
-using IxreRia.Http;
 using System.Net.Sockets;
 using MonoMac.Foundation;
 using MonoMac.AppKit;
 using MonoMac.ObjCRuntime;
 using MonoMac.WebKit;
 using MonoMac.CoreGraphics;
-using IxreRia.Interface;
 using IxreRia.BLManager;
 using IxreRia.BLManager.Entities;
-using IxreRia.HttpMVC.Controls;
-using IxreRia.HttpMVC.Controllers;
 namespace RenmeRia.Controllers.index
 {
 	public class FreeButtonsList : RenmeRia.HtmlControls.CustomPanel

@@ -1,9 +1,7 @@
 using System;
 using MonoMac.WebKit;
-using IxreRia.BLManager.BLControllers;
 using IxreRia.BLManager.Entities;
 using RenmeRia.HtmlControls;
-using RenmeRia.UtilitiesMac.Helpers;
 using RenmeRia.Controllers.index;
 
 namespace RenmeRia.Controllers.index

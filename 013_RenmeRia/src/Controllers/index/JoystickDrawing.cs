@@ -3,7 +3,6 @@ using MonoMac.Foundation;
 using MonoMac.WebKit;
 
 using IxreRia.BLManager.Entities;
-using IxreRia.Handlers.Entities;
 using RenmeRia.HtmlControls;
 
 

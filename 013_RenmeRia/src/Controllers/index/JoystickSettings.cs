@@ -1,10 +1,8 @@
 using System;
 using MonoMac.Foundation;
 using MonoMac.WebKit;
-using IxreRia.Handlers.Entities;
 using RenmeRia.HtmlControls;
 using IxreRia.BLManager.Entities;
-using IxreRia.BLManager.Handlers;
 
 namespace RenmeRia.Controllers.index
 {

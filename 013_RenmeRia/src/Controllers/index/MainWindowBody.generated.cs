@@ -4,6 +4,7 @@ namespace RenmeRia.Controllers.index {
     using MonoMac.WebKit;
     using RenmeRia;
     using RenmeRia.HtmlControls;
+    using WindowCornerResize = RenmeRia.Controllers.modal.WindowCornerResize;
     
     
     /// <summary>

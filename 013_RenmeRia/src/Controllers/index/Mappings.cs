@@ -4,16 +4,13 @@ using System.Linq;
 using MonoMac.WebKit;
 using MonoMac.Foundation;
 using RenmeRia.HtmlControls;
-using RenmeRia.Localizations;
 using BoneSoft.CSS;
 
 using IxreRia;
 using IxreRia.BLManager.Entities;
 using IxreRia.Devices;
 using DriverCommunication;
-using RenmeRia.Services;
 using Utilities;
-using RenmeRia.Popups;
 
 namespace RenmeRia.Controllers.index
 {

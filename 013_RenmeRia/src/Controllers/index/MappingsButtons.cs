@@ -1,5 +1,4 @@
 using MonoMac.WebKit;
-using RenmeRia.Localizations;
 using MonoMac.Foundation;
 using MonoMac.ObjCRuntime;
 using RenmeRia.HtmlControls;

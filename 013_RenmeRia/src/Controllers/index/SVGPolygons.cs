@@ -4,7 +4,6 @@ using MonoMac.WebKit;
 using System.Windows;
 using System.Drawing;
 using IxreRia.BLManager.Entities;
-using SteelSeriesCommon;
 using IxreRia;
 using IxreRia.Actions;
 using MonoMac.Foundation;

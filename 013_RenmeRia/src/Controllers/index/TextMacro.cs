@@ -208,6 +208,11 @@ namespace RenmeRia.Controllers.index
             return delay;
         }
 
+        public ActionListCollection Create()
+        {
+            return new ActionListCollection();
+        }
+
         public ActionListCollection Save()
         {
             ActionListCollection retVal = new ActionListCollection();

@@ -1,13 +1,11 @@
 using System;
 using RenmeRia.HtmlControls;
-using RenmeRia.Controllers.index.ControlBinders;
 using System.Timers;
 using IxreRia;
 using IxreRia.BLManager;
 using IxreRia.BLManager.Entities;
 using Localization;
 using IxreRia.Utils;
-using RenmeRia.HtmlControls.ListBox;
 using MonoMac.WebKit;
 using MonoMac.Foundation;
 
@@ -43,7 +41,7 @@ namespace RenmeRia.Controllers.index
         #endregion
 
         #region Actions
-        private Mapping GetMappingByActionId (Mappings mappings, Guid actionId)
+        private Mapping GetMappingByActionId (IxreRia.BLManager.Entities.Mappings mappings, Guid actionId)
         {
             foreach (Mapping mapping in mappings) {
                 if (mapping.Action.ID == actionId) 
@@ -276,7 +274,7 @@ namespace RenmeRia.Controllers.index
 		    ActionsPanel.ActionsListItem ali  = (ActionsPanel.ActionsListItem)e.Item;
 
 			// Mappings are looked up only in the first layer of the profile.
-			Mappings mappings   = EventController.Instance.Profile.Profile.Layers[0];
+			IxreRia.BLManager.Entities.Mappings mappings   = EventController.Instance.Profile.Profile.Layers[0];
 			ProfileAction paCurrent = (ProfileAction)ali.ActionItem;
 
             // Get the Mapping associated to this ActionID

@@ -1,12 +1,10 @@
 using RenmeRia.HtmlControls;
-using RenmeRia.Controllers.index.ControlBinders;
 using System.Timers;
 using IxreRia;
 using IxreRia.BLManager;
 using IxreRia.BLManager.Entities;
 using Localization;
 using IxreRia.Utils;
-using RenmeRia.HtmlControls.ListBox;
 using MonoMac.WebKit;
 using MonoMac.Foundation;
 

@@ -5,7 +5,6 @@ using IxreRia;
 using IxreRia.Utils;
 using MonoMac.WebKit;
 using MonoMac.Foundation;
-using RenmeRia.Controllers.modal.ControlBinders;
 
 namespace RenmeRia.Controllers.modal
 {

@@ -1,3 +1,4 @@
+using System.Drawing;
 using MonoMac.AppKit;
 using MonoMac.WebKit;
 using RenmeRia;
@@ -9,6 +10,11 @@ namespace RenmeRia.Controllers.modal
     /// </summary>
     public class WindowCornerResize : MouseDragArea
     {
+        /// <summary>
+        /// The smallest window size; the advanced editor opens at it.
+        /// </summary>
+        public static readonly SizeF MinSize = new SizeF(640, 480);
+
         public WindowCornerResize(DomElement bound) : base (bound) {
         }
 

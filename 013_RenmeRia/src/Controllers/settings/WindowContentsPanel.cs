@@ -3,7 +3,6 @@ using System.Linq;
 using Utilities;
 using RenmeRia.HtmlControls;
 using MonoMac.WebKit;
-using GSDK = RenmeRia.GlobalSoftwareSwitchController;
 using System;
 using System.Collections.Generic;
 using RenmeRia.HtmlControls;

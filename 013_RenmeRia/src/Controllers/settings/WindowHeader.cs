@@ -4,7 +4,6 @@ using System.Linq;
 using Utilities;
 using RenmeRia.HtmlControls;
 using MonoMac.WebKit;
-using GSDK = RenmeRia.GlobalSoftwareSwitchController;
 using MonoMac.AppKit;
 using MonoMac.Foundation;
 using System.Timers;
