@@ -1,0 +1,78 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using MonoMac.AppKit;
+using MonoMac.WebKit;
+using Xunit;
+
+namespace DeviceUI.Tests
+{
+    /// <summary>
+    /// Starts the app once (its Main on a thread of its own, which becomes the main thread) with
+    /// the user's folders in a temporary folder, and waits until start-up has selected a device
+    /// and a profile. Tests run their steps on the main thread with OnMain.
+    /// </summary>
+    public sealed class AppFixture : IDisposable
+    {
+        readonly Thread thread;
+        public readonly string Home = Path.Combine(Path.GetTempPath(), "device-ui-" + Guid.NewGuid().ToString("N"));
+
+        public AppFixture()
+        {
+            Directory.CreateDirectory(Home);
+            Environment.SetEnvironmentVariable("HOME", Home);
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Home, ".config"));
+            thread = new Thread(() => RenmeRia.MainClass.Main(new string[0])) { IsBackground = true };
+            thread.Start();
+            WaitFor(() => NSApplication.SharedApplication.Delegate != null, false);
+            WaitFor(() => OnMain(() => RenmeRia.EventController.Instance.Profile != null), true);
+        }
+
+        public void WaitFor(Func<bool> condition, bool onMain)
+        {
+            var limit = DateTime.Now.AddSeconds(90);
+            while (!condition())
+            {
+                if (DateTime.Now > limit)
+                    throw new TimeoutException("The app did not get there");
+                Thread.Sleep(50);
+            }
+        }
+
+        public T OnMain<T>(Func<T> f)
+        {
+            T result = default(T);
+            NSApplication.SharedApplication.InvokeOnMainThread(() => result = f());
+            return result;
+        }
+
+        public void OnMain(Action a) => NSApplication.SharedApplication.InvokeOnMainThread(() => a());
+
+        /// <summary>The page of a window's web view (an outlet of the window or its controller).</summary>
+        public static DomDocument Page(object owner, string outlet) =>
+            ((WebView)owner.GetType().GetProperty(outlet, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).GetValue(owner)).MainFrameDocument;
+
+        /// <summary>The element bound as data-type/data-name under the body (depth first).</summary>
+        public static DomElement Find(DomDocument page, string type, string name) =>
+            RenmeRia.HtmlUtils.FindBoundNode(page.body, type, name);
+
+        /// <summary>What a user's click does: a click event dispatched on the element.</summary>
+        public static void Click(DomNode element)
+        {
+            var e = element.OwnerDocument.CreateEvent("MouseEvents");
+            e.InitEvent("click", true, true);
+            element.DispatchEvent(e);
+        }
+
+        public void Dispose()
+        {
+            NSApplication.SharedApplication.BeginInvokeOnMainThread(() => NSApplication.SharedApplication.Terminate(NSApplication.SharedApplication));
+            thread.Join(TimeSpan.FromSeconds(20));
+        }
+    }
+
+    [CollectionDefinition("App")]
+    public class AppCollection : ICollectionFixture<AppFixture> { }
+}
