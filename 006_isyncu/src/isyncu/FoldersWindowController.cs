@@ -11,7 +11,6 @@ using MonoDevelop.MacInterop;
 using synclib;
 using LordaRel;
 using LordaRel.IOSGui;
-using MWPDebug;
 
 namespace isyncu {
   [Register ("FoldersWindowController")]
@@ -174,7 +173,7 @@ namespace isyncu {
         return NSColor.Clear;
       }
       NSColor defcol = NSColor.FromCalibratedRgba(0, 0.6f, 0, 1);
-      if (f.fstate == FState.inactive) {
+      if (f.fstate == FState.unknown) {
         defcol = NSColor.DarkGray;
       }
       string sa = f.get_state();

@@ -4,7 +4,6 @@ using MonoMac.Foundation;
 using MonoMac.AppKit;
 using synclib;
 using FenneRo;
-using MWPDebug;
 
 namespace isyncu
 {
@@ -64,7 +63,7 @@ namespace isyncu
 		[Action("AgreeAction:")]
 		void AgreeAction(NSObject sender) {
 			agree();
-			parentController.show_next(new SettingsOrigController(this.parentController));
+			parentController.show_any();
 		}
 		/// <summary>
 		/// The agreement is stored as a file in the work folder; if the check fails for any reason,

@@ -7,7 +7,6 @@ using MonoMac.AppKit;
 using MonoMac.ObjCRuntime;
 using synclib;
 using FenneRo;
-using SettingsValue;
 
 namespace isyncu
 {

@@ -174,7 +174,7 @@ namespace isyncu
 		/// Every listed type opens the same editor with the remembered type. A type with no case,
 		/// such as the edit types, leaves next null and nothing is shown.
 		/// </summary>
-		void show_any ()
+		public void show_any ()
 		{
 			NSViewController next = null;
 			switch (remember_type) {
@@ -259,7 +259,7 @@ namespace isyncu
 			SettingsManyController next= null;
 			// A folder with a non-empty remote URL is edited as a remote rule, and otherwise as a
 			// local rule. rem_url must not be null.
-			next = new SettingsManyController(this, f.rem_url.Length > 0 ? AddType.edit_remote : AddType.edit_local);
+			next = new SettingsManyController(this, f.rem_url.Length > 0 ? AddType.edit_remote : AddType.edit_folder);
 			// reset local from passed in
 			next.f = f;
 			
