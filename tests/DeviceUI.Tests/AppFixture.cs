@@ -55,8 +55,8 @@ namespace DeviceUI.Tests
             ((WebView)owner.GetType().GetProperty(outlet, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).GetValue(owner)).MainFrameDocument;
 
         /// <summary>The element bound as data-type/data-name under the body (depth first).</summary>
-        public static DomElement Find(DomDocument page, string type, string name) =>
-            RenmeRia.HtmlUtils.FindBoundNode(page.body, type, name);
+        public static DomElement Find(DomNode root, string type, string name) =>
+            RenmeRia.HtmlUtils.FindBoundNode(root is DomDocument page ? page.body : root, type, name);
 
         /// <summary>What a user's click does: a click event dispatched on the element.</summary>
         public static void Click(DomNode element)

@@ -1,0 +1,107 @@
+using System.Linq;
+using IxreRia;
+using IxreRia.BLManager.Entities;
+using IxreRia.Utils;
+using MonoMac.AppKit;
+using MonoMac.WebKit;
+using RenmeRia;
+using Xunit;
+using static DeviceUI.Tests.AppFixture;
+
+namespace DeviceUI.Tests
+{
+    /// <summary>User jobs of the main window and the message box, through the pages' DOM.</summary>
+    [Collection("App")]
+    public class AppTests
+    {
+        readonly AppFixture app;
+        public AppTests(AppFixture app) { this.app = app; }
+
+        static MainWindowController Main => (MainWindowController)typeof(AppDelegate)
+            .GetField("mainWindowController", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+            .GetValue(NSApplication.SharedApplication.Delegate);
+
+        static DomDocument MainPage => Page(Main, "mainWebView");
+
+        static string[] Items(string panel, string type) =>
+            Find(MainPage, type, panel).GetElementsByTagName("p").Select(p => p.TextContent).ToArray();
+
+        static DomElement Item(string panel, string type, string text) =>
+            Find(MainPage, type, panel).GetElementsByTagName("p").OfType<DomElement>().First(p => p.TextContent == text);
+
+        /// <summary>Start-up binds the pages, starts the core, lists every connected device and
+        /// selects a device and one of its profiles.</summary>
+        [Fact]
+        public void ListsConnectedDevicesAndSelectsAProfile()
+        {
+            app.OnMain(() =>
+            {
+                Assert.Equal(new[] { "D3 Headset", "D3 Mouse", "FREE Controller", "WoW Gold Mouse" }, Items("devices", "DevicesPanel").OrderBy(s => s).ToArray());
+                var selected = Find(MainPage, "DevicesPanel", "devices").GetElementsByTagName("div").OfType<DomElement>().Single(d => d.ClassName == "selected-device");
+                Assert.Equal(EventController.Instance.Device.Name, selected.TextContent);
+                Assert.Contains(EventController.Instance.Profile.Name, Items("profiles", "ProfilesPanel"));
+            });
+        }
+
+        /// <summary>A message box shows its text with the buttons asked for; clicking ok answers it.</summary>
+        [Fact]
+        public void MessageBoxIsAnsweredByClickingOk()
+        {
+            string text = null, okDisplay = null, yesDisplay = null;
+            var result = app.OnMain(() =>
+            {
+                var page = Page(GlobalUIController.Instance.Modal.Window, "dialogWebView");
+                NSApplication.SharedApplication.BeginInvokeOnMainThread(() =>
+                {
+                    text = Find(page, "Label", "textLabel").TextContent;
+                    okDisplay = Find(page, "Button", "ok").Style.GetPropertyValue("display");
+                    yesDisplay = Find(page, "Button", "yes").Style.GetPropertyValue("display");
+                    Click(Find(page, "Button", "ok"));
+                });
+                return GlobalUIController.Instance.ShowMessageBox("Engine", "Save the profile", WPFMessageBoxButtons.OkCancel, WPFMessageBoxImage.Question);
+            });
+            Assert.Equal(WPFMessageBoxResult.OK, result);
+            Assert.Equal("Save the profile", text);
+            Assert.NotEqual("none", okDisplay);
+            Assert.Equal("none", yesDisplay);
+        }
+
+        /// <summary>New profile, renamed on the properties tab and saved: it is stored for the
+        /// device, listed and selected.</summary>
+        [Fact]
+        public void NewProfileIsRenamedAndSaved()
+        {
+            app.OnMain(() =>
+            {
+                Click(Find(Find(MainPage, "ButtonWithLabel", "newProfile"), "Label", "text"));
+                Assert.Equal("New Profile", EventController.Instance.Profile.Name);
+                var name = Find(MainPage, "TextBox", "profileName");
+                name.SetAttribute("value", "Raid night");
+                var input = MainPage.CreateEvent("Event");
+                input.InitEvent("input", true, false);
+                name.DispatchEvent(input);
+                Click(Find(MainPage, "Button", "save"));
+            });
+            app.OnMain(() =>
+            {
+                Assert.Contains(MasterProfile.GetMasterProfilesForConnectedDevices(), p => p.Name == "Raid night");
+                Assert.Equal("selected-profile", ((DomElement)Item("profiles", "ProfilesPanel", "Raid night").ParentNode.ParentNode).ClassName);
+                Assert.Equal("Raid night", EventController.Instance.Profile.Name);
+            });
+        }
+
+        /// <summary>Clicking a device selects it and shows the tabs of its kind: a headset gets its
+        /// settings tab and no mappings.</summary>
+        [Fact]
+        public void ClickingADeviceShowsItsTabs()
+        {
+            app.OnMain(() =>
+            {
+                Click(Item("devices", "DevicesPanel", "D3 Headset"));
+                Assert.Equal("D3 Headset", EventController.Instance.Device.Name);
+                Assert.NotEqual("none", Find(MainPage, "Button", "d3HSettings").Style.GetPropertyValue("display"));
+                Assert.Equal("none", Find(MainPage, "Button", "mappings").Style.GetPropertyValue("display"));
+            });
+        }
+    }
+}
