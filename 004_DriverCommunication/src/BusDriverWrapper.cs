@@ -745,39 +745,97 @@ namespace DriverCommunication
 
         #endregion
 
-        #region On-board macros and profiles (no such memory on this platform's devices)
+        #region On-board macros and profiles
+
+        /// <summary>
+        /// The keyboard's macro memory, by device: each key and layer slot holds the Guid of the
+        /// macro written there and the slot's words as the keyboard stores them (ActionMemmory).
+        /// The driver has no call for it, so it is kept here.
+        /// </summary>
+        readonly Dictionary<uint, Dictionary<Tuple<int, int>, KeyValuePair<Guid, ushort[]>>> macros =
+            new Dictionary<uint, Dictionary<Tuple<int, int>, KeyValuePair<Guid, ushort[]>>>();
+
+        Dictionary<Tuple<int, int>, KeyValuePair<Guid, ushort[]>> MacroSlots(uint deviceID)
+        {
+            Dictionary<Tuple<int, int>, KeyValuePair<Guid, ushort[]>> slots;
+            if (!macros.TryGetValue(deviceID, out slots))
+                macros[deviceID] = slots = new Dictionary<Tuple<int, int>, KeyValuePair<Guid, ushort[]>>();
+            return slots;
+        }
 
         public Dictionary<Guid, SSShiftDeviceFunctionKeyID> EnumerateFunctionKeys(uint deviceID)
         {
-            return new Dictionary<Guid, SSShiftDeviceFunctionKeyID>();
+            var result = new Dictionary<Guid, SSShiftDeviceFunctionKeyID>();
+            foreach (var slot in MacroSlots(deviceID))
+                result[slot.Value.Key] = new SSShiftDeviceFunctionKeyID(slot.Key.Item1, slot.Key.Item2, deviceID);
+            return result;
         }
 
         public SSShiftFunctionKey ReadFunctionKey(SSShiftDeviceFunctionKeyID id)
         {
-            return null;
+            KeyValuePair<Guid, ushort[]> slot;
+            if (!MacroSlots(id.DeviceHandle).TryGetValue(Tuple.Create(id.KeyNr, id.LayerNr), out slot))
+                return null;
+            return new SSShiftFunctionKey(id.ID, ParseSignleSlot(slot.Value));
         }
 
         public void ReadDeviceFunctionKeys(uint deviceID, SSShiftFunctionKeys keys)
         {
+            foreach (var slot in MacroSlots(deviceID))
+                keys.Keys[slot.Value.Key] = new SSShiftFunctionKey(new SSShiftFunctionKeyID(slot.Key.Item1, slot.Key.Item2), ParseSignleSlot(slot.Value.Value));
         }
 
+        /// <summary>
+        /// Gives each key's slot the key's Guid and returns the keys whose slot held another macro
+        /// (they are to be written); the Guids they replace come back in removed.
+        /// </summary>
         public ICollection<SSShiftFunctionKeyIDWithGuid> UpdateFunctionKeyTable(IEnumerable<SSShiftFunctionKeyIDWithGuid> keys,
             uint deviceID, out Guid[] removed)
         {
-            removed = new Guid[0];
-            return new List<SSShiftFunctionKeyIDWithGuid>();
+            var slots = MacroSlots(deviceID);
+            var changed = new List<SSShiftFunctionKeyIDWithGuid>();
+            var replaced = new List<Guid>();
+            foreach (SSShiftFunctionKeyIDWithGuid key in keys)
+            {
+                var at = Tuple.Create(key.KeyNr, key.LayerNr);
+                KeyValuePair<Guid, ushort[]> slot;
+                if (slots.TryGetValue(at, out slot))
+                {
+                    if (slot.Key == key.Guid)
+                        continue;
+                    replaced.Add(slot.Key);
+                }
+                slots[at] = new KeyValuePair<Guid, ushort[]>(key.Guid, SerializeSlot(new List<FunctionKeyAction>()));
+                changed.Add(key);
+            }
+            removed = replaced.ToArray();
+            return changed;
         }
 
         public void WriteFunctionKey(SSShiftDeviceFunctionKeyID id, List<FunctionKeyAction> macro)
         {
+            var slots = MacroSlots(id.DeviceHandle);
+            var at = Tuple.Create(id.KeyNr, id.LayerNr);
+            KeyValuePair<Guid, ushort[]> slot;
+            ushort[] words = SerializeSlot(macro);
+            if (slots.TryGetValue(at, out slot) && words != null)
+                slots[at] = new KeyValuePair<Guid, ushort[]>(slot.Key, words);
         }
 
+        /// <summary>
+        /// Completes the table: slots left without steps hold no macro.
+        /// </summary>
         public void WriteMacroTable(uint deviceID, Guid[] removed)
         {
+            var slots = MacroSlots(deviceID);
+            foreach (var at in new List<Tuple<int, int>>(slots.Keys))
+                if (ParseSignleSlot(slots[at].Value).Count == 0)
+                    slots.Remove(at);
         }
 
         public void ClearAllMacros(uint deviceID)
         {
+            macros.Remove(deviceID);
         }
 
         public void X2FeedMappings(uint profileNr, List<X2MappingAbstract> mappings)

@@ -155,3 +155,41 @@ insert into DeviceHotspots(id, DeviceID, Name, [Key], [Page], Coords, LabelCoord
 insert into DeviceMappings(id, DeviceID, HotspotID, Alternator, Action, DefaultAction) values(X'B096C4560A4C6A54AAEFE3DED8860E55', X'8166360085EB035E96A642C4722C2A35', X'EBE6E981E6D39C46B0A8C01B57ABDABC', 0, X'1003563F537F6C5ABFB7A06B3212E776', X'1003563F537F6C5ABFB7A06B3212E776');
 insert into DeviceHotspots(id, DeviceID, Name, [Key], [Page], Coords, LabelCoords, IsHotKey, HotspotType) values(X'F9C7CBD4594BD74A9C1F362B36CF869F', X'8166360085EB035E96A642C4722C2A35', 'RJ LowerRight', '37', 9, '130|170|160|170|160|200|130|200', '130|202|30|12', 0, 18);
 insert into DeviceMappings(id, DeviceID, HotspotID, Alternator, Action, DefaultAction) values(X'B53F79A70AA232558208F60E57B27B1B', X'8166360085EB035E96A642C4722C2A35', X'F9C7CBD4594BD74A9C1F362B36CF869F', 0, X'1003563F537F6C5ABFB7A06B3212E776', X'1003563F537F6C5ABFB7A06B3212E776');
+
+-- Keyboard with hotkeys and on-board macros: VID_1038&PID_1100 (c67f93db-8cc9-58cf-bb0c-f8f4e8a041c2). Its hotkeys 1 to 8 send
+-- HID 144 to 151 (page 7); the Hotkeys table holds their macro slots on layers 1 to 3, empty until
+-- a macro is recorded on the keyboard. With no profile of its own in the master profile, it gets
+-- one made from the device when the master profile is activated.
+insert into Devices(id, PhysID, Name, [Image], DeviceType, PluginDLL, Version) values(X'DB937FC6C98CCF58BB0CF8F4E8A041C2', 'VID_1038&PID_1100', 'Keyboard', X'89504E470D0A1A0A0000000D49484452000000010000000108060000001F15C4890000000B49444154789C6360000200000500017A5EAB3F0000000049454E44AE426082', 0, null, 1);
+insert into DeviceHotspots(id, DeviceID, Name, [Key], [Page], Coords, LabelCoords, IsHotKey, HotspotType) values(X'351039C20EA06B5EBAF76BD9150480A3', X'DB937FC6C98CCF58BB0CF8F4E8A041C2', 'Hotkey 1', '144', 7, '10|10|40|10|40|40|10|40', '10|42|30|12', 1, 0);
+insert into DeviceHotspots(id, DeviceID, Name, [Key], [Page], Coords, LabelCoords, IsHotKey, HotspotType) values(X'2A87485024F8F95F8528501FE7D254E3', X'DB937FC6C98CCF58BB0CF8F4E8A041C2', 'Hotkey 2', '145', 7, '50|10|80|10|80|40|50|40', '50|42|30|12', 1, 0);
+insert into DeviceHotspots(id, DeviceID, Name, [Key], [Page], Coords, LabelCoords, IsHotKey, HotspotType) values(X'DF4D07A5218FD45385074679119C0099', X'DB937FC6C98CCF58BB0CF8F4E8A041C2', 'Hotkey 3', '146', 7, '90|10|120|10|120|40|90|40', '90|42|30|12', 1, 0);
+insert into DeviceHotspots(id, DeviceID, Name, [Key], [Page], Coords, LabelCoords, IsHotKey, HotspotType) values(X'FF5F8874E3DCF45EAE3EC4C4032D4CD8', X'DB937FC6C98CCF58BB0CF8F4E8A041C2', 'Hotkey 4', '147', 7, '130|10|160|10|160|40|130|40', '130|42|30|12', 1, 0);
+insert into DeviceHotspots(id, DeviceID, Name, [Key], [Page], Coords, LabelCoords, IsHotKey, HotspotType) values(X'AB6D7D663E90125BB789C65FECEEE988', X'DB937FC6C98CCF58BB0CF8F4E8A041C2', 'Hotkey 5', '148', 7, '170|10|200|10|200|40|170|40', '170|42|30|12', 1, 0);
+insert into DeviceHotspots(id, DeviceID, Name, [Key], [Page], Coords, LabelCoords, IsHotKey, HotspotType) values(X'D51D48BA0BB8D45B9ED3394FFB7AAB71', X'DB937FC6C98CCF58BB0CF8F4E8A041C2', 'Hotkey 6', '149', 7, '210|10|240|10|240|40|210|40', '210|42|30|12', 1, 0);
+insert into DeviceHotspots(id, DeviceID, Name, [Key], [Page], Coords, LabelCoords, IsHotKey, HotspotType) values(X'CABD675EDC28225BAAF64ADD21F940FF', X'DB937FC6C98CCF58BB0CF8F4E8A041C2', 'Hotkey 7', '150', 7, '250|10|280|10|280|40|250|40', '250|42|30|12', 1, 0);
+insert into DeviceHotspots(id, DeviceID, Name, [Key], [Page], Coords, LabelCoords, IsHotKey, HotspotType) values(X'C835E8C66A97D657A78E7EB66AB1EDFD', X'DB937FC6C98CCF58BB0CF8F4E8A041C2', 'Hotkey 8', '151', 7, '290|10|320|10|320|40|290|40', '290|42|30|12', 1, 0);
+insert into Hotkeys(id, Layer, Position) values(X'1FF1E8450922FC599C69E5829D9716F6', 0, 0);
+insert into Hotkeys(id, Layer, Position) values(X'0F997E1912AADF53928C44EBDECE8BAC', 0, 1);
+insert into Hotkeys(id, Layer, Position) values(X'5FF94690F0EC5850AD29C96E650D12A9', 0, 2);
+insert into Hotkeys(id, Layer, Position) values(X'C58A82893A50EF5BAA02B96008A5C00B', 0, 3);
+insert into Hotkeys(id, Layer, Position) values(X'24C29E6CA5BEAA5A9BA2CFCF672C368C', 0, 4);
+insert into Hotkeys(id, Layer, Position) values(X'5A9D9B1E5DA11354990B82F575E015A5', 0, 5);
+insert into Hotkeys(id, Layer, Position) values(X'860AC6319723A455B6C85D8B32815B61', 0, 6);
+insert into Hotkeys(id, Layer, Position) values(X'AE0E641B07DEFE519104FC441E04859C', 0, 7);
+insert into Hotkeys(id, Layer, Position) values(X'CDA3775609FA69568424530C354B62CE', 1, 0);
+insert into Hotkeys(id, Layer, Position) values(X'B2CFFD73DAA7C155BA1CBCA199FC37FA', 1, 1);
+insert into Hotkeys(id, Layer, Position) values(X'7077761B4876E6518440CD71A103565F', 1, 2);
+insert into Hotkeys(id, Layer, Position) values(X'AA83DC7B4FFA3B54AA48001C276D3EAA', 1, 3);
+insert into Hotkeys(id, Layer, Position) values(X'10DEE10F1183995BB2EDB0DDB40E4BE3', 1, 4);
+insert into Hotkeys(id, Layer, Position) values(X'78ECE971FBD55854923AF6C3F4F7D579', 1, 5);
+insert into Hotkeys(id, Layer, Position) values(X'7C80E3105611A45AB0D80873FB25A246', 1, 6);
+insert into Hotkeys(id, Layer, Position) values(X'ADC4B4A0D75DAC5E99BE3FFAB58ACEC1', 1, 7);
+insert into Hotkeys(id, Layer, Position) values(X'1E813EA20A462A5FA7E76D25BAEEC234', 2, 0);
+insert into Hotkeys(id, Layer, Position) values(X'2AACBCD410B1E250BFDE134A1BEA8F3C', 2, 1);
+insert into Hotkeys(id, Layer, Position) values(X'B4C571BD49257B5B87A8C46FF7998458', 2, 2);
+insert into Hotkeys(id, Layer, Position) values(X'56A443EE21A45F54982308254F05E3FF', 2, 3);
+insert into Hotkeys(id, Layer, Position) values(X'32890E7287A41050A26FB3409A8192B5', 2, 4);
+insert into Hotkeys(id, Layer, Position) values(X'55D6B876EEE733559A787D2292FEE2E3', 2, 5);
+insert into Hotkeys(id, Layer, Position) values(X'8B177471E1F5795D871CCFF15672FE94', 2, 6);
+insert into Hotkeys(id, Layer, Position) values(X'CC5FF251F78D4255B2748632553DA73A', 2, 7);

@@ -913,8 +913,11 @@ namespace IxreRia.BLManager.Entities
                         m.Type = hotspot.Type;
                         if (hk.Action == null || hk.Action.IsDeleted)
                         {
+                            // No macro recorded yet: an action with an empty press list, which
+                            // the driver feed writes as an empty hotkey.
                             m.IsOriginal = true;
-                            m.Action = null;
+                            m.Action = new ProfileAction();
+                            m.Action.ActionLists.press = new ActionList();
                         }
                         else
                         {
