@@ -170,6 +170,26 @@ namespace Sync.Tests
     }
 
     [Fact]
+    public void PropertiesEditIsSavedAndRemoveDropsTheFolder()
+    {
+      start(new Folder { lclpath = dir("lcl"), rem_url = dir("target") });
+      string dat = Path.Combine(work, "sync.dat");
+      ((FieldInfo)member(main, "myselect")).SetValue(main, 0);
+      answer<AddLocal>(d =>
+      {
+        ((TextBox)get(d, "t_exclude")).Text = "*.tmp";
+        call(d, "save_Click", null, null);
+      });
+      call(main, "propertiesToolStripMenuItem_Click", null, null);
+      Assert.Equal("*.tmp", Folder.fromstring(File.ReadAllText(dat)).exclude);
+
+      ((FieldInfo)member(main, "myselect")).SetValue(main, 0);
+      call(main, "removeFromListToolStripMenuItem_Click", null, null);
+      ListBox list = (ListBox)get(main, "list");
+      Assert.True(wait_for(() => list.Items.Count == 0 && File.ReadAllText(dat) == ""));
+    }
+
+    [Fact]
     public void Config_SaveWritesTheSettingsFile()
     {
       Config c = new Config();
