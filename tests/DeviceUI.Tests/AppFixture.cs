@@ -66,10 +66,20 @@ namespace DeviceUI.Tests
             element.DispatchEvent(e);
         }
 
+        /// <summary>
+        /// The user quits from the tray menu (Exit) and confirms: the app terminates.
+        /// </summary>
         public void Dispose()
         {
-            NSApplication.SharedApplication.BeginInvokeOnMainThread(() => NSApplication.SharedApplication.Terminate(NSApplication.SharedApplication));
-            thread.Join(TimeSpan.FromSeconds(20));
+            OnMain(() =>
+            {
+                var page = Page(RenmeRia.GlobalUIController.Instance.Modal.Window, "dialogWebView");
+                NSApplication.SharedApplication.BeginInvokeOnMainThread(() => Click(Find(page, "Button", "yes")));
+                typeof(RenmeRia.AppDelegate).GetMethod("terminateApplication", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                    .Invoke(NSApplication.SharedApplication.Delegate, new object[] { null });
+            });
+            if (!thread.Join(TimeSpan.FromSeconds(20)))
+                throw new TimeoutException("Exit did not end the app");
         }
     }
 
