@@ -103,5 +103,38 @@ namespace DeviceUI.Tests
                 Assert.Equal("none", Find(MainPage, "Button", "mappings").Style.GetPropertyValue("display"));
             });
         }
+
+        /// <summary>Settings: a language picked from the drop-down list and confirmed with ok
+        /// comes back as its locale, with Save; cancel leaves the values as they were.</summary>
+        [Fact]
+        public void SettingsDialogReturnsTheChosenLanguage()
+        {
+            string skin = "SSE Skin", language = "en";
+            bool login = false;
+            var dialog = GlobalUIController.Instance.Settings.Window;
+            var page = Page(dialog, "settingsWebView");
+            var saved = app.OnMain(() =>
+            {
+                NSApplication.SharedApplication.BeginInvokeOnMainThread(() =>
+                {
+                    var languages = Find(Find(page, "DropDownButtonCMB", "language"), "ComboBoxDropDownList", "list");
+                    Click(Find(Find(page, "DropDownButtonCMB", "language"), "Button", "dropButton"));
+                    Click(languages.GetElementsByTagName("a").OfType<DomElement>().First(a => a.TextContent == "German"));
+                    Click(Find(page, "Button", "ok"));
+                });
+                return dialog.ShowSettingsGetRez(ref skin, ref language, ref login);
+            });
+            Assert.Equal(WPFMessageBoxResult.Save, saved);
+            Assert.Equal("de", language);
+            Assert.Equal("SSE Skin", skin);
+
+            var cancelled = app.OnMain(() =>
+            {
+                NSApplication.SharedApplication.BeginInvokeOnMainThread(() => Click(Find(page, "Button", "cancel")));
+                return dialog.ShowSettingsGetRez(ref skin, ref language, ref login);
+            });
+            Assert.Equal(WPFMessageBoxResult.Cancel, cancelled);
+            Assert.Equal("de", language);
+        }
     }
 }
