@@ -63,7 +63,7 @@ namespace RenmeRia
 			RectangleF windowRect = Frame;
 			SetFrameTopLeftPoint(new PointF((screenRect.Width - windowRect.Width) / 2, windowRect.Height + (screenRect.Height - windowRect.Height) / 2));
 
-			mainWindow.PrepareForDisplay(new LString("2f0b3c1e-6f2d-4d61-9a3b-5c0d7e1a9b42", "Settings").Translated, skin, language, login);
+			mainWindow.PrepareForDisplay(new LString("3397e55d-bdec-4370-94f1-12a5b0170bb9", "Settings").Translated, skin, language, login);
 
 			NSApplication.SharedApplication.ActivateIgnoringOtherApps(true);
 			NSApplication.SharedApplication.RunModalForWindow(this);

@@ -24,13 +24,15 @@ namespace DeviceUI.Tests
             Directory.CreateDirectory(Home);
             Environment.SetEnvironmentVariable("HOME", Home);
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Home, ".config"));
+            // The login-item script runner's stand-in lies beside the program.
+            Environment.SetEnvironmentVariable("PATH", AppDomain.CurrentDomain.BaseDirectory + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
             thread = new Thread(() => RenmeRia.MainClass.Main(new string[0])) { IsBackground = true };
             thread.Start();
-            WaitFor(() => NSApplication.SharedApplication.Delegate != null, false);
-            WaitFor(() => OnMain(() => RenmeRia.EventController.Instance.Profile != null), true);
+            WaitFor(() => NSApplication.SharedApplication.Delegate != null);
+            WaitFor(() => OnMain(() => RenmeRia.EventController.Instance.Profile != null));
         }
 
-        public void WaitFor(Func<bool> condition, bool onMain)
+        public void WaitFor(Func<bool> condition)
         {
             var limit = DateTime.Now.AddSeconds(90);
             while (!condition())

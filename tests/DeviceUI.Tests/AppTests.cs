@@ -104,37 +104,28 @@ namespace DeviceUI.Tests
             });
         }
 
-        /// <summary>Settings: a language picked from the drop-down list and confirmed with ok
-        /// comes back as its locale, with Save; cancel leaves the values as they were.</summary>
+        /// <summary>Settings from the tray menu: a language picked from its list and start at login,
+        /// confirmed with ok, are saved and the app becomes a login item.</summary>
         [Fact]
-        public void SettingsDialogReturnsTheChosenLanguage()
+        public void SettingsFromTheTrayMenuAreSaved()
         {
-            string skin = "SSE Skin", language = "en";
-            bool login = false;
-            var dialog = GlobalUIController.Instance.Settings.Window;
-            var page = Page(dialog, "settingsWebView");
-            var saved = app.OnMain(() =>
+            var page = Page(GlobalUIController.Instance.Settings.Window, "settingsWebView");
+            app.OnMain(() =>
             {
                 NSApplication.SharedApplication.BeginInvokeOnMainThread(() =>
                 {
-                    var languages = Find(Find(page, "DropDownButtonCMB", "language"), "ComboBoxDropDownList", "list");
-                    Click(Find(Find(page, "DropDownButtonCMB", "language"), "Button", "dropButton"));
-                    Click(languages.GetElementsByTagName("a").OfType<DomElement>().First(a => a.TextContent == "German"));
+                    var language = Find(page, "DropDownButtonCMB", "language");
+                    Click(Find(language, "Button", "dropButton"));
+                    Click(Find(language, "ComboBoxDropDownList", "list").GetElementsByTagName("a").OfType<DomElement>().First(a => a.TextContent == "German"));
+                    Click(Find(page, "Checkbox", "startOnLaunch"));
                     Click(Find(page, "Button", "ok"));
                 });
-                return dialog.ShowSettingsGetRez(ref skin, ref language, ref login);
+                typeof(AppDelegate).GetMethod("settingsDialog", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                    .Invoke(NSApplication.SharedApplication.Delegate, new object[] { null });
             });
-            Assert.Equal(WPFMessageBoxResult.Save, saved);
-            Assert.Equal("de", language);
-            Assert.Equal("SSE Skin", skin);
-
-            var cancelled = app.OnMain(() =>
-            {
-                NSApplication.SharedApplication.BeginInvokeOnMainThread(() => Click(Find(page, "Button", "cancel")));
-                return dialog.ShowSettingsGetRez(ref skin, ref language, ref login);
-            });
-            Assert.Equal(WPFMessageBoxResult.Cancel, cancelled);
-            Assert.Equal("de", language);
+            Assert.Equal("de", UserSettings.Language);
+            string items = System.IO.Path.Combine(app.Home, ".config", "login-items");
+            app.WaitFor(() => System.IO.File.Exists(items) && System.IO.File.ReadAllLines(items).Contains("RenmeRia"));
         }
     }
 }

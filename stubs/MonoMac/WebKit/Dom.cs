@@ -87,6 +87,11 @@ namespace MonoMac.WebKit
 		/// Returns false when a listener called PreventDefault.</summary>
 		public bool DispatchEvent (DomEvent evt)
 		{
+			// A click on a checkbox toggles it first and, unless a listener cancels it, is
+			// followed by a change event.
+			var checkbox = evt.Type == "click" && this is DomElement box && box.TagName.Equals ("input", StringComparison.OrdinalIgnoreCase)
+				&& (box.GetAttribute ("type") ?? "").Equals ("checkbox", StringComparison.OrdinalIgnoreCase) ? box : null;
+			checkbox?.Toggle ("checked");
 			evt.Target = this;
 			var path = new List<DomNode> ();
 			for (var n = ParentNode; n != null; n = n.ParentNode)
@@ -103,6 +108,13 @@ namespace MonoMac.WebKit
 					n.Fire (evt, false, false);
 				}
 			evt.CurrentTarget = null;
+			if (checkbox != null && evt.DefaultPrevented)
+				checkbox.Toggle ("checked");
+			else if (checkbox != null) {
+				var change = new DomEvent ();
+				change.InitEvent ("change", true, false);
+				checkbox.DispatchEvent (change);
+			}
 			return !evt.DefaultPrevented;
 		}
 
@@ -165,6 +177,7 @@ namespace MonoMac.WebKit
 		public void SetAttributeNS (string namespaceURI, string qualifiedName, string value) => Element.SetAttribute (namespaceURI, qualifiedName, value);
 		public void RemoveAttribute (string name) => Element.RemoveAttribute (name);
 		public bool HasAttribute (string name) => Element.HasAttribute (name);
+		internal void Toggle (string name) { if (HasAttribute (name)) RemoveAttribute (name); else SetAttribute (name, name); }
 		public DomAttr GetAttributeNode (string name) => Element.Attributes [name] is IAttr a ? new DomAttr (a) : null;
 		public DomNodeList GetElementsByTagName (string name) => new DomNodeList (Element.GetElementsByTagName (name).Select (Wrap));
 		public DomElement FirstElementChild => Wrap<DomElement> (Element.FirstElementChild);

@@ -118,19 +118,12 @@ namespace MonoMac.WebKit
 			return null;
 		}
 
-		/// <summary>Dispatches a bubbling event, as a user's action would. A click on a checkbox
-		/// first toggles it and then raises change.</summary>
+		/// <summary>Dispatches a bubbling event, as a user's action would.</summary>
 		internal static void Fire (DomElement el, string type)
 		{
-			bool checkbox = type == "click" && el.TagName.Equals ("input", StringComparison.OrdinalIgnoreCase)
-				&& (el.GetAttribute ("type") ?? "").Equals ("checkbox", StringComparison.OrdinalIgnoreCase);
-			if (checkbox)
-				Set (el, "checked", el.HasAttribute ("checked") ? "false" : "true");
 			var e = new DomEvent ();
 			e.InitEvent (type, true, true);
 			el.DispatchEvent (e);
-			if (checkbox)
-				Fire (el, "change");
 		}
 
 		static NSObject Get (DomElement el, string prop)
