@@ -278,6 +278,7 @@ BOOL ActionListExecute(int32_t h, uint32_t handle)
         if (getd(0, "step.type", ix, 0) == STEP_EVENT && on_action) on_action((uint32_t)getd(0, "step.a", ix, 0));
     }
     put(0, "executed", handle, getd(0, "executed", handle, 0) + 1);
+    put(0, "last", 0, handle);
     return 1;
 }
 
@@ -453,7 +454,8 @@ BOOL D3HGetFirmwareVersion(int32_t h, uint32_t *v)
 
 /* ---- test hooks (not part of the driver API) ----
  * SimGet/SimSet read and write the value store (device id; 0xFFFF = headset; 0 = driver:
- * action lists "list.len"/"step.*" with index handle<<32|step, "executed" per handle), e.g.
+ * action lists "list.len"/"step.*" with index handle<<32|step, "executed" per handle, "last"
+ * the handle last run), e.g.
  * SimSet(id, "battery", 0, 80) before PollChargerStatus. Key entries are under
  * "entry.kind/a/b/c" with index SimEntryKey(layer, page, usage, press).
  * SimKey is a key on the device: record mode -> record callback; else measure mode ->
