@@ -284,21 +284,28 @@ namespace Device.Tests
             DeviceCore.Start();
             const string hwid = "USB\\VID_1038&PID_1332&MI_00";
             uint mouse = SimConnect(hwid, true);
+            var states = new BlockingCollection<uint[]>();
             var changed = new BlockingCollection<bool>();
+            EventHandler<RenmeRia.DeviceStateController.BatterStateEventArgs> onState =
+                (s, e) => states.Add(new[] { e.ChargingMode, e.BatteryStatus });
             OnWoWWirelessBatteryStateChangedHandler onChanged = () => changed.Add(true);
+            RenmeRia.DeviceStateController.Instance.WoWBatteryStateEvent += onState;
             BLManager.WoWWirelessBatteryStateChanged += onChanged;
             try
             {
                 SimSet(mouse, "battery", 0, (long)BateryStatusEnum.Power75);
                 SimSet(mouse, "charging", 0, (long)BateryChargerModeEnum.ChargerOn);
-                Until(() => BLManager.ComsManager.WoWWirelessBatteryStatus == BateryStatusEnum.Power75
-                    && BLManager.ComsManager.WoWWirelessBatteryMode == BateryChargerModeEnum.ChargerOn);
+                // Polled once a second; values from before may come first.
+                while (!Take(states).SequenceEqual(new uint[] { 2, 4 }))
+                {
+                }
+                Assert.Equal(BateryStatusEnum.Power75, BLManager.ComsManager.WoWWirelessBatteryStatus);
+                Assert.Equal(BateryChargerModeEnum.ChargerOn, BLManager.ComsManager.WoWWirelessBatteryMode);
                 Take(changed);
-                var last = RenmeRia.DeviceStateController.Instance.OldBatteryArgs;
-                Assert.Equal(new uint[] { 2, 4 }, new[] { last.ChargingMode, last.BatteryStatus });
             }
             finally
             {
+                RenmeRia.DeviceStateController.Instance.WoWBatteryStateEvent -= onState;
                 BLManager.WoWWirelessBatteryStateChanged -= onChanged;
                 SimConnect(hwid, false);
             }
