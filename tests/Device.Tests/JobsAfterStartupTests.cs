@@ -11,6 +11,7 @@ using IxreRia.Actions;
 using IxreRia.BLManager;
 using IxreRia.BLManager.Entities;
 using IxreRia.Devices;
+using IxreRia.Utils;
 using Xunit;
 using CM = IxreRia.CommunicationsManager.CommunicationsManager;
 
@@ -182,6 +183,10 @@ namespace Device.Tests
                 SSShiftDeviceFunctionKeyID slot = Driver.EnumerateFunctionKeys(kb)[hotkey.MacroGUID];
                 Assert.Equal(new[] { 1, 0 }, new[] { slot.KeyNr, slot.LayerNr });
                 Assert.Equal(0, Get(kb, "mesure"));
+
+                // The hotkey now plays the macro.
+                SimKey(kb, 7, 145, true, 0);
+                Until(() => Get(0, "step.b", (ulong)Get(0, "last") << 32) == 4 && Get(0, "list.len", (ulong)Get(0, "last")) == 3);
             }
             finally
             {
@@ -330,6 +335,30 @@ namespace Device.Tests
             {
                 SimSet(d3, "firmware", 0, 1);
                 SimSet(free, "firmware", 0, 1);
+            }
+        }
+
+        [Fact]
+        public void UserSettingsAreStoredInTheUsersDatabase()
+        {
+            DeviceCore.Start();
+            string language = UserSettings.Language;
+            try
+            {
+                UserSettings.Language = "de";
+                UserSettings.ShowWoWActionWarning = false;
+                UserSettings.SetStringValueExt("LastTab", "Statistics");
+                Assert.Equal(new[] { "de", "0", "Statistics" },
+                    new[] { "Language", "ShowWoWActionWarning", "LastTab" }.Select(UserSettings.GetStringValueExt));
+                // The skin flags are only ever set.
+                UserSettings.D3SkinAvailable = true;
+                UserSettings.D3SkinAvailable = false;
+                Assert.True(UserSettings.D3SkinAvailable);
+            }
+            finally
+            {
+                UserSettings.Language = language;
+                UserSettings.ShowWoWActionWarning = true;
             }
         }
     }
