@@ -12,6 +12,7 @@ using IxreRia.BLManager;
 using IxreRia.BLManager.Entities;
 using IxreRia.Devices;
 using IxreRia.Utils;
+using Utilities;
 using Xunit;
 using CM = IxreRia.CommunicationsManager.CommunicationsManager;
 
@@ -62,6 +63,29 @@ namespace Device.Tests
             T item;
             Assert.True(q.TryTake(out item, 10000), "timed out");
             return item;
+        }
+
+        /// <summary>Plugs or unplugs a device and waits until the core has handled it (it
+        /// feeds its mapping again under the one lock the driver layer shares).</summary>
+        static uint Plug(string hwid, bool connected)
+        {
+            bool listed = Enumerable.Range(0, (int)Driver.EnumerateDevices())
+                .Any(i => new DeviceHID(Driver.GetHardwareID(Driver.GetDeviceID((uint)i))).Equals(new DeviceHID(hwid)));
+            var reloaded = new BlockingCollection<bool>();
+            ReloadDeviceListEventHandler onReload = () => reloaded.Add(true);
+            BLManager.OnReloadDeviceListEvent += onReload;
+            try
+            {
+                uint id = SimConnect(hwid, connected);
+                if (listed != connected)
+                    Take(reloaded);
+                new MutexLock("test").ExecuteCodeUsingLock(() => { });
+                return id;
+            }
+            finally
+            {
+                BLManager.OnReloadDeviceListEvent -= onReload;
+            }
         }
 
         /// <summary>Key presses and releases in the order the driver hands them on.</summary>
@@ -146,7 +170,7 @@ namespace Device.Tests
         {
             DeviceCore.Start();
             const string hwid = "USB\\VID_1038&PID_1100&MI_00";
-            uint kb = SimConnect(hwid, true);
+            uint kb = Plug(hwid, true);
             var recorded = new BlockingCollection<CM.UserRecordedActionEventArgs>();
             EventHandler<CM.UserRecordedActionEventArgs> onRecorded = (s, e) => recorded.Add(e);
             int actions = 0;
@@ -192,7 +216,7 @@ namespace Device.Tests
             {
                 BLManager.ComsManager.OnUserRecordedAction -= onRecorded;
                 Driver.OnExternalAction -= onAction;
-                SimConnect(hwid, false);
+                Plug(hwid, false);
             }
         }
 
@@ -288,7 +312,7 @@ namespace Device.Tests
         {
             DeviceCore.Start();
             const string hwid = "USB\\VID_1038&PID_1332&MI_00";
-            uint mouse = SimConnect(hwid, true);
+            uint mouse = Plug(hwid, true);
             var states = new BlockingCollection<uint[]>();
             var changed = new BlockingCollection<bool>();
             EventHandler<RenmeRia.DeviceStateController.BatterStateEventArgs> onState =
@@ -312,7 +336,7 @@ namespace Device.Tests
             {
                 RenmeRia.DeviceStateController.Instance.WoWBatteryStateEvent -= onState;
                 BLManager.WoWWirelessBatteryStateChanged -= onChanged;
-                SimConnect(hwid, false);
+                Plug(hwid, false);
             }
         }
 
