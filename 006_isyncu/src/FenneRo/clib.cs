@@ -205,7 +205,7 @@ namespace FenneRo
     /// </summary>
     public static string simple_encode(string s)
     {
-      return Uri.EscapeDataString(s ?? "");
+      return Uri.EscapeDataString(s ?? "").Replace("~", "%7E");
     }
 
     public static string simple_decode(string s)
