@@ -202,7 +202,12 @@ namespace Sync.Tests
       using (Peer ftp = Peer.Ftp("u", "pw"))
       {
         Directory.CreateDirectory(ftp.Dir + "/data");
-        first_sync(add("ftp://127.0.0.1:" + ftp.Port, "/data", "u", "pw"), ftp.Dir + "/data");
+        Folder f = add("ftp://127.0.0.1:" + ftp.Port, "/data", "u", "pw");
+        first_sync(f, ftp.Dir + "/data");
+        // the server keeps the uploaded file's date, so the next sync finds nothing to move
+        Assert.Equal(T, File.GetLastWriteTime(ftp.Dir + "/data/l.txt"));
+        sync(f);
+        Assert.Equal(0, f.nuploaded + f.ndownloaded + f.nbad);
       }
     }
   }
