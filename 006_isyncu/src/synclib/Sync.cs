@@ -28,7 +28,8 @@ namespace synclib
         }
         public static void wait(int seconds)
         {
-            while (nbusy > 0)
+            DateTime until = DateTime.Now.AddSeconds(seconds);
+            while (nbusy > 0 && DateTime.Now < until)
             {
                 Thread.Sleep(100);
             }
