@@ -15,7 +15,8 @@ namespace Sync.Tests
   /// </summary>
   sealed class Peer : IDisposable
   {
-    public readonly string Dir = Path.Combine(Path.GetTempPath(), "syncpeer_" + Guid.NewGuid().ToString("N"));
+    // under /tmp, which the server's own user (www-data for apache) can reach
+    public readonly string Dir = Path.Combine("/tmp", "syncpeer_" + Guid.NewGuid().ToString("N"));
     public readonly int Port;
     readonly Process proc;
 
