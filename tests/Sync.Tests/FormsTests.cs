@@ -170,6 +170,37 @@ namespace Sync.Tests
     }
 
     [Fact]
+    public void AddWebdav_TestListsTheServerFoldersAndTheSavedFolderSyncs()
+    {
+      using (Peer dav = Peer.Dav("u", "pw"))
+      {
+        start();
+        string lcl = dir("lcl", "w.txt");
+        string status = null;
+        string[] folders = null;
+        answer<AddWebdav>(d =>
+        {
+          ((TextBox)get(d, "t_url")).Text = "http://127.0.0.1:" + dav.Port;
+          ((TextBox)get(d, "t_user")).Text = "u";
+          ((TextBox)get(d, "t_pass")).Text = "pw";
+          ((TextBox)get(d, "t_lclpath")).Text = lcl;
+          call(d, "test_Click", null, null);
+          status = ((Label)get(d, "l_status")).Text;
+          ComboBox rem = (ComboBox)get(d, "c_rem_path");
+          folders = rem.Items.Cast<string>().ToArray();
+          rem.Text = "/dav";
+          call(d, "save_Click", null, null);
+        });
+        call(main, "addwebdav_Click", null, null);
+
+        Assert.StartsWith("Connection ok", status);
+        Assert.Contains("/dav", folders);
+        Assert.Equal("http://127.0.0.1:" + dav.Port + "/dav", Assert.Single(synclib.Sync.list).url);
+        Assert.True(wait_for(() => File.Exists(dav.Dir + "/www/dav/w.txt")));
+      }
+    }
+
+    [Fact]
     public void PropertiesEditIsSavedAndRemoveDropsTheFolder()
     {
       start(new Folder { lclpath = dir("lcl"), rem_url = dir("target") });
