@@ -7,6 +7,7 @@ using MonoMac.WebKit;
 using MonoMac.AppKit;
 using MonoMac.Foundation;
 using System.Timers;
+using WindowButtons = RenmeRia.Controllers.modal.WindowButtons;
 
 
 namespace RenmeRia.Controllers.settings
