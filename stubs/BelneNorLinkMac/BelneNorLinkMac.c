@@ -250,7 +250,8 @@ static void copy_list(uint32_t from, uint32_t to)
     put(0, "list.len", to, n);
 }
 BOOL ActionListCreate(int32_t h) { put(0, "list.len", 0, 0); return 1; }
-BOOL ActionListReset(int32_t h) { put(0, "list.len", 0, 0); return 1; }
+/* Reset drops every stored list, so the handles given out before run nothing any more. */
+BOOL ActionListReset(int32_t h) { drop(0, "step."); drop(0, "list."); drop(0, "executed"); return 1; }
 BOOL ActionListAddPress(int32_t h, uint32_t page, uint32_t usage, BOOL link) { return add_step(STEP_PRESS, page, usage, link); }
 BOOL ActionListAddRelease(int32_t h, uint32_t page, uint32_t usage, BOOL link) { return add_step(STEP_RELEASE, page, usage, link); }
 BOOL ActionListAddDelay(int32_t h, uint32_t delay) { return add_step(STEP_DELAY, delay, 0, 0); }
@@ -273,12 +274,12 @@ BOOL ActionListExecute(int32_t h, uint32_t handle)
 {
     int64_t n;
     if (handle == 0 || !get(0, "list.len", handle, &n)) return 0;
+    put(0, "last", 0, handle); /* before the steps: an event step may run another list */
     for (int64_t i = 0; i < n; i++) {
         uint64_t ix = ((uint64_t)handle << 32) | (uint64_t)i;
         if (getd(0, "step.type", ix, 0) == STEP_EVENT && on_action) on_action((uint32_t)getd(0, "step.a", ix, 0));
     }
     put(0, "executed", handle, getd(0, "executed", handle, 0) + 1);
-    put(0, "last", 0, handle);
     return 1;
 }
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Threading;
 using DriverCommunication;
@@ -52,16 +53,16 @@ namespace Device.Tests
             return SimGet(id, name, idx, out v) ? v : -1;
         }
 
-        static void Until(Func<bool> done)
+        static void Until(Func<bool> done, [CallerLineNumber] int line = 0)
         {
             for (DateTime end = DateTime.Now.AddSeconds(10); !done(); Thread.Sleep(20))
-                Assert.True(DateTime.Now < end, "timed out");
+                Assert.True(DateTime.Now < end, "timed out at line " + line);
         }
 
-        static T Take<T>(BlockingCollection<T> q)
+        static T Take<T>(BlockingCollection<T> q, [CallerLineNumber] int line = 0)
         {
             T item;
-            Assert.True(q.TryTake(out item, 10000), "timed out");
+            Assert.True(q.TryTake(out item, 10000), "timed out at line " + line);
             return item;
         }
 
