@@ -184,11 +184,17 @@ namespace Device.Tests
                 Until(() => Get(kb, "entry.kind", SimEntryKey(0, 7, 155, true)) == 1
                     && Get(kb, "entry.kind", SimEntryKey(0, 7, 145, true)) == 1);
 
+                // Record armed, then a key that is no hotkey: recording is called off.
                 SimKey(kb, 7, 155, true, 0);
                 Until(() => actions == 1);
                 Assert.Equal(1, Get(kb, "mesure"));
-                SimKey(kb, 7, 145, true, 0);
+                Keys(kb, 7, 4);
+                Until(() => Get(kb, "mesure") == 0);
+
+                SimKey(kb, 7, 155, true, 0);
                 Until(() => actions == 2);
+                SimKey(kb, 7, 145, true, 0);
+                Until(() => actions == 3);
                 Keys(kb, 7, 4);
                 SimKey(kb, 7, 155, true, 0);
 
