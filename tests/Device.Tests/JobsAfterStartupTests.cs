@@ -188,7 +188,7 @@ namespace Device.Tests
                 SimKey(kb, 7, 155, true, 0);
                 Until(() => actions == 1);
                 Assert.Equal(1, Get(kb, "mesure"));
-                Keys(kb, 7, 4);
+                SimKey(kb, 7, 4, true, 0);
                 Until(() => Get(kb, "mesure") == 0);
 
                 SimKey(kb, 7, 155, true, 0);
