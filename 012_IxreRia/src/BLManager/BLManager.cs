@@ -1289,7 +1289,7 @@ namespace IxreRia.BLManager
             return returned;
         }
 
-        private static string GetUniqueProfileName(string baseName, int maxLength, List<string> lst, int startIndex)
+        internal static string GetUniqueProfileName(string baseName, int maxLength, List<string> lst, int startIndex)
         {
             String str = String.Empty;
             // Tries "base (1)", "base (2)", ... and stops at the first name not already in the

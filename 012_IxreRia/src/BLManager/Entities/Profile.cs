@@ -769,27 +769,7 @@ namespace IxreRia.BLManager.Entities
             }
             if (!nameList.Contains(baseName))
                 return baseName;
-            return getUniqueName(baseName, maxLength, nameList, 1);
-        }
-
-        private static string getUniqueName(string baseName, int maxLength, List<string> lst, int startIndex)
-        {
-            string str = string.Empty;
-            for (int i = startIndex; i < int.MaxValue; i++)
-            {
-                str = baseName + " (" + i.ToString() + ")";
-                if (!lst.Contains(str))
-                {
-                    startIndex = i;
-                    break;
-                }
-            }
-            if (str.Length > maxLength)
-            {
-                str = baseName.Substring(0, baseName.Length - (str.Length - baseName.Length)).Trim();
-                str = getUniqueName(str, maxLength, lst, startIndex);
-            }
-            return str;
+            return BLManager.GetUniqueProfileName(baseName, maxLength, nameList, 1);
         }
 
         #endregion
@@ -871,15 +851,7 @@ namespace IxreRia.BLManager.Entities
         /// </summary>
         public Dictionary<int, string> GetHotKeyAlternators()
         {
-            var ret = new Dictionary<int, string>();
-            foreach (var hk in BLManager.HotKeys)
-            {
-                if (!ret.Keys.Contains(hk.Layer))
-                {
-                    ret.Add(hk.Layer, "[" + (hk.Layer + 1).ToString() + "]");
-                }
-            }
-            return ret;
+            return Device.GetHotKeyAlternators();
         }
 
         /// <summary>
