@@ -22,14 +22,6 @@ namespace BatchPDFCommand.Core
 
 		public Collection<string> Extensions { get; private set; }
 
-		/// <summary>
-		/// The first (main) extension.
-		/// </summary>
-		public string Extension
-		{
-			get { return Extensions[0]; }
-		}
-
 		public Collection<string> Wildcards
 		{
 			get { return new Collection<string>(Extensions.Select(ext => "*" + ext).ToList()); }

@@ -14,16 +14,11 @@ namespace Mozilla.CharDet
 		}
 
 		/// <summary>
-		/// Null until the detector is sure (Ude stays unsure on short input until DataEnd).
+		/// Null until the detector is sure.
 		/// </summary>
 		public string DetectedCharsetName
 		{
 			get { return _detector.IsDone() ? _detector.Charset : null; }
-		}
-
-		public void DataEnd()
-		{
-			_detector.DataEnd();
 		}
 	}
 }

@@ -6,8 +6,6 @@ using System.Threading;
 
 namespace Amib.Threading
 {
-	public delegate object WorkItemCallback(object state);
-
 	public class SmartThreadPool
 	{
 		private readonly int _idleTimeout;
@@ -40,11 +38,6 @@ namespace Amib.Threading
 					new Thread(Loop) { IsBackground = true }.Start();
 				}
 			}
-		}
-
-		public void QueueWorkItem(WorkItemCallback callback, object state)
-		{
-			QueueWorkItem(() => callback(state));
 		}
 
 		/// <summary>Blocks until every queued work item has run.</summary>

@@ -91,7 +91,7 @@ namespace WkHtmlToXSharp
 	public class MultiplexingConverter : IDisposable
 	{
 		/// <summary>The program run for each conversion.</summary>
-		public static string Program = "wkhtmltopdf";
+		private const string Program = "wkhtmltopdf";
 
 		public MultiplexingConverter()
 		{
@@ -106,7 +106,7 @@ namespace WkHtmlToXSharp
 
 		/// <summary>
 		/// Converts ObjectSettings.Page and returns the PDF bytes. A failure raises Error with the
-		/// program's message; with no handler it throws.
+		/// program's message.
 		/// </summary>
 		public byte[] Convert()
 		{
@@ -144,19 +144,9 @@ namespace WkHtmlToXSharp
 				{
 					return output.ToArray();
 				}
-				OnError(errorText.Result.Trim());
+				Error?.Invoke(this, new EventArgs<string>(errorText.Result.Trim()));
 				return null;
 			}
-		}
-
-		private void OnError(string message)
-		{
-			var handler = Error;
-			if (handler == null)
-			{
-				throw new InvalidOperationException(message);
-			}
-			handler(this, new EventArgs<string>(message));
 		}
 
 		private static void AddMargin(List<string> args, string flag, string value)
