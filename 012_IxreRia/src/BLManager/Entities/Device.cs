@@ -49,7 +49,7 @@ namespace IxreRia.BLManager.Entities
 
         #region Properties
         public Dictionary<int, Mappings> Mappings = new Dictionary<int, Mappings>();
-        private Dictionary<int, Mappings> HotKeyLayers = new Dictionary<int, Mappings>();
+        internal Dictionary<int, Mappings> HotKeyLayers = new Dictionary<int, Mappings>();
         public DevicePicture Picture { get { return _picture; } }
         public Guid ID
         {
@@ -822,7 +822,7 @@ namespace IxreRia.BLManager.Entities
         /// hotspot whose keys include the hotkey position's HID. With no match, the mapping keeps
         /// only its id, parent, layer and IsHotKey flag.
         /// </summary>
-        private void PrepareHotkeyLayers()
+        internal void PrepareHotkeyLayers()
         {
             HotKeyLayers = new Dictionary<int, Mappings>();
             foreach (var hk in BLManager.HotKeys)
@@ -885,7 +885,7 @@ namespace IxreRia.BLManager.Entities
         /// Returns the macro of the first hotkey at this position and layer, or Guid.Empty when
         /// none matches.
         /// </summary>
-        private Guid getHotKeyMacroID(int poz, int layer)
+        internal Guid getHotKeyMacroID(int poz, int layer)
         {
             foreach (var hk in BLManager.HotKeys)
             {

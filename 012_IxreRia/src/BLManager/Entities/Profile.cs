@@ -210,27 +210,7 @@ namespace IxreRia.BLManager.Entities
                 Alternators = new Dictionary<int, string>(Device.Alternators);
 
             //actions
-            Actions = new List<Action>();
-            parms = new SQLiteParameter[]
-            {
-                new SQLiteParameter("@profileId", _id)
-            };
-            rdr = BLManager.DBM.ExecuteReader(@"
-                select
-                    *, ProfileID ParentID
-                from
-                    ProfileActions
-                where
-                    ProfileID = @profileId",
-                parms) as DbDataReader;
-            while (rdr.Read())
-            {
-                ProfileAction action = new ProfileAction();
-                Action.readActionReader(rdr, action);
-                action.Parent = this;
-                Actions.Add(action);
-            }
-            rdr.Close();
+            Actions = loadActions("Profile", _id, this);
 
             //mappings
             Layers = new Dictionary<int, Mappings>();
@@ -267,27 +247,36 @@ namespace IxreRia.BLManager.Entities
         /// </summary>
         private void loadDefaultActions()
         {
-            _defaultActions = new List<Action>();
+            _defaultActions = loadActions("Device", _deviceId, Device);
+        }
+
+        /// <summary>
+        /// The rows of {tblPrefix}Actions owned by ownerId, as ProfileActions with the given parent.
+        /// </summary>
+        private static List<Action> loadActions(string tblPrefix, Guid ownerId, object parent)
+        {
+            List<Action> actions = new List<Action>();
             SQLiteParameter[] parms =
             {
-                new SQLiteParameter("@devId", _deviceId)
+                new SQLiteParameter("@ownerId", ownerId)
             };
-            var rdr = BLManager.DBM.ExecuteReader(@"
+            var rdr = BLManager.DBM.ExecuteReader(string.Format(@"
                 select
-                    *, DeviceID ParentID
+                    *, {0}ID ParentID
                 from
-                    DeviceActions
+                    {0}Actions
                 where
-                    DeviceID = @devId",
+                    {0}ID = @ownerId", tblPrefix),
                 parms) as DbDataReader;
             while (rdr.Read())
             {
                 ProfileAction action = new ProfileAction();
                 Action.readActionReader(rdr, action);
-                action.Parent = Device;
-                _defaultActions.Add(action);
+                action.Parent = parent;
+                actions.Add(action);
             }
             rdr.Close();
+            return actions;
         }
 
         /// <summary>
@@ -855,68 +844,37 @@ namespace IxreRia.BLManager.Entities
         }
 
         /// <summary>
-        /// Builds one mapping per hotkey, grouped by layer, from the device's hotkey hotspot whose
-        /// keys include the hotkey position's HID (as the device does for its own layers).
+        /// The device's hotkey mappings, built anew from the current hotkeys, as copies owned by
+        /// this profile.
         /// </summary>
         public void PrepareHotkeyLayers()
         {
+            Device.PrepareHotkeyLayers();
             HotKeyLayers = new Dictionary<int, Mappings>();
-            foreach (var hk in BLManager.HotKeys)
+            foreach (KeyValuePair<int, Mappings> layer in Device.HotKeyLayers)
             {
-                if (!HotKeyLayers.Keys.Contains(hk.Layer))
+                Mappings mappings = new Mappings();
+                foreach (Mapping deviceMap in layer.Value)
                 {
-                    HotKeyLayers.Add(hk.Layer, new Mappings());
-                }
-
-                ProfileMapping m = new ProfileMapping();
-                m.ID = Guid.NewGuid();
-                m.Parent = this;
-                m.Alternator = hk.Layer;
-                m.IsHotKey = true;
-                foreach (var hotspot in Device.DevicePicture.Hotspots)
-                {
-                    if (hotspot.IsHotKey && hotspot.Key.Contains(BLManager.PositionToHID[hk.Position]))
+                    Mapping m = deviceMap.Clone();
+                    m.Parent = this;
+                    m.IsHotKey = true;
+                    if (m.IsOriginal)
                     {
-                        m.HotspotID = hotspot.Id;
-                        m.HID = hotspot.Key;
-                        m.Page = hotspot.Page;
-                        m.LabelRectangle = hotspot.LabelRectangle;
-                        m.Points = hotspot.Coordinates;
-                        m.Type = hotspot.Type;
-                        if (hk.Action == null || hk.Action.IsDeleted)
-                        {
-                            // No macro recorded yet: an action with an empty press list, which
-                            // the driver feed writes as an empty hotkey.
-                            m.IsOriginal = true;
-                            m.Action = new ProfileAction();
-                            m.Action.ActionLists.press = new ActionList();
-                        }
-                        else
-                        {
-                            m.IsOriginal = false;
-                            m.Action = hk.Action.Clone();
-                            m.DefaultAction = hk.Action.Clone();
-                        }
+                        // No macro recorded yet: an action with an empty press list, which the
+                        // driver feed writes as an empty hotkey.
+                        m.Action = new ProfileAction();
+                        m.Action.ActionLists.press = new ActionList();
                     }
+                    mappings.Add(m);
                 }
-                HotKeyLayers[hk.Layer].Add(m);
+                HotKeyLayers.Add(layer.Key, mappings);
             }
         }
 
-        /// <summary>
-        /// Returns the macro of the first hotkey at this position and layer, or Guid.Empty when
-        /// none matches.
-        /// </summary>
         public Guid getHotKeyMacroID(int poz, int layer)
         {
-            foreach (var hk in BLManager.HotKeys)
-            {
-                if (hk.Position == poz && hk.Layer == layer)
-                {
-                    return hk.MacroGUID;
-                }
-            }
-            return Guid.Empty;
+            return Device.getHotKeyMacroID(poz, layer);
         }
 
         #endregion
