@@ -11,13 +11,11 @@ namespace synclib
   /// that path and come URL-encoded, as for WebDAV. One control connection, used by one call at
   /// a time.
   /// </summary>
-  internal class FtpRmt : Iface
+  internal class FtpRmt : Traffic, Iface
   {
     private Folder f;
     private FtpClient client;
     private string root;
-    private long tot_in;
-    private long tot_out;
 
     public FtpRmt(Folder f)
     {
@@ -71,20 +69,6 @@ namespace synclib
       {
         client.Dispose();
       }
-    }
-
-    public long get_total_in()
-    {
-      long total = tot_in;
-      tot_in = 0;
-      return total;
-    }
-
-    public long get_total_out()
-    {
-      long total = tot_out;
-      tot_out = 0;
-      return total;
     }
 
     /// <summary>

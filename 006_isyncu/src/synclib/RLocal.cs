@@ -8,11 +8,9 @@ namespace synclib
   /// Remote on a local, mapped or mounted folder (f.url is its path). Remote paths are relative
   /// to it and come URL-encoded, as for WebDAV.
   /// </summary>
-  internal class RLocal : Iface
+  internal class RLocal : Traffic, Iface
   {
     private Folder f;
-    private long tot_in;
-    private long tot_out;
 
     public RLocal(Folder f)
     {
@@ -29,20 +27,6 @@ namespace synclib
     public bool lock_exclusive(out string result) { result = ""; return true; }
     public bool unlock(string rmtpath, out string result) { result = ""; return true; }
     public void cleanup() { }
-
-    public long get_total_in()
-    {
-      long total = tot_in;
-      tot_in = 0;
-      return total;
-    }
-
-    public long get_total_out()
-    {
-      long total = tot_out;
-      tot_out = 0;
-      return total;
-    }
 
     /// <summary>
     /// Copies src to dest through a temporary file, telling prog each chunk; a size other than

@@ -9,29 +9,12 @@ using FenneRo;
 namespace synclib
 {
   /// <summary>
-  /// WebDAV access for one Folder. Remote paths are relative to f.url. Traffic counters are
-  /// estimates that build up until read.
+  /// Traffic counters of a remote, shared by every kind of remote.
   /// </summary>
-  internal class Remote : Iface
+  internal abstract class Traffic
   {
-    // WebDAV Multi-Status, not named in this framework's HttpStatusCode
-    private const HttpStatusCode MultiStatus = (HttpStatusCode)207;
-
-    private static XmlNamespaceManager nsmgr;
-    private long tot_in;
-    private long tot_out;
-    /// <summary>
-    /// Assumed header bytes added for each request and reply. For example, uploading a 1000-byte
-    /// file adds 1130 out and 130 in.
-    /// </summary>
-    private int HTTP_OVERHEAD = 130;
-    private Folder f = null;
-    public string locktoken = "";
-
-    public Remote(Folder f)
-    {
-      this.f = f;
-    }
+    protected long tot_in;
+    protected long tot_out;
 
     /// <summary>
     /// Returns the bytes counted since the last call and resets to zero, so each call gives a
@@ -49,6 +32,30 @@ namespace synclib
       long total = tot_out;
       tot_out = 0;
       return total;
+    }
+  }
+
+  /// <summary>
+  /// WebDAV access for one Folder. Remote paths are relative to f.url. Traffic counters are
+  /// estimates that build up until read.
+  /// </summary>
+  internal class Remote : Traffic, Iface
+  {
+    // WebDAV Multi-Status, not named in this framework's HttpStatusCode
+    private const HttpStatusCode MultiStatus = (HttpStatusCode)207;
+
+    private static XmlNamespaceManager nsmgr;
+    /// <summary>
+    /// Assumed header bytes added for each request and reply. For example, uploading a 1000-byte
+    /// file adds 1130 out and 130 in.
+    /// </summary>
+    private int HTTP_OVERHEAD = 130;
+    private Folder f = null;
+    public string locktoken = "";
+
+    public Remote(Folder f)
+    {
+      this.f = f;
     }
 
     public string get_locktoken()
