@@ -1,8 +1,6 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.util;
 using BatchPDFCommand.Main;
 using iTextSharp.text;
 using iTextSharp.text.pdf;
@@ -14,65 +12,8 @@ namespace BatchPdf.Tests
 	/// merge, burst, encrypt, decrypt and metadata through Start.Run (behind the licence gate),
 	/// and the gate itself through Start.Main.
 	/// </summary>
-	public class CoreVerbsTests : IDisposable
+	public class CoreVerbsTests : BatchTest
 	{
-		private readonly string _dir = Path.Combine(Path.GetTempPath(), "bpc-" + Guid.NewGuid().ToString("N"));
-		private readonly string _out;
-
-		public CoreVerbsTests()
-		{
-			_out = Path.Combine(_dir, "out");
-			Directory.CreateDirectory(_out);
-		}
-
-		public void Dispose()
-		{
-			Directory.Delete(_dir, true);
-		}
-
-		/// <summary>Writes a PDF of pages of the given width, with a bookmark to its last page.</summary>
-		private string MakePdf(string name, int pages, float width)
-		{
-			string path = Path.Combine(_dir, name);
-			Directory.CreateDirectory(Path.GetDirectoryName(path));
-			using (var stream = File.Create(path))
-			{
-				var document = new Document(new Rectangle(width, 300));
-				var writer = PdfWriter.GetInstance(document, stream);
-				document.Open();
-				for (int i = 1; i <= pages; i++)
-				{
-					document.NewPage();
-					document.Add(new Paragraph(name + " page " + i));
-				}
-				writer.Outlines = new List<INullValueDictionary<string, object>>
-				{
-					new NullValueDictionary<string, object> { ["Title"] = name, ["Action"] = "GoTo", ["Page"] = pages + " Fit" }
-				};
-				document.Close();
-			}
-			return path;
-		}
-
-		private static string Run(params string[] args)
-		{
-			var output = new StringWriter();
-			var error = new StringWriter();
-			var (oldOut, oldError) = (Console.Out, Console.Error);
-			Console.SetOut(output);
-			Console.SetError(error);
-			try
-			{
-				Start.Run(args);
-			}
-			finally
-			{
-				Console.SetOut(oldOut);
-				Console.SetError(oldError);
-			}
-			return output + error.ToString();
-		}
-
 		private static PdfReader Open(string path, string password = null)
 		{
 			return password == null ? new PdfReader(File.ReadAllBytes(path)) : new PdfReader(File.ReadAllBytes(path), DocWriter.GetIsoBytes(password));

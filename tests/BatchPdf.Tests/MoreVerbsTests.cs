@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
-using BatchPDFCommand.Main;
 using iTextSharp.text;
 using iTextSharp.text.pdf;
 using Org.BouncyCastle.Asn1.X509;
@@ -25,40 +24,9 @@ namespace BatchPdf.Tests
 	/// textmark, imagemark, stamp, sign, text, image and html through Start.Run (behind the
 	/// licence gate), checked in the PDF they write.
 	/// </summary>
-	public class MoreVerbsTests : IDisposable
+	public class MoreVerbsTests : BatchTest
 	{
 		private static readonly Encoding Latin1 = Encoding.GetEncoding(28591);
-		private readonly string _dir = Path.Combine(Path.GetTempPath(), "bpc-f-" + Guid.NewGuid().ToString("N"));
-		private readonly string _out;
-
-		public MoreVerbsTests()
-		{
-			_out = Path.Combine(_dir, "out");
-			Directory.CreateDirectory(_out);
-		}
-
-		public void Dispose()
-		{
-			Directory.Delete(_dir, true);
-		}
-
-		private string MakePdf(int pages)
-		{
-			string path = Path.Combine(_dir, "doc.pdf");
-			using (var stream = File.Create(path))
-			{
-				var document = new Document(new iTextSharp.text.Rectangle(600, 800));
-				PdfWriter.GetInstance(document, stream);
-				document.Open();
-				for (int i = 1; i <= pages; i++)
-				{
-					document.NewPage();
-					document.Add(new Paragraph("Page " + i));
-				}
-				document.Close();
-			}
-			return path;
-		}
 
 		private string MakePng(string name, int width, int height)
 		{
@@ -111,24 +79,6 @@ namespace BatchPdf.Tests
 			return path;
 		}
 
-		private static string Run(params string[] args)
-		{
-			var output = new StringWriter();
-			var (oldOut, oldError) = (Console.Out, Console.Error);
-			Console.SetOut(output);
-			Console.SetError(output);
-			try
-			{
-				Start.Run(args);
-			}
-			finally
-			{
-				Console.SetOut(oldOut);
-				Console.SetError(oldError);
-			}
-			return output.ToString();
-		}
-
 		private static string[] PageTexts(string pdf)
 		{
 			using (var document = PigDocument.Open(File.ReadAllBytes(pdf)))
@@ -161,7 +111,7 @@ namespace BatchPdf.Tests
 		[Fact]
 		public void TextMarkIsOnEveryPageAndVisibleByDefault()
 		{
-			string doc = MakePdf(2);
+			string doc = MakePdf("doc.pdf", 2, 600, 800);
 
 			Assert.Contains("1 items done", Run("textmark", "-i", doc, "-o", _out, "-t", "Draft Über", "-f", "DejaVu Sans", "-s", "30"));
 
@@ -178,7 +128,7 @@ namespace BatchPdf.Tests
 		[Fact]
 		public void TextMarkCustomPositionUnits()
 		{
-			string doc = MakePdf(1);
+			string doc = MakePdf("doc.pdf", 1, 600, 800);
 			string[] mark = { "textmark", "-i", doc, "-t", "X", "-f", "DejaVu Sans", "-s", "20", "--overwrite" };
 
 			Run(mark.Concat(new[] { "-o", Path.Combine(_dir, "c") }).ToArray());
@@ -198,7 +148,7 @@ namespace BatchPdf.Tests
 		[Fact]
 		public void ImageMarkOnEveryPageStampOnlyOnFirst()
 		{
-			string doc = MakePdf(3);
+			string doc = MakePdf("doc.pdf", 3, 600, 800);
 			string image = MakePng("mark.png", 40, 20);
 
 			Run("imagemark", "-i", doc, "-o", _out, "--image", image, "--opacity", "50", "--layout", "UpperLeftToLowerRight");
@@ -244,7 +194,7 @@ namespace BatchPdf.Tests
 		[Fact]
 		public void SignWithPfxGivesValidCertifiedVisibleSignature()
 		{
-			string doc = MakePdf(1);
+			string doc = MakePdf("doc.pdf", 1, 600, 800);
 			string pfx = MakePfx("secret");
 
 			Assert.Contains("1 items done", Run("sign", "-i", doc, "-o", _out, "--pfx", pfx, "--password", "secret",
