@@ -21,20 +21,12 @@ namespace Sync.Tests
   /// The Windows Forms program's own forms and handlers (run under xvfb-run). Each test has a
   /// fresh config folder, so the main form's work folder and main.lock are its own.
   /// </summary>
-  public class FormsTests : IDisposable
+  public class FormsTests : ConfigFolder, IDisposable
   {
-    readonly string root = Path.Combine(Path.GetTempPath(), "formstest_" + Guid.NewGuid().ToString("N"));
-    readonly string work;
     Mainform main;
 
     public FormsTests()
     {
-      Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", root);
-      work = Path.Combine(root, "isyncu");
-      Directory.CreateDirectory(work);
-      clib.set_work(work);
-      synclib.Sync.list.Clear();
-      synclib.Sync.is_online = true;
       Ini.init(Path.Combine(work, "config.dat"));
       Ini.do_set(En.paused, false);
       Ini.do_set(En.automodify, false);
@@ -94,14 +86,6 @@ namespace Sync.Tests
         act(d);
       };
       t.Start();
-    }
-
-    string dir(string name, params string[] files)
-    {
-      string d = Path.Combine(root, name);
-      Directory.CreateDirectory(d);
-      foreach (string f in files) File.WriteAllText(Path.Combine(d, f), f);
-      return d;
     }
 
     static bool wait_for(Func<bool> done)

@@ -16,19 +16,10 @@ namespace Sync.Tests
   /// The macOS program on the Cocoa stand-in: start-up through its delegate, and the rule editor.
   /// Each test has a fresh config folder.
   /// </summary>
-  public class MacUITests : IDisposable
+  public class MacUITests : ConfigFolder, IDisposable
   {
-    readonly string root = Path.Combine(Path.GetTempPath(), "mactest_" + Guid.NewGuid().ToString("N"));
-    readonly string work;
-
     public MacUITests()
     {
-      Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", root);
-      work = Path.Combine(root, "isyncu");
-      Directory.CreateDirectory(work);
-      clib.set_work(work);
-      synclib.Sync.list.Clear();
-      synclib.Sync.is_online = true;
       Ini.do_set(En.paused, false);
       Ini.do_set(En.automodify, true);
     }
@@ -72,14 +63,6 @@ namespace Sync.Tests
       for (int i = 0; i < 100 && !done(); i++)
         NSRunLoop.Main.RunUntil(NSDate.Now.AddSeconds(0.1));
       return done();
-    }
-
-    string dir(string name, params string[] files)
-    {
-      string d = Path.Combine(root, name);
-      Directory.CreateDirectory(d);
-      foreach (string f in files) File.WriteAllText(Path.Combine(d, f), f);
-      return d;
     }
 
     [Fact]
