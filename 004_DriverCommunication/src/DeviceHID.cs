@@ -42,11 +42,6 @@ namespace DriverCommunication
             get { return pid; }
         }
 
-        public int Vid
-        {
-            get { return vid; }
-        }
-
         /// <summary>
         /// Splits at '\' and '&amp;', then each part at its first '_', into lower-case keys:
         /// "USB\VID_1038&amp;PID_1362&amp;KID_00001A" gives vid=1038, pid=1362, kid=00001A. Parts

@@ -16,10 +16,7 @@ namespace ISSPlugin
 
     public interface ISSPlugin
     {
-        ISSEditor GetEditor();
         ISSDetector GetDetector();
-        ISSSettingsEditor GetSettingsEditor();
-        bool TestPrerequisities(out Dictionary<int, string> testResults);
         string GetDriverID();
         int InitializeDriverInstance(string sid, out string error);
         byte[] Serialize(object actions);
@@ -36,15 +33,10 @@ namespace ISSPlugin
 
     public interface ISSEditor
     {
-        event EventHandler OnStateChange;
-        void Load(object trigger);
-        object Save();
-        bool IsValidSaveState();
     }
 
     public interface ISSSettingsEditor : ISSEditor
     {
-        bool IsEdited();
     }
 
     /// <summary>The driver as the plugins see it.</summary>

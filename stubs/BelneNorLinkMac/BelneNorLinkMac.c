@@ -480,7 +480,6 @@ void SimKey(uint32_t id, uint32_t page, uint32_t usage, BOOL press, uint32_t cli
 }
 void SimMouse(uint32_t id, int32_t x, int32_t y, int32_t w) { if (valid(id) && getd(id, "mesure", 0, 0) && on_mouse) on_mouse(id, x, y, w); }
 void SimFree(uint32_t id, int32_t x1, int32_t y1, int32_t x2, int32_t y2) { if (valid(id) && on_free) on_free(id, x1, y1, x2, y2); }
-void SimActionEvent(uint32_t code) { if (on_action) on_action(code); }
 void SimHeadset(BOOL connected) { headset_present = connected != 0; if (on_headset) on_headset(headset_present); }
 uint32_t SimConnect(const char *hwid, BOOL connected)
 {
