@@ -33,9 +33,6 @@ namespace MonoMac.AppKit
 
 	public partial class NSApplication : NSResponder
 	{
-		/// <summary>What a modal run returns when nothing stops it (a test may set it).</summary>
-		public static int DefaultModalResponse { get; set; } = (int) NSRunResponse.Stopped;
-
 		readonly Stack<ModalSession> modals = new Stack<ModalSession> ();
 		internal readonly List<NSWindow> windows = new List<NSWindow> ();
 		volatile bool terminated;
@@ -48,8 +45,6 @@ namespace MonoMac.AppKit
 		public bool Active { get; private set; }
 		public NSWindow KeyWindow { get; internal set; }
 		public NSWindow MainWindow { get; internal set; }
-		public NSWindow ModalWindow { get; private set; }
-		public NSWindow [] Windows { get { lock (windows) return windows.ToArray (); } }
 		public NSEvent CurrentEvent { get; } = new NSEvent ();
 
 		/// <summary>Makes the calling thread the main thread.</summary>
@@ -81,7 +76,7 @@ namespace MonoMac.AppKit
 				}
 			}
 			app.Active = true;
-			app.Delegate?.FinishedLaunching (new NSNotification ("NSApplicationDidFinishLaunchingNotification", app, null));
+			app.Delegate?.FinishedLaunching (new NSNotification ());
 			MainLoop.Run (() => app.terminated, DateTime.MaxValue, false);
 			MainLoop.MainThread = null;
 		}
@@ -90,27 +85,24 @@ namespace MonoMac.AppKit
 		{
 			if (terminated)
 				return;
-			Delegate?.WillTerminate (new NSNotification ("NSApplicationWillTerminateNotification", this, null));
+			Delegate?.WillTerminate (new NSNotification ());
 			terminated = true;
 			MainLoop.Wake ();
 		}
 
 		/// <summary>Shows the window and runs the main-thread queue until StopModal; when nothing is
-		/// left to run and nobody stopped it, returns DefaultModalResponse.</summary>
+		/// left to run and nobody stopped it, returns Stopped.</summary>
 		public int RunModalForWindow (NSWindow theWindow)
 		{
 			var session = new ModalSession ();
-			var outer = ModalWindow;
 			modals.Push (session);
-			ModalWindow = theWindow;
 			theWindow?.Show ();
 			try {
 				MainLoop.Run (() => session.Stopped || terminated, DateTime.MaxValue, true);
 			} finally {
 				modals.Pop ();
-				ModalWindow = outer;
 			}
-			return session.Stopped ? session.Code : DefaultModalResponse;
+			return session.Stopped ? session.Code : (int) NSRunResponse.Stopped;
 		}
 
 		public void StopModal () => StopModalWithCode ((int) NSRunResponse.Stopped);
@@ -127,7 +119,6 @@ namespace MonoMac.AppKit
 
 		public void BeginSheet (NSWindow sheet, NSWindow docWindow) => sheet?.Show ();
 		public void EndSheet (NSWindow sheet) { }
-		public void EndSheet (NSWindow sheet, int returnCode) { }
 
 		public void ActivateIgnoringOtherApps (bool flag) => Active = true;
 		public void Hide (NSObject sender) => Active = false;
@@ -137,7 +128,9 @@ namespace MonoMac.AppKit
 		{
 			if (KeyWindow == w) KeyWindow = null;
 			if (MainWindow == w) MainWindow = null;
-			if (Windows.All (x => !x.IsVisible) && Delegate != null && Delegate.ApplicationShouldTerminateAfterLastWindowClosed (this))
+			bool allHidden;
+			lock (windows) allHidden = windows.All (x => !x.IsVisible);
+			if (allHidden && Delegate != null && Delegate.ApplicationShouldTerminateAfterLastWindowClosed (this))
 				Terminate (this);
 		}
 	}
@@ -258,8 +251,6 @@ namespace MonoMac.AppKit
 			items [dataType] = str;
 			return true;
 		}
-
-		public string GetStringForType (string dataType) => items.TryGetValue (dataType, out var s) ? s : null;
 	}
 
 	[Flags]
@@ -281,7 +272,6 @@ namespace MonoMac.AppKit
 		public NSUrl ExecutableUrl { get; private set; }
 		public NSUrl BundleUrl { get; private set; }
 		public string BundleIdentifier { get; private set; }
-		public bool Active => NSApplication.SharedApplication.Active;
 
 		public bool Activate (NSApplicationActivationOptions options)
 		{

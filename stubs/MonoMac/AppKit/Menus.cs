@@ -1,6 +1,6 @@
 // Stand-in for MonoMac.AppKit's menus, status bar, alerts, open/save panels, colours, images and
 // Bezier paths (Cocoa AppKit bindings): state in memory; an alert, panel or status item shown
-// writes one line to stdout. Modal answers come from static Default* properties a test may set.
+// writes one line to stdout. An alert answers with its first button, a panel with Cancel.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -16,15 +16,14 @@ namespace MonoMac.AppKit
 		readonly List<NSMenuItem> items = new List<NSMenuItem> ();
 
 		public NSMenu () { }
-		public NSMenu (string aTitle) { Title = aTitle; }
+		public NSMenu (string aTitle) { }
 
-		public string Title { get; set; } = "";
-		public NSMenuItem [] ItemArray () => items.ToArray ();
+		internal NSMenuItem [] ItemArray () => items.ToArray ();
 		public int Count => items.Count;
 		public NSMenuItem ItemAt (int index) => items [index];
 		public void AddItem (NSMenuItem newItem) => items.Add (newItem);
 
-		/// <summary>Does what choosing the item does: raises its Activated event and sends its action.</summary>
+		/// <summary>Does what choosing the item does: raises its Activated event.</summary>
 		public void PerformActionForItem (int index) => items [index].Perform ();
 	}
 
@@ -39,21 +38,13 @@ namespace MonoMac.AppKit
 
 		public string Title { get; set; } = "";
 		public NSAttributedString AttributedTitle { get => new NSAttributedString (Title); set => Title = value?.ToString (); }
-		public bool IsSeparatorItem { get; private set; }
-		public bool Enabled { get; set; } = true;
+		internal bool IsSeparatorItem { get; private set; }
 		public int Tag { get; set; }
 		public NSObject Target { get; set; }
-		public Selector Action { get; set; }
 
-		public event EventHandler Activated;
+		event EventHandler Activated;
 
-		internal void Perform ()
-		{
-			if (!Enabled)
-				return;
-			Activated?.Invoke (this, EventArgs.Empty);
-			PerformSelector (Target ?? NSApplication.SharedApplication.Delegate, Action?.Name, this);
-		}
+		internal void Perform () => Activated?.Invoke (this, EventArgs.Empty);
 	}
 
 	public partial class NSStatusBar : NSObject
@@ -64,7 +55,7 @@ namespace MonoMac.AppKit
 
 		public NSStatusItem CreateStatusItem (float length)
 		{
-			var item = new NSStatusItem { Length = length };
+			var item = new NSStatusItem ();
 			items.Add (item);
 			return item;
 		}
@@ -72,19 +63,15 @@ namespace MonoMac.AppKit
 		public void RemoveStatusItem (NSStatusItem item) => items.Remove (item);
 	}
 
-	/// <summary>Shown in the menu bar once it has an image or title: one line on stdout.</summary>
+	/// <summary>Shown in the menu bar once it has an image: one line on stdout.</summary>
 	public partial class NSStatusItem : NSObject
 	{
 		NSImage image;
-		string title;
 		bool shown;
 
-		public float Length { get; set; }
 		public NSMenu Menu { get; set; }
 		public bool HighlightMode { get; set; }
-		public string ToolTip { get; set; }
 		public NSImage Image { get => image; set { image = value; Show (); } }
-		public string Title { get => title; set { title = value; Show (); } }
 
 		/// <summary>Opens the menu under the item: one line listing its items.</summary>
 		public void PopUpStatusItemMenu (NSMenu menu)
@@ -97,37 +84,26 @@ namespace MonoMac.AppKit
 			if (shown)
 				return;
 			shown = true;
-			Console.WriteLine ("[status item] " + (string.IsNullOrEmpty (title) ? image?.Name ?? "" : title));
+			Console.WriteLine ("[status item] " + (image?.Name ?? ""));
 		}
 	}
 
-	public enum NSAlertButtonReturn { First = 1000, Second = 1001, Third = 1002 }
-
-	/// <summary>RunModal and sheets answer with DefaultResponse (first button unless a test sets it).</summary>
+	/// <summary>RunModal and sheets answer with the first button.</summary>
 	public partial class NSAlert : NSObject
 	{
-		readonly List<NSButton> buttons = new List<NSButton> ();
-
-		public static int DefaultResponse { get; set; } = (int) NSAlertButtonReturn.First;
+		const int FirstButtonReturn = 1000;
 
 		public string MessageText { get; set; } = "";
 		public string InformativeText { get; set; } = "";
-		public NSButton [] Buttons => buttons.ToArray ();
-		public NSWindow Window { get; } = new NSPanel ();
 
-		public NSButton AddButton (string title)
-		{
-			var b = new NSButton { Title = title };
-			buttons.Add (b);
-			return b;
-		}
+		public NSButton AddButton (string title) => new NSButton { Title = title };
 
 		void Show () => Console.WriteLine ("[alert] " + MessageText + (string.IsNullOrEmpty (InformativeText) ? "" : " - " + InformativeText));
 
 		public int RunModal ()
 		{
 			Show ();
-			return DefaultResponse;
+			return FirstButtonReturn;
 		}
 
 		/// <summary>Shows the alert on the window; the answer goes to the delegate's method exported
@@ -135,8 +111,7 @@ namespace MonoMac.AppKit
 		public void BeginSheet (NSWindow window, NSObject modalDelegate, Selector didEndSelector, IntPtr contextInfo)
 		{
 			Show ();
-			int response = DefaultResponse;
-			BeginInvokeOnMainThread (() => PerformSelector (modalDelegate, didEndSelector?.Name, this, response, null));
+			BeginInvokeOnMainThread (() => PerformSelector (modalDelegate, didEndSelector?.Name, this, FirstButtonReturn, null));
 		}
 	}
 
@@ -144,71 +119,34 @@ namespace MonoMac.AppKit
 
 	public delegate void NSSavePanelComplete (int result);
 
-	/// <summary>Answers with DefaultResponse (Cancel unless a test sets it).</summary>
+	/// <summary>Answers Cancel: no user picks a file here.</summary>
 	public partial class NSSavePanel : NSPanel
 	{
-		public static int DefaultResponse { get; set; } = (int) NSPanelButtonType.Cancel;
-
-		public NSSavePanel () { }
-		public NSSavePanel (IntPtr handle) : base (handle) { }
-		public NSSavePanel (NSCoder coder) : base (coder) { }
-
-		public string Message { get; set; } = "";
-		public virtual NSUrl Url { get; protected set; }
 		public bool CanCreateDirectories { get; set; }
-
-		protected virtual void Answer (int response) { }
-
-		int Present ()
-		{
-			Console.WriteLine ("[panel] " + (string.IsNullOrEmpty (Message) ? (string.IsNullOrEmpty (Title) ? GetType ().Name : Title) : Message));
-			int response = DefaultResponse;
-			Answer (response);
-			return response;
-		}
-
-		public int RunModal () => Present ();
 
 		/// <summary>Shows the panel as a sheet; the handler gets the answer from the main-thread queue.</summary>
 		public void BeginSheet (NSWindow window, NSSavePanelComplete onComplete)
 		{
-			int response = Present ();
-			BeginInvokeOnMainThread (() => onComplete (response));
+			Console.WriteLine ("[panel] " + (string.IsNullOrEmpty (Title) ? GetType ().Name : Title));
+			BeginInvokeOnMainThread (() => onComplete ((int) NSPanelButtonType.Cancel));
 		}
 	}
 
-	/// <summary>On an OK answer, the chosen URLs are DefaultUrls (a test sets them).</summary>
+	/// <summary>Cancelled, so no URL is chosen.</summary>
 	public partial class NSOpenPanel : NSSavePanel
 	{
-		public static NSUrl [] DefaultUrls { get; set; } = new NSUrl [0];
-
-		public NSOpenPanel () { }
-		public NSOpenPanel (IntPtr handle) : base (handle) { }
-		public NSOpenPanel (NSCoder coder) : base (coder) { }
-
 		public bool CanChooseFiles { get; set; } = true;
 		public bool CanChooseDirectories { get; set; }
 		public bool AllowsMultipleSelection { get; set; }
-		public NSUrl [] Urls { get; private set; } = new NSUrl [0];
-		public override NSUrl Url { get => Urls.FirstOrDefault (); protected set { } }
-
-		protected override void Answer (int response)
-		{
-			Urls = response == (int) NSPanelButtonType.Ok ? DefaultUrls.Take (AllowsMultipleSelection ? int.MaxValue : 1).ToArray () : new NSUrl [0];
-		}
+		public NSUrl [] Urls { get; } = new NSUrl [0];
 	}
 
+	/// <summary>Nothing is drawn: a colour is its components, compared by value.</summary>
 	public partial class NSColor : NSObject
 	{
-		NSColor (float r, float g, float b, float a)
-		{
-			RedComponent = r; GreenComponent = g; BlueComponent = b; AlphaComponent = a;
-		}
+		readonly (float r, float g, float b, float a) rgba;
 
-		public float RedComponent { get; private set; }
-		public float GreenComponent { get; private set; }
-		public float BlueComponent { get; private set; }
-		public float AlphaComponent { get; private set; }
+		NSColor (float r, float g, float b, float a) { rgba = (r, g, b, a); }
 
 		public static NSColor FromCalibratedRgba (float red, float green, float blue, float alpha) => new NSColor (red, green, blue, alpha);
 
@@ -221,21 +159,15 @@ namespace MonoMac.AppKit
 		public static NSColor DarkGray => new NSColor (1 / 3f, 1 / 3f, 1 / 3f, 1);
 		public static NSColor Clear => new NSColor (0, 0, 0, 0);
 
-		/// <summary>The colour drawing uses next.</summary>
-		public static NSColor Current { get; private set; } = Black;
-		public void Set () => Current = this;
+		public void Set () { }
 
-		public override bool Equals (object obj) => obj is NSColor c && c.RedComponent == RedComponent && c.GreenComponent == GreenComponent
-			&& c.BlueComponent == BlueComponent && c.AlphaComponent == AlphaComponent;
-		public override int GetHashCode () => (RedComponent, GreenComponent, BlueComponent, AlphaComponent).GetHashCode ();
+		public override bool Equals (object obj) => obj is NSColor c && c.rgba.Equals (rgba);
+		public override int GetHashCode () => rgba.GetHashCode ();
 	}
 
 	/// <summary>An image file; its size is read from the file's header (PNG), else zero.</summary>
 	public partial class NSImage : NSObject
 	{
-		public NSImage () { }
-		public NSImage (SizeF size) { Size = size; }
-
 		public NSImage (string filename)
 		{
 			Name = filename;
@@ -249,7 +181,7 @@ namespace MonoMac.AppKit
 			}
 		}
 
-		public string Name { get; set; }
+		internal string Name { get; set; }
 		public SizeF Size { get; set; }
 
 		/// <summary>The named image from the bundle's resources (name.png, .tiff, .icns), else null.</summary>
@@ -292,18 +224,8 @@ namespace MonoMac.AppKit
 			ClosePath ();
 		}
 
-		/// <summary>The corners are kept square: only point containment and bounds are used here.</summary>
+		/// <summary>The corners are kept square: only point containment is used here.</summary>
 		public void AppendPathWithRoundedRect (RectangleF rect, float xRadius, float yRadius) => AppendPathWithRect (rect);
-
-		public RectangleF Bounds {
-			get {
-				var pts = figures.SelectMany (f => f).ToList ();
-				if (pts.Count == 0)
-					return RectangleF.Empty;
-				float x0 = pts.Min (p => p.X), y0 = pts.Min (p => p.Y);
-				return new RectangleF (x0, y0, pts.Max (p => p.X) - x0, pts.Max (p => p.Y) - y0);
-			}
-		}
 
 		public bool Contains (PointF point)
 		{
@@ -317,6 +239,5 @@ namespace MonoMac.AppKit
 		}
 
 		public void Stroke () { }
-		public void Fill () { }
 	}
 }

@@ -62,7 +62,6 @@ namespace MonoMac.AppKit
 			get => visible;
 			set { if (value) Show (); else OrderOut (this); }
 		}
-		public bool IsMiniaturized { get; private set; }
 		public NSWindowController WindowController { get; internal set; }
 		public virtual bool PreventsApplicationTerminationWhenModal { get; set; } = true;
 		public virtual bool CanBecomeKeyWindow => true;
@@ -73,7 +72,7 @@ namespace MonoMac.AppKit
 		public NSView ContentView {
 			get {
 				if (contentView == null)
-					ContentView = new NSView (new RectangleF (PointF.Empty, frame.Size));
+					ContentView = new NSView { Frame = new RectangleF (PointF.Empty, frame.Size) };
 				return contentView;
 			}
 			set {
@@ -86,7 +85,6 @@ namespace MonoMac.AppKit
 		/// <summary>Puts the window on screen: one line with its title (or its class's name).</summary>
 		internal void Show ()
 		{
-			IsMiniaturized = false;
 			if (visible)
 				return;
 			visible = true;
@@ -105,7 +103,7 @@ namespace MonoMac.AppKit
 
 		public void MakeKeyWindow () { if (CanBecomeKeyWindow) NSApplication.SharedApplication.KeyWindow = this; }
 		public void BecomeMainWindow () { if (CanBecomeMainWindow) NSApplication.SharedApplication.MainWindow = this; }
-		public void Miniaturize (NSObject sender) => IsMiniaturized = true;
+		public void Miniaturize (NSObject sender) { }
 
 		public void OrderOut (NSObject sender)
 		{
@@ -144,7 +142,6 @@ namespace MonoMac.AppKit
 		public NSPanel () { }
 		public NSPanel (IntPtr handle) : base (handle) { }
 		public NSPanel (NSCoder coder) : base (coder) { }
-		public NSPanel (RectangleF contentRect, NSWindowStyle aStyle, NSBackingStore bufferingType, bool deferCreation) : base (contentRect, aStyle, bufferingType, deferCreation) { }
 	}
 
 	/// <summary>With a nib name, the window is built on first use of Window: an instance of the
@@ -158,9 +155,8 @@ namespace MonoMac.AppKit
 		public NSWindowController (IntPtr handle) : base (handle) { }
 		public NSWindowController (NSCoder coder) : base (coder) { }
 		public NSWindowController (string windowNibName) { WindowNibName = windowNibName; }
-		public NSWindowController (NSWindow window) { Window = window; }
 
-		public string WindowNibName { get; private set; }
+		string WindowNibName { get; set; }
 
 		public NSWindow Window {
 			get {
@@ -186,7 +182,6 @@ namespace MonoMac.AppKit
 		}
 
 		public virtual void ShowWindow (NSObject sender) => Window?.MakeKeyAndOrderFront (sender);
-		public virtual void Close () => Window?.Close ();
 	}
 
 	/// <summary>With a nib name, the view is built on first use of View: an instance of the NSView
@@ -201,7 +196,7 @@ namespace MonoMac.AppKit
 		public NSViewController (NSCoder coder) : base (coder) { }
 		public NSViewController (string nibNameOrNull, NSBundle nibBundleOrNull) { NibName = nibNameOrNull; }
 
-		public string NibName { get; private set; }
+		string NibName { get; set; }
 
 		public NSView View {
 			get {
@@ -233,12 +228,11 @@ namespace MonoMac.AppKit
 		public NSView () { }
 		public NSView (IntPtr handle) : base (handle) { }
 		public NSView (NSCoder coder) : base (coder) { }
-		public NSView (RectangleF frameRect) { Frame = frameRect; }
 
 		public virtual RectangleF Frame { get; set; }
 		public RectangleF Bounds { get => new RectangleF (PointF.Empty, Frame.Size); set => Frame = new RectangleF (Frame.Location, value.Size); }
 		public NSWindow Window => window ?? Superview?.Window;
-		public NSView Superview { get; private set; }
+		NSView Superview { get; set; }
 		public bool Hidden { get; set; }
 		public bool NeedsDisplay { get; set; }
 		public string ToolTip { get; set; }
@@ -270,8 +264,6 @@ namespace MonoMac.AppKit
 
 	}
 
-	public enum NSCellStateValue { Mixed = -1, Off = 0, On = 1 }
-
 	public partial class NSTextFieldCell : NSObject
 	{
 		public NSColor TextColor { get; set; } = NSColor.Black;
@@ -286,24 +278,18 @@ namespace MonoMac.AppKit
 		public NSControl () { }
 		public NSControl (IntPtr handle) : base (handle) { }
 		public NSControl (NSCoder coder) : base (coder) { }
-		public NSControl (RectangleF frameRect) : base (frameRect) { }
 
 		public virtual string StringValue { get; set; } = "";
-		public int IntValue { get => int.TryParse (StringValue, out var i) ? i : 0; set => StringValue = value.ToString (); }
 		public bool Enabled { get; set; } = true;
-		public NSObject Target { get; set; }
-		public Selector Action { get; set; }
 
 		public event EventHandler Activated;
 
-		/// <summary>Does what a click does: nothing while disabled, else raises Activated and sends
-		/// the action to the target.</summary>
+		/// <summary>Does what a click does: nothing while disabled, else raises Activated.</summary>
 		public virtual void PerformClick (NSObject sender)
 		{
 			if (!Enabled)
 				return;
 			Activated?.Invoke (this, EventArgs.Empty);
-			PerformSelector (Target, Action?.Name, this);
 		}
 	}
 
@@ -312,24 +298,13 @@ namespace MonoMac.AppKit
 		public NSButton () { }
 		public NSButton (IntPtr handle) : base (handle) { }
 		public NSButton (NSCoder coder) : base (coder) { }
-		public NSButton (RectangleF frameRect) : base (frameRect) { }
 
 		public string Title { get; set; } = "";
-		public NSCellStateValue State { get; set; }
-		public NSImage Image { get; set; }
 	}
 
 	public partial class NSTextField : NSControl
 	{
-		public NSTextField () { }
-		public NSTextField (IntPtr handle) : base (handle) { }
-		public NSTextField (NSCoder coder) : base (coder) { }
-		public NSTextField (RectangleF frameRect) : base (frameRect) { }
-
 		public NSColor TextColor { get; set; } = NSColor.Black;
-		public NSColor BackgroundColor { get; set; }
-		public bool DrawsBackground { get; set; }
-		public string PlaceholderString { get; set; }
 
 		public event EventHandler Changed;
 
@@ -342,24 +317,14 @@ namespace MonoMac.AppKit
 		}
 	}
 
-	public partial class NSSecureTextField : NSTextField
-	{
-		public NSSecureTextField () { }
-		public NSSecureTextField (IntPtr handle) : base (handle) { }
-		public NSSecureTextField (NSCoder coder) : base (coder) { }
-	}
+	public partial class NSSecureTextField : NSTextField { }
 
 	public partial class NSPopUpButton : NSButton
 	{
 		readonly List<NSMenuItem> items = new List<NSMenuItem> ();
 
-		public NSPopUpButton () { }
-		public NSPopUpButton (IntPtr handle) : base (handle) { }
-		public NSPopUpButton (NSCoder coder) : base (coder) { }
-
-		public int IndexOfSelectedItem { get; private set; } = -1;
+		int IndexOfSelectedItem { get; set; } = -1;
 		public NSMenuItem SelectedItem => IndexOfSelectedItem >= 0 && IndexOfSelectedItem < items.Count ? items [IndexOfSelectedItem] : null;
-		public NSMenuItem ItemAt (int index) => items [index];
 
 		public void AddItem (string title)
 		{
@@ -369,34 +334,20 @@ namespace MonoMac.AppKit
 
 		public void RemoveAllItems () { items.Clear (); IndexOfSelectedItem = -1; }
 		public void SelectItem (int index) => IndexOfSelectedItem = index;
-		public void SelectItem (string title) => IndexOfSelectedItem = items.FindIndex (i => i.Title == title);
 	}
 
 	public partial class NSProgressIndicator : NSView
 	{
-		public NSProgressIndicator () { }
-		public NSProgressIndicator (IntPtr handle) : base (handle) { }
-		public NSProgressIndicator (NSCoder coder) : base (coder) { }
-
-		public bool Animating { get; private set; }
-		public void StartAnimation (NSObject sender) => Animating = true;
-		public void StopAnimation (NSObject sender) => Animating = false;
+		public void StartAnimation (NSObject sender) { }
 	}
 
 	public partial class NSBox : NSView
 	{
-		public NSBox () { }
-		public NSBox (IntPtr handle) : base (handle) { }
-		public NSBox (NSCoder coder) : base (coder) { }
 		public string Title { get; set; } = "";
-		public NSView ContentView { get; set; }
 	}
 
 	public partial class NSScrollView : NSView
 	{
-		public NSScrollView () { }
-		public NSScrollView (IntPtr handle) : base (handle) { }
-		public NSScrollView (NSCoder coder) : base (coder) { }
 		public bool HasVerticalScroller { get; set; }
 		public NSScroller VerticalScroller { get; set; } = new NSScroller ();
 		public void FlashScrollers () { }
@@ -410,23 +361,14 @@ namespace MonoMac.AppKit
 
 	public partial class NSText : NSView
 	{
-		public NSText () { }
-		public NSText (IntPtr handle) : base (handle) { }
-		public NSText (NSCoder coder) : base (coder) { }
 		public string Value { get; set; } = "";
 		public void ScrollRangeToVisible (NSRange range) { }
 	}
 
-	public partial class NSTextView : NSText
-	{
-		public NSTextView () { }
-		public NSTextView (IntPtr handle) : base (handle) { }
-		public NSTextView (NSCoder coder) : base (coder) { }
-	}
+	public partial class NSTextView : NSText { }
 
 	public partial class NSTableColumn : NSObject
 	{
-		public NSTableColumn () { }
 		public NSTableColumn (string identifier) { Identifier = new NSString (identifier); }
 		public NSObject Identifier { get; set; }
 	}
@@ -439,66 +381,31 @@ namespace MonoMac.AppKit
 		public virtual void WillDisplayCell (NSTableView tableView, NSObject cell, NSTableColumn tableColumn, int row) { }
 	}
 
-	/// <summary>Rows come from the data source's exported row-count and object-value methods.</summary>
+	/// <summary>Nothing is drawn and no user picks a row: the selection stays empty.</summary>
 	public partial class NSTableView : NSControl
 	{
-		public NSTableView () { }
-		public NSTableView (IntPtr handle) : base (handle) { }
-		public NSTableView (NSCoder coder) : base (coder) { }
-
 		public NSTableViewDataSource DataSource { get; set; }
 		public NSTableViewDelegate Delegate { get; set; }
 		public SizeF IntercellSpacing { get; set; }
-		readonly SortedSet<int> selected = new SortedSet<int> ();
-		readonly Dictionary<string, (NSObject observable, string keyPath, NSDictionary options)> bindings = new Dictionary<string, (NSObject, string, NSDictionary)> ();
 
-		public int SelectedRow => selected.Count == 0 ? -1 : selected.Min;
-		public NSIndexSet SelectedRows => new NSIndexSet (selected);
-		public int RowCount => DataSource == null ? 0 : Convert.ToInt32 (PerformSelector (DataSource, "numberOfRowsInTableView:", this) ?? 0);
+		public int SelectedRow => -1;
+		public NSIndexSet SelectedRows => new NSIndexSet (new int [0]);
 
-		public void ReloadData () => selected.RemoveWhere (r => r >= RowCount);
-
-		public void SelectRow (int row, bool byExtendingSelection)
-		{
-			if (!byExtendingSelection)
-				selected.Clear ();
-			selected.Add (row);
-			Delegate?.SelectionDidChange (new NSNotification ("NSTableViewSelectionDidChangeNotification", this, null));
-		}
-
-		public void DeselectAll (NSObject sender) => selected.Clear ();
-
-		public void Bind (string binding, NSObject observable, string keyPath, NSDictionary options)
-		{
-			bindings [binding] = (observable, keyPath, options);
-		}
+		public void ReloadData () { }
+		public void DeselectAll (NSObject sender) { }
+		public void Bind (string binding, NSObject observable, string keyPath, NSDictionary options) { }
 	}
 
 	public partial class NSIndexSet : NSObject, IEnumerable<int>
 	{
 		readonly int [] indexes;
-		public NSIndexSet (IEnumerable<int> indexes) { this.indexes = indexes.OrderBy (i => i).ToArray (); }
+		internal NSIndexSet (IEnumerable<int> indexes) { this.indexes = indexes.OrderBy (i => i).ToArray (); }
 		public int Count => indexes.Length;
 		public IEnumerator<int> GetEnumerator () => ((IEnumerable<int>) indexes).GetEnumerator ();
 		System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator () => GetEnumerator ();
 	}
 
-	public partial class NSToolbarItem : NSObject
-	{
-		public NSToolbarItem () { }
-		public NSToolbarItem (IntPtr handle) : base (handle) { }
-		public NSToolbarItem (NSCoder coder) : base (coder) { }
-		public string Label { get; set; } = "";
-		public string ToolTip { get; set; }
-		public NSImage Image { get; set; }
-		public bool Enabled { get; set; } = true;
-		public event EventHandler Activated;
-	}
+	public partial class NSToolbarItem : NSObject { }
 
-	public partial class NSArrayController : NSObject
-	{
-		public NSArrayController () { }
-		public NSArrayController (IntPtr handle) : base (handle) { }
-		public NSArrayController (NSCoder coder) : base (coder) { }
-	}
+	public partial class NSArrayController : NSObject { }
 }

@@ -15,9 +15,8 @@ namespace MonoMac.Foundation
 	[AttributeUsage (AttributeTargets.Class | AttributeTargets.Interface)]
 	public partial class RegisterAttribute : Attribute
 	{
-		public RegisterAttribute () { }
 		public RegisterAttribute (string name) { Name = name; }
-		public string Name { get; set; }
+		public string Name { get; private set; }
 	}
 
 	[AttributeUsage (AttributeTargets.Method | AttributeTargets.Property | AttributeTargets.Constructor)]
@@ -32,13 +31,11 @@ namespace MonoMac.Foundation
 	public partial class OutletAttribute : ExportAttribute
 	{
 		public OutletAttribute () { }
-		public OutletAttribute (string name) : base (name) { }
 	}
 
 	[AttributeUsage (AttributeTargets.Method)]
 	public partial class ActionAttribute : ExportAttribute
 	{
-		public ActionAttribute () { }
 		public ActionAttribute (string selector) : base (selector) { }
 	}
 
@@ -104,14 +101,11 @@ namespace MonoMac.Foundation
 
 	public partial class NSObject : IDisposable
 	{
-		static long lastHandle;
 		readonly Dictionary<string, NSObject> values = new Dictionary<string, NSObject> ();
 
-		public NSObject () { Handle = new IntPtr (Interlocked.Increment (ref lastHandle)); }
-		public NSObject (IntPtr handle) : this () { }
-		public NSObject (NSCoder coder) : this () { }
-
-		public IntPtr Handle { get; private set; }
+		public NSObject () { }
+		public NSObject (IntPtr handle) { }
+		public NSObject (NSCoder coder) { }
 
 		public virtual void AwakeFromNib () { }
 
@@ -167,8 +161,7 @@ namespace MonoMac.Foundation
 
 	public partial struct NSRange
 	{
-		public int Location, Length;
-		public NSRange (int start, int len) { Location = start; Length = len; }
+		public NSRange (int start, int len) { }
 	}
 
 	public partial class NSAutoreleasePool : NSObject { }
@@ -179,7 +172,6 @@ namespace MonoMac.Foundation
 
 		public NSString (string str) { value = str ?? ""; }
 
-		public int Length => value.Length;
 		public override string ToString () => value;
 		public override bool Equals (object obj) => obj is NSString s && s.value == value;
 		public override int GetHashCode () => value.GetHashCode ();
@@ -190,9 +182,9 @@ namespace MonoMac.Foundation
 
 	public partial class NSAttributedString : NSObject
 	{
-		public NSAttributedString (string str) { Value = str; }
-		public string Value { get; private set; }
-		public override string ToString () => Value;
+		readonly string value;
+		public NSAttributedString (string str) { value = str; }
+		public override string ToString () => value;
 	}
 
 	public partial class NSNumber : NSObject
@@ -272,19 +264,16 @@ namespace MonoMac.Foundation
 			this.action = action;
 			this.repeats = repeats;
 			Due = DateTime.Now + interval;
-			IsValid = true;
 			MainLoop.Add (this);
 		}
 
 		internal DateTime Due { get; private set; }
-		public bool IsValid { get; private set; }
 
 		public static NSTimer CreateRepeatingScheduledTimer (double seconds, NSAction action) => new NSTimer (TimeSpan.FromSeconds (seconds), action, true);
 		public static NSTimer CreateRepeatingScheduledTimer (TimeSpan when, NSAction action) => new NSTimer (when, action, true);
 		public static NSTimer CreateScheduledTimer (double seconds, NSAction action) => new NSTimer (TimeSpan.FromSeconds (seconds), action, false);
-		public static NSTimer CreateScheduledTimer (TimeSpan when, NSAction action) => new NSTimer (when, action, false);
 
-		public void Fire ()
+		internal void Fire ()
 		{
 			if (repeats)
 				Due = DateTime.Now + interval;
@@ -293,11 +282,7 @@ namespace MonoMac.Foundation
 			action ();
 		}
 
-		public void Invalidate ()
-		{
-			IsValid = false;
-			MainLoop.Remove (this);
-		}
+		public void Invalidate () => MainLoop.Remove (this);
 	}
 
 	public partial class NSDictionary : NSObject
@@ -327,11 +312,7 @@ namespace MonoMac.Foundation
 			}
 		}
 
-		public int Count => items.Count;
-		public NSObject [] Keys => items.Keys.ToArray ();
-		public NSObject [] Values => items.Values.ToArray ();
 		public NSObject ObjectForKey (NSObject key) => key != null && items.TryGetValue (key, out var v) ? v : null;
-		public bool ContainsKey (NSObject key) => ObjectForKey (key) != null;
 
 		public virtual NSObject this [NSObject key] {
 			get => ObjectForKey (key);
@@ -342,8 +323,6 @@ namespace MonoMac.Foundation
 
 	public partial class NSMutableDictionary : NSDictionary
 	{
-		public void SetObject (NSObject obj, NSObject key) => items [key] = obj;
-		public void Remove (NSObject key) => items.Remove (key);
 		public override void SetValueForKey (NSObject value, NSString key) => items [key] = value;
 		public override NSObject ValueForKey (NSString key) => ObjectForKey (key);
 	}
@@ -352,34 +331,14 @@ namespace MonoMac.Foundation
 
 	public partial class NSNotification : NSObject
 	{
-		public NSNotification (string name, NSObject obj, NSDictionary userInfo)
-		{
-			Name = name;
-			Object = obj;
-			UserInfo = userInfo;
-		}
-
-		public string Name { get; private set; }
-		public NSObject Object { get; private set; }
 		public NSDictionary UserInfo { get; private set; }
 	}
 
-	/// <summary>Observers are kept per name; a posted notification calls each observer's method
-	/// exported under its selector.</summary>
+	/// <summary>No other application runs here, so nothing is posted to an observer.</summary>
 	public partial class NSNotificationCenter : NSObject
 	{
-		readonly List<(NSObject observer, string selector, string name, NSObject obj)> observers = new List<(NSObject, string, string, NSObject)> ();
-
-		public void AddObserver (NSObject observer, ObjCRuntime.Selector aSelector, NSString aName, NSObject anObject)
-		{
-			lock (observers) observers.Add ((observer, aSelector.Name, aName, anObject));
-		}
-
-		public void RemoveObserver (NSObject observer, NSString aName)
-		{
-			lock (observers) observers.RemoveAll (o => o.observer == observer && (aName == null || o.name == aName));
-		}
-
+		public void AddObserver (NSObject observer, ObjCRuntime.Selector aSelector, NSString aName, NSObject anObject) { }
+		public void RemoveObserver (NSObject observer, NSString aName) { }
 	}
 
 	/// <summary>Defaults kept in memory for the run; AppleLanguages comes from the process culture.</summary>

@@ -23,7 +23,6 @@ namespace MonoMac.Foundation
 			return File.Exists(path) ? path : null;
 		}
 
-		public string PathForResource(string name, string ofType, string subpath) => PathForResource(name, ofType, subpath, null);
 		public string PathForResource(string name, string ofType) => PathForResource(name, ofType, null, null);
 	}
 }

@@ -53,23 +53,17 @@ namespace MonoMac.WebKit
 		public DomDocument OwnerDocument => this as DomDocument ?? Wrap<DomDocument> (Node.Owner);
 		public DomNodeType NodeType => (DomNodeType) Node.NodeType;
 		public string Name => Node.NodeName.ToLowerInvariant ();
-		public string NodeName => Node.NodeName;
 		public virtual string Value { get => Node.NodeValue; set => Node.NodeValue = value; }
 		public string TextContent { get => Node.TextContent; set => Node.TextContent = value; }
 		public DomNode ParentNode => Wrap (Node.Parent);
 		public DomElement ParentElement => Wrap<DomElement> (Node.ParentElement);
 		public DomNode FirstChild => Wrap (Node.FirstChild);
-		public DomNode LastChild => Wrap (Node.LastChild);
-		public DomNode NextSibling => Wrap (Node.NextSibling);
-		public DomNode PreviousSibling => Wrap (Node.PreviousSibling);
 		public DomNodeList ChildNodes => new DomNodeList (Node.ChildNodes.Select (Wrap));
-		public bool HasChildNodes () => Node.HasChildNodes;
 		public virtual DomNamedNodeMap Attributes => null;
 
 		public DomNode AppendChild (DomNode newChild) => Wrap (Node.AppendChild (newChild.Node));
 		public DomNode RemoveChild (DomNode oldChild) => Wrap (Node.RemoveChild (oldChild.Node));
 		public DomNode ReplaceChild (DomNode newChild, DomNode oldChild) => Wrap (Node.ReplaceChild (newChild.Node, oldChild.Node));
-		public DomNode InsertBefore (DomNode newChild, DomNode refChild) => Wrap (Node.InsertBefore (newChild.Node, refChild?.Node));
 
 		public void AddEventListener (string type, DomEventListener listener, bool useCapture)
 		{
@@ -77,45 +71,29 @@ namespace MonoMac.WebKit
 				listeners.Add ((type, listener, useCapture));
 		}
 
-		public void RemoveEventListener (string type, DomEventListener listener, bool useCapture)
-		{
-			listeners.RemoveAll (l => l.type == type && l.listener == listener && l.capture == useCapture);
-		}
-
 		/// <summary>Dispatches the event through the tree: capturing listeners from the root down,
-		/// the target's own listeners, then (if it bubbles) non-capturing listeners upwards.
-		/// Returns false when a listener called PreventDefault.</summary>
-		public bool DispatchEvent (DomEvent evt)
+		/// the target's own listeners, then (if it bubbles) non-capturing listeners upwards.</summary>
+		public void DispatchEvent (DomEvent evt)
 		{
-			// A click on a checkbox toggles it first and, unless a listener cancels it, is
-			// followed by a change event.
+			// A click on a checkbox toggles it first and is followed by a change event.
 			var checkbox = evt.Type == "click" && this is DomElement box && box.TagName.Equals ("input", StringComparison.OrdinalIgnoreCase)
 				&& (box.GetAttribute ("type") ?? "").Equals ("checkbox", StringComparison.OrdinalIgnoreCase) ? box : null;
 			checkbox?.Toggle ("checked");
-			evt.Target = this;
 			var path = new List<DomNode> ();
 			for (var n = ParentNode; n != null; n = n.ParentNode)
 				path.Add (n);
-			foreach (var n in Enumerable.Reverse (path)) {
-				if (evt.Stopped) break;
+			foreach (var n in Enumerable.Reverse (path))
 				n.Fire (evt, true, false);
-			}
-			if (!evt.Stopped)
-				Fire (evt, true, true);
+			Fire (evt, true, true);
 			if (evt.Bubbles)
-				foreach (var n in path) {
-					if (evt.Stopped) break;
+				foreach (var n in path)
 					n.Fire (evt, false, false);
-				}
 			evt.CurrentTarget = null;
-			if (checkbox != null && evt.DefaultPrevented)
-				checkbox.Toggle ("checked");
-			else if (checkbox != null) {
+			if (checkbox != null) {
 				var change = new DomEvent ();
 				change.InitEvent ("change", true, false);
 				checkbox.DispatchEvent (change);
 			}
-			return !evt.DefaultPrevented;
 		}
 
 		void Fire (DomEvent evt, bool capture, bool atTarget)
@@ -131,7 +109,6 @@ namespace MonoMac.WebKit
 	public partial class DomCharacterData : DomNode
 	{
 		internal DomCharacterData (INode node) : base (node) { }
-		public string Data { get => Node.NodeValue; set => Node.NodeValue = value; }
 	}
 
 	public partial class DomText : DomCharacterData
@@ -149,7 +126,6 @@ namespace MonoMac.WebKit
 	{
 		readonly IAttr attr;
 		internal DomAttr (IAttr attr) : base (null) { this.attr = attr; }
-		public new string Name => attr.Name;
 		public override string Value { get => attr.Value; set => attr.Value = value; }
 		public override string ToString () => attr.Name;
 	}
@@ -158,10 +134,7 @@ namespace MonoMac.WebKit
 	{
 		readonly IElement element;
 		internal DomNamedNodeMap (IElement element) { this.element = element; }
-		public int Count => element.Attributes.Length;
 		public DomNode this [string name] => element.Attributes [name] is IAttr a ? new DomAttr (a) : null;
-		public DomNode this [int index] => index < element.Attributes.Length ? new DomAttr (element.Attributes [index]) : null;
-		public DomNode GetNamedItem (string name) => this [name];
 	}
 
 	public partial class DomElement : DomNode
@@ -191,7 +164,6 @@ namespace MonoMac.WebKit
 		public int ClientHeight => Style.Pixels ("height");
 		public int ClientWidth => Style.Pixels ("width");
 		public int OffsetHeight => Style.Pixels ("height");
-		public int OffsetWidth => Style.Pixels ("width");
 
 		public void Focus () { if (OwnerDocument != null) OwnerDocument.ActiveElement = this; }
 		public void Blur () { if (OwnerDocument != null && OwnerDocument.ActiveElement == this) OwnerDocument.ActiveElement = null; }
@@ -219,7 +191,6 @@ namespace MonoMac.WebKit
 		}
 
 		public string BaseURI => baseUri;
-		public string URL => baseUri;
 		public DomHtmlElement body => Wrap<DomHtmlElement> (Document.Body);
 		public DomElement DocumentElement => Wrap<DomElement> (Document.DocumentElement);
 		public DomElement ActiveElement { get; internal set; }
@@ -236,9 +207,7 @@ namespace MonoMac.WebKit
 		readonly List<DomNode> items;
 		internal DomNodeList (IEnumerable<DomNode> items) { this.items = items.ToList (); }
 		public int Count => items.Count;
-		public int Length => items.Count;
 		public DomNode this [int index] => index >= 0 && index < items.Count ? items [index] : null;
-		public DomNode GetItem (int index) => this [index];
 		public IEnumerator<DomNode> GetEnumerator () => items.GetEnumerator ();
 		IEnumerator IEnumerable.GetEnumerator () => GetEnumerator ();
 	}
@@ -270,13 +239,6 @@ namespace MonoMac.WebKit
 			element.SetAttribute ("style", string.Join (" ", list.Select (d => d.Key + ": " + d.Value + ";")));
 		}
 
-		public string RemoveProperty (string propertyName)
-		{
-			var old = GetPropertyValue (propertyName);
-			SetProperty (propertyName, null, null);
-			return old;
-		}
-
 		internal int Pixels (string propertyName)
 		{
 			var v = GetPropertyValue (propertyName).Replace ("!important", "").Replace ("px", "").Trim ();
@@ -288,21 +250,13 @@ namespace MonoMac.WebKit
 	{
 		public string Type { get; private set; } = "";
 		public bool Bubbles { get; private set; }
-		public bool Cancelable { get; private set; }
-		public DomNode Target { get; internal set; }
 		public DomNode CurrentTarget { get; internal set; }
-		public bool DefaultPrevented { get; private set; }
-		internal bool Stopped;
 
 		public void InitEvent (string eventTypeArg, bool canBubbleArg, bool cancelableArg)
 		{
 			Type = eventTypeArg;
 			Bubbles = canBubbleArg;
-			Cancelable = cancelableArg;
 		}
-
-		public void StopPropagation () => Stopped = true;
-		public void PreventDefault () { if (Cancelable) DefaultPrevented = true; }
 	}
 
 	public abstract partial class DomEventListener : NSObject

@@ -62,8 +62,6 @@ namespace MonoMac.WebKit
 				var args = Split (call.Groups [2].Value, ',').Select (a => Unquote (a.Trim ())).ToArray ();
 				switch (call.Groups [1].Value) {
 				case "setAttribute": el.SetAttribute (args [0], args [1]); break;
-				case "removeAttribute": el.RemoveAttribute (args [0]); break;
-				case "getAttribute": return Str (el.GetAttribute (args [0]));
 				case "focus": el.Focus (); break;
 				case "blur": el.Blur (); break;
 				case "click": Fire (el, "click"); break;
@@ -142,9 +140,6 @@ namespace MonoMac.WebKit
 				return new NSNumber (options.Count == 0 ? -1 : Math.Max (0, options.FindIndex (o => o.HasAttribute ("selected"))));
 			case "clientHeight": return new NSNumber (el.ClientHeight);
 			case "clientWidth": return new NSNumber (el.ClientWidth);
-			case "offsetHeight": return new NSNumber (el.OffsetHeight);
-			case "offsetWidth": return new NSNumber (el.OffsetWidth);
-			case "className": return Str (el.ClassName);
 			default: return Str (el.GetAttribute (prop));
 			}
 		}
@@ -170,7 +165,6 @@ namespace MonoMac.WebKit
 					if (i++ == index) o.SetAttribute ("selected", "selected"); else o.RemoveAttribute ("selected");
 				}
 				break;
-			case "className": el.ClassName = value; break;
 			default: el.SetAttribute (prop, value); break;
 			}
 		}

@@ -11,7 +11,7 @@ namespace MonoMac.WebKit
 		{
 			BeginInvokeOnMainThread (() => {
 				DomDocument = DomDocument.Parse (htmlString ?? "", baseUrl?.AbsoluteString ?? "about:blank", view);
-				view.OnFinishedLoad (this);
+				view.OnFinishedLoad ();
 			});
 		}
 	}

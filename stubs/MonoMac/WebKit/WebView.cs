@@ -11,15 +11,10 @@ namespace MonoMac.WebKit
 {
 	public delegate NSMenuItem [] WebViewGetContextMenuItems (WebView sender, NSDictionary forElement, NSMenuItem [] defaultMenuItems);
 
-	public partial class WebFrameEventArgs : EventArgs
-	{
-		public WebFrameEventArgs (WebFrame forFrame) { ForFrame = forFrame; }
-		public WebFrame ForFrame { get; private set; }
-	}
+	public partial class WebFrameEventArgs : EventArgs { }
 
 	public partial class WebView : NSView
 	{
-		public WebView () { Init (); }
 		public WebView (IntPtr handle) : base (handle) { Init (); }
 		public WebView (NSCoder coder) : base (coder) { Init (); }
 
@@ -37,16 +32,7 @@ namespace MonoMac.WebKit
 
 		public event EventHandler<WebFrameEventArgs> FinishedLoad;
 
-		internal void OnFinishedLoad (WebFrame frame) => FinishedLoad?.Invoke (this, new WebFrameEventArgs (frame));
-
-		/// <summary>What a right-click on <paramref name="node"/> does: asks UIGetContextMenuItems for
-		/// the menu, with the node under the key WebElementDOMNode.</summary>
-		public NSMenuItem [] ContextMenuItemsFor (DomNode node)
-		{
-			var info = new NSMutableDictionary ();
-			info.SetObject (node, new NSString ("WebElementDOMNode"));
-			return UIGetContextMenuItems?.Invoke (this, info, new NSMenuItem [0]);
-		}
+		internal void OnFinishedLoad () => FinishedLoad?.Invoke (this, new WebFrameEventArgs ());
 	}
 
 	public partial class WebFrame : NSObject
@@ -55,7 +41,6 @@ namespace MonoMac.WebKit
 
 		internal WebFrame (WebView view) { this.view = view; }
 
-		public WebView WebView => view;
 		public DomDocument DomDocument { get; private set; }
 
 		/// <summary>Queues the load: on the main-thread queue the file (a path or file: URL; anything
@@ -71,7 +56,7 @@ namespace MonoMac.WebKit
 					path = url;
 				string html = path != null ? File.ReadAllText (path) : "<html><head></head><body></body></html>";
 				DomDocument = DomDocument.Parse (html, path != null ? new Uri (path).AbsoluteUri : url, view);
-				view.OnFinishedLoad (this);
+				view.OnFinishedLoad ();
 			});
 		}
 	}
