@@ -101,7 +101,7 @@ namespace BatchPDFCommand.Main.Options
         /// <summary>
         /// Custom is the default, so without --layout a position has to be given.
         /// </summary>
-        [Option("layout", Required = false, Default = SellanexLayoutKind.Custom, HelpText = "The layout. Possible values: UpperLeft, LowerLeft, UpperRight, LowerRight, UpperMiddle, LowerMiddle, Center, LowerLeftToUpperRight, UpperRightToLowerLeft, Custom. If set to custom, you have to specify position")]
+        [Option("layout", Required = false, Default = SellanexLayoutKind.Custom, HelpText = "The layout. Possible values: UpperLeft, LowerLeft, UpperRight, LowerRight, UpperMiddle, LowerMiddle, Center, LowerLeftToUpperRight, UpperLeftToLowerRight, Custom. If set to custom, you have to specify position")]
         public SellanexLayoutKind LayoutKind { get; set; }
 
         [Option("position", Required = false, HelpText = "The position of the watermark. Format: horizontal(in inch), vertical(in inch), rotation(in degree). Example: 4,3,40")]

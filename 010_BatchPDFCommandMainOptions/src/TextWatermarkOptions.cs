@@ -20,7 +20,7 @@ namespace BatchPDFCommand.Main.Options
             set;
         }
 
-        [Option('f', "fontfamily", Required = true, HelpText = "The font famFile.OpenRead text. Possible values depends on the installed fonts")]
+        [Option('f', "fontfamily", Required = true, HelpText = "The font family of the watermark text. Possible values depends on the installed fonts")]
         public string FontName
         {
             get;

@@ -63,7 +63,7 @@ namespace BatchPDFCommand.Main.Options
 			}
 		}
 
-		[Option("layout", Required = false, Default = SellanexLayoutKind.Center, HelpText = "The layout. Possible values: UpperLeft, LowerLeft, UpperRight, LowerRight, UpperMiddle, LowerMiddle, Center, LowerLeftToUpperRight, UpperRightToLowerLeft, Custom. If set to custom, you have to specify position")]
+		[Option("layout", Required = false, Default = SellanexLayoutKind.Center, HelpText = "The layout. Possible values: UpperLeft, LowerLeft, UpperRight, LowerRight, UpperMiddle, LowerMiddle, Center, LowerLeftToUpperRight, UpperLeftToLowerRight, Custom. If set to custom, you have to specify position")]
 		public SellanexLayoutKind LayoutKind { get; set; }
 
 		[Option("position", Required = false, HelpText = @"The position of the watermark. 
