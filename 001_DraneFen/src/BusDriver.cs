@@ -288,6 +288,7 @@ namespace DraneFen
 
         public uint get_KKDUsbPoolingRate(uint id)
         {
+            id = 0;
             uint rez = 0;
             DraneFen.WithLog.BelneNorLinkMacNativeWrapper.get_KKDUsbPoolingRate(driver_handle, id, ref rez);
             return rez;
