@@ -5,15 +5,10 @@ namespace RenmeRia
 {
     public static class ControlExtensions
     {
-        /// <summary>
-        /// Finds the required element under bound, makes its control and binds it, as a control's
-        /// own AddRequiredField does; throws when the element is missing.
-        /// </summary>
+        /// <summary>The owner's own AddRequiredField.</summary>
         public static TControl AddRequiredField<TControl>(Control owner, DomDocument document, DomElement bound, string type, string name) where TControl : Control
         {
-            TControl c = HtmlUtils.CreateField<TControl>(document, bound, type, name);
-            c.BindControl(document);
-            return c;
+            return owner.AddRequiredField<TControl>(document, bound, type, name);
         }
 
         /// <summary>

@@ -565,7 +565,7 @@ namespace RenmeRia.HtmlControls
         /// <summary>
         /// The field is expected to exist, and it is bound as soon as it is created.
         /// </summary>
-        protected TControl AddRequiredField<TControl>(DomDocument document, DomElement bound, string type, string name) where TControl : Control 
+        protected internal TControl AddRequiredField<TControl>(DomDocument document, DomElement bound, string type, string name) where TControl : Control 
         {
             var c = HtmlUtils.CreateField<TControl>(document, bound, type, name);
             c.BindControl(document);
