@@ -1,5 +1,5 @@
 // Stand-in for the BoneSoft.CSS stylesheet parser library: reads a CSS file into rule sets
-// (selectors with their simple selectors and classes, declarations with their terms), enough for
+// (selectors with the classes of their simple selectors, declarations with their terms), enough for
 // finding the classes and url(...) values a stylesheet names. Plain regular expressions; @-rules
 // other than plain rule sets are skipped.
 using System.Collections.Generic;
@@ -9,7 +9,7 @@ using System.Text.RegularExpressions;
 
 namespace BoneSoft.CSS
 {
-	public enum TermType { Number, Function, String, Url, Unicode, Hex, URI = Url }
+	public enum TermType { String, URI }
 
 	public class Term
 	{
@@ -24,14 +24,11 @@ namespace BoneSoft.CSS
 
 	public class Declaration
 	{
-		public string Name { get; set; }
 		public Expression Expression { get; set; }
 	}
 
 	public class SimpleSelector
 	{
-		public string ElementName { get; set; }
-		public string ID { get; set; }
 		public string Class { get; set; }
 	}
 
@@ -61,7 +58,7 @@ namespace BoneSoft.CSS
 
 		public CSSDocument ParseFile (string path) => ParseText (File.ReadAllText (path));
 
-		public CSSDocument ParseText (string css)
+		CSSDocument ParseText (string css)
 		{
 			CSSDocument = new CSSDocument ();
 			css = Regex.Replace (css, @"/\*.*?\*/", "", RegexOptions.Singleline);
@@ -71,12 +68,7 @@ namespace BoneSoft.CSS
 					var selector = new Selector ();
 					foreach (var part in Regex.Split (sel, @"\s*[\s>+~]\s*").Where (p => p.Length > 0)) {
 						var cls = Regex.Match (part, @"\.([\w-]+)");
-						var id = Regex.Match (part, @"#([\w-]+)");
-						selector.SimpleSelectors.Add (new SimpleSelector {
-							ElementName = Regex.Match (part, @"^[\w*-]+").Value,
-							Class = cls.Success ? cls.Groups [1].Value : null,
-							ID = id.Success ? id.Groups [1].Value : null,
-						});
+						selector.SimpleSelectors.Add (new SimpleSelector { Class = cls.Success ? cls.Groups [1].Value : null });
 					}
 					set.Selectors.Add (selector);
 				}
@@ -95,7 +87,7 @@ namespace BoneSoft.CSS
 							Value = url ? t.Groups [1].Value + t.Groups [2].Value + t.Groups [3].Value : t.Groups [4].Value,
 						});
 					}
-					set.Declarations.Add (new Declaration { Name = kv [0].Trim (), Expression = expression });
+					set.Declarations.Add (new Declaration { Expression = expression });
 				}
 				CSSDocument.RuleSets.Add (set);
 			}
