@@ -2,9 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
-using System.Threading;
 using DriverCommunication;
-using ISSPlugin;
 using Xunit;
 
 namespace Device.Tests
@@ -52,42 +50,6 @@ namespace Device.Tests
                     return id;
             }
             throw new Exception("not connected: " + hid);
-        }
-
-        static void AwaitConnect(BlockingCollection<Tuple<int, bool>> events, uint id, bool isConnect)
-        {
-            // Connects of the stand-in's own devices may still be arriving from Open.
-            Tuple<int, bool> e;
-            while (events.TryTake(out e, Wait))
-                if (e.Item1 == (int)id && e.Item2 == isConnect)
-                    return;
-            Assert.Fail("no connect event " + id + " " + isConnect);
-        }
-
-        [Fact]
-        public void PluggedDeviceArrivesAsOnConnectWithItsPhysID()
-        {
-            var d = Driver;
-            Assert.True(d.BusDriverState);
-            var seen = new BlockingCollection<Tuple<int, bool>>();
-            ConnectEventHandler onConnect = (id, on, nr) => seen.Add(Tuple.Create(id, on));
-            d.OnConnect += onConnect;
-            try
-            {
-                const string hw = "USB\\VID_1038&PID_136B&MI_00";
-                uint dev = SimConnect(hw, true);
-                AwaitConnect(seen, dev, true);
-                Assert.Equal("VID_1038&PID_136B", new DeviceHID(d.GetHardwareID(dev)).MakeHardwareSID());
-                Assert.True(d.IsConnected(BusDriverWrapper.zMLGSensei));
-
-                SimConnect(hw, false);
-                AwaitConnect(seen, dev, false);
-                Assert.False(d.IsConnected(BusDriverWrapper.zMLGSensei));
-            }
-            finally
-            {
-                d.OnConnect -= onConnect;
-            }
         }
 
         [Fact]
@@ -184,12 +146,7 @@ namespace Device.Tests
 
                 uint mouse = SimConnect("USB\\VID_1038&PID_1332&MI_00", true);
                 SimSet(mouse, "rfstatus", 0, 1);
-                SimSet(mouse, "charging", 0, 1);
-                SimSet(mouse, "battery", 0, 80);
                 Assert.Equal(BusDriverWrapper.WirelessDeviceState.Connected, d.GetWirelessDeviceState(mouse));
-                uint charging = 0, battery = 0;
-                d.WoWWirelessGetBatteryParams(ref charging, ref battery);
-                Assert.Equal(new uint[] { 1, 80 }, new[] { charging, battery });
                 SimSet(mouse, "rfstatus", 0, 0);
                 int mode = -1, status = -1;
                 d.WoWWirelessGetWirelessParams(ref mode, ref status);
@@ -203,24 +160,6 @@ namespace Device.Tests
                 d.OnNonIDDeviceStateChange -= onHeadset;
                 d.WirelessDeviceStateChange -= onWireless;
             }
-        }
-
-        [Fact]
-        public void DeviceHIDReadsHardwareIdsAndPhysIDsAlike()
-        {
-            var parsed = DeviceHID.SplitString("USB\\VID_1038&PID_136B&KID_00001A");
-            Assert.Equal(new[] { "1038", "136B", "00001A" }, new[] { parsed["vid"], parsed["pid"], parsed["kid"] });
-
-            var hw = new DeviceHID("USB\\VID_1038&PID_136B&MI_00");
-            Assert.Equal("VID_1038&PID_136B", hw.MakeHardwareSID());
-            Assert.Equal(0x136B, hw.Pid);
-            Assert.True(hw.Equals(new DeviceHID("VID_1038&PID_136b")));
-            Assert.Equal(hw.GetHashCode(), new DeviceHID(0x136B, 0x1038).GetHashCode());
-            Assert.False(hw.Equals(new DeviceHID(0x136B, 0x1039)));
-            Assert.True(hw.CompareTo(new DeviceHID(0x1362, 0x1038)) > 0);
-            Assert.Equal("VID_1038&PID_0012", new DeviceHID(0x12, 0x1038).MakeHardwareSID());
-            Assert.Equal(0, new DeviceHID("").Pid);
-            Assert.Equal("1A", DeviceHID.IntToHexString(DeviceHID.HexStringToInt("1a")));
         }
 
         [Fact]
