@@ -135,7 +135,7 @@ namespace MonoMac.AppKit
 		}
 	}
 
-	public enum NSRunResponse { Stopped = -1000, Aborted = -1001, Continues = -1002 }
+	public enum NSRunResponse { Stopped = -1000 }
 
 	/// <summary>Builds what a nib would: each [Outlet] property left empty gets a new instance of its
 	/// type (made with its NSCoder constructor, as unarchiving does), outlets of those in turn; then
