@@ -11,12 +11,5 @@ namespace IxreRia.BLManager.Entities
         public string Name;
         public ProfileStateEnum State;
         public ProfileDisplayTypeEnum DisplayType;
-
-        public override string ToString()
-        {
-            if (Name == null)
-                return "Unnamed";
-            return Name;
-        }
     }
 }
