@@ -237,7 +237,6 @@ namespace MonoMac.Foundation
 		public NSDate AddSeconds (double seconds) => new NSDate (value.AddSeconds (seconds));
 
 		public static implicit operator DateTime (NSDate d) => d.value;
-		public static implicit operator NSDate (DateTime d) => new NSDate (d);
 		public override string ToString () => value.ToString ("u");
 	}
 
