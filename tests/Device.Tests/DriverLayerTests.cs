@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.Runtime.InteropServices;
 using DriverCommunication;
 using Xunit;
+using static Device.Tests.Sim;
 
 namespace Device.Tests
 {
@@ -14,14 +14,6 @@ namespace Device.Tests
     [Collection("Device driver")]
     public class DriverLayerTests
     {
-        const string Lib = "BelneNorLinkMac.dll";
-        [DllImport(Lib)] static extern uint SimConnect(string hwid, bool connected);
-        [DllImport(Lib)] static extern bool SimGet(uint id, string name, ulong idx, out long val);
-        [DllImport(Lib)] static extern void SimSet(uint id, string name, ulong idx, long val);
-        [DllImport(Lib)] static extern ulong SimEntryKey(uint layer, uint page, uint usage, bool press);
-        [DllImport(Lib)] static extern void SimKey(uint id, uint page, uint usage, bool press, uint clickTime);
-        [DllImport(Lib)] static extern void SimHeadset(bool connected);
-
         static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
 
         static BusDriverWrapper Driver
@@ -33,30 +25,11 @@ namespace Device.Tests
             }
         }
 
-        static long Get(uint id, string name, ulong idx)
-        {
-            long v;
-            Assert.True(SimGet(id, name, idx, out v), name);
-            return v;
-        }
-
-        /// <summary>Driver id of the first connected device of that kind.</summary>
-        static uint Find(BusDriverWrapper d, DeviceHID hid)
-        {
-            for (uint i = 0; i < d.EnumerateDevices(); i++)
-            {
-                uint id = d.GetDeviceID(i);
-                if (new DeviceHID(d.GetHardwareID(id)).Equals(hid))
-                    return id;
-            }
-            throw new Exception("not connected: " + hid);
-        }
-
         [Fact]
         public void ActionListReachesDeviceAndRunsFromItsKeyEntry()
         {
             var d = Driver;
-            uint dev = Find(d, BusDriverWrapper.zD3PID);
+            uint dev = Id("PID_1362");
             var actions = new BlockingCollection<uint>();
             BusDriverWrapper.ActionEventEventHandler onAction = code => actions.Add(code);
             d.OnExternalAction += onAction;

@@ -1,11 +1,11 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.Runtime.InteropServices;
 using D3MousePlugin;
 using DriverCommunication;
 using ISSPlugin;
 using Xunit;
+using static Device.Tests.Sim;
 
 namespace Device.Tests
 {
@@ -16,33 +16,10 @@ namespace Device.Tests
 	[Collection("Device driver")]
 	public class DriverTests
 	{
-		[DllImport("BelneNorLinkMac.dll")] static extern uint SimConnect(string hwid, bool connected);
-		[DllImport("BelneNorLinkMac.dll")] static extern bool SimGet(uint id, string name, ulong idx, out long val);
-		[DllImport("BelneNorLinkMac.dll")] static extern void SimMouse(uint id, int x, int y, int w);
-		[DllImport("BelneNorLinkMac.dll")] static extern void SimKey(uint id, uint page, uint usage, bool press, uint clickTime);
-
 		static ISSDriverWrapper Driver()
 		{
 			Assert.True(BusDriverWrapper.InitializeBusDriver());
 			return BusDriverWrapper.BusDriverInstance;
-		}
-
-		static uint IdOf(ISSDriverWrapper driver, string pid)
-		{
-			for (uint i = 0; i < driver.EnumerateDevices(); i++)
-			{
-				uint id = driver.GetDeviceID(i);
-				if (driver.GetHardwareID(id).Contains(pid))
-					return id;
-			}
-			throw new Exception(pid + " not listed");
-		}
-
-		static long Held(uint id, string name, ulong idx)
-		{
-			long val;
-			Assert.True(SimGet(id, name, idx, out val), name);
-			return val;
 		}
 
 		[Fact]
@@ -50,7 +27,7 @@ namespace Device.Tests
 		{
 			ISSDriverWrapper driver = Driver();
 			foreach (string pid in new[] { "PID_1362", "PID_1311", "PID_1412" })
-				IdOf(driver, pid);
+				Id(pid);
 
 			const string hwid = @"USB\VID_1038&PID_7777&MI_00";
 			var seen = new BlockingCollection<bool>();
@@ -61,14 +38,14 @@ namespace Device.Tests
 				SimConnect(hwid, true);
 				bool e;
 				Assert.True(seen.TryTake(out e, 5000) && e);
-				Assert.Equal(hwid, driver.GetHardwareID(IdOf(driver, "PID_7777")));
+				Assert.Equal(hwid, driver.GetHardwareID(Id("PID_7777")));
 
 				SimConnect(hwid, true);
 				System.Threading.Thread.Sleep(300);
 				SimConnect(hwid, false);
 				Assert.True(seen.TryTake(out e, 5000));
 				Assert.False(e);
-				Assert.Throws<Exception>(() => IdOf(driver, "PID_7777"));
+				Assert.Throws<Exception>(() => Id("PID_7777"));
 			}
 			finally
 			{
@@ -86,14 +63,14 @@ namespace Device.Tests
 
 			plugin.GetDetector().Initialize(new Dictionary<object, int>(), null, null, settings, false);
 
-			uint mouse = IdOf(driver, "PID_1362");
-			Assert.Equal(800, Held(mouse, "resolution", 1));
-			Assert.Equal(1600, Held(mouse, "resolution", 2));
-			Assert.Equal(5, Held(mouse, "led", 2));
-			Assert.Equal(3, Held(mouse, "pulsation", 1));
-			Assert.Equal(3, Held(mouse, "polling", 0));
+			uint mouse = Id("PID_1362");
+			Assert.Equal(800, Get(mouse, "resolution", 1));
+			Assert.Equal(1600, Get(mouse, "resolution", 2));
+			Assert.Equal(5, Get(mouse, "led", 2));
+			Assert.Equal(3, Get(mouse, "pulsation", 1));
+			Assert.Equal(3, Get(mouse, "polling", 0));
 			long untouched;
-			Assert.False(SimGet(IdOf(driver, "PID_1311"), "resolution", 1, out untouched));
+			Assert.False(SimGet(Id("PID_1311"), "resolution", 1, out untouched));
 		}
 
 		[Fact]
@@ -102,12 +79,12 @@ namespace Device.Tests
 			ISSDriverWrapper driver = Driver();
 			var wow = new WoWGoldPlugin.Plugin { DriverInstance = driver, DeviceID = "VID_1038&PID_1311" };
 			wow.GetDetector().Initialize(new Dictionary<object, int>(), null, null, new WoWGoldPlugin.MousePluginSettings(4, 2, 1200, 1), true);
-			uint wowMouse = IdOf(driver, "PID_1311");
-			Assert.Equal(1, Held(wowMouse, "mesure", 0));
-			Assert.Equal(1200, Held(wowMouse, "resolution", 1));
-			Assert.Equal(1, Held(wowMouse, "listen", 0));
+			uint wowMouse = Id("PID_1311");
+			Assert.Equal(1, Get(wowMouse, "mesure", 0));
+			Assert.Equal(1200, Get(wowMouse, "resolution", 1));
+			Assert.Equal(1, Get(wowMouse, "listen", 0));
 
-			uint mouse = IdOf(driver, "PID_1362");
+			uint mouse = Id("PID_1362");
 			var moves = new BlockingCollection<int[]>();
 			DriverWrapper wrapper = new D3Plugin { DriverInstance = driver, DeviceID = "VID_1038&PID_1362" }.GetDriverWrapper();
 			wrapper.MeasureMouseMovement += (id, x, y, w) => moves.Add(new[] { (int)id, x, y, w });

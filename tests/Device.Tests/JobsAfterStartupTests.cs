@@ -3,7 +3,6 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
-using System.Runtime.InteropServices;
 using System.Threading;
 using DriverCommunication;
 using ISSPlugin;
@@ -15,6 +14,7 @@ using IxreRia.Devices;
 using IxreRia.Utils;
 using Utilities;
 using Xunit;
+using static Device.Tests.Sim;
 using CM = IxreRia.CommunicationsManager.CommunicationsManager;
 
 namespace Device.Tests
@@ -29,29 +29,7 @@ namespace Device.Tests
     [Collection("Device driver")]
     public class JobsAfterStartupTests
     {
-        const string Lib = "BelneNorLinkMac.dll";
-        [DllImport(Lib)] static extern uint SimConnect(string hwid, bool connected);
-        [DllImport(Lib)] static extern bool SimGet(uint id, string name, ulong idx, out long val);
-        [DllImport(Lib)] static extern void SimSet(uint id, string name, ulong idx, long val);
-        [DllImport(Lib)] static extern ulong SimEntryKey(uint layer, uint page, uint usage, bool press);
-        [DllImport(Lib)] static extern void SimKey(uint id, uint page, uint usage, bool press, uint clickTime);
-        [DllImport(Lib)] static extern void SimFree(uint id, int x1, int y1, int x2, int y2);
-
         static BusDriverWrapper Driver { get { return BusDriverWrapper.BusDriverInstance; } }
-
-        static uint Id(string pid)
-        {
-            for (uint i = 0; i < Driver.EnumerateDevices(); i++)
-                if (Driver.GetHardwareID(Driver.GetDeviceID(i)).Contains(pid))
-                    return Driver.GetDeviceID(i);
-            throw new Exception(pid + " not connected");
-        }
-
-        static long Get(uint id, string name, ulong idx = 0)
-        {
-            long v;
-            return SimGet(id, name, idx, out v) ? v : -1;
-        }
 
         static void Until(Func<bool> done, [CallerLineNumber] int line = 0)
         {

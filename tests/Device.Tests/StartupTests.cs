@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.InteropServices;
 using System.Threading;
 using DriverCommunication;
 using IxreRia;
@@ -13,6 +12,7 @@ using IxreRia.BLManager.Entities;
 using IxreRia.DBUtils;
 using Mono.Data.Sqlite;
 using Xunit;
+using static Device.Tests.Sim;
 using DBManager = IxreRia.DBUtils.DBManager;
 
 namespace Device.Tests
@@ -46,12 +46,6 @@ namespace Device.Tests
     [Collection("Device driver")]
     public class StartupTests
     {
-        const string Lib = "BelneNorLinkMac.dll";
-        [DllImport(Lib)] static extern bool SimGet(uint id, string name, ulong idx, out long val);
-        [DllImport(Lib)] static extern ulong SimEntryKey(uint layer, uint page, uint usage, bool press);
-        [DllImport(Lib)] static extern uint SimConnect(string hwid, bool connected);
-        [DllImport(Lib)] static extern void SimHeadset(bool connected);
-
         static readonly string BaseDb = Path.Combine(Path.GetDirectoryName(typeof(BLManager).Assembly.Location), "SS.db");
 
         static string TempDir()
