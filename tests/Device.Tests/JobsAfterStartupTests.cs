@@ -31,12 +31,6 @@ namespace Device.Tests
     {
         static BusDriverWrapper Driver { get { return BusDriverWrapper.BusDriverInstance; } }
 
-        static void Until(Func<bool> done, [CallerLineNumber] int line = 0)
-        {
-            for (DateTime end = DateTime.Now.AddSeconds(10); !done(); Thread.Sleep(20))
-                Assert.True(DateTime.Now < end, "timed out at line " + line);
-        }
-
         static T Take<T>(BlockingCollection<T> q, [CallerLineNumber] int line = 0)
         {
             T item;

@@ -1,12 +1,15 @@
 using System;
+using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
+using System.Threading;
 using DriverCommunication;
+using Xunit;
 
 namespace Device.Tests
 {
     /// <summary>
     /// The device stand-in's test hooks (plug devices, press keys, read and set what the driver
-    /// stored) and the driver id of a connected device.
+    /// stored), the driver id of a connected device, and waiting for what they set off.
     /// </summary>
     static class Sim
     {
@@ -35,6 +38,13 @@ namespace Device.Tests
                 if (d.GetHardwareID(d.GetDeviceID(i)).Contains(pid))
                     return d.GetDeviceID(i);
             throw new Exception(pid + " not connected");
+        }
+
+        /// <summary>Waits up to ten seconds for done; the failure names the calling line.</summary>
+        public static void Until(Func<bool> done, [CallerLineNumber] int line = 0)
+        {
+            for (DateTime end = DateTime.Now.AddSeconds(10); !done(); Thread.Sleep(20))
+                Assert.True(DateTime.Now < end, "timed out at line " + line);
         }
     }
 }

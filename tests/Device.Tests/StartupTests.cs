@@ -93,14 +93,6 @@ namespace Device.Tests
             throw new Exception("no key entry on " + hwid);
         }
 
-        static bool Until(Func<bool> condition)
-        {
-            DateTime end = DateTime.Now.AddSeconds(10);
-            while (!condition() && DateTime.Now < end)
-                Thread.Sleep(50);
-            return condition();
-        }
-
         /// <summary>Events up to and including the first one equal to last.</summary>
         static List<string> Take(BlockingCollection<string> events, string last)
         {
@@ -169,10 +161,10 @@ namespace Device.Tests
                 }
                 known.ForEach(hw => SimConnect(hw, false));
                 SimHeadset(false);
-                Assert.True(Until(() => BLManager.DriverProfile == null));
+                Until(() => BLManager.DriverProfile == null);
                 known.ForEach(hw => SimConnect(hw, true));
                 SimHeadset(true);
-                Assert.True(Until(() => BLManager.DriverProfile != null));
+                Until(() => BLManager.DriverProfile != null);
             }
             finally
             {
