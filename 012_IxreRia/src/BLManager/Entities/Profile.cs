@@ -158,18 +158,21 @@ namespace IxreRia.BLManager.Entities
             p.StartupAction = rdr["StartupAction"] == DBNull.Value ? new ActionList() : ActionList.Deserialize((byte[])rdr["StartupAction"]);
         }
 
-        private bool loadProfileRow()
+        /// <summary>
+        /// The rows of table whose column holds id.
+        /// </summary>
+        private static DbDataReader selectWhere(string table, string column, Guid id)
         {
             SQLiteParameter[] parms =
             {
-                new SQLiteParameter("@id", _id)
+                new SQLiteParameter("@id", id)
             };
-            var rdr = BLManager.DBM.ExecuteReader(@"
-                select * from
-                    Profiles
-                where
-                    id = @id",
-                parms) as DbDataReader;
+            return BLManager.DBM.ExecuteReader("select * from " + table + " where " + column + " = @id", parms) as DbDataReader;
+        }
+
+        private bool loadProfileRow()
+        {
+            var rdr = selectWhere("Profiles", "id", _id);
             bool found = rdr.Read();
             if (found)
                 processProfileReader(rdr, this);
@@ -190,16 +193,7 @@ namespace IxreRia.BLManager.Entities
 
             //alternators
             Alternators = new Dictionary<int, string>();
-            SQLiteParameter[] parms =
-            {
-                new SQLiteParameter("@profileId", _id)
-            };
-            var rdr = BLManager.DBM.ExecuteReader(@"
-                select * from
-                    ProfileAlternators
-                where
-                    ProfileID = @profileId",
-                parms) as DbDataReader;
+            var rdr = selectWhere("ProfileAlternators", "ProfileID", _id);
             while (rdr.Read())
             {
                 Alternators.Add((int)rdr["id"], (string)rdr["Name"]);
@@ -221,16 +215,7 @@ namespace IxreRia.BLManager.Entities
 
             //custom triggers
             CustomTriggers = new List<CustomTrigger>();
-            parms = new SQLiteParameter[]
-            {
-                new SQLiteParameter("@profileId", _id)
-            };
-            rdr = BLManager.DBM.ExecuteReader(@"
-                select * from
-                    CustomTriggers
-                where
-                    ProfileID = @profileId",
-                parms) as DbDataReader;
+            rdr = selectWhere("CustomTriggers", "ProfileID", _id);
             while (rdr.Read())
             {
                 CustomTrigger trigger = new CustomTrigger(this);
@@ -420,17 +405,7 @@ namespace IxreRia.BLManager.Entities
                 BLManager.DBM.BeginTransaction();
             try
             {
-                SQLiteParameter[] parms = new SQLiteParameter[]
-                {
-                    new SQLiteParameter("@id", _id)
-                };
-                object state = BLManager.DBM.ExecuteScalar(@"
-                    select
-                        State
-                    from
-                        Profiles
-                    where
-                        id = @id", parms);
+                object state = storedState(_id);
 
                 if (state != null && (int)state == (int)ProfileStateEnum.Default && !overwriteDefaultProfile)
                 {
@@ -439,7 +414,7 @@ namespace IxreRia.BLManager.Entities
                     return false;
                 }
 
-                parms = new SQLiteParameter[]
+                SQLiteParameter[] parms = new SQLiteParameter[]
                 {
                     new SQLiteParameter("@id", _id),
                     // A profile made for a master profile without a name of its own takes the
@@ -544,6 +519,15 @@ namespace IxreRia.BLManager.Entities
         }
 
         /// <summary>
+        /// The State of the stored Profiles row, or null when there is none.
+        /// </summary>
+        private static object storedState(Guid id)
+        {
+            SQLiteParameter[] parms = new SQLiteParameter[] { new SQLiteParameter("@id", id) };
+            return BLManager.DBM.ExecuteScalar("select State from Profiles where id = @id", parms);
+        }
+
+        /// <summary>
         /// Deletes the profile with its alternators, actions, mappings, custom triggers and its
         /// master profile links. A profile in the Default state is deleted only when
         /// deleteIfDefault is set. Runs inside the caller's transaction, if any; errors are
@@ -551,14 +535,8 @@ namespace IxreRia.BLManager.Entities
         /// </summary>
         public static bool Delete(Guid profileId, bool deleteIfDefault)
         {
-            SQLiteParameter[] parms = new SQLiteParameter[] { new SQLiteParameter("@id", profileId) };
-            object o = BLManager.DBM.ExecuteScalar(@"
-                    select
-                        State
-                    from
-                        Profiles
-                    where
-                        id = @id", parms);
+            SQLiteParameter[] parms;
+            object o = storedState(profileId);
             if (o == null || o == DBNull.Value)
                 return false;
             if (!deleteIfDefault && (int)o == (int)ProfileStateEnum.Default)
