@@ -75,13 +75,7 @@ namespace DriverCommunication
             public X2KeyButtonMapping(uint buttonIndex, uint eventIndex, uint eventType)
                 : base(buttonIndex)
             {
-                EventIndex = eventIndex;
-                EventType = eventType;
             }
-
-            public uint EventIndex { get; private set; }
-
-            public uint EventType { get; private set; }
         }
 
         public class X2MacroButtonMapping : X2MappingAbstract
@@ -91,14 +85,11 @@ namespace DriverCommunication
             {
                 MacroPress = macroPress;
                 MacroRelease = macroRelease;
-                Function = function;
             }
 
             public X2Macro MacroPress { get; private set; }
 
             public X2Macro MacroRelease { get; private set; }
-
-            public uint Function { get; private set; }
         }
 
         public class X2Macro
@@ -106,31 +97,19 @@ namespace DriverCommunication
             public X2Macro(List<X2MacroEvent> events, uint buttonIndex, uint eventCount)
             {
                 Events = events;
-                ButtonIndex = buttonIndex;
-                EventCount = eventCount;
             }
 
             public List<X2MacroEvent> Events { get; private set; }
-
-            public uint ButtonIndex { get; private set; }
-
-            public uint EventCount { get; private set; }
         }
 
         public class X2MacroEvent
         {
             public X2MacroEvent(uint buttonIndex, uint eventIndex, uint action, uint eventType, uint make)
             {
-                ButtonIndex = buttonIndex;
-                EventIndex = eventIndex;
                 Action = action;
                 EventType = eventType;
                 Make = make;
             }
-
-            public uint ButtonIndex { get; private set; }
-
-            public uint EventIndex { get; private set; }
 
             public uint Action { get; private set; }
 
