@@ -43,7 +43,7 @@ namespace RenmeRia
             {
                 uint batteryStatus = 0;
                 uint chareStatus = 0;
-                BusDriverWrapper.BusDriverInstance.WoWWirelessGetBatteryParams(ref batteryStatus, ref chareStatus);
+                BusDriverWrapper.BusDriverInstance.WoWWirelessGetBatteryParams(ref chareStatus, ref batteryStatus);
                 Thread.Sleep(50);
                 int wireless = 0;
                 int charging = 0;
@@ -52,7 +52,7 @@ namespace RenmeRia
                 SystemOutput.WriteLine("Battery {0} {1}", batteryStatus, chareStatus);
                 SystemOutput.WriteLine("Wireless {0} {1}", wireless, charging);
 
-                var newBatteryArgs = new BatterStateEventArgs(batteryStatus, chareStatus);
+                var newBatteryArgs = new BatterStateEventArgs(chareStatus, batteryStatus);
                 if(newBatteryArgs.Equals(oldBatteryArgs))
                     return;
                 if(WoWBatteryStateEvent != null)

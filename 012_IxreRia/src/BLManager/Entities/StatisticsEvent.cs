@@ -64,7 +64,7 @@ namespace IxreRia.BLManager.Entities
             HardwareID = _hardwareId;
             // The ID field, not this flag, is what the counting methods use to tell trigger events
             // apart.
-            _isCustomTrigger = false;
+            _isCustomTrigger = true;
             _customTriggerID = customTriggerID;
         }
 
