@@ -21,7 +21,7 @@ namespace Sync.Tests
   /// The Windows Forms program's own forms and handlers (run under xvfb-run). Each test has a
   /// fresh config folder, so the main form's work folder and main.lock are its own.
   /// </summary>
-  public class FormsTests : ConfigFolder, IDisposable
+  public partial class FormsTests : ConfigFolder, IDisposable
   {
     Mainform main;
 

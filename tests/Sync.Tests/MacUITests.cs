@@ -16,7 +16,7 @@ namespace Sync.Tests
   /// The macOS program on the Cocoa stand-in: start-up through its delegate, and the rule editor.
   /// Each test has a fresh config folder.
   /// </summary>
-  public class MacUITests : ConfigFolder, IDisposable
+  public partial class MacUITests : ConfigFolder, IDisposable
   {
     public MacUITests()
     {

@@ -10,7 +10,7 @@ namespace Sync.Tests
   /// Folders synced through synclib.Sync as the program drives it: a folder is added, then one
   /// sync runs (Sync.start_all + sync_folder_thread).
   /// </summary>
-  public class SyncTests : IDisposable
+  public partial class SyncTests : IDisposable
   {
     readonly string root = Path.Combine(Path.GetTempPath(), "synctest_" + Guid.NewGuid().ToString("N"));
     readonly string lcl, rmt;

@@ -80,6 +80,8 @@ namespace isyncu {
     //
     public override void tick_tock() {
       show_add();
+      // as the Windows program's timer: raises Sync.fix_count for the folders that changed
+      synclib.Sync.fix_gui();
       dirty_check();
     }
     public override int dirty_count() {

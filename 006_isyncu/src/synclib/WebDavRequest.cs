@@ -44,8 +44,10 @@ namespace synclib {
 				theResponse = (HttpWebResponse) theRequest.GetResponse ();
 				code = theResponse.StatusCode;
 
-				StreamReader sr = new StreamReader (theResponse.GetResponseStream ());
-				return sr.ReadToEnd ();
+				using (theResponse) {
+					StreamReader sr = new StreamReader (theResponse.GetResponseStream ());
+					return sr.ReadToEnd ();
+				}
 			}
 			catch (WebException we) {
 				// A protocol error with a response keeps the server's status code. Any other
@@ -58,6 +60,8 @@ namespace synclib {
 				else {
 					code=HttpStatusCode.BadRequest;
 				}
+				if (we.Response!=null)
+					we.Response.Close();
 
 				clib.imsg ("http get failed {0}", we.Message);
 				return we.Message;

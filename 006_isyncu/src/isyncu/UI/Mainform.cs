@@ -497,10 +497,13 @@ namespace isyncu.UI
 
                 License lc = new License();
                 DialogResult dr = lc.ShowDialog();
-                // Declining the license ends the app on first run.
+                // Declining the license ends the app on first run without saving, so sync.dat
+                // stays missing and the next start asks again; the sync thread still ends.
                 if (dr != DialogResult.OK)
                 {
                     allow_close = true;
+                    do_close = true;
+                    clib.set_exit();
                     Close();
                     return;
                 }

@@ -21,6 +21,7 @@ namespace isyncu.UI
             System.IO.Directory.CreateDirectory(f.lclpath);
             Sync.clean(f);
             f.needsync = true;
+            f.check_remote = true;
 
             Close();
         }
