@@ -1,6 +1,6 @@
 // Stand-in for MonoMac.AppKit's application layer (Cocoa AppKit bindings): NSApplication with its
 // start-up, main-thread run loop, modal runs and termination; the nib loader that stands in for
-// XIB files; events, screen, pasteboard, running application and workspace. Nothing is drawn:
+// XIB files (reading what a nib connects from a plain <name>.nib file in the bundle); events, screen, pasteboard, running application and workspace. Nothing is drawn:
 // what a user would see is written to stdout, one line per window, alert, panel or menu shown.
 using System;
 using System.Collections.Generic;
@@ -56,7 +56,7 @@ namespace MonoMac.AppKit
 
 		/// <summary>Creates the application delegate (unless one is set), as the main nib would: the
 		/// NSApplicationDelegate subclass in the assembly that calls Main (the program's), the one
-		/// registered as "AppDelegate" first. Its outlets are filled and AwakeFromNib called, then
+		/// registered as "AppDelegate" first. MainMenu's objects and its outlets are filled and AwakeFromNib called, then
 		/// FinishedLaunching; then the main-thread queue runs until Terminate.</summary>
 		[MethodImpl (MethodImplOptions.NoInlining)]
 		public static void Main (string [] args)
@@ -72,7 +72,7 @@ namespace MonoMac.AppKit
 					.FirstOrDefault ();
 				if (type != null) {
 					app.Delegate = (NSApplicationDelegate) Activator.CreateInstance (type);
-					Nib.Load (app.Delegate);
+					Nib.Load ("MainMenu", app.Delegate);
 				}
 			}
 			app.Active = true;
@@ -137,14 +137,18 @@ namespace MonoMac.AppKit
 
 	public enum NSRunResponse { Stopped = -1000 }
 
-	/// <summary>Builds what a nib would: each [Outlet] property left empty gets a new instance of its
-	/// type (made with its NSCoder constructor, as unarchiving does), outlets of those in turn; then
-	/// every object made gets AwakeFromNib, the owner last.</summary>
+	/// <summary>Builds what a nib would: first the objects its file lists (see Read), then each
+	/// [Outlet] property left empty gets a new instance of its type (made with its NSCoder
+	/// constructor, as unarchiving does), outlets of those in turn; then every object made gets
+	/// AwakeFromNib, the owner last.</summary>
 	internal static class Nib
 	{
-		internal static void Load (NSObject owner, params NSObject [] topLevel)
+		internal static void Load (string name, NSObject owner, params NSObject [] topLevel)
 		{
 			var made = new List<NSObject> ();
+			var file = name == null ? null : NSBundle.MainBundle.PathForResource (name, "nib");
+			if (file != null)
+				Read (file, owner, topLevel.FirstOrDefault (), made);
 			foreach (var o in topLevel) {
 				Fill (o, made, new HashSet<Type> { owner.GetType () });
 				made.Add (o);
@@ -153,6 +157,58 @@ namespace MonoMac.AppKit
 			foreach (var o in made)
 				o.AwakeFromNib ();
 			owner.AwakeFromNib ();
+		}
+
+		/// <summary>Reads a nib's plain file: one object a line (# starts a comment), given as its class,
+		/// the owner's outlet it fills, the action it sends the owner when clicked or chosen (- for
+		/// none) and its title (the rest of the line). A line indented under another goes into that
+		/// object (an item into its menu or toolbar, a view into its view); the others go into the
+		/// nib's window or view, if it has one.</summary>
+		static void Read (string file, NSObject owner, NSObject root, List<NSObject> made)
+		{
+			var parents = new List<(int indent, NSObject o)> ();
+			foreach (var raw in System.IO.File.ReadAllLines (file)) {
+				var line = raw.Trim ();
+				if (line.Length == 0 || line [0] == '#')
+					continue;
+				int indent = raw.Length - raw.TrimStart ().Length;
+				var f = line.Split (new [] { ' ', '\t' }, 4, StringSplitOptions.RemoveEmptyEntries);
+				var type = Find (f [0], owner.GetType (), typeof (NSObject));
+				var o = (NSObject) Create (type != typeof (NSObject) ? type : Types (typeof (Nib).Assembly).First (t => t.Name == f [0]));
+				if (f.Length > 1 && f [1] != "-")
+					Outlet (owner.GetType (), f [1]).SetValue (owner, o);
+				if (f.Length > 2 && f [2] != "-") {
+					o.GetType ().GetProperty ("Target").SetValue (o, owner);
+					o.GetType ().GetProperty ("Action").SetValue (o, new ObjCRuntime.Selector (f [2]));
+				}
+				if (f.Length > 3)
+					(o.GetType ().GetProperty ("Title") ?? o.GetType ().GetProperty ("Label")).SetValue (o, f [3]);
+				while (parents.Count > 0 && parents [parents.Count - 1].indent >= indent)
+					parents.RemoveAt (parents.Count - 1);
+				var parent = parents.Count > 0 ? parents [parents.Count - 1].o : root;
+				if (parent is NSMenu menu && o is NSMenuItem item)
+					menu.AddItem (item);
+				else if (parent is NSToolbar bar && o is NSToolbarItem tool)
+					bar.items.Add (tool);
+				else if (parent is NSWindow w && o is NSToolbar toolbar)
+					w.Toolbar = toolbar;
+				else if (parent is NSWindow win && o is NSView v)
+					win.ContentView.AddSubview (v);
+				else if (parent is NSView view && o is NSView sub)
+					view.AddSubview (sub);
+				parents.Add ((indent, o));
+				Fill (o, made, new HashSet<Type> { owner.GetType () });
+				made.Add (o);
+			}
+		}
+
+		static PropertyInfo Outlet (Type t, string name)
+		{
+			const BindingFlags all = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+			for (; t != null; t = t.BaseType)
+				if (t.GetProperty (name, all) is PropertyInfo p && p.IsDefined (typeof (OutletAttribute)))
+					return p;
+			throw new MissingMemberException (name);
 		}
 
 		/// <summary>The class the nib names: a type in the owner's assembly registered (or named) as

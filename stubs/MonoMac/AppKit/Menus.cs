@@ -1,6 +1,7 @@
 // Stand-in for MonoMac.AppKit's menus, status bar, alerts, open/save panels, colours, images and
 // Bezier paths (Cocoa AppKit bindings): state in memory; an alert, panel or status item shown
-// writes one line to stdout. An alert answers with its first button, a panel with Cancel.
+// writes one line to stdout. An alert answers with its first button, an open panel with the paths
+// in MONOMAC_OPEN_PANEL (separated by ';'), or Cancel when that is unset.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -23,8 +24,31 @@ namespace MonoMac.AppKit
 		public NSMenuItem ItemAt (int index) => items [index];
 		public void AddItem (NSMenuItem newItem) => items.Add (newItem);
 
-		/// <summary>Does what choosing the item does: raises its Activated event.</summary>
-		public void PerformActionForItem (int index) => items [index].Perform ();
+		/// <summary>Does what choosing the item does: closes the menu if it was popped up, then the
+		/// item raises its Activated event and sends its action (nothing when it is disabled).</summary>
+		public void PerformActionForItem (int index)
+		{
+			if (ContextMenu == this)
+				ContextMenu = null;
+			items [index].Perform ();
+		}
+
+		/// <summary>The context menu on screen, until an item is chosen from it (the stand-in's way
+		/// in for a user).</summary>
+		public static NSMenu ContextMenu { get; private set; }
+
+		/// <summary>Pops the menu up at the pointer: one line listing its items.</summary>
+		public static void PopUpContextMenu (NSMenu menu, NSEvent theEvent, NSView view)
+		{
+			ContextMenu = menu;
+			menu.Show ();
+		}
+
+		/// <summary>One line listing the items (a disabled one in brackets).</summary>
+		internal void Show ()
+		{
+			Console.WriteLine ("[menu] " + string.Join (" | ", items.Where (i => !i.IsSeparatorItem).Select (i => i.Enabled ? i.Title : "(" + i.Title + ")")));
+		}
 	}
 
 	public partial class NSMenuItem : NSObject
@@ -41,10 +65,23 @@ namespace MonoMac.AppKit
 		internal bool IsSeparatorItem { get; private set; }
 		public int Tag { get; set; }
 		public NSObject Target { get; set; }
+		public Selector Action { get; set; }
 
 		event EventHandler Activated;
 
-		internal void Perform () => Activated?.Invoke (this, EventArgs.Empty);
+		/// <summary>As AppKit validates items: without a target the item works when it is joined to
+		/// something; with one, when the target answers the action.</summary>
+		internal bool Enabled => Target == null ? Activated != null || Action != null
+			: Action != null && Target.GetType ().GetMethods (System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic)
+				.Any (m => m.GetCustomAttributes (typeof (ExportAttribute), true).Cast<ExportAttribute> ().Any (a => a.Selector == Action.Name));
+
+		internal void Perform ()
+		{
+			if (!Enabled)
+				return;
+			Activated?.Invoke (this, EventArgs.Empty);
+			PerformSelector (Target, Action?.Name, this);
+		}
 	}
 
 	public partial class NSStatusBar : NSObject
@@ -52,6 +89,9 @@ namespace MonoMac.AppKit
 		readonly List<NSStatusItem> items = new List<NSStatusItem> ();
 
 		public static NSStatusBar SystemStatusBar { get; } = new NSStatusBar ();
+
+		/// <summary>The items in the menu bar (the stand-in's way in for a user, who sees them).</summary>
+		public NSStatusItem [] Items => items.ToArray ();
 
 		public NSStatusItem CreateStatusItem (float length)
 		{
@@ -63,21 +103,26 @@ namespace MonoMac.AppKit
 		public void RemoveStatusItem (NSStatusItem item) => items.Remove (item);
 	}
 
-	/// <summary>Shown in the menu bar once it has an image: one line on stdout.</summary>
+	/// <summary>Shown in the menu bar once it has an image: one line on stdout, and one listing its
+	/// menu's items whenever it gets another menu with items (once the work at hand is done).</summary>
 	public partial class NSStatusItem : NSObject
 	{
 		NSImage image;
+		NSMenu menu;
 		bool shown;
 
-		public NSMenu Menu { get; set; }
+		public NSMenu Menu {
+			get => menu;
+			set {
+				if (value != menu && (menu = value) != null && shown)
+					ShowMenu ();
+			}
+		}
 		public bool HighlightMode { get; set; }
 		public NSImage Image { get => image; set { image = value; Show (); } }
 
 		/// <summary>Opens the menu under the item: one line listing its items.</summary>
-		public void PopUpStatusItemMenu (NSMenu menu)
-		{
-			Console.WriteLine ("[menu] " + string.Join (" | ", menu.ItemArray ().Where (i => !i.IsSeparatorItem).Select (i => i.Title)));
-		}
+		public void PopUpStatusItemMenu (NSMenu menu) => menu.Show ();
 
 		void Show ()
 		{
@@ -85,6 +130,16 @@ namespace MonoMac.AppKit
 				return;
 			shown = true;
 			Console.WriteLine ("[status item] " + (image?.Name ?? ""));
+			ShowMenu ();
+		}
+
+		void ShowMenu ()
+		{
+			var shown = menu;
+			BeginInvokeOnMainThread (() => {
+				if (menu == shown && menu?.Count > 0)
+					menu.Show ();
+			});
 		}
 	}
 
@@ -119,26 +174,36 @@ namespace MonoMac.AppKit
 
 	public delegate void NSSavePanelComplete (int result);
 
-	/// <summary>Answers Cancel: no user picks a file here.</summary>
+	/// <summary>A save panel answers Cancel: no user names a file here.</summary>
 	public partial class NSSavePanel : NSPanel
 	{
 		public bool CanCreateDirectories { get; set; }
+
+		internal virtual NSPanelButtonType Answer () => NSPanelButtonType.Cancel;
 
 		/// <summary>Shows the panel as a sheet; the handler gets the answer from the main-thread queue.</summary>
 		public void BeginSheet (NSWindow window, NSSavePanelComplete onComplete)
 		{
 			Console.WriteLine ("[panel] " + (string.IsNullOrEmpty (Title) ? GetType ().Name : Title));
-			BeginInvokeOnMainThread (() => onComplete ((int) NSPanelButtonType.Cancel));
+			BeginInvokeOnMainThread (() => onComplete ((int) Answer ()));
 		}
 	}
 
-	/// <summary>Cancelled, so no URL is chosen.</summary>
+	/// <summary>Answers as a user who picked the paths in MONOMAC_OPEN_PANEL (the first one only
+	/// without multiple selection); Cancel when it is unset or empty.</summary>
 	public partial class NSOpenPanel : NSSavePanel
 	{
 		public bool CanChooseFiles { get; set; } = true;
 		public bool CanChooseDirectories { get; set; }
 		public bool AllowsMultipleSelection { get; set; }
-		public NSUrl [] Urls { get; } = new NSUrl [0];
+		public NSUrl [] Urls { get; private set; } = new NSUrl [0];
+
+		internal override NSPanelButtonType Answer ()
+		{
+			var paths = (Environment.GetEnvironmentVariable ("MONOMAC_OPEN_PANEL") ?? "").Split (new [] { ';' }, StringSplitOptions.RemoveEmptyEntries);
+			Urls = paths.Take (AllowsMultipleSelection ? paths.Length : 1).Select (NSUrl.FromFilename).ToArray ();
+			return Urls.Length > 0 ? NSPanelButtonType.Ok : NSPanelButtonType.Cancel;
+		}
 	}
 
 	/// <summary>Nothing is drawn: a colour is its components, compared by value.</summary>

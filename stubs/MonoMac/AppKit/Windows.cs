@@ -56,6 +56,7 @@ namespace MonoMac.AppKit
 		public bool HasShadow { get; set; } = true;
 		public bool IsOpaque { get; set; } = true;
 		public NSWindowLevel Level { get; set; }
+		public NSToolbar Toolbar { get; set; }
 		bool visible;
 
 		public bool IsVisible {
@@ -178,7 +179,7 @@ namespace MonoMac.AppKit
 		{
 			var w = (NSWindow) Nib.Create (Nib.Find (WindowNibName, GetType (), typeof (NSWindow)));
 			Window = w;
-			Nib.Load (this, w);
+			Nib.Load (WindowNibName, this, w);
 		}
 
 		public virtual void ShowWindow (NSObject sender) => Window?.MakeKeyAndOrderFront (sender);
@@ -216,7 +217,7 @@ namespace MonoMac.AppKit
 		{
 			var v = (NSView) Nib.Create (Nib.Find (NibName ?? GetType ().Name, GetType (), typeof (NSView)));
 			View = v;
-			Nib.Load (this, v);
+			Nib.Load (NibName ?? GetType ().Name, this, v);
 		}
 	}
 
@@ -233,6 +234,7 @@ namespace MonoMac.AppKit
 		public RectangleF Bounds { get => new RectangleF (PointF.Empty, Frame.Size); set => Frame = new RectangleF (Frame.Location, value.Size); }
 		public NSWindow Window => window ?? Superview?.Window;
 		NSView Superview { get; set; }
+		public NSView [] Subviews => subviews.ToArray ();
 		public bool Hidden { get; set; }
 		public bool NeedsDisplay { get; set; }
 		public string ToolTip { get; set; }
@@ -272,7 +274,8 @@ namespace MonoMac.AppKit
 		public string PlaceholderString { get; set; }
 	}
 
-	/// <summary>A control keeps its value; Activated is raised by PerformClick, as by a user's click.</summary>
+	/// <summary>A control keeps its value; PerformClick, as a user's click, raises Activated and sends
+	/// the action to the target.</summary>
 	public partial class NSControl : NSView
 	{
 		public NSControl () { }
@@ -281,15 +284,19 @@ namespace MonoMac.AppKit
 
 		public virtual string StringValue { get; set; } = "";
 		public bool Enabled { get; set; } = true;
+		public NSObject Target { get; set; }
+		public Selector Action { get; set; }
 
 		public event EventHandler Activated;
 
-		/// <summary>Does what a click does: nothing while disabled, else raises Activated.</summary>
+		/// <summary>Does what a click does: nothing while disabled, else raises Activated and sends
+		/// the action to the target.</summary>
 		public virtual void PerformClick (NSObject sender)
 		{
 			if (!Enabled)
 				return;
 			Activated?.Invoke (this, EventArgs.Empty);
+			PerformSelector (Target, Action?.Name, this);
 		}
 	}
 
@@ -381,18 +388,45 @@ namespace MonoMac.AppKit
 		public virtual void WillDisplayCell (NSTableView tableView, NSObject cell, NSTableColumn tableColumn, int row) { }
 	}
 
-	/// <summary>Nothing is drawn and no user picks a row: the selection stays empty.</summary>
+	/// <summary>Nothing is drawn; the selection is the rows clicked (ClickRow, the stand-in's way in
+	/// for a user) or selected by the program.</summary>
 	public partial class NSTableView : NSControl
 	{
+		readonly SortedSet<int> selected = new SortedSet<int> ();
+
 		public NSTableViewDataSource DataSource { get; set; }
 		public NSTableViewDelegate Delegate { get; set; }
 		public SizeF IntercellSpacing { get; set; }
 
-		public int SelectedRow => -1;
-		public NSIndexSet SelectedRows => new NSIndexSet (new int [0]);
+		public int SelectedRow => selected.Count == 0 ? -1 : selected.Min;
+		public NSIndexSet SelectedRows => new NSIndexSet (selected);
+
+		public void SelectRow (int row, bool byExtendingSelection)
+		{
+			if (!byExtendingSelection)
+				selected.Clear ();
+			selected.Add (row);
+			Delegate?.SelectionDidChange (new NSNotification ());
+		}
+
+		/// <summary>What a user's click on a row does: that row alone is selected (a click past the
+		/// data source's rows selects none), then the table's action is sent.</summary>
+		public void ClickRow (int row)
+		{
+			if (row < (int) (PerformSelector (DataSource, "numberOfRowsInTableView:", this) ?? 0))
+				SelectRow (row, false);
+			else
+				DeselectAll (this);
+			PerformClick (this);
+		}
 
 		public void ReloadData () { }
-		public void DeselectAll (NSObject sender) { }
+
+		public void DeselectAll (NSObject sender)
+		{
+			selected.Clear ();
+			Delegate?.SelectionDidChange (new NSNotification ());
+		}
 		public void Bind (string binding, NSObject observable, string keyPath, NSDictionary options) { }
 	}
 
@@ -405,7 +439,22 @@ namespace MonoMac.AppKit
 		System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator () => GetEnumerator ();
 	}
 
-	public partial class NSToolbarItem : NSObject { }
+	public partial class NSToolbar : NSObject
+	{
+		internal readonly List<NSToolbarItem> items = new List<NSToolbarItem> ();
+		public NSToolbarItem [] Items => items.ToArray ();
+	}
+
+	public partial class NSToolbarItem : NSObject
+	{
+		public string Label { get; set; } = "";
+		public NSObject Target { get; set; }
+		public Selector Action { get; set; }
+
+		/// <summary>What a user's click on the item does (the stand-in's way in): sends the action
+		/// to the target.</summary>
+		public void PerformClick () => PerformSelector (Target, Action?.Name, this);
+	}
 
 	public partial class NSArrayController : NSObject { }
 }

@@ -312,6 +312,7 @@ namespace MonoMac.Foundation
 		}
 
 		public NSObject ObjectForKey (NSObject key) => key != null && items.TryGetValue (key, out var v) ? v : null;
+		public override NSObject ValueForKey (NSString key) => ObjectForKey (key);
 
 		public virtual NSObject this [NSObject key] {
 			get => ObjectForKey (key);
@@ -323,7 +324,6 @@ namespace MonoMac.Foundation
 	public partial class NSMutableDictionary : NSDictionary
 	{
 		public override void SetValueForKey (NSObject value, NSString key) => items [key] = value;
-		public override NSObject ValueForKey (NSString key) => ObjectForKey (key);
 	}
 
 	public partial class NSArray : NSObject { }

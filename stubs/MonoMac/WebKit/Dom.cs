@@ -89,6 +89,8 @@ namespace MonoMac.WebKit
 				foreach (var n in path)
 					n.Fire (evt, false, false);
 			evt.CurrentTarget = null;
+			if (evt.Type == "contextmenu")
+				OwnerDocument?.View?.ShowContextMenu (this);
 			if (checkbox != null) {
 				var change = new DomEvent ();
 				change.InitEvent ("change", true, false);

@@ -1,7 +1,8 @@
 // Stand-in for MonoMac.WebKit's web view (WebKit bindings): WebView, WebFrame and WebScriptObject.
 // A frame loads a local HTML file into a DOM tree (parsed with AngleSharp) later, on the
 // main-thread queue, and then raises FinishedLoad. Nothing is drawn and no JavaScript runs:
-// EvaluateWebScript applies the few script shapes the callers send to the DOM (see Script.cs).
+// EvaluateWebScript applies the few script shapes the callers send to the DOM (see Script.cs). A
+// contextmenu event on a page node pops up the menu the UI delegate gives for it.
 using System;
 using System.IO;
 using MonoMac.AppKit;
@@ -33,6 +34,19 @@ namespace MonoMac.WebKit
 		public event EventHandler<WebFrameEventArgs> FinishedLoad;
 
 		internal void OnFinishedLoad () => FinishedLoad?.Invoke (this, new WebFrameEventArgs ());
+
+		/// <summary>As WebKit after a right-click: asks UIGetContextMenuItems for the items for the
+		/// node (under WebElementDOMNode; no default items here) and pops up those it returns.</summary>
+		internal void ShowContextMenu (DomNode node)
+		{
+			var items = UIGetContextMenuItems?.Invoke (this, NSDictionary.FromObjectsAndKeys (new object [] { node }, new object [] { "WebElementDOMNode" }), new NSMenuItem [0]);
+			if (items == null || items.Length == 0)
+				return;
+			var menu = new NSMenu ();
+			foreach (var item in items)
+				menu.AddItem (item);
+			NSMenu.PopUpContextMenu (menu, NSApplication.SharedApplication.CurrentEvent, this);
+		}
 	}
 
 	public partial class WebFrame : NSObject
