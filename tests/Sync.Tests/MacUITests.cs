@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -26,6 +27,12 @@ namespace Sync.Tests
 
     public void Dispose()
     {
+      stop();
+      Directory.Delete(root, true);
+    }
+
+    internal static void stop()
+    {
       // the folders window's timer and the controller go with the test; the sync thread ends on
       // the exit flag within its 1 s sleep
       var gc = (isyncu.GC)typeof(isyncu.GC).GetField("shared", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
@@ -37,10 +44,9 @@ namespace Sync.Tests
       Thread.Sleep(1200);
       typeof(clib).GetField("exit_flag", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
       synclib.Sync.list.Clear();
-      Directory.Delete(root, true);
     }
 
-    static object get(object o, string name)
+    internal static object get(object o, string name)
     {
       for (Type t = o.GetType(); ; t = t.BaseType)
       {
@@ -50,15 +56,14 @@ namespace Sync.Tests
       }
     }
 
-    // what a click on a control wired to the action does
-    static void act(object o, string selector)
-    {
-      o.GetType().GetMethods(BindingFlags.NonPublic | BindingFlags.Instance)
-        .Single(m => m.GetCustomAttributes<ExportAttribute>().Any(a => a.Selector == selector))
-        .Invoke(o, new object[] { null });
-    }
+    // the view and all views inside it
+    internal static IEnumerable<NSView> views(NSView v) => new[] { v }.Concat(v.Subviews.SelectMany(views));
 
-    static bool run_until(Func<bool> done)
+    // a user's click on the button with this title (its lines joined by a space) in the window
+    internal static void click(NSWindow w, string title) =>
+      views(w.ContentView).OfType<NSButton>().First(b => b.Title.Replace("\n", " ") == title).PerformClick(null);
+
+    internal static bool run_until(Func<bool> done)
     {
       for (int i = 0; i < 100 && !done(); i++)
         NSRunLoop.Main.RunUntil(NSDate.Now.AddSeconds(0.1));
@@ -100,13 +105,13 @@ namespace Sync.Tests
       string lcl = dir("lcl", "one.txt"), target = dir("target");
       isyncu.GC.SharedInstance().show_addfolder();
       var settings = (SettingsWindowController)NSApplication.SharedApplication.KeyWindow.WindowController;
-      act(settings, "networkDriveAction:");
+      click(settings.Window, "To Local or Network Drive");
       // not agreed yet: the licence comes first, then the editor of the chosen kind
       var licence = Assert.IsType<LicenceViewController>(get(settings, "wiz_vc"));
       var page = (MonoMac.WebKit.WebView)get(licence, "LicenseWebView");
       Assert.True(run_until(() => page.MainFrame.DomDocument != null));
       Assert.Contains("End User License Agreement", page.MainFrame.DomDocument.DocumentElement.TextContent);
-      act(licence, "AgreeAction:");
+      click(settings.Window, "Agree");
       Assert.True(File.Exists(Path.Combine(work, "agree.done")));
       var editor = Assert.IsType<SettingsManyController>(get(settings, "wiz_vc"));
       Assert.Equal(AddType.network, editor.add_type);
@@ -114,7 +119,7 @@ namespace Sync.Tests
       ((NSTextField)get(editor, "LPathInput")).TypeText(lcl);
       Assert.Equal("/lcl", ((NSTextField)get(editor, "RPathInput")).StringValue);
       ((NSTextField)get(editor, "RPathInput")).TypeText(target);
-      act(editor, "SaveAction:");
+      click(settings.Window, "Save");
 
       Assert.True(run_until(() => synclib.Sync.list.Count == 1));
       Assert.False(settings.Window.IsVisible);
@@ -135,11 +140,12 @@ namespace Sync.Tests
       l.Stop();
       isyncu.GC.SharedInstance().show_addfolder();
       var settings = (SettingsWindowController)NSApplication.SharedApplication.KeyWindow.WindowController;
-      act(settings, "localFolderAction:");
+      click(settings.Window, "Sync Folder to Cloud");
       var editor = Assert.IsType<SettingsManyController>(get(settings, "wiz_vc"));
+      Assert.Equal(AddType.folder, editor.add_type);
       ((NSTextField)get(editor, "LPathInput")).TypeText(dir("lcl", "one.txt"));
       ((NSTextField)get(editor, "SvrUrlInput")).TypeText("127.0.0.1:" + port + "/webdav");
-      act(editor, "SaveAction:");
+      click(settings.Window, "Save");
 
       var status = (NSTextField)get(editor, "StatusLabel");
       Assert.True(run_until(() => status.StringValue.StartsWith("Connection failed")));
