@@ -68,6 +68,13 @@ namespace DeviceUI.Tests
             element.DispatchEvent(e);
         }
 
+        /// <summary>What a user's choice from an open menu does: the item whose title starts so.</summary>
+        public static void Choose(NSMenu menu, string title) =>
+            menu.PerformActionForItem(Enumerable.Range(0, menu.Count).First(i => menu.ItemAt(i).Title.StartsWith(title)));
+
+        /// <summary>The user opens the tray item's menu and chooses the item.</summary>
+        public static void ChooseTrayItem(string title) => Choose(NSStatusBar.SystemStatusBar.Items.Single().Menu, title);
+
         /// <summary>
         /// The user quits from the tray menu (Exit) and confirms: the app terminates.
         /// </summary>
@@ -77,8 +84,7 @@ namespace DeviceUI.Tests
             {
                 var page = Page(RenmeRia.GlobalUIController.Instance.Modal.Window, "dialogWebView");
                 NSApplication.SharedApplication.BeginInvokeOnMainThread(() => Click(Find(page, "Button", "yes")));
-                typeof(RenmeRia.AppDelegate).GetMethod("terminateApplication", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
-                    .Invoke(NSApplication.SharedApplication.Delegate, new object[] { null });
+                ChooseTrayItem(new Localization.LString("b09c29f9-00ac-4e63-b157-fc8f9700ebd2", "Exit").Translated);
             });
             if (!thread.Join(TimeSpan.FromSeconds(20)))
                 throw new TimeoutException("Exit did not end the app");

@@ -120,8 +120,7 @@ namespace DeviceUI.Tests
                     Click(Find(page, "Checkbox", "startOnLaunch"));
                     Click(Find(page, "Button", "ok"));
                 });
-                typeof(AppDelegate).GetMethod("settingsDialog", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
-                    .Invoke(NSApplication.SharedApplication.Delegate, new object[] { null });
+                ChooseTrayItem(new Localization.LString("3397e55d-bdec-4370-94f1-12a5b0170bb9", "Settings").Translated);
             });
             Assert.Equal("de", UserSettings.Language);
             string items = System.IO.Path.Combine(app.Home, ".config", "login-items");
