@@ -1,7 +1,8 @@
 // Stand-in for MonoMac.AppKit's application layer (Cocoa AppKit bindings): NSApplication with its
 // start-up, main-thread run loop, modal runs and termination; the nib loader that stands in for
-// XIB files (reading what a nib connects from a plain <name>.nib file in the bundle); events, screen, pasteboard, running application and workspace. Nothing is drawn:
-// what a user would see is written to stdout, one line per window, alert, panel or menu shown.
+// XIB files (what a nib connects is read from a plain <name>.nib file in the bundle); events,
+// screen, pasteboard, running application and workspace. Nothing is drawn: what a user would see
+// is written to stdout, one line per window, alert, panel or menu shown.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -56,8 +57,8 @@ namespace MonoMac.AppKit
 
 		/// <summary>Creates the application delegate (unless one is set), as the main nib would: the
 		/// NSApplicationDelegate subclass in the assembly that calls Main (the program's), the one
-		/// registered as "AppDelegate" first. MainMenu's objects and its outlets are filled and AwakeFromNib called, then
-		/// FinishedLaunching; then the main-thread queue runs until Terminate.</summary>
+		/// registered as "AppDelegate" first. Its MainMenu nib is loaded (objects, outlets, then
+		/// AwakeFromNib), then FinishedLaunching; then the main-thread queue runs until Terminate.</summary>
 		[MethodImpl (MethodImplOptions.NoInlining)]
 		public static void Main (string [] args)
 		{
