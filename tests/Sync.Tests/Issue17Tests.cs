@@ -87,11 +87,11 @@ namespace Sync.Tests
       var table = (NSTableView)get(folders, "myTableView");
       isyncu.GC.SharedInstance().show_addfolder();
       var settings = (SettingsWindowController)NSApplication.SharedApplication.KeyWindow.WindowController;
-      act(settings, "networkDriveAction:");
+      click(settings.Window, "To Local or Network Drive");
       var editor = (SettingsManyController)get(settings, "wiz_vc");
       ((NSTextField)get(editor, "LPathInput")).TypeText(lcl);
       ((NSTextField)get(editor, "RPathInput")).TypeText(target);
-      act(editor, "SaveAction:");
+      click(settings.Window, "Save");
       try
       {
         Assert.True(run_until(() => ((FoldersWindowController.TableViewDataSource)table.DataSource).NumberOfRowsInTableView(table) == 1));
