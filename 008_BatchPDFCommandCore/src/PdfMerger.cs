@@ -38,6 +38,7 @@ namespace BatchPDFCommand.Core
 					index++;
 				}
 			}
+			Directory.CreateDirectory(BaseOptions.CurrentOptions.OutputFolder);
 			// With overwrite on, File.Create truncates an existing file of that name.
 			_outputStream = File.Create(fileFullName);
 			_bookmarks = new List<INullValueDictionary<string, object>>();
