@@ -649,7 +649,7 @@ namespace BatchPDFCommand.Core
             {
                 var directory = Path.GetDirectoryName(filePath);
                 directory = RegularizeDirectory(directory);
-                rootDirectory = RegularizeDirectory(rootDirectory);
+                rootDirectory = RegularizeDirectory(Path.GetFullPath(rootDirectory));
 
                 // This assumes the file lies under rootDirectory; the part after the root becomes
                 // the relative subfolder, e.g. root "C:\in\" and file "C:\in\a\b\f.pdf" give
