@@ -156,7 +156,7 @@ namespace BatchPDFCommand.Main.Options
                         {
                             // Loaded through iTextSharp rather than System.Drawing, because the
                             // signature appearance draws it into the PDF directly.
-                            _image = iTextSharp.text.Image.GetInstance(value);
+                            _image = iTextSharp.text.Image.GetInstance(Path.GetFullPath(value));
                         }
                         catch
                         {
