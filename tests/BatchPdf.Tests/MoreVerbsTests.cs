@@ -28,7 +28,7 @@ namespace BatchPdf.Tests
 	{
 		private static readonly Encoding Latin1 = Encoding.GetEncoding(28591);
 
-		private string MakePng(string name, int width, int height)
+		internal string MakePng(string name, int width, int height)
 		{
 			string path = Path.Combine(_dir, name);
 			using (var bitmap = new Bitmap(width, height))
@@ -162,7 +162,7 @@ namespace BatchPdf.Tests
 			Assert.Equal("72 636", Placements(reader, 1).Single());
 		}
 
-		private string MakePfx(string password)
+		internal string MakePfx(string password)
 		{
 			var generator = new RsaKeyPairGenerator();
 			generator.Init(new KeyGenerationParameters(new SecureRandom(), 2048));
