@@ -72,6 +72,24 @@ namespace Sync.Tests
       ((MethodInfo)member(o, name)).Invoke(o, args);
     }
 
+    static void click(object o, string name)
+    {
+      object c = get(o, name);
+      if (c is ToolStripItem) ((ToolStripItem)c).PerformClick();
+      else ((Button)c).PerformClick();
+    }
+
+    /// <summary>
+    /// The mouse's right button pressed on the row of the main form's list, as before its menu opens.
+    /// </summary>
+    void right_click(int row)
+    {
+      ListBox list = (ListBox)get(main, "list");
+      System.Drawing.Rectangle r = list.GetItemRectangle(row);
+      typeof(Control).GetMethod("OnMouseDown", BindingFlags.NonPublic | BindingFlags.Instance)
+        .Invoke(list, new object[] { new MouseEventArgs(MouseButtons.Right, 1, r.X + 1, r.Y + 1, 0) });
+    }
+
     /// <summary>
     /// Runs act on the dialog of type T once its modal loop shows it.
     /// </summary>
@@ -139,11 +157,11 @@ namespace Sync.Tests
       {
         ((TextBox)get(d, "t_lclpath")).Text = lcl;
         ((TextBox)get(d, "t_url")).Text = target;
-        call(d, "test_Click", null, null);
+        click(d, "test");
         status = ((Label)get(d, "l_status")).Text;
-        call(d, "save_Click", null, null);
+        click(d, "save");
       });
-      call(main, "addlocal_Click", null, null);
+      click(main, "localOrMappedDriveToolStripMenuItem");
 
       Assert.StartsWith("Connection ok", status);
       Assert.Single(((ListBox)get(main, "list")).Items);
@@ -168,14 +186,14 @@ namespace Sync.Tests
           ((TextBox)get(d, "t_user")).Text = "u";
           ((TextBox)get(d, "t_pass")).Text = "pw";
           ((TextBox)get(d, "t_lclpath")).Text = lcl;
-          call(d, "test_Click", null, null);
+          click(d, "test");
           status = ((Label)get(d, "l_status")).Text;
           ComboBox rem = (ComboBox)get(d, "c_rem_path");
           folders = rem.Items.Cast<string>().ToArray();
           rem.Text = "/dav";
-          call(d, "save_Click", null, null);
+          click(d, "save");
         });
-        call(main, "addwebdav_Click", null, null);
+        click(main, "webDavSyncToolStripMenuItem");
 
         Assert.StartsWith("Connection ok", status);
         Assert.Contains("/dav", folders);
@@ -189,17 +207,17 @@ namespace Sync.Tests
     {
       start(new Folder { lclpath = dir("lcl"), rem_url = dir("target") });
       string dat = Path.Combine(work, "sync.dat");
-      ((FieldInfo)member(main, "myselect")).SetValue(main, 0);
+      right_click(0);
       answer<AddLocal>(d =>
       {
         ((TextBox)get(d, "t_exclude")).Text = "*.tmp";
-        call(d, "save_Click", null, null);
+        click(d, "save");
       });
-      call(main, "propertiesToolStripMenuItem_Click", null, null);
+      click(main, "propertiesToolStripMenuItem");
       Assert.Equal("*.tmp", Folder.fromstring(File.ReadAllText(dat)).exclude);
 
-      ((FieldInfo)member(main, "myselect")).SetValue(main, 0);
-      call(main, "removeFromListToolStripMenuItem_Click", null, null);
+      right_click(0);
+      click(main, "removeFromListToolStripMenuItem");
       ListBox list = (ListBox)get(main, "list");
       Assert.True(wait_for(() => list.Items.Count == 0 && File.ReadAllText(dat) == ""));
     }
@@ -210,8 +228,8 @@ namespace Sync.Tests
       Config c = new Config();
       ((CheckBox)get(c, "c_automodify")).Checked = true;
       ((CheckBox)get(c, "c_autosync_off")).Checked = true;
-      call(c, "save_Click", null, null);
-      Assert.Equal(DialogResult.OK, c.DialogResult);
+      answer<Config>(d => click(d, "save"));
+      Assert.Equal(DialogResult.OK, c.ShowDialog());
       Ini.do_set(En.automodify, false);
       Ini.init(Path.Combine(work, "config.dat"));
       Assert.True(Ini.istrue(En.automodify));
@@ -225,8 +243,8 @@ namespace Sync.Tests
     {
       string t1 = dir("t1"), t2 = dir("t2");
       start(new Folder { lclpath = dir("l1", "p.txt"), rem_url = t1 }, new Folder { lclpath = dir("l2", "q.txt"), rem_url = t2 });
-      ((FieldInfo)member(main, "myselect")).SetValue(main, 0);
-      call(main, "pausethis_Click", null, null);
+      right_click(0);
+      click(main, "pausethis");
 
       Assert.True(wait_for(() => File.Exists(Path.Combine(t2, "q.txt"))));
       Assert.False(File.Exists(Path.Combine(t1, "p.txt")));
@@ -238,6 +256,8 @@ namespace Sync.Tests
     {
       string lcl = dir("lcl", "a.txt"), target = dir("target");
       start(new Folder { lclpath = lcl, rem_url = target });
+      main.WindowState = FormWindowState.Normal;
+      main.Show();
       string a = Path.Combine(target, "a.txt");
       Folder f = synclib.Sync.list[0];
       // a Sync Now while the folder is busy is dropped, so each round waits for the sync to end
@@ -246,7 +266,7 @@ namespace Sync.Tests
       {
         File.Delete(a);
         answer<Changes>(d => ((Button)get(d, button)).PerformClick());
-        call(main, "m_syncnow_Click", null, null);
+        click(main, "m_sync");
         if (button == "reupload")
           Assert.True(wait_for(() => File.Exists(a) && !f.busy));
         else

@@ -68,8 +68,8 @@ namespace Sync.Tests
       Directory.Delete(lcl, true);
       answer<isyncu.UI.Missing>(d => ((Button)get(d, "redownload")).PerformClick());
       // the folder's own Sync Now: the missing folder is found and the dialog answered
-      ((FieldInfo)member(main, "myselect")).SetValue(main, 0);
-      call(main, "syncNowToolStripMenuItem1_Click", null, null);
+      right_click(0);
+      click(main, "syncNowToolStripMenuItem1");
       Assert.True(wait_for(() => File.Exists(Path.Combine(lcl, "a.txt"))));
     }
   }
