@@ -936,6 +936,12 @@ namespace DriverCommunication
             }
         }
 
+        public void WoWWirelessSetParams(uint cpi1, uint cpi2, uint intensity, uint pulsation, uint polling, uint lift, bool isInGameMode)
+        {
+            foreach (uint id in FindDevices(DeviceIsWoWWireless))
+                driver.WoWWSetParamsMacAndCheck(id, cpi1, cpi2, intensity, pulsation, polling, lift, isInGameMode);
+        }
+
         /// <summary>
         /// The driver has no colour call for mice.
         /// </summary>

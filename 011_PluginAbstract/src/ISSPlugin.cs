@@ -59,6 +59,7 @@ namespace ISSPlugin
         void D3GetParams(out uint CpiLed1On, out uint CpiLed2Off, out uint IllumnationIntensity, out uint IllumnationPulsation, out uint PollingRate);
         void WoWGoldSetParams(uint cpi, uint intensity, uint pulsation, uint polling, bool isInGameMode);
         void WoWGoldGetParams(out uint cpi, out uint intensity, out uint pulsation, out uint polling, out bool isInGameMode);
+        void WoWWirelessSetParams(uint cpi1, uint cpi2, uint intensity, uint pulsation, uint polling, uint lift, bool isInGameMode);
         void D3HeadsetSetParams(Dictionary<int, int> mixer, int preamp, int mic, int intensity, int pulsation);
     }
 

@@ -53,7 +53,7 @@ namespace RenmeRia.Controllers.index
 
         /// <summary>
         /// Reads come from the slider itself, while OnChange reports the hidden inputs, which the
-        /// page script is expected to keep in step.
+        /// setters keep in step with the knobs.
         /// </summary>
         public int LowerValue
         {
@@ -61,6 +61,7 @@ namespace RenmeRia.Controllers.index
             set
             {
                 speed.LowerValue = value;
+                slider1Pos.Value = speed.LowerValue;
                 // Moving the knob from code does not fire the hidden input's change event, so the
                 // notification is raised here.
                 HandleLowValueOnChange(this, EventArgs.Empty);  // we have to manually call onChange
@@ -73,6 +74,7 @@ namespace RenmeRia.Controllers.index
             set
             {
                 speed.HigherValue = value;
+                slider2Pos.Value = speed.HigherValue;
                 HandleHighValueOnChange(this, EventArgs.Empty);  // we have to manually call onChange
             }
         }

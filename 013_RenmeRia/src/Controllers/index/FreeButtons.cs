@@ -134,8 +134,7 @@ namespace RenmeRia.Controllers.index
 				return;
 
 			LastButtonClicked = null;
-			if (e.Item.DeviceType == DeviceType.ISS)
-				UpdateButtonsList(EventController.Instance.Profile);
+			UpdateButtonsList(EventController.Instance.Profile);
 		}
 
 		/// <summary>

@@ -225,9 +225,9 @@ namespace RenmeRia.Controllers.index
 				return;
 			}
 
-			// The key/mouse mode container is shown only for mice and hidden for every other
-			// device type.
-			var isKeyboardMouse = e.Item.DeviceType == DeviceType.Mouse;
+			// The key/mouse mode container is shown only for the FREE controller, whose mode and
+			// presets it sets, and hidden for every other device type.
+			var isKeyboardMouse = e.Item.DeviceType == DeviceType.FREE;
 			HtmlUtils.SetStringAttributeValueJSByID(kmModeContainer.Bound, kmModeContainer.Id, "style.display", isKeyboardMouse ? "block" : "none");
         }
 
