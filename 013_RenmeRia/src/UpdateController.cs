@@ -2,6 +2,7 @@ using System;
 using System.Reflection;
 using System.IO;
 using System.Net;
+using System.Configuration;
 
 namespace RenmeRia
 {
@@ -15,8 +16,10 @@ namespace RenmeRia
 		{
 		}
         
-		const string ServerAddress = "http://updates.vendor.example/SSEngineUpdates/mac_version.txt";
-		const string UpdateAddress = "http://www.vendor.example/support/downloads";
+		// The server of the version file and the downloads page: the update_server setting in RenmeRia.exe.config.
+		public static string UpdateServer = ConfigurationManager.AppSettings["update_server"] ?? "http://127.0.0.1";
+		static string ServerAddress { get { return UpdateServer + "/SSEngineUpdates/mac_version.txt"; } }
+		static string UpdateAddress { get { return UpdateServer + "/support/downloads"; } }
 
 		static readonly UpdateController _Instance = new UpdateController();
 
