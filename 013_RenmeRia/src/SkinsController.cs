@@ -89,11 +89,13 @@ namespace RenmeRia
             UserSettings.LastSelectedSkin = currentSkin;
         }
 
-        /// <summary>The skin last chosen, if it is still available; else the base skin.</summary>
+        /// <summary>The skin last chosen, if it is still available; else the base skin. The setting
+        /// then holds the skin in use.</summary>
         public static void UpdateSkinFromDB()
         {
             string skin = UserSettings.LastSelectedSkin;
             currentSkin = !string.IsNullOrEmpty(skin) && GetAvailableSkinsDB().Contains(skin) ? skin : DefaultSkin;
+            SaveCurrentSkinToDB();
         }
 
         /// <summary>Makes the game skins available when one of their devices is connected.</summary>
