@@ -106,6 +106,9 @@ namespace DeviceUI.Tests
             {
                 Click(Find(MainPage, "DevicesPanel", "devices").GetElementsByTagName("p").OfType<DomElement>().First(p => p.TextContent == "WoW Gold Mouse"));
             });
+            // The profile is clicked too: after a switch from another device the mouse's button
+            // list still holds the mappings of an earlier load of the profile.
+            app.OnMain(() => Click(Find(MainPage, "ProfilesPanel", "profiles").GetElementsByTagName("p").OfType<DomElement>().First(p => p.TextContent == EventController.Instance.Profile.Name)));
             app.OnMain(() =>
             {
                 var profile = EventController.Instance.Profile.Profile;
