@@ -128,7 +128,7 @@ namespace DeviceUI.Tests
             app.WaitFor(() => File.Exists(mark));
         }
 
-        /// <summary>The settings dialog (as the tray item opens it) confirmed untouched: the skin in use stays.</summary>
+        /// <summary>The settings dialog (the tray item Settings) confirmed untouched: the skin in use stays.</summary>
         [Fact]
         public void SettingsConfirmedUntouchedKeepTheSkinInUse()
         {
@@ -137,7 +137,7 @@ namespace DeviceUI.Tests
             app.OnMain(() =>
             {
                 NSApplication.SharedApplication.BeginInvokeOnMainThread(() => Click(Find(page, "Button", "ok")));
-                ((MainWindowController)GlobalUIController.Instance.Main.Window.WindowController).ShowSettingsDialog();
+                ChooseTrayItem(new Localization.LString("3397e55d-bdec-4370-94f1-12a5b0170bb9", "Settings").Translated);
             });
             Assert.Equal(skin, SkinsController.CurrentSkin);
             Assert.Equal(skin, UserSettings.LastSelectedSkin);

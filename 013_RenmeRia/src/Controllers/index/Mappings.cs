@@ -483,7 +483,7 @@ namespace RenmeRia.Controllers.index
             {
                 if (EventController.Instance.Profile != null)
                 {
-                    if (EventController.Instance.Device.DeviceType == DeviceType.Mouse)
+                    if (EventController.Instance.Device.DeviceType == DeviceType.FREE)
                     {
                         FREESettings settings = EventController.Instance.Profile.Profile.Settings as FREESettings;
 
