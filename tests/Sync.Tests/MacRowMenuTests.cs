@@ -11,9 +11,9 @@ namespace Sync.Tests
   /// <summary>
   /// The macOS program's folder table: a row the user clicks is the one its menu's actions act on.
   /// </summary>
-  public class Issue14Tests : ConfigFolder, System.IDisposable
+  public class MacRowMenuTests : ConfigFolder, System.IDisposable
   {
-    public Issue14Tests()
+    public MacRowMenuTests()
     {
       Ini.do_set(En.paused, false);
     }

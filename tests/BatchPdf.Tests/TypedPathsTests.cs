@@ -7,7 +7,7 @@ using Xunit;
 namespace BatchPdf.Tests
 {
 	/// <summary>Output folders and paths typed relative to the current folder, through Start.Run.</summary>
-	public class Issue16Tests : BatchTest
+	public class TypedPathsTests : BatchTest
 	{
 		private static string RunIn(string folder, params string[] args)
 		{

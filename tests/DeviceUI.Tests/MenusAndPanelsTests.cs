@@ -12,10 +12,10 @@ namespace DeviceUI.Tests
 {
     /// <summary>The main window's right-click menu and the open panel behind Browse.</summary>
     [Collection("App")]
-    public class Issue14Tests
+    public class MenusAndPanelsTests
     {
         readonly AppFixture app;
-        public Issue14Tests(AppFixture app) { this.app = app; }
+        public MenusAndPanelsTests(AppFixture app) { this.app = app; }
 
         static DomDocument MainPage => Page(GlobalUIController.Instance.Main.Window.WindowController, "mainWebView");
 

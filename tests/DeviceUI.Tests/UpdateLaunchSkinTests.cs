@@ -19,10 +19,10 @@ namespace DeviceUI.Tests
     /// <summary>The update check against a served version file, a launch-application action
     /// started from a device button, and the settings dialog keeping the skin in use.</summary>
     [Collection("App")]
-    public class Issue19Tests
+    public class UpdateLaunchSkinTests
     {
         readonly AppFixture app;
-        public Issue19Tests(AppFixture app) { this.app = app; }
+        public UpdateLaunchSkinTests(AppFixture app) { this.app = app; }
 
         [DllImport("BelneNorLinkMac.dll")] static extern void SimKey(uint id, uint page, uint usage, bool press, uint clickTime);
 

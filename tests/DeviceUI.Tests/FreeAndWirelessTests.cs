@@ -14,7 +14,7 @@ namespace DeviceUI.Tests
     /// <summary>The FREE controller's tabs, presets and KM mode, and the wireless mouse, through the
     /// main page's DOM and the device stand-in's test hooks.</summary>
     [Collection("App")]
-    public class Issue18Tests
+    public class FreeAndWirelessTests
     {
         const string Lib = "BelneNorLinkMac.dll";
         [DllImport(Lib)] static extern uint SimConnect(string hwid, bool connected);
@@ -22,7 +22,7 @@ namespace DeviceUI.Tests
         [DllImport(Lib)] static extern void SimSet(uint id, string name, ulong idx, long val);
 
         readonly AppFixture app;
-        public Issue18Tests(AppFixture app) { this.app = app; }
+        public FreeAndWirelessTests(AppFixture app) { this.app = app; }
 
         static DomDocument MainPage => Page(GlobalUIController.Instance.Main.Window.WindowController, "mainWebView");
 
