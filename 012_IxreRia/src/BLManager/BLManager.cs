@@ -1165,8 +1165,9 @@ namespace IxreRia.BLManager
                 foreach (Mapping mapping in UserProfile.Profile.HotKeyLayers[((DriverCommunication.SSShiftFunctionKeyID)key).LayerNr])
                 {
                     // Converts the position back to its HID to find mappings bound to the recorded
-                    // key, then selects them in the UI.
-                    if (mapping.HID.Contains(PositionToHID[((DriverCommunication.SSShiftFunctionKeyID)key).KeyNr]))
+                    // key, then selects them in the UI. Hotkeys of a device without hotkey hotspots
+                    // have no HID.
+                    if (mapping.HID != null && mapping.HID.Contains(PositionToHID[((DriverCommunication.SSShiftFunctionKeyID)key).KeyNr]))
                     {
                         if (OnSelectActionEvent != null)
                         {

@@ -852,7 +852,12 @@ namespace IxreRia.CommunicationsManager
         {
             try
             {
-                return TryConnect();
+                // The driver raises its connect events from the moment it is open and they are
+                // handled under the driver layer's lock, so holding it here keeps them waiting
+                // until TryConnect has marked the driver healthy and listed the devices.
+                bool connected = false;
+                new MutexLock("ExecutionEngineConnectMutexLock").ExecuteCodeUsingLock(() => connected = TryConnect());
+                return connected;
             }
             catch (Exception v)
             {
@@ -1844,11 +1849,11 @@ namespace IxreRia.CommunicationsManager
             if (!DeviceIsZboardV2(deviceCoverID))
                 return;
 
-            // Each hotkey in hotkeysToFunction uses the next external action id, so extActionId
-            // leaves this method raised by the hotkey count.
+            // Each hotkey in hotkeysToFunction uses the next external action id, then counts it
+            // as used, as UpdateActionIds does, so extActionId leaves this method raised by the
+            // hotkey count.
             foreach (uint key in hotkeysToFunction.Keys)
             {
-                extActionId++;
                 foreach (var map in list)
                 {
                     foreach (int hid in map.HID)
@@ -1857,6 +1862,7 @@ namespace IxreRia.CommunicationsManager
                 }
 
                 RememberHotspotMapping(deviceCoverID, ref extActionId, hotkeysToFunction[key], key);
+                extActionId++;
             }
 
             // This uses Add, so writing the same device cover twice without ClearAllDeviceEntry
