@@ -162,14 +162,20 @@ namespace RenmeRia.Controllers.index
     {
         /// <summary>
         /// One action row; data-type "ActionsListItem" and data-id let the context menu find the
-        /// action.
+        /// action. A press and release on it go to the drag-and-drop controller, as the mapping
+        /// buttons do, so the action can be dropped on a mapping.
         /// </summary>
         public class ActionsListItem : ListBox.ListItem
         {
+            private DomEventRedirect _mouseDown;
+            private DomEventRedirect _mouseUp;
+
             public ActionsListItem(DomElement bound, Action action, int index)
                 : base(bound, action.Name, action, index)
             {
                 ActionItem = action;
+                _mouseDown = new DomEventRedirect((s, e) => EventController.Instance.DragDrop.MouseDown(GlobalUIController.Instance.GetCurrentMouseLocation(), ActionItem, null));
+                _mouseUp = new DomEventRedirect((s, e) => EventController.Instance.DragDrop.MouseUp(ActionItem, null));
             }
 
             public Action ActionItem { get; private set; }
@@ -182,6 +188,8 @@ namespace RenmeRia.Controllers.index
                 text.AppendChild(document.CreateTextNode(_string));
                 Bound.AppendChild(text);
                 Bound.AddEventListener("click", _click, true);
+                Bound.AddEventListener("mousedown", _mouseDown, true);
+                Bound.AddEventListener("mouseup", _mouseUp, true);
             }
         }
 
