@@ -67,9 +67,9 @@ namespace RenmeRia.Controllers.index
 
         public void SetValue(string val)
         {
-            // Queued on the main thread, so the value is not yet applied when this returns. A null
-            // is written as an empty string.
-            bound.BeginInvokeOnMainThread(delegate
+            // Runs synchronously on the main thread, so the value is applied when this returns and
+            // an editor saved right after loading reads it. A null is written as an empty string.
+            bound.InvokeOnMainThread(delegate
             {
                 try
                 {
