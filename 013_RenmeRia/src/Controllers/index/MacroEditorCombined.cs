@@ -141,8 +141,11 @@ namespace RenmeRia.Controllers.index
 		{
             if (EventController.Instance.Mapping != null)
             {
-            	// Revert to default
-            	EventController.Instance.Mapping.Action = EventController.Instance.Mapping.DefaultAction;
+            	// Revert to default: a copy with a new ID, as for a locked action, so editing it never
+            	// changes the default action itself
+            	HSProfileAction defaultAction = (HSProfileAction)EventController.Instance.Mapping.DefaultAction.Clone();
+            	defaultAction.ID = Guid.NewGuid();
+            	EventController.Instance.Mapping.Action = defaultAction;
             	EventController.Instance.Action = (HSProfileAction)EventController.Instance.Mapping.Action;
             	EventController.Instance.Mapping.IsDirty = true;
             	EventController.Instance.Action.IsFresh = true;
