@@ -547,10 +547,9 @@ namespace RenmeRia.Controllers.index
 
         private void HandleFreeButtonsOnMouseUp(object sender, FreeButtons.FreeButtonsEventArgs e)
         {
-            // On the free-buttons list, a mouse-up both ends any drag and opens the editor for the
-            // button.
+            // On the free-buttons list, a mouse-up only ends any drag; the click that follows opens
+            // the editor for the button.
             EventController.Instance.DragDrop.MouseUp(e.Item.Action, e.Item);
-			HandleFreeButtonsOnClick(sender, new FreeButtons.FreeButtonsEventArgs(e.Item));
 		}
 		
 		private void HandleFreeButtonsOnMouseDown (object sender, FreeButtons.FreeButtonsEventArgs e)
