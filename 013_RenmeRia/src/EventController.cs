@@ -147,11 +147,12 @@ namespace RenmeRia
                     // But we must change the profile => for changing the settings to be refleted
                     _Profile = new MasterProfile(_Profile.ID, _Device.ID);
                     SelectCurrentProfile();
-                    // The lists showing the profile's mappings and actions follow the new profile
-                    RaiseProfileChanged(_Profile);
                 }
                
                 RaiseDeviceChanged(_Device);
+                // The lists showing the profile's mappings and actions follow the new profile
+                if (_Profile != null)
+                    RaiseProfileChanged(_Profile);
             }
         }
 

@@ -1,0 +1,248 @@
+using System;
+using System.Drawing;
+using System.Linq;
+using System.Runtime.InteropServices;
+using System.Threading;
+using DriverCommunication;
+using IxreRia.Actions;
+using IxreRia.BLManager;
+using IxreRia.BLManager.Entities;
+using MonoMac.AppKit;
+using MonoMac.CoreGraphics;
+using MonoMac.WebKit;
+using RenmeRia;
+using Xunit;
+using static DeviceUI.Tests.AppFixture;
+
+namespace DeviceUI.Tests
+{
+    /// <summary>
+    /// The actions list, the macro editor and recording on the device, through the main page's
+    /// elements and the device stand-in's keys. Each test makes a new profile for the D3 mouse.
+    /// </summary>
+    [Collection("App")]
+    public class Issue15Tests
+    {
+        const string Keyboard = "USB\\VID_1038&PID_1100&MI_00";
+        [DllImport("BelneNorLinkMac.dll")] static extern uint SimConnect(string hwid, bool connected);
+        [DllImport("BelneNorLinkMac.dll")] static extern bool SimGet(uint id, string name, ulong idx, out long val);
+        [DllImport("BelneNorLinkMac.dll")] static extern ulong SimEntryKey(uint layer, uint page, uint usage, bool press);
+        [DllImport("BelneNorLinkMac.dll")] static extern void SimKey(uint id, uint page, uint usage, bool press, uint clickTime);
+
+        readonly AppFixture app;
+        public Issue15Tests(AppFixture app) { this.app = app; }
+
+        static DomDocument MainPage => Page(GlobalUIController.Instance.Main.Window.WindowController, "mainWebView");
+        static DomElement Editor => Find(MainPage, "MacroEditorCombined", "macroEditorCombined");
+        static Mapping MappingOf(int hid) => EventController.Instance.Profile.Profile.Layers[0].First(m => m.HID.Contains(hid));
+        static string Text(Mapping m) => ((ClipboardAction)m.Action.ActionLists.press[0]).Command;
+
+        static long Get(uint id, string name, ulong idx = 0) => SimGet(id, name, idx, out long v) ? v : -1;
+
+        static uint DriverId(string pid)
+        {
+            BusDriverWrapper d = BusDriverWrapper.BusDriverInstance;
+            return Enumerable.Range(0, (int)d.EnumerateDevices()).Select(i => d.GetDeviceID((uint)i)).First(id => d.GetHardwareID(id).Contains(pid));
+        }
+
+        static void Fire(DomNode element, string type)
+        {
+            var e = element.OwnerDocument.CreateEvent("MouseEvents");
+            e.InitEvent(type, true, true);
+            element.DispatchEvent(e);
+        }
+
+        static void SelectDevice(string name) =>
+            Click(Find(MainPage, "DevicesPanel", "devices").GetElementsByTagName("p").OfType<DomElement>().First(p => p.TextContent == name));
+
+        /// <summary>The D3 mouse with a new profile of its own, as the New Profile button makes it.</summary>
+        static void NewD3Profile()
+        {
+            SelectDevice("D3 Mouse");
+            Click(Find(Find(MainPage, "ButtonWithLabel", "newProfile"), "Label", "text"));
+        }
+
+        static DomElement ActionItem(Guid id) =>
+            Find(MainPage, "ActionsPanel", "actions").GetElementsByTagName("div").OfType<DomElement>().First(d => d.GetAttribute("data-id") == id.ToString());
+
+        /// <summary>A press on the mappings list button labelled with the hotspot's name.</summary>
+        static void PressListButton(string label)
+        {
+            var button = Find(MainPage, "FreeButtons", "freeButtons").GetElementsByTagName("li").OfType<DomElement>()
+                .First(li => li.GetElementsByTagName("label").OfType<DomElement>().First().TextContent == label)
+                .GetElementsByTagName("input").OfType<DomElement>().First();
+            Fire(button, "mousedown");
+            Fire(button, "mouseup");
+            Click(button);
+        }
+
+        static void ChooseEditor(string type)
+        {
+            var editorType = Find(Editor, "DropDownButtonCMB", "editorType");
+            Click(Find(editorType, "Button", "dropButton"));
+            Click(Find(editorType, "ComboBoxDropDownList", "list").GetElementsByTagName("a").OfType<DomElement>().First(a => a.TextContent == type));
+        }
+
+        static void TypeText(string text)
+        {
+            var macroText = Find(Editor, "TextArea", "macroText");
+            macroText.TextContent = text;
+            var input = MainPage.CreateEvent("Event");
+            input.InitEvent("input", true, false);
+            macroText.DispatchEvent(input);
+        }
+
+        /// <summary>Plugs the keyboard in or out and waits until the app lists the devices again.</summary>
+        void PlugKeyboard(bool connected)
+        {
+            SimConnect(Keyboard, connected);
+            app.WaitFor(() => BLManager.ConnectedDevices.Any(d => d.PhysicalID == "VID_1038&PID_1100") == connected);
+            new Utilities.MutexLock("test").ExecuteCodeUsingLock(() => { });
+            app.OnMain(() => { });
+        }
+
+        [Fact]
+        public void AnActionDraggedOntoAHotspotBecomesItsMappingsAction()
+        {
+            var window = GlobalUIController.Instance.Main.Window;
+            Guid dragged = Guid.Empty;
+            app.OnMain(() =>
+            {
+                NewD3Profile();
+                dragged = MappingOf(1).Action.ID;
+                CGEvent.PostMouseEvent(CGEvent.CGMouseButton.Left, CGEvent.CGEventType.LeftMouseDown, new PointF(window.Frame.X, window.Frame.Y));
+                NSEvent.CurrentPressedMouseButtons = 1;
+                Fire(ActionItem(dragged), "mousedown");
+                // Over Mouse Button 3's hotspot, (90,10)-(120,40) on the picture.
+                CGEvent.PostMouseEvent(CGEvent.CGMouseButton.Left, CGEvent.CGEventType.MouseMove, new PointF(window.Frame.X + 105, window.Frame.Y + window.ContentView.Frame.Height - 25));
+            });
+            try
+            {
+                app.WaitFor(() => app.OnMain(() => EventController.Instance.DragDrop.DragState == DragDropController.DragDropState.Dragging));
+            }
+            finally
+            {
+                NSEvent.CurrentPressedMouseButtons = 0;
+            }
+            app.OnMain(() =>
+            {
+                var hotspots = Find(Find(MainPage, "DeviceVisual", "deviceVisual"), "SVGPolygons", "svgPolygons");
+                Fire(hotspots, "mousemove");
+                Fire(hotspots, "mouseup");
+                Assert.Equal(dragged, MappingOf(3).Action.ID);
+            });
+        }
+
+        [Fact]
+        public void TheActionsListFollowsADeviceChange()
+        {
+            app.OnMain(() =>
+            {
+                SelectDevice("WoW Gold Mouse");
+                SelectDevice("D3 Mouse");
+                Click(ActionItem(MappingOf(3).Action.ID));
+                Assert.Equal(MappingOf(3).ID, EventController.Instance.Mapping.ID);
+            });
+        }
+
+        [Fact]
+        public void TextForASecondMappingIsStoredForItAndTheDefaultActionStays()
+        {
+            app.OnMain(() =>
+            {
+                NewD3Profile();
+                PressListButton("Mouse Button 2");
+                ChooseEditor("Text");
+                TypeText("first");
+                Click(Find(MainPage, "Button", "save"));
+
+                PressListButton("Mouse Button 3");
+                ChooseEditor("Text");
+                Assert.Equal("", Text(MappingOf(3)));
+                TypeText("second");
+                Click(Find(MainPage, "Button", "save"));
+                var stored = new MasterProfile(EventController.Instance.Profile.ID, EventController.Instance.Device.ID).Profile.Layers[0];
+                Assert.Equal("first", Text(stored.First(m => m.HID.Contains(2))));
+                Assert.Equal("second", Text(stored.First(m => m.HID.Contains(3))));
+
+                // Default, Disabled, Default: the mapping gets the default action back, unchanged.
+                PressListButton("Mouse Button 3");
+                var defaultAction = MappingOf(3).DefaultAction;
+                int defaultEditor = defaultAction.ActionLists.GetEditorIndex();
+                var buttons = Find(Editor, "MappingsButtons", "buttons");
+                Click(Find(buttons, "Button", "buttonEditorDefault"));
+                ChooseEditor("Disabled");
+                Click(Find(buttons, "Button", "buttonEditorDefault"));
+                Assert.Equal(defaultEditor, defaultAction.ActionLists.GetEditorIndex());
+                Assert.Equal(defaultEditor, MappingOf(3).Action.ActionLists.GetEditorIndex());
+                EventController.Instance.CancelEdited();
+            });
+        }
+
+        [Fact]
+        public void RecordingOnTheKeyboardWithAMouseSelectedStoresTheMacro()
+        {
+            app.OnMain(() => SelectDevice("D3 Mouse"));
+            int actions = 0, keys = 0;
+            BusDriverWrapper.ActionEventEventHandler onAction = code => Interlocked.Increment(ref actions);
+            ISSPlugin.MesureKeyEventHandler onKey = (i, p, u, press, t) => Interlocked.Increment(ref keys);
+            PlugKeyboard(true);
+            BusDriverWrapper.BusDriverInstance.OnExternalAction += onAction;
+            BusDriverWrapper.BusDriverInstance.MesureKey += onKey;
+            try
+            {
+                uint kb = DriverId("PID_1100");
+                Guid before = BLManager.HotKeys.Single(h => h.Position == 1 && h.Layer == 0).MacroGUID;
+                app.WaitFor(() => Get(kb, "entry.kind", SimEntryKey(0, 7, 155, true)) == 1 && Get(kb, "entry.kind", SimEntryKey(0, 7, 145, true)) == 1);
+                // Record, hotkey 2, the key A, record again.
+                SimKey(kb, 7, 155, true, 0);
+                app.WaitFor(() => actions == 1);
+                SimKey(kb, 7, 145, true, 0);
+                app.WaitFor(() => actions == 2);
+                SimKey(kb, 7, 4, true, 10);
+                SimKey(kb, 7, 4, false, 10);
+                app.WaitFor(() => keys == 2);
+                SimKey(kb, 7, 155, true, 0);
+                app.WaitFor(() => BLManager.HotKeys.Single(h => h.Position == 1 && h.Layer == 0).MacroGUID != before);
+                app.OnMain(() => Assert.Equal("D3 Mouse", EventController.Instance.Device.Name));
+            }
+            finally
+            {
+                BusDriverWrapper.BusDriverInstance.OnExternalAction -= onAction;
+                BusDriverWrapper.BusDriverInstance.MesureKey -= onKey;
+                PlugKeyboard(false);
+            }
+        }
+
+        [Fact]
+        public void WithAKeyboardPluggedInAClipboardButtonPastes()
+        {
+            PlugKeyboard(true);
+            try
+            {
+                app.OnMain(() =>
+                {
+                    NewD3Profile();
+                    PressListButton("Mouse Button 3");
+                    ChooseEditor("Text");
+                    TypeText("hello");
+                    Click(Find(MainPage, "Button", "save"));
+                });
+                uint mouse = DriverId("PID_1362"), kb = DriverId("PID_1100");
+                SimKey(mouse, 9, 3, true, 0);
+                // The paste shortcut between two delays is the list the device ran last.
+                app.WaitFor(() =>
+                {
+                    ulong list = (ulong)Get(0, "last");
+                    return string.Join(" ", Enumerable.Range(0, (int)Get(0, "list.len", list))
+                        .Select(i => Get(0, "step.type", list << 32 | (uint)i) + ":" + Get(0, "step.b", list << 32 | (uint)i))) == "3:0 1:227 1:25 2:25 2:227 3:0";
+                });
+                Assert.Equal(0, Get(kb, "mesure"));
+            }
+            finally
+            {
+                PlugKeyboard(false);
+            }
+        }
+    }
+}
