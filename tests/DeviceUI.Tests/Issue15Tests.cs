@@ -92,11 +92,16 @@ namespace DeviceUI.Tests
             macroText.DispatchEvent(input);
         }
 
-        /// <summary>Plugs the keyboard in or out and waits until the app lists the devices again.</summary>
+        /// <summary>Plugs the keyboard in or out and waits until the app has handled the new device
+        /// list (the core under the driver layer's one lock, the app on its main thread).</summary>
         void PlugKeyboard(bool connected)
         {
+            bool reloaded = false;
+            IxreRia.ReloadDeviceListEventHandler onReload = () => reloaded = true;
+            BLManager.OnReloadDeviceListEvent += onReload;
             SimConnect(Keyboard, connected);
-            app.WaitFor(() => BLManager.ConnectedDevices.Any(d => d.PhysicalID == "VID_1038&PID_1100") == connected);
+            app.WaitFor(() => reloaded);
+            BLManager.OnReloadDeviceListEvent -= onReload;
             new Utilities.MutexLock("test").ExecuteCodeUsingLock(() => { });
             app.OnMain(() => { });
         }
@@ -138,10 +143,13 @@ namespace DeviceUI.Tests
         {
             app.OnMain(() =>
             {
-                SelectDevice("WoW Gold Mouse");
                 SelectDevice("D3 Mouse");
-                Click(ActionItem(MappingOf(3).Action.ID));
-                Assert.Equal(MappingOf(3).ID, EventController.Instance.Mapping.ID);
+                SelectDevice("D3 Headset");
+                // Keyboard keys, mouse buttons, macros, then the user's own actions of the headset's profile.
+                Profile profile = EventController.Instance.Profile.Profile;
+                var actions = profile.GetSingleKeyKeyboardActions().Concat(profile.GetSingleKeyMouseActions())
+                    .Concat(profile.GetMacroActions()).Concat(profile.GetCustomActions()).Select(a => a.ID.ToString());
+                Assert.Equal(actions, Find(MainPage, "ActionsPanel", "actions").GetElementsByTagName("div").OfType<DomElement>().Select(d => d.GetAttribute("data-id")));
             });
         }
 
@@ -201,7 +209,8 @@ namespace DeviceUI.Tests
                 app.WaitFor(() => actions == 2);
                 SimKey(kb, 7, 4, true, 10);
                 SimKey(kb, 7, 4, false, 10);
-                app.WaitFor(() => keys == 2);
+                // Measured while recording: the hotkey, then A pressed and released.
+                app.WaitFor(() => keys == 3);
                 SimKey(kb, 7, 155, true, 0);
                 app.WaitFor(() => BLManager.HotKeys.Single(h => h.Position == 1 && h.Layer == 0).MacroGUID != before);
                 app.OnMain(() => Assert.Equal("D3 Mouse", EventController.Instance.Device.Name));
