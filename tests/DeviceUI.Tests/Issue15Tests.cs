@@ -213,6 +213,9 @@ namespace DeviceUI.Tests
                 app.WaitFor(() => keys == 3);
                 SimKey(kb, 7, 155, true, 0);
                 app.WaitFor(() => BLManager.HotKeys.Single(h => h.Position == 1 && h.Layer == 0).MacroGUID != before);
+                // The driver's events are still handled: hotkey 2 plays the macro.
+                SimKey(kb, 7, 145, true, 0);
+                app.WaitFor(() => Get(0, "step.b", (ulong)Get(0, "last") << 32) == 4 && Get(0, "list.len", (ulong)Get(0, "last")) == 3);
                 app.OnMain(() => Assert.Equal("D3 Mouse", EventController.Instance.Device.Name));
             }
             finally
