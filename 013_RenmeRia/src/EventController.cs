@@ -150,6 +150,9 @@ namespace RenmeRia
                 }
                
                 RaiseDeviceChanged(_Device);
+                // The lists showing the profile's mappings and actions follow the new profile
+                if (_Profile != null)
+                    RaiseProfileChanged(_Profile);
             }
         }
 
