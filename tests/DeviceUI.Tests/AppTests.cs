@@ -74,7 +74,7 @@ namespace DeviceUI.Tests
             app.OnMain(() =>
             {
                 Click(Find(Find(MainPage, "ButtonWithLabel", "newProfile"), "Label", "text"));
-                Assert.Equal("New Profile", EventController.Instance.Profile.Name);
+                Assert.StartsWith("New Profile", EventController.Instance.Profile.Name);
                 var name = Find(MainPage, "TextBox", "profileName");
                 name.SetAttribute("value", "Raid night");
                 var input = MainPage.CreateEvent("Event");

@@ -21,7 +21,7 @@ namespace DeviceUI.Tests
     /// elements and the device stand-in's keys. Each test makes a new profile for the D3 mouse.
     /// </summary>
     [Collection("App")]
-    public class Issue15Tests
+    public class ActionsEditorRecordingTests
     {
         const string Keyboard = "USB\\VID_1038&PID_1100&MI_00";
         [DllImport("BelneNorLinkMac.dll")] static extern uint SimConnect(string hwid, bool connected);
@@ -30,7 +30,7 @@ namespace DeviceUI.Tests
         [DllImport("BelneNorLinkMac.dll")] static extern void SimKey(uint id, uint page, uint usage, bool press, uint clickTime);
 
         readonly AppFixture app;
-        public Issue15Tests(AppFixture app) { this.app = app; }
+        public ActionsEditorRecordingTests(AppFixture app) { this.app = app; }
 
         static DomDocument MainPage => Page(GlobalUIController.Instance.Main.Window.WindowController, "mainWebView");
         static DomElement Editor => Find(MainPage, "MacroEditorCombined", "macroEditorCombined");
@@ -93,14 +93,20 @@ namespace DeviceUI.Tests
         }
 
         /// <summary>Plugs the keyboard in or out and waits until the app has handled the new device
-        /// list (the core under the driver layer's one lock, the app on its main thread).</summary>
+        /// list (a plug may reload it more than once: until half a second passes without a reload,
+        /// then the core under the driver layer's one lock, the app on its main thread).</summary>
         void PlugKeyboard(bool connected)
         {
-            bool reloaded = false;
-            IxreRia.ReloadDeviceListEventHandler onReload = () => reloaded = true;
+            int reloads = 0, seen = 0;
+            IxreRia.ReloadDeviceListEventHandler onReload = () => Interlocked.Increment(ref reloads);
             BLManager.OnReloadDeviceListEvent += onReload;
             SimConnect(Keyboard, connected);
-            app.WaitFor(() => reloaded);
+            app.WaitFor(() => reloads > 0);
+            while (seen != reloads)
+            {
+                seen = reloads;
+                Thread.Sleep(500);
+            }
             BLManager.OnReloadDeviceListEvent -= onReload;
             new Utilities.MutexLock("test").ExecuteCodeUsingLock(() => { });
             app.OnMain(() => { });
