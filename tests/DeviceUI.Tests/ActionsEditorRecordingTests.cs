@@ -24,15 +24,10 @@ namespace DeviceUI.Tests
     public class ActionsEditorRecordingTests
     {
         const string Keyboard = "USB\\VID_1038&PID_1100&MI_00";
-        [DllImport("BelneNorLinkMac.dll")] static extern uint SimConnect(string hwid, bool connected);
-        [DllImport("BelneNorLinkMac.dll")] static extern bool SimGet(uint id, string name, ulong idx, out long val);
-        [DllImport("BelneNorLinkMac.dll")] static extern ulong SimEntryKey(uint layer, uint page, uint usage, bool press);
-        [DllImport("BelneNorLinkMac.dll")] static extern void SimKey(uint id, uint page, uint usage, bool press, uint clickTime);
 
         readonly AppFixture app;
         public ActionsEditorRecordingTests(AppFixture app) { this.app = app; }
 
-        static DomDocument MainPage => Page(GlobalUIController.Instance.Main.Window.WindowController, "mainWebView");
         static DomElement Editor => Find(MainPage, "MacroEditorCombined", "macroEditorCombined");
         static Mapping MappingOf(int hid) => EventController.Instance.Profile.Profile.Layers[0].First(m => m.HID.Contains(hid));
         static string Text(Mapping m) => ((ClipboardAction)m.Action.ActionLists.press[0]).Command;
@@ -44,16 +39,6 @@ namespace DeviceUI.Tests
             BusDriverWrapper d = BusDriverWrapper.BusDriverInstance;
             return Enumerable.Range(0, (int)d.EnumerateDevices()).Select(i => d.GetDeviceID((uint)i)).First(id => d.GetHardwareID(id).Contains(pid));
         }
-
-        static void Fire(DomNode element, string type)
-        {
-            var e = element.OwnerDocument.CreateEvent("MouseEvents");
-            e.InitEvent(type, true, true);
-            element.DispatchEvent(e);
-        }
-
-        static void SelectDevice(string name) =>
-            Click(Find(MainPage, "DevicesPanel", "devices").GetElementsByTagName("p").OfType<DomElement>().First(p => p.TextContent == name));
 
         /// <summary>The D3 mouse with a new profile of its own, as the New Profile button makes it.</summary>
         static void NewD3Profile()

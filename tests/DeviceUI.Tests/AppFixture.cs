@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Threading;
 using MonoMac.AppKit;
 using MonoMac.WebKit;
@@ -61,12 +62,38 @@ namespace DeviceUI.Tests
             RenmeRia.HtmlUtils.FindBoundNode(root is DomDocument page ? page.body : root, type, name);
 
         /// <summary>What a user's click does: a click event dispatched on the element.</summary>
-        public static void Click(DomNode element)
+        public static void Click(DomNode element) => Fire(element, "click");
+
+        /// <summary>A mouse event of the type dispatched on the element.</summary>
+        public static void Fire(DomNode element, string type)
         {
             var e = element.OwnerDocument.CreateEvent("MouseEvents");
-            e.InitEvent("click", true, true);
+            e.InitEvent(type, true, true);
             element.DispatchEvent(e);
         }
+
+        /// <summary>What typing into a text box does: its value, then an input event.</summary>
+        public static void Input(DomElement box, string value)
+        {
+            box.SetAttribute("value", value);
+            var input = box.OwnerDocument.CreateEvent("Event");
+            input.InitEvent("input", true, false);
+            box.DispatchEvent(input);
+        }
+
+        /// <summary>The main window's page.</summary>
+        public static DomDocument MainPage => Page(RenmeRia.GlobalUIController.Instance.Main.Window.WindowController, "mainWebView");
+
+        /// <summary>A click on the device of that name in the device list.</summary>
+        public static void SelectDevice(string name) =>
+            Click(Find(MainPage, "DevicesPanel", "devices").GetElementsByTagName("p").OfType<DomElement>().First(p => p.TextContent == name));
+
+        // The device stand-in's test hooks (stubs/BelneNorLinkMac).
+        [DllImport("BelneNorLinkMac.dll")] public static extern uint SimConnect(string hwid, bool connected);
+        [DllImport("BelneNorLinkMac.dll")] public static extern bool SimGet(uint id, string name, ulong idx, out long val);
+        [DllImport("BelneNorLinkMac.dll")] public static extern void SimSet(uint id, string name, ulong idx, long val);
+        [DllImport("BelneNorLinkMac.dll")] public static extern ulong SimEntryKey(uint layer, uint page, uint usage, bool press);
+        [DllImport("BelneNorLinkMac.dll")] public static extern void SimKey(uint id, uint page, uint usage, bool press, uint clickTime);
 
         /// <summary>What a user's choice from an open menu does: the item whose title starts so.</summary>
         public static void Choose(NSMenu menu, string title) =>

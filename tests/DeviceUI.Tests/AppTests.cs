@@ -17,12 +17,6 @@ namespace DeviceUI.Tests
         readonly AppFixture app;
         public AppTests(AppFixture app) { this.app = app; }
 
-        static MainWindowController Main => (MainWindowController)typeof(AppDelegate)
-            .GetField("mainWindowController", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
-            .GetValue(NSApplication.SharedApplication.Delegate);
-
-        static DomDocument MainPage => Page(Main, "mainWebView");
-
         static string[] Items(string panel, string type) =>
             Find(MainPage, type, panel).GetElementsByTagName("p").Select(p => p.TextContent).ToArray();
 
@@ -75,11 +69,7 @@ namespace DeviceUI.Tests
             {
                 Click(Find(Find(MainPage, "ButtonWithLabel", "newProfile"), "Label", "text"));
                 Assert.StartsWith("New Profile", EventController.Instance.Profile.Name);
-                var name = Find(MainPage, "TextBox", "profileName");
-                name.SetAttribute("value", "Raid night");
-                var input = MainPage.CreateEvent("Event");
-                input.InitEvent("input", true, false);
-                name.DispatchEvent(input);
+                Input(Find(MainPage, "TextBox", "profileName"), "Raid night");
                 Click(Find(MainPage, "Button", "save"));
             });
             app.OnMain(() =>

@@ -16,21 +16,11 @@ namespace DeviceUI.Tests
     [Collection("App")]
     public class FreeAndWirelessTests
     {
-        const string Lib = "BelneNorLinkMac.dll";
-        [DllImport(Lib)] static extern uint SimConnect(string hwid, bool connected);
-        [DllImport(Lib)] static extern bool SimGet(uint id, string name, ulong idx, out long val);
-        [DllImport(Lib)] static extern void SimSet(uint id, string name, ulong idx, long val);
-
         readonly AppFixture app;
         public FreeAndWirelessTests(AppFixture app) { this.app = app; }
 
-        static DomDocument MainPage => Page(GlobalUIController.Instance.Main.Window.WindowController, "mainWebView");
-
         static string[] Devices() =>
             Find(MainPage, "DevicesPanel", "devices").GetElementsByTagName("p").Select(p => p.TextContent).ToArray();
-
-        static void Select(string device) =>
-            Click(Find(MainPage, "DevicesPanel", "devices").GetElementsByTagName("p").First(p => p.TextContent == device));
 
         static bool Shown(DomElement e) => e.Style.GetPropertyValue("display") != "none";
 
@@ -62,7 +52,7 @@ namespace DeviceUI.Tests
             int deadZone = 0;
             app.OnMain(() =>
             {
-                Select("FREE Controller");
+                SelectDevice("FREE Controller");
                 Assert.True(Shown(Find(MainPage, "Button", "mappings")));
                 Click(Find(MainPage, "Button", "freeControllerSettings"));
                 var stored = (FREESettings)EventController.Instance.Profile.Profile.Settings;
@@ -94,7 +84,7 @@ namespace DeviceUI.Tests
         {
             app.OnMain(() =>
             {
-                Select("FREE Controller");
+                SelectDevice("FREE Controller");
                 Click(Find(MainPage, "Button", "mappings"));
                 Click(Find(Find(MainPage, "FreeTabs", "freeTabs"), "FreeTabsItem", "Item1"));
                 var stick = Find(MainPage, "FreeJoystick", "freeLJoystick");
@@ -116,7 +106,7 @@ namespace DeviceUI.Tests
         {
             app.OnMain(() =>
             {
-                Select("FREE Controller");
+                SelectDevice("FREE Controller");
                 Click(Find(MainPage, "Button", "mappings"));
                 var presets = Find(MainPage, "ComboBox", "cbPresets");
                 var items = presets.GetElementsByTagName("a").OfType<DomElement>().ToArray();
@@ -138,7 +128,7 @@ namespace DeviceUI.Tests
         {
             app.OnMain(() =>
             {
-                Select("FREE Controller");
+                SelectDevice("FREE Controller");
                 var box = Find(MainPage, "KMModeContainer", "kmModeContainer");
                 Assert.True(Shown(box));
                 var settings = (FREESettings)EventController.Instance.Profile.Profile.Settings;
@@ -147,7 +137,7 @@ namespace DeviceUI.Tests
                 Assert.Equal(was ? 0 : 1, Get(Id("PID_1412"), "joyenabled"));
                 Click(Find(box, "Button", "kmModeToggleBtn"));
                 Assert.Equal(was ? 1 : 0, Get(Id("PID_1412"), "joyenabled"));
-                Select("D3 Mouse");
+                SelectDevice("D3 Mouse");
                 Assert.False(Shown(box));
             });
         }
@@ -158,9 +148,9 @@ namespace DeviceUI.Tests
         {
             app.OnMain(() =>
             {
-                Select("FREE Controller");
+                SelectDevice("FREE Controller");
                 Assert.Contains(Buttons(), b => b.StartsWith("LeftTrigger="));
-                Select("WoW Gold Mouse");
+                SelectDevice("WoW Gold Mouse");
                 Assert.Equal(new[] { "Mouse Button 1", "Mouse Button 2", "Mouse Button 3" }, Buttons().Select(b => b.Split('=')[0]).OrderBy(b => b));
             });
         }
@@ -178,7 +168,7 @@ namespace DeviceUI.Tests
                 app.OnMain(() =>
                 {
                     Assert.Equal(new[] { "D3 Headset", "D3 Mouse", "FREE Controller", "WoW Gold Mouse", "WoW Wireless Mouse" }, Devices().OrderBy(d => d));
-                    Select("WoW Wireless Mouse");
+                    SelectDevice("WoW Wireless Mouse");
                     Click(Find(MainPage, "Button", "wowGEWSettings"));
                     var cpi1 = Find(MainPage, "ScrollComponent", "cpi1");
                     Click(Find(cpi1, "Button", "sliderUp"));

@@ -17,8 +17,6 @@ namespace DeviceUI.Tests
         readonly AppFixture app;
         public MenusAndPanelsTests(AppFixture app) { this.app = app; }
 
-        static DomDocument MainPage => Page(GlobalUIController.Instance.Main.Window.WindowController, "mainWebView");
-
         /// <summary>A right-click on a profile that is not in use shows its menu; Rename, with a
         /// new name typed and ok clicked, renames and stores it.</summary>
         [Fact]

@@ -24,18 +24,6 @@ namespace DeviceUI.Tests
         readonly AppFixture app;
         public UpdateLaunchSkinTests(AppFixture app) { this.app = app; }
 
-        [DllImport("BelneNorLinkMac.dll")] static extern void SimKey(uint id, uint page, uint usage, bool press, uint clickTime);
-
-        static DomDocument MainPage => Page(GlobalUIController.Instance.Main.Window.WindowController, "mainWebView");
-
-        static void Input(DomElement box, string value)
-        {
-            box.SetAttribute("value", value);
-            var input = box.OwnerDocument.CreateEvent("Event");
-            input.InitEvent("input", true, false);
-            box.DispatchEvent(input);
-        }
-
         /// <summary>The text of the message box the step opens, answered with the named button.</summary>
         string MessageOf(Action step, string answer)
         {
