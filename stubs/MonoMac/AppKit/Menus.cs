@@ -72,8 +72,7 @@ namespace MonoMac.AppKit
 		/// <summary>As AppKit validates items: without a target the item works when it is joined to
 		/// something; with one, when the target answers the action.</summary>
 		internal bool Enabled => Target == null ? Activated != null || Action != null
-			: Action != null && Target.GetType ().GetMethods (System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic)
-				.Any (m => m.GetCustomAttributes (typeof (ExportAttribute), true).Cast<ExportAttribute> ().Any (a => a.Selector == Action.Name));
+			: Action != null && ExportedMethod (Target, Action.Name) != null;
 
 		internal void Perform ()
 		{

@@ -143,10 +143,15 @@ namespace MonoMac.Foundation
 		{
 			if (target == null || selector == null)
 				return null;
-			var m = target.GetType ().GetMethods (BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
-				.FirstOrDefault (x => x.GetCustomAttributes<ExportAttribute> ().Any (a => a.Selector == selector));
+			var m = ExportedMethod (target, selector);
 			return m?.Invoke (target, args.Take (m.GetParameters ().Length).ToArray ());
 		}
+
+		/// <summary>The method of <paramref name="target"/> exported under <paramref name="selector"/>,
+		/// if it answers it.</summary>
+		internal static MethodInfo ExportedMethod (object target, string selector) =>
+			target.GetType ().GetMethods (BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+				.FirstOrDefault (x => x.GetCustomAttributes<ExportAttribute> ().Any (a => a.Selector == selector));
 
 		public void Dispose ()
 		{
