@@ -41,11 +41,17 @@ namespace Sync.Tests
         main.Dispose();
         // sync_idle sees the exit flag within its 1 s sleep; then the other tests may sync again
         Thread.Sleep(1200);
-        foreach (string n in new[] { "do_close", "allow_close", "in_close" }) set(typeof(Mainform), n, false);
-        set(typeof(clib), "exit_flag", false);
+        clear_flags();
       }
       synclib.Sync.list.Clear();
       Directory.Delete(root, true);
+    }
+
+    // the closing and exit flags back as a new process has them
+    static void clear_flags()
+    {
+      foreach (string n in new[] { "do_close", "allow_close", "in_close" }) set(typeof(Mainform), n, false);
+      set(typeof(clib), "exit_flag", false);
     }
 
     static MemberInfo member(object o, string name)

@@ -51,8 +51,7 @@ namespace Sync.Tests
         main.Dispose();
         Thread.Sleep(1200);
         ((Stream)typeof(Mainform).GetField("iStream", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Dispose();
-        set(typeof(Mainform), "do_close", false);
-        set(typeof(clib), "exit_flag", false);
+        clear_flags();
         main = new Mainform();
       }
       Misc.set_startup(false);
