@@ -32,14 +32,6 @@ namespace DeviceUI.Tests
         static Mapping MappingOf(int hid) => EventController.Instance.Profile.Profile.Layers[0].First(m => m.HID.Contains(hid));
         static string Text(Mapping m) => ((ClipboardAction)m.Action.ActionLists.press[0]).Command;
 
-        static long Get(uint id, string name, ulong idx = 0) => SimGet(id, name, idx, out long v) ? v : -1;
-
-        static uint DriverId(string pid)
-        {
-            BusDriverWrapper d = BusDriverWrapper.BusDriverInstance;
-            return Enumerable.Range(0, (int)d.EnumerateDevices()).Select(i => d.GetDeviceID((uint)i)).First(id => d.GetHardwareID(id).Contains(pid));
-        }
-
         /// <summary>The D3 mouse with a new profile of its own, as the New Profile button makes it.</summary>
         static void NewD3Profile()
         {

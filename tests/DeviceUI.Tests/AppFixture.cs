@@ -95,6 +95,16 @@ namespace DeviceUI.Tests
         [DllImport("BelneNorLinkMac.dll")] public static extern ulong SimEntryKey(uint layer, uint page, uint usage, bool press);
         [DllImport("BelneNorLinkMac.dll")] public static extern void SimKey(uint id, uint page, uint usage, bool press, uint clickTime);
 
+        /// <summary>A value the device stand-in stores; -1 when it has none.</summary>
+        public static long Get(uint id, string name, ulong idx = 0) => SimGet(id, name, idx, out long v) ? v : -1;
+
+        /// <summary>The driver id of the connected device whose hardware id holds pid.</summary>
+        public static uint DriverId(string pid)
+        {
+            var d = DriverCommunication.BusDriverWrapper.BusDriverInstance;
+            return Enumerable.Range(0, (int)d.EnumerateDevices()).Select(i => d.GetDeviceID((uint)i)).First(id => d.GetHardwareID(id).Contains(pid));
+        }
+
         /// <summary>What a user's choice from an open menu does: the item whose title starts so.</summary>
         public static void Choose(NSMenu menu, string title) =>
             menu.PerformActionForItem(Enumerable.Range(0, menu.Count).First(i => menu.ItemAt(i).Title.StartsWith(title)));

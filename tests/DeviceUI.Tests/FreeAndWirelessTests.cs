@@ -28,22 +28,6 @@ namespace DeviceUI.Tests
         static string[] Buttons() => Find(MainPage, "FreeButtons", "freeButtons").GetElementsByTagName("li").OfType<DomElement>()
             .Select(li => li.GetElementsByTagName("label")[0].TextContent + "=" + ((DomElement)li.GetElementsByTagName("input")[0]).GetAttribute("value")).ToArray();
 
-        static long Get(uint id, string name, ulong idx = 0)
-        {
-            long v;
-            return SimGet(id, name, idx, out v) ? v : -1;
-        }
-
-        /// <summary>The driver id of the connected device whose hardware id holds pid.</summary>
-        static uint Id(string pid)
-        {
-            var d = BusDriverWrapper.BusDriverInstance;
-            for (uint i = 0; i < d.EnumerateDevices(); i++)
-                if (d.GetHardwareID(d.GetDeviceID(i)).Contains(pid))
-                    return d.GetDeviceID(i);
-            throw new Exception(pid + " not connected");
-        }
-
         /// <summary>The FREE controller shows its tabs with the stored settings; a dead zone raised
         /// one step and saved is stored and reaches the device.</summary>
         [Fact]
@@ -69,7 +53,7 @@ namespace DeviceUI.Tests
                 Assert.NotEqual(before, deadZone);
                 Click(Find(MainPage, "Button", "save"));
             });
-            app.WaitFor(() => Get(Id("PID_1412"), "deadzone", 1) == deadZone);
+            app.WaitFor(() => Get(DriverId("PID_1412"), "deadzone", 1) == deadZone);
             app.OnMain(() =>
             {
                 var profile = EventController.Instance.Profile;
@@ -134,9 +118,9 @@ namespace DeviceUI.Tests
                 var settings = (FREESettings)EventController.Instance.Profile.Profile.Settings;
                 bool was = settings.SSEMode;
                 Click(Find(box, "Button", "kmModeToggleBtn"));
-                Assert.Equal(was ? 0 : 1, Get(Id("PID_1412"), "joyenabled"));
+                Assert.Equal(was ? 0 : 1, Get(DriverId("PID_1412"), "joyenabled"));
                 Click(Find(box, "Button", "kmModeToggleBtn"));
-                Assert.Equal(was ? 1 : 0, Get(Id("PID_1412"), "joyenabled"));
+                Assert.Equal(was ? 1 : 0, Get(DriverId("PID_1412"), "joyenabled"));
                 SelectDevice("D3 Mouse");
                 Assert.False(Shown(box));
             });

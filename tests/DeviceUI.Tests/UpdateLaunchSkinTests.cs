@@ -109,8 +109,7 @@ namespace DeviceUI.Tests
                 Input(Find(MainPage, "TextBox", "applicationText"), script);
                 Click(Find(MainPage, "Button", "save"));
             });
-            var driver = BusDriverWrapper.BusDriverInstance;
-            uint mouse = Enumerable.Range(0, (int)driver.EnumerateDevices()).Select(i => driver.GetDeviceID((uint)i)).First(id => driver.GetHardwareID(id).Contains("PID_1311"));
+            uint mouse = DriverId("PID_1311");
             SimKey(mouse, 9, 2, true, 0);
             SimKey(mouse, 9, 2, false, 0);
             app.WaitFor(() => File.Exists(mark));
