@@ -185,9 +185,6 @@ namespace RenmeRia.Controllers.index
 					li.Button.Click += HandleClick;
 					li.Button.MouseDown += HandleMouseDown;
 					li.Button.MouseUp += HandleMouseUp;
-					// Click is subscribed twice, so each click runs HandleClick and raises OnClick
-					// twice.
-					li.Button.Click += HandleClick;
 					li.Button.MouseOver += HandleMouseOver;
 					li.Button.MouseOut += HandleMouseOut;
 

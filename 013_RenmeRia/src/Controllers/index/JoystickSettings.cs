@@ -87,9 +87,7 @@ namespace RenmeRia.Controllers.index
 
 		void HandleOnDeadZoneChange (object sender, ControlEventHandlerArgs e)
 		{
-			ScrollBar sb = e.Ctl as ScrollBar;
-			// Throws if the sender is not a ScrollBar or its value is not numeric.
-			double mod = double.Parse(sb.Value);
+			double mod = deadZone.Value;
 			joystickDrawing.ModifyInnerRadius(mod, (SVGDefs.GradientType)acceleration.Value);
 			RaiseJoistickSettingsChanged();
 		}

@@ -279,8 +279,7 @@ namespace RenmeRia.Controllers.index
             }
             else
             {
-                // The fallback assumes a 100:1 scale regardless of _ValueMultiplier.
-                textValue = int.Parse(scrollbar.Value) * 100;
+                textValue = int.Parse(scrollbar.Value) * _ValueMultiplier;
             }
             try
             {
@@ -311,9 +310,9 @@ namespace RenmeRia.Controllers.index
             }
             else
             {
-                // Integer division truncates. Example: a typed 250 becomes slider position 2 and
-                // is redisplayed as 200.
-                textValue = textValue/100;
+                // Integer division truncates. Example: with multiplier 100, a typed 250 becomes
+                // slider position 2 and is redisplayed as 200.
+                textValue = textValue/_ValueMultiplier;
                 // limit entry bounds to values in range
                 if (textValue < MinValue)
                 {
@@ -323,8 +322,8 @@ namespace RenmeRia.Controllers.index
                 {
                     textValue = MaxValue;
                 }
-                // set entry box value independent of slider - slider is a 100:1 of value input
-                ((TextBox)e.Ctl).StringValue = String.Format("{0}{1}", (textValue*100), this.Units);
+                // set entry box value independent of slider - slider is a multiplier:1 of value input
+                ((TextBox)e.Ctl).StringValue = String.Format("{0}{1}", (textValue*_ValueMultiplier), this.Units);
             }
 
             // now we set the slider value
