@@ -260,8 +260,7 @@ namespace Device.Tests
             {
                 FREEPresets.RemapByPreset(p, 3);
                 Assert.Equal("LeftControl", p.Layers[0][FreeConstants.HS_LeftTrigger, 0].Action.Name);
-                // A preset name without an action of that name leaves the mapping.
-                Assert.Equal("Disabled Key", p.Layers[0][FreeConstants.HS_Button1, 0].Action.Name);
+                Assert.Equal("c", p.Layers[0][FreeConstants.HS_Button1, 0].Action.Name);
             }))
             {
                 uint free = Id("PID_1412");

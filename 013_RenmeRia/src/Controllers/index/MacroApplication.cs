@@ -94,8 +94,8 @@ namespace RenmeRia.Controllers.index
 		private static string EscapeSpace (string path)
 		{
 			// Paths containing a space are wrapped in double quotes, so "/Applications/My App.app"
-			// becomes "\"/Applications/My App.app\"". Other paths pass through unchanged.
-			if (!path.Contains (" "))
+			// becomes "\"/Applications/My App.app\"". Other paths, quoted ones too, pass through unchanged.
+			if (!path.Contains (" ") || path.StartsWith ("\""))
 				return path;
 			return string.Format("\"{0}\"", path);
 		}

@@ -141,12 +141,12 @@ namespace RenmeRia.Controllers.index
 		{
             if (EventController.Instance.Mapping != null)
             {
-            	// Revert to default: a copy with a new ID, as for a locked action, so editing it never
-            	// changes the default action itself
+            	// Revert to default: the mapping gets the default action, the editor a copy with a new
+            	// ID, as for a locked action, so editing it never changes the default action itself
             	HSProfileAction defaultAction = (HSProfileAction)EventController.Instance.Mapping.DefaultAction.Clone();
             	defaultAction.ID = Guid.NewGuid();
-            	EventController.Instance.Mapping.Action = defaultAction;
-            	EventController.Instance.Action = (HSProfileAction)EventController.Instance.Mapping.Action;
+            	EventController.Instance.Mapping.Action = EventController.Instance.Mapping.DefaultAction;
+            	EventController.Instance.Action = defaultAction;
             	EventController.Instance.Mapping.IsDirty = true;
             	EventController.Instance.Action.IsFresh = true;
             	
