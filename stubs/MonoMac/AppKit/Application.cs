@@ -326,6 +326,9 @@ namespace MonoMac.AppKit
 			BundleIdentifier = System.IO.Path.GetFileNameWithoutExtension (exe);
 		}
 
+		/// <summary>Another application, as the host names it: by its executable.</summary>
+		public NSRunningApplication (NSUrl executableUrl) { ExecutableUrl = executableUrl; }
+
 		public NSUrl ExecutableUrl { get; private set; }
 		public NSUrl BundleUrl { get; private set; }
 		public string BundleIdentifier { get; private set; }

@@ -335,14 +335,32 @@ namespace MonoMac.Foundation
 
 	public partial class NSNotification : NSObject
 	{
-		public NSDictionary UserInfo { get; private set; }
+		public NSDictionary UserInfo { get; internal set; }
 	}
 
-	/// <summary>No other application runs here, so nothing is posted to an observer.</summary>
+	/// <summary>Keeps its observers; a notification posted (by the host) performs the selector of each
+	/// observer of its name on the main thread.</summary>
 	public partial class NSNotificationCenter : NSObject
 	{
-		public void AddObserver (NSObject observer, ObjCRuntime.Selector aSelector, NSString aName, NSObject anObject) { }
-		public void RemoveObserver (NSObject observer, NSString aName) { }
+		readonly List<Tuple<NSObject, string, string>> observers = new List<Tuple<NSObject, string, string>> ();
+
+		public void AddObserver (NSObject observer, ObjCRuntime.Selector aSelector, NSString aName, NSObject anObject)
+		{
+			lock (observers) observers.Add (Tuple.Create (observer, aSelector.Name, (string) aName));
+		}
+
+		public void RemoveObserver (NSObject observer, NSString aName)
+		{
+			lock (observers) observers.RemoveAll (o => o.Item1 == observer && o.Item3 == aName);
+		}
+
+		public void PostNotificationName (string aName, NSObject anObject, NSDictionary aUserInfo)
+		{
+			Tuple<NSObject, string, string> [] to;
+			lock (observers) to = observers.Where (o => o.Item3 == aName).ToArray ();
+			foreach (var o in to)
+				InvokeOnMainThread (() => PerformSelector (o.Item1, o.Item2, new NSNotification { UserInfo = aUserInfo }));
+		}
 	}
 
 	/// <summary>Defaults kept in memory for the run; AppleLanguages comes from the process culture.</summary>

@@ -69,8 +69,8 @@ namespace RenmeRia.Controllers.index
 	                }
 	                _IndicatorClass = new BatteryIndicator(divBatteryIndicator1);
 	                _IndicatorClass.SetTypeAndName("CustomPanel.BatteryIndicator", MakeUniqueChildName<BatteryIndicator>("BatteryIndicator"));
-	                _IndicatorClass.BindControl(document);
 	                div1.AppendChild(divBatteryIndicator1);
+	                _IndicatorClass.BindControl(document);
                 }
 
                 DomElement p = document.CreateElement("p");
@@ -195,9 +195,9 @@ namespace RenmeRia.Controllers.index
                 {
                     di.Bound.SetAttribute("class", "item-device");
                 }
+                Bound.AppendChild(div);
                 di.BindControl(_Document);
                 _items.Add(di);
-                Bound.AppendChild(div);
                 di.Click += OnClickEventHandler;
             }
         }
