@@ -52,6 +52,7 @@ namespace Sync.Tests
     {
       foreach (string n in new[] { "do_close", "allow_close", "in_close" }) set(typeof(Mainform), n, false);
       set(typeof(clib), "exit_flag", false);
+      set(typeof(clib), "shutdown_flag", false);
     }
 
     static MemberInfo member(object o, string name)

@@ -70,10 +70,12 @@ namespace FenneRo
     }
 
     /// <summary>
-    /// Creates the log folder and starts a new debug log, keeping the previous one as imsg.old.
+    /// Creates the log folder and starts a new debug log, keeping the previous one as imsg.old;
+    /// what is still buffered at exit is written out then.
     /// </summary>
     public static void init_log_files()
     {
+      AppDomain.CurrentDomain.ProcessExit += (s, e) => imsg_flush();
       try
       {
         Directory.CreateDirectory(logdir);

@@ -26,10 +26,11 @@ namespace isyncu.UI
             Sync.update_server = System.Configuration.ConfigurationManager.AppSettings["update_server"] ?? Sync.update_server;
             try
             {
-                // FileShare.None keeps this handle open and exclusive for the life of the process,
-                // so a second copy fails here and closes itself. iStream is static and never
-                // disposed, which holds the lock until exit.
+                // FileShare.None keeps this handle exclusive within the process and the byte lock
+                // between processes, so a second copy fails here and closes itself. iStream is
+                // static and never disposed, which holds the lock until exit.
                 iStream = File.Open(clib.work("main.lock"), FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None);
+                ((FileStream)iStream).Lock(0, 1);
                 clib.imsg("Got the exclusive lock on main.lock");
             }
             catch (Exception e)

@@ -38,6 +38,7 @@ namespace isyncu.UI
         private void shutdown_Click(object sender, EventArgs e)
         {
             clib.start_shutdown();
+            Close();
         }
     }
 }
