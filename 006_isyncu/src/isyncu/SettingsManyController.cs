@@ -854,8 +854,8 @@ namespace isyncu
 				else {
 					status_normal ("Sync settings verification: SUCCESS");
 					check_for_merge (2, verify.proposed_folders);
-					SaveButton.Enabled = true;
 				}
+				SaveButton.Enabled = true;
 			};
 			verify.verify_run(
 				SvrUrlInput.StringValue,

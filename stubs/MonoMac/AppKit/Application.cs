@@ -47,6 +47,7 @@ namespace MonoMac.AppKit
 		public NSWindow KeyWindow { get; internal set; }
 		public NSWindow MainWindow { get; internal set; }
 		public NSEvent CurrentEvent { get; } = new NSEvent ();
+		public NSWindow [] Windows { get { lock (windows) return windows.ToArray (); } }
 
 		/// <summary>Makes the calling thread the main thread.</summary>
 		public static void Init ()
@@ -160,11 +161,11 @@ namespace MonoMac.AppKit
 			owner.AwakeFromNib ();
 		}
 
-		/// <summary>Reads a nib's plain file: one object a line (# starts a comment), given as its class,
-		/// the owner's outlet it fills, the action it sends the owner when clicked or chosen (- for
-		/// none) and its title (the rest of the line). A line indented under another goes into that
-		/// object (an item into its menu or toolbar, a view into its view); the others go into the
-		/// nib's window or view, if it has one.</summary>
+		/// <summary>Reads a nib's plain file: one object a line (# starts a comment), given as its class
+		/// (with :tag after it for a tagged item), the owner's outlet it fills, the action it sends the
+		/// owner when clicked or chosen (- for none) and its title (the rest of the line). A line
+		/// indented under another goes into that object (an item into its menu, pop-up button or
+		/// toolbar, a view into its view); the others go into the nib's window or view, if it has one.</summary>
 		static void Read (string file, NSObject owner, NSObject root, List<NSObject> made)
 		{
 			var parents = new List<(int indent, NSObject o)> ();
@@ -174,8 +175,11 @@ namespace MonoMac.AppKit
 					continue;
 				int indent = raw.Length - raw.TrimStart ().Length;
 				var f = line.Split (new [] { ' ', '\t' }, 4, StringSplitOptions.RemoveEmptyEntries);
-				var type = Find (f [0], owner.GetType (), typeof (NSObject));
-				var o = (NSObject) Create (type != typeof (NSObject) ? type : Types (typeof (Nib).Assembly).First (t => t.Name == f [0]));
+				var cls = f [0].Split (':');
+				var type = Find (cls [0], owner.GetType (), typeof (NSObject));
+				var o = (NSObject) Create (type != typeof (NSObject) ? type : Types (typeof (Nib).Assembly).First (t => t.Name == cls [0]));
+				if (cls.Length > 1)
+					o.GetType ().GetProperty ("Tag").SetValue (o, int.Parse (cls [1]));
 				if (f.Length > 1 && f [1] != "-")
 					Outlet (owner.GetType (), f [1]).SetValue (owner, o);
 				if (f.Length > 2 && f [2] != "-") {
@@ -189,6 +193,8 @@ namespace MonoMac.AppKit
 				var parent = parents.Count > 0 ? parents [parents.Count - 1].o : root;
 				if (parent is NSMenu menu && o is NSMenuItem item)
 					menu.AddItem (item);
+				else if (parent is NSPopUpButton pop && o is NSMenuItem entry)
+					pop.AddItem (entry);
 				else if (parent is NSToolbar bar && o is NSToolbarItem tool)
 					bar.items.Add (tool);
 				else if (parent is NSWindow w && o is NSToolbar toolbar)

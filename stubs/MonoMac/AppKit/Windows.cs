@@ -333,14 +333,25 @@ namespace MonoMac.AppKit
 		int IndexOfSelectedItem { get; set; } = -1;
 		public NSMenuItem SelectedItem => IndexOfSelectedItem >= 0 && IndexOfSelectedItem < items.Count ? items [IndexOfSelectedItem] : null;
 
-		public void AddItem (string title)
+		public void AddItem (string title) => AddItem (new NSMenuItem (title));
+
+		internal void AddItem (NSMenuItem item)
 		{
-			items.Add (new NSMenuItem (title));
+			items.Add (item);
 			if (IndexOfSelectedItem < 0) IndexOfSelectedItem = 0;
 		}
 
 		public void RemoveAllItems () { items.Clear (); IndexOfSelectedItem = -1; }
 		public void SelectItem (int index) => IndexOfSelectedItem = index;
+
+		/// <summary>What a user's choice of an item does (the stand-in's way in): nothing while
+		/// disabled, else the item is selected and the action sent.</summary>
+		public void ChooseItem (int index)
+		{
+			if (Enabled)
+				SelectItem (index);
+			PerformClick (this);
+		}
 	}
 
 	public partial class NSProgressIndicator : NSView
