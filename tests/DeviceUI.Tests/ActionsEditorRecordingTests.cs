@@ -28,7 +28,6 @@ namespace DeviceUI.Tests
         readonly AppFixture app;
         public ActionsEditorRecordingTests(AppFixture app) { this.app = app; }
 
-        static DomElement Editor => Find(MainPage, "MacroEditorCombined", "macroEditorCombined");
         static Mapping MappingOf(int hid) => EventController.Instance.Profile.Profile.Layers[0].First(m => m.HID.Contains(hid));
         static string Text(Mapping m) => ((ClipboardAction)m.Action.ActionLists.press[0]).Command;
 
@@ -36,38 +35,11 @@ namespace DeviceUI.Tests
         static void NewD3Profile()
         {
             SelectDevice("D3 Mouse");
-            Click(Find(Find(MainPage, "ButtonWithLabel", "newProfile"), "Label", "text"));
+            NewProfile();
         }
 
         static DomElement ActionItem(Guid id) =>
             Find(MainPage, "ActionsPanel", "actions").GetElementsByTagName("div").OfType<DomElement>().First(d => d.GetAttribute("data-id") == id.ToString());
-
-        /// <summary>A press on the mappings list button labelled with the hotspot's name.</summary>
-        static void PressListButton(string label)
-        {
-            var button = Find(MainPage, "FreeButtons", "freeButtons").GetElementsByTagName("li").OfType<DomElement>()
-                .First(li => li.GetElementsByTagName("label").OfType<DomElement>().First().TextContent == label)
-                .GetElementsByTagName("input").OfType<DomElement>().First();
-            Fire(button, "mousedown");
-            Fire(button, "mouseup");
-            Click(button);
-        }
-
-        static void ChooseEditor(string type)
-        {
-            var editorType = Find(Editor, "DropDownButtonCMB", "editorType");
-            Click(Find(editorType, "Button", "dropButton"));
-            Click(Find(editorType, "ComboBoxDropDownList", "list").GetElementsByTagName("a").OfType<DomElement>().First(a => a.TextContent == type));
-        }
-
-        static void TypeText(string text)
-        {
-            var macroText = Find(Editor, "TextArea", "macroText");
-            macroText.TextContent = text;
-            var input = MainPage.CreateEvent("Event");
-            input.InitEvent("input", true, false);
-            macroText.DispatchEvent(input);
-        }
 
         /// <summary>Plugs the keyboard in or out and waits until the app has handled the new device
         /// list (a plug may reload it more than once: until half a second passes without a reload,

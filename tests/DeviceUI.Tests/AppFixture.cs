@@ -88,6 +88,39 @@ namespace DeviceUI.Tests
         public static void SelectDevice(string name) =>
             Click(Find(MainPage, "DevicesPanel", "devices").GetElementsByTagName("p").OfType<DomElement>().First(p => p.TextContent == name));
 
+        /// <summary>A click on the New Profile button.</summary>
+        public static void NewProfile() => Click(Find(Find(MainPage, "ButtonWithLabel", "newProfile"), "Label", "text"));
+
+        /// <summary>The macro editor on the main page.</summary>
+        public static DomElement Editor => Find(MainPage, "MacroEditorCombined", "macroEditorCombined");
+
+        /// <summary>A press on the mappings list button labelled with the hotspot's name.</summary>
+        public static void PressListButton(string label)
+        {
+            var button = Find(MainPage, "FreeButtons", "freeButtons").GetElementsByTagName("li").OfType<DomElement>()
+                .First(li => li.GetElementsByTagName("label").OfType<DomElement>().First().TextContent == label)
+                .GetElementsByTagName("input").OfType<DomElement>().First();
+            Fire(button, "mousedown");
+            Fire(button, "mouseup");
+            Click(button);
+        }
+
+        public static void ChooseEditor(string type)
+        {
+            var editorType = Find(Editor, "DropDownButtonCMB", "editorType");
+            Click(Find(editorType, "Button", "dropButton"));
+            Click(Find(editorType, "ComboBoxDropDownList", "list").GetElementsByTagName("a").OfType<DomElement>().First(a => a.TextContent == type));
+        }
+
+        public static void TypeText(string text)
+        {
+            var macroText = Find(Editor, "TextArea", "macroText");
+            macroText.TextContent = text;
+            var input = MainPage.CreateEvent("Event");
+            input.InitEvent("input", true, false);
+            macroText.DispatchEvent(input);
+        }
+
         // The device stand-in's test hooks (stubs/BelneNorLinkMac).
         [DllImport("BelneNorLinkMac.dll")] public static extern uint SimConnect(string hwid, bool connected);
         [DllImport("BelneNorLinkMac.dll")] public static extern bool SimGet(uint id, string name, ulong idx, out long val);

@@ -67,7 +67,7 @@ namespace DeviceUI.Tests
         {
             app.OnMain(() =>
             {
-                Click(Find(Find(MainPage, "ButtonWithLabel", "newProfile"), "Label", "text"));
+                NewProfile();
                 Assert.StartsWith("New Profile", EventController.Instance.Profile.Name);
                 Input(Find(MainPage, "TextBox", "profileName"), "Raid night");
                 Click(Find(MainPage, "Button", "save"));

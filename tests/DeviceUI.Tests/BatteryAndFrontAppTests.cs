@@ -55,7 +55,7 @@ namespace DeviceUI.Tests
             {
                 SelectDevice("D3 Mouse");
                 before = EventController.Instance.Profile.Name;
-                Click(Find(Find(MainPage, "ButtonWithLabel", "newProfile"), "Label", "text"));
+                NewProfile();
                 listed = EventController.Instance.Profile.Name;
                 Click(Find(MainPage, "Button", "properties"));
                 Click(Find(Find(MainPage, "ButtonWithLabel", "addApplication"), "Label", "text"));

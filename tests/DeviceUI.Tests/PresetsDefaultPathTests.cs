@@ -17,42 +17,16 @@ namespace DeviceUI.Tests
         readonly AppFixture app;
         public PresetsDefaultPathTests(AppFixture app) { this.app = app; }
 
-        static DomElement Editor => Find(MainPage, "MacroEditorCombined", "macroEditorCombined");
         static Mapping MappingOf(Mappings layer, int hid) => layer.First(m => m.HID.Contains(hid));
         static Mappings Stored => new MasterProfile(EventController.Instance.Profile.ID, EventController.Instance.Device.ID).Profile.Layers[0];
-
-        static void PressListButton(string label)
-        {
-            var button = Find(MainPage, "FreeButtons", "freeButtons").GetElementsByTagName("li").OfType<DomElement>()
-                .First(li => li.GetElementsByTagName("label")[0].TextContent == label).GetElementsByTagName("input").OfType<DomElement>().First();
-            Fire(button, "mousedown");
-            Fire(button, "mouseup");
-            Click(button);
-        }
 
         /// <summary>The D3 mouse with a new profile, its button 3 set to the editor type chosen.</summary>
         static void NewD3ProfileWithButton3As(string type)
         {
             SelectDevice("D3 Mouse");
-            Click(Find(Find(MainPage, "ButtonWithLabel", "newProfile"), "Label", "text"));
+            NewProfile();
             PressListButton("Mouse Button 3");
             ChooseEditor(type);
-        }
-
-        static void ChooseEditor(string type)
-        {
-            var editorType = Find(Editor, "DropDownButtonCMB", "editorType");
-            Click(Find(editorType, "Button", "dropButton"));
-            Click(Find(editorType, "ComboBoxDropDownList", "list").GetElementsByTagName("a").OfType<DomElement>().First(a => a.TextContent == type));
-        }
-
-        static void TypeText(string text)
-        {
-            var macroText = Find(Editor, "TextArea", "macroText");
-            macroText.TextContent = text;
-            var input = MainPage.CreateEvent("Event");
-            input.InitEvent("input", true, false);
-            macroText.DispatchEvent(input);
         }
 
         /// <summary>Each preset chosen maps every button it names, the keys among them too.</summary>
