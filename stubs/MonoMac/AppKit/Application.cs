@@ -162,10 +162,11 @@ namespace MonoMac.AppKit
 		}
 
 		/// <summary>Reads a nib's plain file: one object a line (# starts a comment), given as its class
-		/// (with :tag after it for a tagged item), the owner's outlet it fills, the action it sends the
-		/// owner when clicked or chosen (- for none) and its title (the rest of the line). A line
-		/// indented under another goes into that object (an item into its menu, pop-up button or
-		/// toolbar, a view into its view); the others go into the nib's window or view, if it has one.</summary>
+		/// (with :tag after it for a tagged item, :hidden for a view that starts hidden), the owner's
+		/// outlet it fills, the action it sends the owner when clicked or chosen (- for none) and its
+		/// title (the rest of the line). A line indented under another goes into that object (an item
+		/// into its menu, pop-up button or toolbar, a view into its view); the others go into the nib's
+		/// window or view, if it has one.</summary>
 		static void Read (string file, NSObject owner, NSObject root, List<NSObject> made)
 		{
 			var parents = new List<(int indent, NSObject o)> ();
@@ -178,7 +179,9 @@ namespace MonoMac.AppKit
 				var cls = f [0].Split (':');
 				var type = Find (cls [0], owner.GetType (), typeof (NSObject));
 				var o = (NSObject) Create (type != typeof (NSObject) ? type : Types (typeof (Nib).Assembly).First (t => t.Name == cls [0]));
-				if (cls.Length > 1)
+				if (cls.Length > 1 && cls [1] == "hidden")
+					((NSView) o).Hidden = true;
+				else if (cls.Length > 1)
 					o.GetType ().GetProperty ("Tag").SetValue (o, int.Parse (cls [1]));
 				if (f.Length > 1 && f [1] != "-")
 					Outlet (owner.GetType (), f [1]).SetValue (owner, o);

@@ -1,0 +1,70 @@
+using System;
+using System.IO;
+using System.Linq;
+using isyncu;
+using MonoMac.AppKit;
+using synclib;
+using Xunit;
+
+namespace Sync.Tests
+{
+  /// <summary>
+  /// The macOS rule editor saving its two server rules: the local folder of an existing cloud
+  /// folder, and the remote path proposed for an uploaded folder.
+  /// </summary>
+  public partial class MacUITests
+  {
+    Folder saved_rule()
+    {
+      Assert.True(run_until(() => synclib.Sync.list.Count == 1));
+      return Folder.fromstring(File.ReadAllLines(Path.Combine(work, "sync.dat")).Single());
+    }
+
+    [Fact]
+    public void CloudRule_LoginThenSaveKeepsTheFolderUnderTheChosenBase()
+    {
+      string name = "cloud_" + Guid.NewGuid().ToString("N");
+      string lcl = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), name);
+      using (Peer dav = Peer.Dav("u", "pw"))
+        try
+        {
+          Directory.CreateDirectory(dav.Dir + "/www/dav/" + name);
+          var settings = open_editor("Connect to Existing Cloud Folder (WebDAV or FTP)");
+          var editor = (SettingsManyController)get(settings, "wiz_vc");
+          ((NSTextField)get(editor, "SvrUrlInput")).TypeText("127.0.0.1:" + dav.Port + "/dav");
+          ((NSTextField)get(editor, "SvrUsernameInput")).TypeText("u");
+          ((NSTextField)get(editor, "SvrPasswordInput")).TypeText("pw");
+          click(settings.Window, "Login");
+          Assert.True(run_until(() => ((NSButton)get(editor, "SaveButton")).Enabled));
+          ((NSPopUpButton)get(editor, "RSPathPopup")).ChooseItem(0);
+          ((NSPopUpButton)get(editor, "LSPathPopup")).ChooseItem(1);
+          click(settings.Window, "Save");
+
+          Folder saved = saved_rule();
+          Assert.Equal("/" + name, saved.rem_path);
+          Assert.Equal(lcl, saved.lclpath);
+        }
+        finally
+        {
+          if (Directory.Exists(lcl)) Directory.Delete(lcl, true);
+        }
+    }
+
+    [Fact]
+    public void UploadRule_SaveKeepsTheProposedRemotePath()
+    {
+      using (Peer dav = Peer.Dav("u", "pw"))
+      {
+        var settings = open_editor("Sync Folder to Cloud");
+        var editor = (SettingsManyController)get(settings, "wiz_vc");
+        ((NSTextField)get(editor, "LPathInput")).TypeText(dir("lcl", "one.txt"));
+        ((NSTextField)get(editor, "SvrUrlInput")).TypeText("127.0.0.1:" + dav.Port + "/dav");
+        ((NSTextField)get(editor, "SvrUsernameInput")).TypeText("u");
+        ((NSTextField)get(editor, "SvrPasswordInput")).TypeText("pw");
+        click(settings.Window, "Save");
+
+        Assert.Equal("/lcl", saved_rule().rem_path);
+      }
+    }
+  }
+}
