@@ -50,7 +50,7 @@ namespace DeviceUI.Tests
                 var list = Find(Find(MainPage, "FreeJoystick", "freeLJoystick"), "JoystickButtonsList", "joy4Direction");
                 Click(list.GetElementsByTagName("li").OfType<DomElement>().First(li => li.GetElementsByTagName("label")[0].TextContent == "LJ Down")
                     .GetElementsByTagName("input")[0]);
-                var editor = Find(MainPage, "MacroEditorCombined", "macroEditorCombined");
+                var editor = Editor;
                 Assert.NotEqual("none", editor.Style.GetPropertyValue("display"));
                 Assert.Equal(HotspotTypeEnum.LeftJoystickDown, EventController.Instance.Mapping.Type);
                 Click(Find(Find(editor, "MappingsButtons", "buttons"), "Button", "buttonEditorClose"));

@@ -18,7 +18,7 @@ namespace DeviceUI.Tests
         {
             app.OnMain(() =>
             {
-                var editor = Find(MainPage, "MacroEditorCombined", "macroEditorCombined");
+                var editor = Editor;
                 var pollingRate = Find(Find(MainPage, "D3MSettings", "d3MSettings"), "ScrollComponent", "pollingRate");
                 Assert.Equal(
                     new[] { "In-game mode", "Keyboard and mouse mode", "Slowest", "Name", "Close", "New action", "+", "−" },

@@ -9,8 +9,8 @@ using Xunit;
 namespace Sync.Tests
 {
   /// <summary>
-  /// The macOS rule editor saving its two server rules: the local folder of an existing cloud
-  /// folder, and the remote path proposed for an uploaded folder.
+  /// The macOS rule editor saving an existing cloud folder's rule: the local folder under the
+  /// chosen base (the uploaded folder's proposed remote path is checked with its Save).
   /// </summary>
   public partial class MacUITests
   {
@@ -31,9 +31,7 @@ namespace Sync.Tests
           Directory.CreateDirectory(dav.Dir + "/www/dav/" + name);
           var settings = open_editor("Connect to Existing Cloud Folder (WebDAV or FTP)");
           var editor = (SettingsManyController)get(settings, "wiz_vc");
-          ((NSTextField)get(editor, "SvrUrlInput")).TypeText("127.0.0.1:" + dav.Port + "/dav");
-          ((NSTextField)get(editor, "SvrUsernameInput")).TypeText("u");
-          ((NSTextField)get(editor, "SvrPasswordInput")).TypeText("pw");
+          type_login(editor, dav, "pw");
           click(settings.Window, "Login");
           Assert.True(run_until(() => ((NSButton)get(editor, "SaveButton")).Enabled));
           ((NSPopUpButton)get(editor, "RSPathPopup")).ChooseItem(0);
@@ -48,23 +46,6 @@ namespace Sync.Tests
         {
           if (Directory.Exists(lcl)) Directory.Delete(lcl, true);
         }
-    }
-
-    [Fact]
-    public void UploadRule_SaveKeepsTheProposedRemotePath()
-    {
-      using (Peer dav = Peer.Dav("u", "pw"))
-      {
-        var settings = open_editor("Sync Folder to Cloud");
-        var editor = (SettingsManyController)get(settings, "wiz_vc");
-        ((NSTextField)get(editor, "LPathInput")).TypeText(dir("lcl", "one.txt"));
-        ((NSTextField)get(editor, "SvrUrlInput")).TypeText("127.0.0.1:" + dav.Port + "/dav");
-        ((NSTextField)get(editor, "SvrUsernameInput")).TypeText("u");
-        ((NSTextField)get(editor, "SvrPasswordInput")).TypeText("pw");
-        click(settings.Window, "Save");
-
-        Assert.Equal("/lcl", saved_rule().rem_path);
-      }
     }
   }
 }

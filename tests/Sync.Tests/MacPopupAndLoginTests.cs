@@ -23,6 +23,14 @@ namespace Sync.Tests
       return settings;
     }
 
+    /// <summary>Types the WebDAV test server's address, user and the password given.</summary>
+    static void type_login(SettingsManyController editor, Peer dav, string password)
+    {
+      ((NSTextField)get(editor, "SvrUrlInput")).TypeText("127.0.0.1:" + dav.Port + "/dav");
+      ((NSTextField)get(editor, "SvrUsernameInput")).TypeText("u");
+      ((NSTextField)get(editor, "SvrPasswordInput")).TypeText(password);
+    }
+
     [Fact]
     public void PopUps_CloudEditorOffersFtpAndAdvancedDoneStoresSendOnly()
     {
@@ -67,9 +75,7 @@ namespace Sync.Tests
         var settings = open_editor("Sync Folder to Cloud");
         var editor = (SettingsManyController)get(settings, "wiz_vc");
         ((NSTextField)get(editor, "LPathInput")).TypeText(dir("lcl", "one.txt"));
-        ((NSTextField)get(editor, "SvrUrlInput")).TypeText("127.0.0.1:" + dav.Port + "/dav");
-        ((NSTextField)get(editor, "SvrUsernameInput")).TypeText("u");
-        ((NSTextField)get(editor, "SvrPasswordInput")).TypeText("wrong");
+        type_login(editor, dav, "wrong");
         click(settings.Window, "Save");
         var status = (NSTextField)get(editor, "StatusLabel");
         Assert.True(run_until(() => status.StringValue.StartsWith("Connection failed")));
@@ -77,8 +83,8 @@ namespace Sync.Tests
         ((NSTextField)get(editor, "SvrPasswordInput")).TypeText("pw");
         click(settings.Window, "Save");
 
-        Assert.True(run_until(() => synclib.Sync.list.Count == 1));
-        Folder saved = Folder.fromstring(File.ReadAllLines(Path.Combine(work, "sync.dat")).Single());
+        Folder saved = saved_rule();
+        Assert.Equal("/lcl", saved.rem_path);
         Assert.Equal("http://127.0.0.1:" + dav.Port + "/dav", saved.rem_url);
         Assert.Equal("pw", saved.pass);
       }
