@@ -288,7 +288,6 @@ namespace DraneFen
 
         public uint get_KKDUsbPoolingRate(uint id)
         {
-            id = 0;
             uint rez = 0;
             DraneFen.WithLog.BelneNorLinkMacNativeWrapper.get_KKDUsbPoolingRate(driver_handle, id, ref rez);
             return rez;
@@ -995,18 +994,21 @@ namespace DraneFen
         /// </summary>
         public string GetHardwareID(uint iD)
         {
-            if (this.hwIDCache.ContainsKey(iD))
+            lock (this.hwIDCache)
             {
-                return this.hwIDCache[iD];
-            }
+                if (this.hwIDCache.ContainsKey(iD))
+                {
+                    return this.hwIDCache[iD];
+                }
 
-            string str = this.GetHardwareIDNonCache(iD);
-            if (str != "")
-            {
-                this.hwIDCache[iD] = str;
-            }
+                string str = this.GetHardwareIDNonCache(iD);
+                if (str != "")
+                {
+                    this.hwIDCache[iD] = str;
+                }
 
-            return str;
+                return str;
+            }
         }
 
         /// <summary>
