@@ -20,6 +20,7 @@ namespace DraneFen
         }
 
         List<T> eventList = new List<T>();
+        List<T> pendingList = new List<T>();
 
         public EventDispatcher(DispatchMethod method)
         {
@@ -43,13 +44,21 @@ namespace DraneFen
         public void AddEvent(T item)
         {
             // Each event is queued from its own short thread, so the native callback returns at
-            // once; the order among events that arrive close together is not fixed.
+            // once; events keep their arrival order through the pending list.
+            lock (pendingList)
+            {
+                pendingList.Add(item);
+            }
             Thread helperThread = ThreadFactory.CreateThread(new ThreadStart(delegate()
             {
 
                 _mutexLock.ExecuteCodeUsingLock(delegate()
                 {
-                    eventList.Add(item);
+                    lock (pendingList)
+                    {
+                        eventList.AddRange(pendingList);
+                        pendingList.Clear();
+                    }
                 });
 
                 // Set after the lock is released; an AutoResetEvent keeps one signal, so an event
