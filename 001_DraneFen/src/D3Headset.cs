@@ -7,7 +7,7 @@ namespace DraneFen
 {
     public class D3Headset
     {
-        int driver_handle = 0;
+        long driver_handle = 0;
 
         public class D3HOpenException : Exception
         {
@@ -54,7 +54,7 @@ namespace DraneFen
             if (d3_handle == 0)
                 throw (new System.Exception("Error creating device"));
             else
-                driver_handle = (int)d3_handle;
+                driver_handle = d3_handle;
 
 
             // Registered last, after the handle is stored, so a notice cannot arrive before the
@@ -175,7 +175,7 @@ namespace DraneFen
         public uint WakeUp() {
             uint metric = 0;
             // The second argument is always 0; metric stays 0 unless the native call fills it.
-            NoLog.BelneNorLinkMacNativeWrapper.ResumeUSBDevice(driver_handle, 0, ref metric);
+            NoLog.BelneNorLinkMacNativeWrapper.ResumeUSBDevice((int)driver_handle, 0, ref metric);
             return (uint)metric;
         }
     }

@@ -282,22 +282,22 @@ namespace DraneFen.NoLog
         public static extern void ReleaseD3HeadsetDriver(IntPtr addr);
 
         [DllImport("BelneNorLinkMac.dll")]
-        public static extern Boolean D3HOpen(Int32 driver_handle);
+        public static extern Boolean D3HOpen(Int64 driver_handle);
 
         [DllImport("BelneNorLinkMac.dll")]
-        public static extern void D3HClose(Int32 driver_handle);
+        public static extern void D3HClose(Int64 driver_handle);
 
         [DllImport("BelneNorLinkMac.dll")]
-        public static extern Boolean D3HSetLedBlinkingDelay(Int32 driver_handle, UInt32 ID, UInt32 Delay, UInt32 DutyCyclePercent);
+        public static extern Boolean D3HSetLedBlinkingDelay(Int64 driver_handle, UInt32 ID, UInt32 Delay, UInt32 DutyCyclePercent);
 
         [DllImport("BelneNorLinkMac.dll")]
-        public static extern Boolean D3HSetLedColor(Int32 driver_handle, UInt32 Red, UInt32 Green, UInt32 Blue);
+        public static extern Boolean D3HSetLedColor(Int64 driver_handle, UInt32 Red, UInt32 Green, UInt32 Blue);
 
         [DllImport("BelneNorLinkMac.dll")]
-        public static extern Boolean D3HSetLedMode(Int32 driver_handle, Boolean IsShowAudio);
+        public static extern Boolean D3HSetLedMode(Int64 driver_handle, Boolean IsShowAudio);
 
         [DllImport("BelneNorLinkMac.dll")]
-        public static extern Boolean D3HSendEqualizerToDevice(Int32 driver_handle);
+        public static extern Boolean D3HSendEqualizerToDevice(Int64 driver_handle);
 
         /// <summary>
         /// The KKDModes enum is marshalled as its underlying int value, for example 0x10 for the
@@ -307,16 +307,16 @@ namespace DraneFen.NoLog
         public static extern Boolean KKDSetMode(Int32 driver_handle, UInt32 ID, KKDModes Mode);
 
         [DllImport("BelneNorLinkMac.dll")]
-        public static extern Boolean D3HSetEqualizer(Int32 driver_handle, UInt32 BandIndex, UInt32 Frequency, Int32 Power);
+        public static extern Boolean D3HSetEqualizer(Int64 driver_handle, UInt32 BandIndex, UInt32 Frequency, Int32 Power);
 
         [DllImport("BelneNorLinkMac.dll")]
-        public static extern Boolean D3HResetEqualizer(Int32 driver_handle);
+        public static extern Boolean D3HResetEqualizer(Int64 driver_handle);
 
         [DllImport("BelneNorLinkMac.dll")]
-        public static extern void D3HSetConnectCallback(Int32 driver_handle, D3HeasetConnectCallbackFnc fnc);
+        public static extern void D3HSetConnectCallback(Int64 driver_handle, D3HeasetConnectCallbackFnc fnc);
 
         [DllImport("BelneNorLinkMac.dll")]
-        public static extern Boolean D3HSetLedFadeMode(Int32 driver_handle, FadeModes FadeMode);
+        public static extern Boolean D3HSetLedFadeMode(Int64 driver_handle, FadeModes FadeMode);
 
 
 
@@ -324,8 +324,8 @@ namespace DraneFen.NoLog
 
 
         /// <summary>
-        /// The headset driver handle is written as a 64-bit value, while the D3H calls take an
-        /// Int32 handle.
+        /// The headset driver handle is written as a 64-bit value, and the D3H calls take it as an
+        /// Int64 handle.
         /// </summary>
         [DllImport("BelneNorLinkMac.dll")]
         public static extern void CreateD3HeadsetDriver(ref long driver_handle);
@@ -334,7 +334,7 @@ namespace DraneFen.NoLog
         public static extern void ReleaseD3HeadsetDriver(Int64 driver_handle);
 
         [DllImport("BelneNorLinkMac.dll")]
-        public static extern Boolean D3HGetFirmwareVersion(Int32 driver_handle, ref UInt32 version);
+        public static extern Boolean D3HGetFirmwareVersion(Int64 driver_handle, ref UInt32 version);
         #endregion
 
 

@@ -150,7 +150,7 @@ namespace DraneFen.WithLog
         /// The value of version in the log is the one passed in, because it is logged before the
         /// native call fills it.
         /// </summary>
-        public static Boolean D3HGetFirmwareVersion(Int32 driver_handle, ref uint version)
+        public static Boolean D3HGetFirmwareVersion(Int64 driver_handle, ref uint version)
         {
             Log("D3HGetFirmwareVersion(driver_handle=" + driver_handle + "\tversion=" + version + ")");
             Record("DraneFen.NoLog.BelneNorLinkMacNativeWrapper.get_KKDResolutionLevel(" + driver_handle + "," + version + ");");
@@ -364,7 +364,7 @@ namespace DraneFen.WithLog
 
         }
 
-        public static Boolean D3HOpen(Int32 driver_handle)
+        public static Boolean D3HOpen(Int64 driver_handle)
         {
             Log("D3HOpen(driver_handle=" + driver_handle + ")");
             Record("DraneFen.NoLog.BelneNorLinkMacNativeWrapper.D3HOpen(" + driver_handle + ");");
@@ -375,7 +375,7 @@ namespace DraneFen.WithLog
         /// <summary>
         /// Returns nothing, so only the request is logged, not any outcome.
         /// </summary>
-        public static void D3HClose(Int32 driver_handle)
+        public static void D3HClose(Int64 driver_handle)
         {
             Log("D3HClose(driver_handle=" + driver_handle + ")");
             Record("DraneFen.NoLog.BelneNorLinkMacNativeWrapper.D3HClose(" + driver_handle + ");");
@@ -383,7 +383,7 @@ namespace DraneFen.WithLog
 
         }
 
-        public static Boolean D3HSetLedBlinkingDelay(Int32 driver_handle, uint ID, uint Delay, uint DutyCyclePercent)
+        public static Boolean D3HSetLedBlinkingDelay(Int64 driver_handle, uint ID, uint Delay, uint DutyCyclePercent)
         {
             Log("D3HSetLedBlinkingDelay(driver_handle=" + driver_handle + "\tID=" + ID + "\tDelay=" + Delay + "\tDutyCyclePercent=" + DutyCyclePercent + ")");
             Record("DraneFen.NoLog.BelneNorLinkMacNativeWrapper.D3HSetLedBlinkingDelay(" + driver_handle + "," + ID + "," + Delay + "," + DutyCyclePercent + ");");
@@ -392,7 +392,7 @@ namespace DraneFen.WithLog
             return result;
         }
 
-        public static Boolean D3HSetLedColor(Int32 driver_handle, uint Red, uint Green, uint Blue)
+        public static Boolean D3HSetLedColor(Int64 driver_handle, uint Red, uint Green, uint Blue)
         {
             Log("D3HSetLedColor(driver_handle=" + driver_handle + "\tRed=" + Red + "\tGreen=" + Green + "\tBlue=" + Blue + ")");
             Record("DraneFen.NoLog.BelneNorLinkMacNativeWrapper.D3HSetLedColor(" + driver_handle + "," + Red + "," + Green + "," + Blue + ");");
@@ -401,7 +401,7 @@ namespace DraneFen.WithLog
             return result;
         }
 
-        public static Boolean D3HSetLedMode(Int32 driver_handle, Boolean IsShowAudio)
+        public static Boolean D3HSetLedMode(Int64 driver_handle, Boolean IsShowAudio)
         {
             Log("D3HSetLedMode(driver_handle=" + driver_handle + "\tIsShowAudio=" + IsShowAudio + ")");
             Record("DraneFen.NoLog.BelneNorLinkMacNativeWrapper.D3HSetLedMode(" + driver_handle + "," + IsShowAudio + ");");
@@ -410,7 +410,7 @@ namespace DraneFen.WithLog
             return result;
         }
 
-        public static Boolean D3HSendEqualizerToDevice(Int32 driver_handle)
+        public static Boolean D3HSendEqualizerToDevice(Int64 driver_handle)
         {
             Log("D3HSendEqualizerToDevice(driver_handle=" + driver_handle + ")");
             Record("DraneFen.NoLog.BelneNorLinkMacNativeWrapper.D3HSendEqualizerToDevice(" + driver_handle + ");");
@@ -427,7 +427,7 @@ namespace DraneFen.WithLog
             Log("rez=" + result);
             return result;
         }
-        public static Boolean D3HSetEqualizer(Int32 driver_handle, uint BandIndex, uint Frequency, Int32 Power)
+        public static Boolean D3HSetEqualizer(Int64 driver_handle, uint BandIndex, uint Frequency, Int32 Power)
         {
             Log("D3HSetEqualizer(driver_handle=" + driver_handle + "\tBandIndex=" + BandIndex + "\tFrequency=" + Frequency + "\tPower=" + Power + ")");
             Record("DraneFen.NoLog.BelneNorLinkMacNativeWrapper.D3HSetEqualizer(" + driver_handle + "," + BandIndex + "," + Frequency + "," + Power + ");");
@@ -435,7 +435,7 @@ namespace DraneFen.WithLog
             Log("rez=" + result);
             return result;
         }
-        public static Boolean D3HResetEqualizer(Int32 driver_handle)
+        public static Boolean D3HResetEqualizer(Int64 driver_handle)
         {
             Log("D3HResetEqualizer(driver_handle=" + driver_handle + ")");
             Record("DraneFen.NoLog.BelneNorLinkMacNativeWrapper.D3HResetEqualizer(" + driver_handle + ");");
@@ -448,14 +448,14 @@ namespace DraneFen.WithLog
         /// the caller must hold a reference for as long as callbacks can arrive. Logging it shows
         /// only the delegate's type name.
         /// </summary>
-        public static void D3HSetConnectCallback(Int32 driver_handle, DraneFen.NoLog.BelneNorLinkMacNativeWrapper.D3HeasetConnectCallbackFnc fnc)
+        public static void D3HSetConnectCallback(Int64 driver_handle, DraneFen.NoLog.BelneNorLinkMacNativeWrapper.D3HeasetConnectCallbackFnc fnc)
         {
             Log("D3HSetConnectCallback(driver_handle=" + driver_handle + "\tfnc=" + fnc + ")");
             Record("DraneFen.NoLog.BelneNorLinkMacNativeWrapper.D3HSetConnectCallback(" + driver_handle + "," + fnc + ");");
             DraneFen.NoLog.BelneNorLinkMacNativeWrapper.D3HSetConnectCallback(driver_handle, fnc);
         }
 
-        public static Boolean D3HSetLedFadeMode(Int32 driver_handle, FadeModes FadeMode)
+        public static Boolean D3HSetLedFadeMode(Int64 driver_handle, FadeModes FadeMode)
         {
             Log("D3HSetLedFadeMode(driver_handle=" + driver_handle + "\tFadeMode=" + FadeMode + ")");
             Record("DraneFen.NoLog.BelneNorLinkMacNativeWrapper.D3HSetLedFadeMode(" + driver_handle + "," + FadeMode + ");");
