@@ -8,9 +8,11 @@ namespace FenneRo {
         }
 
         public void concat(byte[] x) {
+            if (len + x.Length > Data.Length)
+                System.Array.Resize(ref Data, System.Math.Max(Data.Length * 2, len + x.Length));
             foreach (byte y in x) {
-                // Data is a fixed 1000-byte array, so writing past it throws
-                // IndexOutOfRangeException.
+                // Data starts at 1000 bytes and is grown above
+                // whenever the appended bytes would not fit.
                 Data[len++] = y;
             }
         }
