@@ -26,8 +26,11 @@ namespace Mylib
       try
       {
         theResponse = (HttpWebResponse)theRequest.GetResponse();
-        StreamReader sr = new StreamReader(theResponse.GetResponseStream());
-        return sr.ReadToEnd();
+        using (theResponse)
+        using (StreamReader sr = new StreamReader(theResponse.GetResponseStream()))
+        {
+          return sr.ReadToEnd();
+        }
       }
       catch (Exception e)
       {
