@@ -227,8 +227,8 @@ namespace isyncu {
     //
     public override void KeyDown (NSEvent theEvent)
     {
-      // Index 0 throws on an empty string, for example from a dead key. 0x7f is the Delete key.
-      char c = theEvent.CharactersIgnoringModifiers[0];
+      // An empty string, for example from a dead key, gives no character. 0x7f is the Delete key.
+      char c = theEvent.CharactersIgnoringModifiers.Length > 0 ? theEvent.CharactersIgnoringModifiers[0] : '\0';
       switch (c) {
       case (char) 0x007f:
         delete_sync();
