@@ -88,9 +88,10 @@ namespace isyncu
 			}
 			ScrollView.FlashScrollers ();
 
-			// Recorded even when the view was not updated, so that same text will not refresh it
-			// later.
-			update_last = str;
+			// Recorded only when the view was updated, so text held back is shown once the reader
+			// is back at the end.
+			if (at_the_end)
+				update_last = str;
 		}
 		public static String safe_read(String fname)
 		{
@@ -146,6 +147,7 @@ namespace isyncu
 
 		partial void CloseAction (NSObject sender)
 		{
+			tick_stop ();
 			Window.Close ();
 		}
 	}
