@@ -550,7 +550,7 @@ namespace isyncu
 		string find_lclfld ()
 		{
 			string src = "";
-			if (add_type == AddType.cloud) {
+			if (add_type == AddType.cloud && LPathPanel.Hidden) {
 				src = Path.Combine(folder_to_path (LSPathPopup.SelectedItem.Tag), FenneRo.clib.fileonly (f.rem_path));
 				Console.WriteLine ("0 src=" + src);
 			}
