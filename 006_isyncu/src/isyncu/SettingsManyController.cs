@@ -360,12 +360,14 @@ namespace isyncu
 		void BackAction(NSObject sender)
 		{
 			parentController.button_enable(true);
+			tick_stop();
 			View.RemoveFromSuperview();
 		}
 		
 		[Export ("CancelAction:")]
 		void CancelAction(NSObject sender)
 		{
+			tick_stop();
 			View.Window.Close();
 		}
 
@@ -958,6 +960,7 @@ namespace isyncu
 			} else
 				synclib.Sync.add (f);
 			synclib.Sync.save();
+			tick_stop();
 			View.Window.Close();
 		}
 

@@ -79,6 +79,7 @@ namespace isyncu
 		{
 			// Re-enables the parent's buttons before this view is detached from it.
 			parentController.button_enable (true);
+			tick_stop ();
 			View.RemoveFromSuperview ();
 		}
 
@@ -144,6 +145,7 @@ namespace isyncu
             Sync.add(f);
             Sync.save();
 			// Closing the window ends this screen only after the folder has been added and saved.
+			tick_stop ();
 			View.Window.Close();
 		}
 
