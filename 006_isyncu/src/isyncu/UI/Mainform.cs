@@ -28,9 +28,11 @@ namespace isyncu.UI
             {
                 // FileShare.None keeps this handle exclusive within the process and the byte lock
                 // between processes, so a second copy fails here and closes itself. iStream is
-                // static and never disposed, which holds the lock until exit.
-                iStream = File.Open(clib.work("main.lock"), FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None);
-                ((FileStream)iStream).Lock(0, 1);
+                // static and never disposed, which holds the lock until exit; it is set only once
+                // the lock is held.
+                FileStream lck = File.Open(clib.work("main.lock"), FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None);
+                lck.Lock(0, 1);
+                iStream = lck;
                 clib.imsg("Got the exclusive lock on main.lock");
             }
             catch (Exception e)
@@ -255,9 +257,9 @@ namespace isyncu.UI
         private void Mainform_FormClosing(object sender, FormClosingEventArgs e)
         {
             clib.imsg("mainform_closing event stepa");
-            // When do_close is set, the close goes ahead without saving; this covers the lock
-            // failure and the crash path.
-            if (do_close)
+            // When do_close is set, or main.lock was never obtained, the close goes ahead without
+            // saving; this covers the lock failure and the crash path.
+            if (do_close || iStream == null)
                 return;
             clib.imsg("mainform_closing event stepb");
 
@@ -594,7 +596,14 @@ namespace isyncu.UI
                     return;
                 }
                 Folder item = (Folder)list.Items[i];
-                Process.Start(item.lclpath);
+                try
+                {
+                    Process.Start(item.lclpath);
+                }
+                catch (Exception ex)
+                {
+                    MessageBox.Show("Sorry unable to open explorer on that path: " + item.lclpath + " " + ex.Message);
+                }
                 clear_sel();
             }
 
