@@ -241,6 +241,7 @@ if (timeout_disabled) request.ReadWriteTimeout = -1; // added test sat 8dec2018
 
 				// exception is thrown here when server returns bad status
 				HttpWebResponse response = (HttpWebResponse) request.GetResponse();
+				HttpStatusCode status = response.StatusCode;
 
 				string s = response.GetResponseHeader ("DAV");
 				if (s!= null && s.Length > 0) {
@@ -291,7 +292,7 @@ if (timeout_disabled) request.ReadWriteTimeout = -1; // added test sat 8dec2018
 						}
 
 						// if local file should be changed
-						if (all_ok)
+						if (all_ok && !cancel)
 							if (! clib.is_exit()) {
 								// The old file is deleted first because File.Move throws when the
 								// target already exists.
@@ -344,7 +345,7 @@ if (timeout_disabled) request.ReadWriteTimeout = -1; // added test sat 8dec2018
 				}
 
 				// start is earlier than now, so the reported idle time is a negative span.
-				result = response.StatusCode.ToString () + string.Format ("Idle time {0}", start.Subtract (DateTime.Now));
+				result = status.ToString () + string.Format ("Idle time {0}", start.Subtract (DateTime.Now));
 				clib.imsg ("return string {0}", result);
 
 				if (sendfname != null) {
