@@ -11,7 +11,7 @@ namespace BatchPDFCommand.Core
 
         private static readonly string[] FontDirectoriesOnMac =  {
             "/Library/Fonts/",
-            "~/Library/Fonts/",
+            System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.UserProfile), "Library/Fonts/"),
             "/System/Library/Fonts/",
             "/System Folder/Fonts/",
             "/Network/Library/Fonts/"
