@@ -325,7 +325,7 @@ namespace BatchPDFCommand.Core
 
             // Creating a directory that already exists is a no-op, so this does not race with
             // other callers.
-            if (!Directory.Exists(directory))
+            if (!string.IsNullOrEmpty(directory) && !Directory.Exists(directory))
                 Directory.CreateDirectory(directory);
 
             lock (locker)
