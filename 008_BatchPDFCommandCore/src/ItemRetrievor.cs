@@ -94,7 +94,16 @@ namespace BatchPDFCommand.Core
                         extensions.Add(extension);
             }
 
-            var fileInfos = dirInfo.GetFiles().ToList(); // Get all the files in the directory
+            List<FileInfo> fileInfos;
+            try
+            {
+                fileInfos = dirInfo.GetFiles().ToList(); // Get all the files in the directory
+            }
+            catch (Exception ex)
+            {
+                Logger.ErrorException("Error searching files in the directory " + dirInfo.FullName, ex);
+                return;
+            }
             // These counters are shared across the recursive calls and sum all folders under one
             // root.
             _totalFilesCount += fileInfos.Count;
@@ -209,17 +218,19 @@ namespace BatchPDFCommand.Core
         /// <param name="directories">Directories to search</param>
         public Task RetrieveFilesInDirectories(SearchOption searchOption, params string[] directories)
         {
-            foreach (var directory in directories)
-            {
-                // The queue is a field, so directories from earlier calls that have not yet been
-                // processed are searched by this call's task too.
-                _directoryQueue.Enqueue(directory);
-            }
-
-            _searchOption = searchOption;
-
             return Task.Factory.StartNew(() =>
                 {
+                    lock (_directoryQueue)
+                    {
+                    foreach (var directory in directories)
+                    {
+                        // The queue is filled and drained under the lock, so each call's
+                        // directories are searched with its own search option.
+                        _directoryQueue.Enqueue(directory);
+                    }
+
+                    _searchOption = searchOption;
+
                     while (_directoryQueue.Count > 0)
                     {
                         // The counters are reset for each root, so the summary reflects only the
@@ -233,6 +244,7 @@ namespace BatchPDFCommand.Core
                                  Environment.NewLine + "{2} file(s) not eligible";
                     Logger.Trace(format,
                         _totalFilesCount, _filesIncludedCount, _filesExcludedCount);
+                    }
                 });
         }
     }
