@@ -40,7 +40,7 @@ namespace BatchPDFCommand.Core
 
         public static string GetExecutingAssemblyDirectory3()
         {
-            return Path.GetDirectoryName(Assembly.GetExecutingAssembly().CodeBase);
+            return Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().CodeBase).LocalPath);
         }
 
 

@@ -53,7 +53,7 @@ namespace BatchPDFCommand.Core
         public static string GetExecutingAssemblyDirectory3()
         {
             return Path.GetDirectoryName(
-                Assembly.GetExecutingAssembly().CodeBase
+                new Uri(Assembly.GetExecutingAssembly().CodeBase).LocalPath
                 );
         }
     }
