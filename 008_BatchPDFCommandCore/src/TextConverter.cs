@@ -68,7 +68,16 @@ namespace BatchPDFCommand.Core
 					break;
 				}
 			}
-			return detector.DetectedCharsetName == null ? Encoding.UTF8 : Encoding.GetEncoding(detector.DetectedCharsetName);
+			detector.DataEnd();
+			try
+			{
+				return detector.DetectedCharsetName == null ? Encoding.UTF8 : Encoding.GetEncoding(detector.DetectedCharsetName);
+			}
+			catch (System.Exception)
+			{
+				// A guess the runtime has no encoding for (e.g. x-mac-cyrillic) is read as UTF-8 too.
+				return Encoding.UTF8;
+			}
 		}
 	}
 }

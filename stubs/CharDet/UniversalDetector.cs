@@ -7,6 +7,7 @@ namespace Mozilla.CharDet
 	public class UniversalDetector
 	{
 		private readonly CharsetDetector _detector = new CharsetDetector();
+		private bool _ended;
 
 		public void HandleData(byte[] buffer, int length)
 		{
@@ -14,11 +15,20 @@ namespace Mozilla.CharDet
 		}
 
 		/// <summary>
-		/// Null until the detector is sure.
+		/// Ends the data: the best guess so far becomes the answer.
+		/// </summary>
+		public void DataEnd()
+		{
+			_detector.DataEnd();
+			_ended = true;
+		}
+
+		/// <summary>
+		/// Null until the detector is sure, or until the data has ended.
 		/// </summary>
 		public string DetectedCharsetName
 		{
-			get { return _detector.IsDone() ? _detector.Charset : null; }
+			get { return _ended || _detector.IsDone() ? _detector.Charset : null; }
 		}
 	}
 }
