@@ -268,13 +268,13 @@ namespace IxreRia.Actions
           else
           {
             KeyboardAction kaa = new KeyboardAction(ka.HidPage, ka.HidId, true, ka.GenericName, ka.ExecuteWithNext);
-            if (this.Count - 1 < positionToInsert - 1)
+            if (this.Count - 1 < positionToInsert)
             {
-              this.Add(kaa);
+              this.Insert(this.Count - 1, kaa);
             }
             else
             {
-              this.Insert(positionToInsert - 1, kaa);
+              this.Insert(positionToInsert, kaa);
             }
           }
         }
@@ -431,7 +431,7 @@ namespace IxreRia.Actions
         if (thisAction.PressKey)
         {
           int upActionIndex = this.ReleaseKeyPosition(actionIndex);
-          retPoint.Y = upActionIndex + 1;
+          retPoint.Y = upActionIndex == -1 ? this.Count - 1 : upActionIndex - 1;
           int nextReleaseKeyToBegining = this.NextReleaseKeyPositionToBegining(actionIndex);
           if (nextReleaseKeyToBegining == -1)
           {
