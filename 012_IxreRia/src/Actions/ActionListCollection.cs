@@ -307,7 +307,7 @@ namespace IxreRia.Actions
       Dictionary<ActionListType, ActionList> cloned = new Dictionary<ActionListType, ActionList>();
       foreach (var action in this._collection)
       {
-        cloned.Add(action.Key, action.Value.DeepClone());
+        cloned.Add(action.Key, action.Value == null ? null : action.Value.DeepClone());
       }
 
       return new ActionListCollection(cloned);
