@@ -194,9 +194,9 @@ namespace IxreRia.BLManager.Entities
         {
             _id = (Guid)rdr["id"];
             _name = (string)rdr["Name"];
-            // The column is cast to byte[] before the plugin sees it, so a null Data value fails
-            // here before deserializeData is called.
-            _data = deserializeData((byte[])rdr["Data"]);
+            // The column is read as byte[] before the plugin sees it; a null Data value is
+            // passed on as null.
+            _data = deserializeData(rdr["Data"] as byte[]);
             _action = ActionList.Deserialize((byte[])rdr["Action"]);
             _isSaved = true;
         }
