@@ -82,7 +82,9 @@ namespace IxreRia.BLManager.Entities
             
             object result = BLManager.DBM.ExecuteScalar(sql, parameter);
             // The cast expects a matching device mapping row; when the scalar query finds none,
-            // this line throws instead of returning false.
+            // this method returns false.
+            if (result == null || result == DBNull.Value)
+                return false;
             return IxreRia.BLManager.Entities.Action.reloadAction((Guid)result, this.Action, "Device");
         }
     }
