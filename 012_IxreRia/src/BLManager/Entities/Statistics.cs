@@ -96,9 +96,7 @@ namespace IxreRia.BLManager.Entities
         public int GetActivationCount(Guid customTriggerID)
         {
             int count = 0;
-            // This reads the field directly, so events are counted only if Data was read or
-            // assigned before this call.
-            foreach (StatisticsEvent ev in _data)
+            foreach (StatisticsEvent ev in Data)
             {
                 if (ev.CustomTriggerID == customTriggerID)
                 {
@@ -118,7 +116,7 @@ namespace IxreRia.BLManager.Entities
         public int GetActivationCount(string deviceHardwareId, int[] HID, int Page)
         {
             int count = 0;
-            foreach (StatisticsEvent ev in _data)
+            foreach (StatisticsEvent ev in Data)
             {
                 // Any event with a non-empty trigger ID is left out, so a custom trigger never
                 // adds to a control's count even if its other fields match.
