@@ -741,14 +741,18 @@ namespace IxreRia.CommunicationsManager
             {                
                 // Statistics are reported with the original page and ID, as they were before any
                 // cover translation.
-                OnStatisticsEvent(this, new StatisticsEventArgs(MakeStatisticsEventItem(ID, originalUsagePage, originalUsageID, IsPress, ClickTime)));
+                var statisticsItem = MakeStatisticsEventItem(ID, originalUsagePage, originalUsageID, IsPress, ClickTime);
+                if (statisticsItem != null)
+                    OnStatisticsEvent(this, new StatisticsEventArgs(statisticsItem));
             }
         }
 
         private StatisticsEvent MakeStatisticsEventItem(uint ID, uint UsagePage, uint UsageID, bool IsPress, uint ClickTime)
         {
             var keyName = HardcodedHIDNames.GetName(new KeyIdentified(UsagePage, UsageID));
-            ConnectedDevice hwDev = FindDeviceHardwareByDriverHandleInCache(ID);
+            ConnectedDevice hwDev = FindDeviceByHandleExaustive(ID);
+            if (hwDev == null)
+                return null;
             DeviceCoverID pid = new DeviceCoverID(hwDev.HardwareID);
             if (zBoardCovers.ContainsKey(hwDev.Handle))
             {
@@ -1413,9 +1417,8 @@ namespace IxreRia.CommunicationsManager
             catch (ExecutionEngineException exc)
             {
                 LogWriter.LogSystem(exc.ToString());
-                // Returns null when the driver is not initialized. Callers that loop over the
-                // result directly will throw in that case.
-                return null;
+                // Returns an empty list when the driver is not initialized.
+                return new List<ConnectedDevice>();
             }
         }
         #endregion
