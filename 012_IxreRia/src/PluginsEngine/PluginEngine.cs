@@ -42,7 +42,18 @@ namespace IxreRia.PluginsEngine
                 return (null);
             }
 
-            foreach (Type type in assembly.GetTypes())
+            Type[] types;
+            try
+            {
+                types = assembly.GetTypes();
+            }
+            catch (Exception e)
+            {
+                Utilities.LogWriter.LogSystem(e.ToString());
+                return (null);
+            }
+
+            foreach (Type type in types)
             {
                 // Ignore non public classes.
                 if (!type.IsPublic)
