@@ -24,6 +24,7 @@ namespace IxreRia.Utils
             //Pass the file path and name as a parameter to the Assembly's 
             //Load method
             Assembly tmpAssemb;
+            Type[] types;
 
             try
             {
@@ -33,6 +34,7 @@ namespace IxreRia.Utils
                 {
                     return null;
                 }
+                types = tmpAssemb.GetTypes();
 
             }
             catch (Exception ex)
@@ -42,7 +44,7 @@ namespace IxreRia.Utils
             }
 
             //Get all Types in the loaded assembly
-            foreach (Type type in tmpAssemb.GetTypes())
+            foreach (Type type in types)
             {
                 if (type.IsPublic)
                 {
