@@ -73,7 +73,7 @@ namespace RenmeRia
 
         public void Cleanup()
         {
-            NSWorkspace.SharedWorkspace.NotificationCenter.RemoveObserver(this, (NSString)nameSelector.Name);
+            NSWorkspace.SharedWorkspace.NotificationCenter.RemoveObserver(this, (NSString)"NSWorkspaceDidActivateApplicationNotification");
         }
 
         /// <summary>
