@@ -25,6 +25,7 @@ namespace RenmeRia.Controllers.advanced
         private DomDocument document;
         private ActionList _Items;
         private List<string> _LastLoaded;
+        private List<object> _LastLoadedObjs;
         public MacroList (DomElement bound)
             : base(bound)
         {
@@ -89,17 +90,18 @@ namespace RenmeRia.Controllers.advanced
                 {
                     //there is no last loaded, strs are fewer or empty => full reload needed
                     _LastLoaded = strs;
+                    _LastLoadedObjs = objs;
                     this.SelectedClass = "list-item-selected";
                     this.ShowListItems(document, objs, strs, "list-item macro-list-item");
                     return;
                 }
                 //check whether the old list items are the same, if not => full reload needed
                 Boolean reload = true;
-                // Items are compared by their readable text; reload here means the shown prefix is
+                // Items are compared by their readable text and object identity; reload here means the shown prefix is
                 // unchanged. E.g. shown [A,B], new [A,B,C] appends only C.
                 for (int j = 0; j < _LastLoaded.Count; j++)
                 {
-                    if (_LastLoaded[j] == strs[j])
+                    if (_LastLoaded[j] == strs[j] && object.ReferenceEquals(_LastLoadedObjs[j], objs[j]))
                     {
                         continue;
                     }
@@ -111,6 +113,7 @@ namespace RenmeRia.Controllers.advanced
                     //old listitems are the same, just add the new ones
                     int index = _LastLoaded.Count;
                     _LastLoaded = strs;
+                    _LastLoadedObjs = objs;
                     // Only the tail past the previously shown count is appended.
                     strs = strs.GetRange(index, strs.Count - index);
                     objs = objs.GetRange(index, objs.Count - index);
@@ -121,6 +124,7 @@ namespace RenmeRia.Controllers.advanced
                 {
                     //old list items are different, full reload needed
                     _LastLoaded = strs;
+                    _LastLoadedObjs = objs;
                     this.SelectedClass = "list-item-selected";
                     this.ShowListItems(document, objs, strs, "list-item macro-list-item");
                 }
