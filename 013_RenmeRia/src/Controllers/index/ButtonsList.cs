@@ -291,6 +291,8 @@ namespace RenmeRia.Controllers.index
 		public void UnregisterEvents()
 		{
 			EventController.Instance.OnCloseMacroEditor -= new EventHandler(HandleEventControllerInstanceOnCloseMacroEditor);
+			EventController.Instance.OnMarkedHotspot -= new EventHandler<HotSpotMappingEventArgs>(HandleOnMarkedHotspot);
+			EventController.Instance.OnHightlightedHotspot -= new EventHandler<HotSpotMappingEventArgs>(HandleOnHightlightedHotspot);
 		}
 
 		protected override void Bind(DomDocument document)
