@@ -357,10 +357,14 @@ namespace RenmeRia.Controllers.index
 		{
 			// remove global event handlers
 			EventController.Instance.DeviceChanged -= HandleEventControllerInstanceDeviceChanged;
-			// Only the three handlers shown here are removed; the others attached in
-			// HandlePostBind stay attached.
+			// The global handlers attached in HandlePostBind are removed here.
 			EventController.Instance.ProfileChanged -= HandleEventControllerInstanceProfileChanged;
 			EventController.Instance.InGameModeChanged -= HandleInGameModeChanged;
+			EventController.Instance.OnFREETabChanged -= HandleOnFREETabChanged;
+			EventController.Instance.OnLJoystickIndexChanged -= HandleOnLJoystickIndexChanged;
+			EventController.Instance.OnRJoystickIndexChanged -= HandleOnRJoystickIndexChanged;
+			EventController.Instance.OnCloseMacroEditor -= HandleOnCloseMacroEditor;
+			SkinsController.AfterSkinChanged -= HandleSkinsControllerAfterSkinChanged;
 		}
 
 		protected override void Bind(DomDocument document)
