@@ -135,7 +135,7 @@ namespace RenmeRia.Controllers.index
 	                if (device1Present)
 	                {
 		                selectedDevice = EventController.Instance.Device;
-		                // The list is rebuilt only in this branch; other paths rely on setting
+		                // The list is rebuilt here and when the filtered list is empty; other paths rely on setting
 		                // Device so that DeviceChanged triggers the rebuild.
 		                UpdateDevicesList();
 	                }
@@ -146,6 +146,10 @@ namespace RenmeRia.Controllers.index
 		                selectedDevice = filteredDevices[0];
                 }
                 EventController.Instance.Device = selectedDevice;
+            }
+            else
+            {
+                UpdateDevicesList();
             }
         }
 
