@@ -123,7 +123,9 @@ namespace RenmeRia.Controllers.index
 
         private FREESettings GetSettingsFromProfile()
         {
-            // Throws when Profile is null, so callers check that first.
+            // Returns null when no profile is loaded.
+            if (EventController.Instance.Profile == null)
+                return null;
             return EventController.Instance.Profile.Profile.Settings as FREESettings;
         }
 
