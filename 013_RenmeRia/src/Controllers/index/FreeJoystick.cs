@@ -53,7 +53,6 @@ namespace RenmeRia.Controllers.index
 
         void SubscribeToMouseEvents(JoystickButtonsList buttonsList)
         {
-            buttonsList.OnClick += HandleOnClick;
             buttonsList.OnMouseDown += HandleOnMouseDown;
             buttonsList.OnMouseUp += HandleOnMouseUp;
             buttonsList.OnMouseOver += HandleOnMouseOver;
