@@ -130,7 +130,7 @@ namespace RenmeRia.Controllers.index
 			speedValues.HigherValue = 10;
 			speedValues.HigherValue = sMax;
 			speedValues.LowerValue = sMin;
-			ModifyStopPointsColors(sMin, sMax, accel);
+			ModifyStopPointsColors(sMin, sMax, (accel <= 0) ? accel : accel - 1);
 			// Inverse of the 1.4 scaling in RaiseJoistickSettingsChanged. For example, 70 gives
 			// 50.
 			deadZone.Value = (int)System.Math.Round(dZone / 1.4);
