@@ -111,9 +111,9 @@ namespace RenmeRia.Controllers.index
         {
             // Equal min and max make the range zero and the ratio infinite or NaN.
             int scrollbarRange = maxValue - minValue;
-            // Value is divided by the range without subtracting min; with min 1, max 82 and value
-            // 41 the ratio is 0.5 and the background 73 pixels wide.
-            float scrollbarValue = (float)value / scrollbarRange;
+            // Value is offset by min before dividing by the range, so the ratio runs from 0 at min
+            // to 1 at max.
+            float scrollbarValue = (float)(value - minValue) / scrollbarRange;
             float newWidth = _ScrollbarWidth * scrollbarValue;
             // The background covers the unfilled part, so it shrinks as the value grows: 146 at 0,
             // 0 at full range.
