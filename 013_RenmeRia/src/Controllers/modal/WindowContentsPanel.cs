@@ -197,11 +197,9 @@ namespace RenmeRia.Controllers.modal
 		public void PrepareForDisplay(string text, WPFMessageBoxButtons buttons, WPFMessageBoxImage image, bool showCheckBox) {
             inputTextBox.IsVisible = false;
             textLabel.StringValue = text;
-            // Regex.Escape backslash-escapes spaces and other metacharacters and turns newlines
-            // into \n; escaped spaces are put back, while the other escapes stay in the shown
-            // text.
-            string escapedText = Regex.Escape(text);
-            string escapedTextPlusNL = escapedText.Replace("\\ ", " ");
+            // The text is shown as given; newlines stay as line breaks.
+            string escapedText = text;
+            string escapedTextPlusNL = escapedText;
 			
 			bool reallyLongNonSpace = HasReallyLongUnspacedText(escapedTextPlusNL);
 		    
