@@ -289,7 +289,7 @@ namespace RenmeRia.HtmlControls
         {
             set
             {
-                HtmlUtils.SetStringAttributeValueJSByID(bound, Id, "style.opacity", value.ToString());
+                HtmlUtils.SetStringAttributeValueJSByID(bound, Id, "style.opacity", value.ToString(System.Globalization.CultureInfo.InvariantCulture));
             }
         }
 
@@ -665,7 +665,7 @@ namespace RenmeRia.HtmlControls
 
         public void SetInnerHtml(string text)
         {
-            HtmlUtils.SetStringAttributeValueJSByID(bound, Id, "innerHtml", text);
+            HtmlUtils.SetStringAttributeValueJSByID(bound, Id, "innerHTML", text);
         }
 
         /// <summary>
