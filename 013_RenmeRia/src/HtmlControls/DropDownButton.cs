@@ -55,7 +55,7 @@ namespace RenmeRia.HtmlControls
         }
 
         /// <summary>
-        /// The setter calls onchange itself, because setting selectedIndex from script does not
+        /// The setter raises OnChange itself, because setting selectedIndex from script does not
         /// raise the DOM change event. As a result, handlers also fire on programmatic changes.
         /// </summary>
         public int Value
@@ -64,7 +64,7 @@ namespace RenmeRia.HtmlControls
             set
             {
                 HtmlUtils.SetAttributeValueJSByID(bound, Id, "selectedIndex", value.ToString());
-                HtmlUtils.CallFunctionJSByID(bound, Id, "onchange");
+                OnChangeEventHandler(this, EventArgs.Empty);
             }
         }
 
