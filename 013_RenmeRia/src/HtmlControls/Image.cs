@@ -14,8 +14,8 @@ namespace RenmeRia.HtmlControls
         #region Properties
 
         /// <summary>
-        /// Reads go through a script lookup by Id, but writes set the xlink:href attribute on the
-        /// bound element, so the value read back comes from "src" and may not match what was set.
+        /// Reads go through a script lookup by Id, and writes set the src attribute (and xlink:href)
+        /// on the bound element, so the value read back from "src" matches what was set.
         /// </summary>
         public string Src
         {
@@ -25,6 +25,7 @@ namespace RenmeRia.HtmlControls
             }
             set
             {
+                bound.SetAttribute("src", value);
                 bound.SetAttributeNS("http://www.w3.org/1999/xlink", "xlink:href", value);
             }
         }
