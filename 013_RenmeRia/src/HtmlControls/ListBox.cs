@@ -442,6 +442,7 @@ namespace RenmeRia.HtmlControls
             RemoveAllChildNodes(Bound);
 
             _items = new List<ListItem>();
+            selected = null;
         }
 
         /// <summary>
