@@ -119,8 +119,8 @@ namespace RenmeRia.HtmlControls
 
             switch (type)
             {
-                // Stop 0 is left where it is, so a changed startPoint does not move the first stop
-                // for EasyIn or EasyOut.
+                // Stop 0 is set to startPoint directly for EasyIn and EasyOut; the curve places the
+                // remaining stops.
                 case GradientType.EasyIn:  // this is easy in
                     // first we need to find new points with the following exponent equation.
                     // we want it to start where the startPoint is and end where the endPoint is, but be easy 
@@ -131,6 +131,7 @@ namespace RenmeRia.HtmlControls
                     double place2 = endPoint - startPoint;
                     double place3 = 26 - place1;
                     double place4 = 26;
+                    _RGStops[0].Offset = startPoint;
                     // always start at 1 since we already have 0
                     for (int x = 1; x < _RGStops.Length; x++)
                     {
@@ -143,6 +144,7 @@ namespace RenmeRia.HtmlControls
                     double place6 = endPoint - startPoint;
                     double place7 = 26 - place5;
                     double place8 = 26;
+                    _RGStops[0].Offset = startPoint;
                     // always start at 1 since we already have 0
                     for (int x = 1; x < _RGStops.Length; x++)
                     {
