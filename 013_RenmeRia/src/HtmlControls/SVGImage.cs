@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using MonoMac.WebKit;
 
 namespace RenmeRia.HtmlControls
@@ -45,16 +46,16 @@ namespace RenmeRia.HtmlControls
 
         public double Width
         {
-            // Parsed with the current culture, matching how ToString writes it; a missing or
+            // Parsed with the invariant culture, matching how it is written; a missing or
             // non-numeric attribute throws.
-            get { return double.Parse(this.bound.GetAttribute("width")); }
-            set { this.bound.SetAttribute("width", value.ToString()); }
+            get { return double.Parse(this.bound.GetAttribute("width"), CultureInfo.InvariantCulture); }
+            set { this.bound.SetAttribute("width", value.ToString(CultureInfo.InvariantCulture)); }
         }
 
         public double Height
         {
-            get { return double.Parse(this.bound.GetAttribute("height")); }
-            set { this.bound.SetAttribute("height", value.ToString()); }
+            get { return double.Parse(this.bound.GetAttribute("height"), CultureInfo.InvariantCulture); }
+            set { this.bound.SetAttribute("height", value.ToString(CultureInfo.InvariantCulture)); }
         }
 
         public string href
