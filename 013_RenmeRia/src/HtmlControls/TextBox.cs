@@ -201,6 +201,8 @@ namespace RenmeRia.HtmlControls
                 if (v != StringValue)
                     StringValue = v;
             }
+            if (_OnKeyUpEvent != null)
+                _OnKeyUpEvent(sender, new ControlEventHandlerArgs(this));
         }
 
         protected override void Bind(DomDocument document)
