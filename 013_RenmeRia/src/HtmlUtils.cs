@@ -111,7 +111,7 @@ namespace RenmeRia {
             // Backslashes are doubled before quotes are escaped. If the order were reversed, the
             // backslash added for each quote would be doubled too. Example: a'b\ becomes a\'b\\
             // inside the '...' literal.
-            string tmpStr = val.Replace(@"\", @"\\").Replace("'", @"\'");
+            string tmpStr = val.Replace(@"\", @"\\").Replace("'", @"\'").Replace("\r", @"\r").Replace("\n", @"\n");
             string command = string.Format("window.document.getElementById('{0}').{1}='{2}'", id, attrib, tmpStr);
             NSObject idNode = bound.EvaluateWebScript(command);
             NSLogWrapper.Log(idNode);

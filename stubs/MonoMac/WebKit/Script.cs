@@ -185,7 +185,7 @@ namespace MonoMac.WebKit
 			for (int i = 1; i < v.Length - 1; i++) {
 				if (v [i] == '\\' && i + 1 < v.Length - 1) {
 					i++;
-					sb.Append (v [i] == 'n' ? '\n' : v [i] == 't' ? '\t' : v [i]);
+					sb.Append (v [i] == 'n' ? '\n' : v [i] == 'r' ? '\r' : v [i] == 't' ? '\t' : v [i]);
 				} else
 					sb.Append (v [i]);
 			}
