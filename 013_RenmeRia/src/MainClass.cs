@@ -309,7 +309,12 @@ namespace RenmeRia
 			}
 			try
 			{
-				Process.Start("open", command);
+				var openProcess = Process.Start("open", command);
+				openProcess.WaitForExit();
+				if(openProcess.ExitCode != 0)
+				{
+					throw new InvalidOperationException(String.Format("open exited with code {0}", openProcess.ExitCode));
+				}
 			}
 			catch
 			{
@@ -321,7 +326,11 @@ namespace RenmeRia
 				{
 					try
 					{
-						Process.Start("/bin/sh", command);
+						var shProcess = Process.Start("/bin/sh", command);
+						if(shProcess.WaitForExit(20000) && shProcess.ExitCode != 0)
+						{
+							throw new InvalidOperationException(String.Format("sh exited with code {0}", shProcess.ExitCode));
+						}
 					}
 					catch
 					{
