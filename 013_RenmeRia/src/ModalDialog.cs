@@ -107,6 +107,8 @@ namespace RenmeRia
             if (visible) {
                 return WPFMessageBoxResult.None;
             }
+            if (mainWindow == null)
+                throw new Exception(new LString("36d39680-a269-40e0-bb6a-b34bd21112e8", "Cocoa not initialized, dialog called to early (driver not working?)").Translated);
             visible = true;
 
             WPFMessageBoxButtons buttons = WPFMessageBoxButtons.OkCancel;
@@ -121,8 +123,7 @@ namespace RenmeRia
             // space, e.g. screen 900, window 300 gives 600.
             SetFrameTopLeftPoint(new PointF((screenRect.Width - windowRect.Width) / 2, windowRect.Height + (screenRect.Height - windowRect.Height) / 2));
 
-            // Unlike ShowMessageBox this does not check mainWindow for null, so calling it before
-            // the HTML has bound throws a null reference.
+            // mainWindow was checked for null above, as in ShowMessageBox.
             mainWindow.PrepareForDisplay(title, text, buttons, image);
             mainWindow.PrepareForInput(initialValue);
 
@@ -152,6 +153,11 @@ namespace RenmeRia
             if (visible) {
                 return rez;
             }
+
+            // mainWindow is only set once the skin HTML has loaded and bound, so a call made
+            // earlier gets this translated error.
+            if (mainWindow == null)
+                throw new Exception(new LString("36d39680-a269-40e0-bb6a-b34bd21112e8", "Cocoa not initialized, dialog called to early (driver not working?)").Translated);
             visible = true;
 
             RectangleF screenRect = NSScreen.MainScreen.Frame;
@@ -160,11 +166,6 @@ namespace RenmeRia
 
             this.IsVisible = true;
             this.PreventsApplicationTerminationWhenModal = true;
-
-            // mainWindow is only set once the skin HTML has loaded and bound, so a call made
-            // earlier gets this translated error.
-            if (mainWindow == null)
-                throw new Exception(new LString("36d39680-a269-40e0-bb6a-b34bd21112e8", "Cocoa not initialized, dialog called to early (driver not working?)").Translated);
 
             mainWindow.PrepareForDisplay(title, text, buttons, image, showCheckbox);
 
