@@ -52,9 +52,10 @@ namespace D3MousePlugin {
 
       /// <summary>
       /// Matches only when both VID and PID equal; other segments such as revision are ignored.
-      /// Throws if either string has no VID or PID.
+      /// A string with no VID or PID does not match.
       /// </summary>
       bool CheckDeviceSID(string deviceSID, string hardwareID) {
+         try {
          if (ExtractVid(deviceSID) != ExtractVid(hardwareID)) {
             return false;
          }
@@ -62,6 +63,9 @@ namespace D3MousePlugin {
             return false;
          }
          return true;
+         } catch (Exception) {
+            return false;
+         }
       }
 
       public static string ExtractVid(string hardwareString) {

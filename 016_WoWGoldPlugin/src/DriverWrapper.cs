@@ -48,6 +48,8 @@ namespace WoWGoldPlugin
         /// </summary>
         private bool CheckDeviceSID(string deviceSID, string hardwareID)
         {            
+            try
+            {
             if (ExtractVid(deviceSID) != ExtractVid(hardwareID))
             {
                 return false;
@@ -57,6 +59,11 @@ namespace WoWGoldPlugin
                 return false;
             }            
             return true;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
         }
 
         private const string Vid = "VID";
