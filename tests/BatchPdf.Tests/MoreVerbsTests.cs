@@ -234,6 +234,17 @@ namespace BatchPdf.Tests
 			Assert.Equal(595f, new PdfReader(File.ReadAllBytes(result)).GetPageSize(1).Width);
 		}
 
+		[Fact]
+		public void TextFileInWindows1252IsReadWithoutAnEncodingGiven()
+		{
+			string letter = MakeFile("letter.txt", "Sehr geehrte Damen und Herren,\r\nfür Ihre Anfrage danken wir Ihnen. Die Größe der Lieferung wird nächste Woche geprüft.\r\n",
+				Encoding.GetEncoding(1252));
+
+			Run("text", "-i", letter, "-o", _out, "-f", "DejaVu Sans", "-s", "12");
+
+			Assert.Contains("Die Größe der Lieferung wird nächste Woche geprüft.", PageTexts(Path.Combine(_out, "letter.pdf")).Single());
+		}
+
 		/// <summary>
 		/// A number given as the encoding is a code page, anything else an encoding name; an
 		/// unknown one fails the item. An unknown font family falls back with a warning.
