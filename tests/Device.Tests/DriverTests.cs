@@ -108,6 +108,24 @@ namespace Device.Tests
 		}
 
 		[Fact]
+		public void WoWGoldPluginStartsBesideADeviceWithoutAPid()
+		{
+			ISSDriverWrapper driver = Driver();
+			const string hwid = @"USB\VID_1038&MI_00";
+			SimConnect(hwid, true);
+			try
+			{
+				var wow = new WoWGoldPlugin.Plugin { DriverInstance = driver, DeviceID = "VID_1038&PID_1311" };
+				wow.GetDetector().Initialize(new Dictionary<object, int>(), null, null, new WoWGoldPlugin.MousePluginSettings(4, 2, 1600, 1), true);
+				Assert.Equal(1600, Get(Id("PID_1311"), "resolution", 1));
+			}
+			finally
+			{
+				SimConnect(hwid, false);
+			}
+		}
+
+		[Fact]
 		public void EngineLoadsEachPluginDllOnItsOwn()
 		{
 			string dir = System.IO.Path.GetDirectoryName(typeof(DriverTests).Assembly.Location);
