@@ -1,5 +1,6 @@
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using FenneRo;
 using isyncu.UI;
@@ -34,6 +35,45 @@ namespace Sync.Tests
       ((Button)main.Controls["m_sync"]).PerformClick();
       Assert.True(wait_for(() => File.Exists(Path.Combine(target, "b.txt"))));
       Assert.False(main.IsDisposed);
+    }
+
+    [Fact]
+    public void SecondStart_LeavesTheRunningCopysSettingsFileAsItIs()
+    {
+      string config = Path.Combine(work, "config.dat");
+      File.WriteAllText(config, "paused=false\r\n");
+      start();
+      Process second = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "isyncu.exe") + "\"") { UseShellExecute = false });
+      try
+      {
+        Assert.True(second.WaitForExit(20000));
+      }
+      finally
+      {
+        if (!second.HasExited) second.Kill();
+      }
+      Assert.Contains("Unable to get main.lock - so exiting", File.ReadAllText(Path.Combine(work, "imsg.log")));
+      Assert.Equal("paused=false\r\n", File.ReadAllText(config));
+    }
+
+    [Fact]
+    public void ExploreFolder_ThatCannotBeOpenedTellsTheUserAndKeepsRunning()
+    {
+      start(new Folder { lclpath = dir("lcl"), rem_url = dir("target") });
+      bool told = false;
+      Timer t = new Timer { Interval = 50 };
+      t.Tick += (s, e) =>
+      {
+        Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm");
+        if (box == null) return;
+        t.Stop();
+        told = true;
+        box.Close();
+      };
+      t.Start();
+      right_click(0);
+      click(main, "exploreFolderToolStripMenuItem");
+      Assert.True(told);
     }
 
     [Fact]
