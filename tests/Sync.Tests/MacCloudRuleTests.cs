@@ -47,5 +47,34 @@ namespace Sync.Tests
           if (Directory.Exists(lcl)) Directory.Delete(lcl, true);
         }
     }
+
+    [Fact]
+    public void CloudRule_OtherLocalFolderSavesTheTypedPath()
+    {
+      string name = "cloud_" + Guid.NewGuid().ToString("N");
+      string lcl = Path.Combine(root, "mine");
+      using (Peer dav = Peer.Dav("u", "pw"))
+        try
+        {
+          Directory.CreateDirectory(dav.Dir + "/www/dav/" + name);
+          var settings = open_editor("Connect to Existing Cloud Folder (WebDAV or FTP)");
+          var editor = (SettingsManyController)get(settings, "wiz_vc");
+          type_login(editor, dav, "pw");
+          click(settings.Window, "Login");
+          Assert.True(run_until(() => ((NSButton)get(editor, "SaveButton")).Enabled));
+          ((NSPopUpButton)get(editor, "RSPathPopup")).ChooseItem(0);
+          // Other...: the local folder is typed
+          ((NSPopUpButton)get(editor, "LSPathPopup")).ChooseItem(2);
+          ((NSTextField)get(editor, "LPathInput")).TypeText(lcl);
+          click(settings.Window, "Save");
+
+          Assert.Equal(lcl, saved_rule().lclpath);
+        }
+        finally
+        {
+          string documents = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "Documents", name);
+          if (Directory.Exists(documents)) Directory.Delete(documents, true);
+        }
+    }
   }
 }
