@@ -197,6 +197,20 @@ namespace Sync.Tests
     }
 
     [Fact]
+    public void WebDav_CancelledDownloadLeavesTheLocalFileAsItWas()
+    {
+      using (Peer dav = Peer.Dav("u", "pw"))
+      {
+        write(dav.Dir + "/www/dav/a.txt", new string('r', 5000), T);
+        write(lcl + "/a.txt", "local", T);
+        string reason;
+        // the size is not known, and the progress callback cancels at the first chunk
+        Assert.False(WebDavRequest.get_file("http://127.0.0.1:" + dav.Port + "/dav/a.txt", lcl + "/a.txt", "u", "pw", out reason, n => false, 0));
+        Assert.Equal("local", read(lcl + "/a.txt"));
+      }
+    }
+
+    [Fact]
     public void Ftp_FirstSync()
     {
       using (Peer ftp = Peer.Ftp("u", "pw"))
