@@ -139,6 +139,20 @@ namespace Device.Tests
 		}
 
 		[Fact]
+		public void EngineSkipsAPluginDllWhoseDependencyIsMissing()
+		{
+			string dir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "plugin-" + Guid.NewGuid().ToString("N"));
+			System.IO.Directory.CreateDirectory(dir);
+			string dep = System.IO.Path.Combine(dir, "PluginBase.dll"), dll = System.IO.Path.Combine(dir, "BrokenPlugin.dll");
+			var compiler = new Microsoft.CSharp.CSharpCodeProvider();
+			compiler.CompileAssemblyFromSource(new System.CodeDom.Compiler.CompilerParameters(new string[0], dep), "public class Base {}");
+			compiler.CompileAssemblyFromSource(new System.CodeDom.Compiler.CompilerParameters(new[] { dep }, dll), "public class Plugin : Base {}");
+			System.IO.File.Delete(dep);
+
+			Assert.Null(new IxreRia.Utils.PluginEngine().LoadPlugin(dll));
+		}
+
+		[Fact]
 		public void PluginSettingsSurviveSerializeAndPlainBytesStillDeserialize()
 		{
 			var plugin = new D3HeadsetPlugin.SSD3HeadsetPlugin();
