@@ -286,6 +286,27 @@ namespace Device.Tests
         }
 
         [Fact]
+        public void ATriggerStoredWithoutPluginDataLoadsWithItsProfile()
+        {
+            DeviceCore.Start();
+            // The FREE controller has no plugin, so its triggers are stored without Data.
+            using (var copy = new ProfileCopy("VID_1038&PID_1412", p => { }))
+            {
+                BLManager.DBM.ExecuteNonQuery(
+                    "insert into CustomTriggers (id, ProfileID, Name, Data, Action) values (@id, @profileId, 'Combo', null, @action)",
+                    new[] {
+                        new System.Data.SQLite.SQLiteParameter("@id", Guid.NewGuid()),
+                        new System.Data.SQLite.SQLiteParameter("@profileId", copy.Copy.Profile.ID),
+                        new System.Data.SQLite.SQLiteParameter("@action", ActionList.Serialize(new ActionList())) });
+
+                Guid device = BLManager.ConnectedDevices.First(d => d.PhysicalID == "VID_1038&PID_1412").ID;
+                CustomTrigger trigger = new MasterProfile(copy.Copy.ID, device).Profile.CustomTriggers.Single();
+                Assert.Equal("Combo", trigger.Name);
+                Assert.Null(trigger.TriggerData);
+            }
+        }
+
+        [Fact]
         public void TheWirelessMouseBatteryReachesTheCoreAndTheApp()
         {
             DeviceCore.Start();
