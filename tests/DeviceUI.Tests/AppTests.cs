@@ -80,6 +80,28 @@ namespace DeviceUI.Tests
             });
         }
 
+        /// <summary>Cancel after an edit asks whether to reset the profile; the question is shown as
+        /// written, question mark and all.</summary>
+        [Fact]
+        public void CancelAsksToResetTheProfileInPlainText()
+        {
+            string text = null, name = null;
+            app.OnMain(() =>
+            {
+                NewProfile();
+                Input(Find(MainPage, "TextBox", "profileName"), "Raid night 2.0");
+                var page = Page(GlobalUIController.Instance.Modal.Window, "dialogWebView");
+                NSApplication.SharedApplication.BeginInvokeOnMainThread(() =>
+                {
+                    text = Find(page, "Label", "textLabel").TextContent;
+                    name = EventController.Instance.Profile.Name;
+                    Click(Find(page, "Button", "yes"));
+                });
+                Click(Find(MainPage, "Button", "cancel"));
+            });
+            Assert.Equal(new Localization.LString("aab082fb-130f-414d-9bac-2803f7aa2376", "Reset Changes for Profile '").Translated + name + "'?", text);
+        }
+
         /// <summary>Clicking a device selects it and shows the tabs of its kind: a headset gets its
         /// settings tab and no mappings.</summary>
         [Fact]
