@@ -115,6 +115,27 @@ namespace DeviceUI.Tests
             app.WaitFor(() => File.Exists(mark));
         }
 
+        /// <summary>A launch-application action whose text is a shell command line (no file open can
+        /// start), on a new profile of the D3 mouse: pressing its button runs the command.</summary>
+        [Fact]
+        public void ShellCommandLineActionRunsWhenItsButtonIsPressed()
+        {
+            string mark = Path.Combine(app.Home, "commandline-ran");
+            app.OnMain(() =>
+            {
+                SelectDevice("D3 Mouse");
+                NewProfile();
+                PressListButton("Mouse Button 3");
+                ChooseEditor("Launch application");
+                Input(Find(MainPage, "TextBox", "applicationText"), "echo ran > " + mark);
+                Click(Find(MainPage, "Button", "save"));
+            });
+            uint mouse = DriverId("PID_1362");
+            SimKey(mouse, 9, 3, true, 0);
+            SimKey(mouse, 9, 3, false, 0);
+            app.WaitFor(() => File.Exists(mark));
+        }
+
         /// <summary>The settings dialog (the tray item Settings) confirmed untouched: the skin in use stays.</summary>
         [Fact]
         public void SettingsConfirmedUntouchedKeepTheSkinInUse()
