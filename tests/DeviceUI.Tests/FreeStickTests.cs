@@ -38,6 +38,33 @@ namespace DeviceUI.Tests
             app.OnMain(() => Assert.Equal(42, (int)((FREESettings)new MasterProfile(EventController.Instance.Profile.ID, EventController.Instance.Device.ID).Profile.Settings).LeftDeadZone));
         }
 
+        /// <summary>With Low acceleration chosen, a new dead zone moves the right stick gradient's first
+        /// colour stop to the inner circle's edge, as the other stops move.</summary>
+        [Fact]
+        public void DeadZoneMovesTheFirstGradientStopWithLowAcceleration()
+        {
+            app.OnMain(() =>
+            {
+                SelectDevice("FREE Controller");
+                Click(Find(MainPage, "Button", "freeControllerSettings"));
+                var right = Find(MainPage, "JoystickSettings", "rightJoystickSettings");
+                var box = Find(Find(right, "ScrollComponent", "deadZone"), "TextBox", "scrollbarValue");
+                void DeadZone(string value)
+                {
+                    Input(box, value);
+                    var change = MainPage.CreateEvent("Event");
+                    change.InitEvent("change", true, false);
+                    box.DispatchEvent(change);
+                }
+                DeadZone("20");
+                var acceleration = Find(right, "DropDownButtonCMB", "acceleration");
+                Click(Find(acceleration, "Button", "dropButton"));
+                Click(Find(acceleration, "ComboBoxDropDownList", "list").GetElementsByTagName("a").OfType<DomElement>().First(a => a.TextContent == "Low"));
+                DeadZone("40");
+                Assert.Equal("40%", right.GetElementsByTagName("stop").OfType<DomElement>().First().GetAttribute("offset"));
+            });
+        }
+
         /// <summary>One click on a left stick direction opens the editor on it; the app goes on.</summary>
         [Fact]
         public void ClickedStickDirectionOpensTheEditor()
