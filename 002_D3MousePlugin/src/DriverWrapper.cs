@@ -120,16 +120,16 @@ namespace D3MousePlugin {
          EnumerateDevices(_hardwareID);
       }
 
-      internal void SetWOWBackColor(uint handle, ushort p, ushort p_3, ushort p_4) {
-         _driver.SetWOWBackColor(handle, p, p_3, p_4);
+      internal void SetWOWBackColor(uint handle, ushort red, ushort green, ushort blue) {
+         _driver.SetWOWBackColor(handle, red, green, blue);
       }
 
-      internal void SetWOWLightIntensity(uint handle, ushort p) {
-         _driver.SetWOWLightIntensity(handle, p);
+      internal void SetWOWLightIntensity(uint handle, ushort intensity) {
+         _driver.SetWOWLightIntensity(handle, intensity);
       }
 
-      internal void SetWOWLightPulsation(uint handle, ushort p) {
-         _driver.SetWOWLightPulsation(handle, p);
+      internal void SetWOWLightPulsation(uint handle, ushort pulsation) {
+         _driver.SetWOWLightPulsation(handle, pulsation);
       }
 
       internal void D3SetParams(uint CpiLed1On, uint CpiLed2Off, uint IllumnationIntensity, uint IllumnationPulsation, uint PollingRate) {
