@@ -21,17 +21,17 @@ namespace D3MousePlugin {
       }
 
       protected override void Initialize(Dictionary<object, int> triggers2ActionIDs) {
-         var wowSettings = settings as D3MousePluginSettings;
+         var mouseSettings = settings as D3MousePluginSettings;
          // If the host has no settings of this type, the built-in defaults are sent instead.
-         if (wowSettings == null) {
+         if (mouseSettings == null) {
             SystemOutput.WriteLine("Settings recreated plugin");
-            wowSettings = new D3MousePluginSettings();
+            mouseSettings = new D3MousePluginSettings();
          }
-         if (wowSettings != null && wrapper != null) {
-            SystemOutput.WriteLine("Mouse settings to driver:{0}", wowSettings);
+         if (mouseSettings != null && wrapper != null) {
+            SystemOutput.WriteLine("Mouse settings to driver:{0}", mouseSettings);
             // Order must match the driver call: intensity and pulsation come before the polling
             // code, which differs from the constructor's argument order.
-            wrapper.D3SetParams(wowSettings.CpiLed1On, wowSettings.CpiLed2Off, wowSettings.Illumnationuintensity, wowSettings.IllumnationPulsation, wowSettings.GetPollingRateFromArr());
+            wrapper.D3SetParams(mouseSettings.CpiLed1On, mouseSettings.CpiLed2Off, mouseSettings.Illumnationuintensity, mouseSettings.IllumnationPulsation, mouseSettings.GetPollingRateFromArr());
          }
       }
    }
