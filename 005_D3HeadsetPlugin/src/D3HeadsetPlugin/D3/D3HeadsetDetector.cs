@@ -30,9 +30,9 @@ namespace D3HeadsetPlugin.D3
             // Settings of any other type are ignored and nothing is sent to the driver.
             if (settings as D3HeadsetSettings == null) return;
 
-            var value = (D3HeadsetSettings)settings;
+            var headsetSettings = (D3HeadsetSettings)settings;
 
-            _driver.D3HeadsetSetParams(value.Mixer, value.Preamp, value.Mic, value.Intensity, value.Pulsation);
+            _driver.D3HeadsetSetParams(headsetSettings.Mixer, headsetSettings.Preamp, headsetSettings.Mic, headsetSettings.Intensity, headsetSettings.Pulsation);
         }
 
 
