@@ -208,10 +208,10 @@ namespace DraneFen
 
         int driver_handle;
 
-        public void SetJoystick2DMouseMovementArray(uint i, ZaltaLia.JoystickIndex joystick1, ZaltaLia.MouseSpeedDef[,] mouseTable)
+        public void SetJoystick2DMouseMovementArray(uint deviceID, ZaltaLia.JoystickIndex joystick, ZaltaLia.MouseSpeedDef[,] mouseTable)
         {
-            DraneFen.WithLog.BelneNorLinkMacNativeWrapper.SetJoystick2DMouseMovementArray(driver_handle, i,
-                joystick1, mouseTable);
+            DraneFen.WithLog.BelneNorLinkMacNativeWrapper.SetJoystick2DMouseMovementArray(driver_handle, deviceID,
+                joystick, mouseTable);
         }
 
         public void put_DiabloMouseLiftoffDistance(uint id, uint lift)
@@ -250,11 +250,11 @@ namespace DraneFen
         /// Retries the native read and returns 0 when every attempt fails, so 0 also stands for an
         /// unreadable version.
         /// </summary>
-        public uint get_KKDFirmwareVersion(uint par1)
+        public uint get_KKDFirmwareVersion(uint deviceID)
         {
             uint rez = 0;
             if (ThreadUtils.Retry(5, 2000, 1000,
-                    () => DraneFen.WithLog.BelneNorLinkMacNativeWrapper.get_KKDFirmwareVersion(driver_handle, par1,
+                    () => DraneFen.WithLog.BelneNorLinkMacNativeWrapper.get_KKDFirmwareVersion(driver_handle, deviceID,
                         ref rez)))
             {
                 return rez;
@@ -276,9 +276,9 @@ namespace DraneFen
             DraneFen.WithLog.BelneNorLinkMacNativeWrapper.KKDSaveProfileSetting(driver_handle, deviceID);
         }
 
-        public void KKDSetMode(uint par1, KKDModes kKDDriverMode)
+        public void KKDSetMode(uint deviceID, KKDModes mode)
         {
-            DraneFen.WithLog.BelneNorLinkMacNativeWrapper.KKDSetMode(driver_handle, par1, kKDDriverMode);
+            DraneFen.WithLog.BelneNorLinkMacNativeWrapper.KKDSetMode(driver_handle, deviceID, mode);
         }
 
         public void set_KKDUsbPoolingRate(uint id, uint pollingRate)
@@ -293,30 +293,30 @@ namespace DraneFen
             return rez;
         }
 
-        public void set_KKDMouseResolution(uint id, int par1, uint par2)
+        public void set_KKDMouseResolution(uint id, int level, uint resolution)
         {
             DraneFen.WithLog.BelneNorLinkMacNativeWrapper.put_KKDMouseResolution(
-                driver_handle, id, (uint)par1, par2);
+                driver_handle, id, (uint)level, resolution);
         }
 
-        public void set_KKDLedBrightness(uint id, int par1, uint illumnationIntensity)
+        public void set_KKDLedBrightness(uint id, int index, uint illumnationIntensity)
         {
             DraneFen.WithLog.BelneNorLinkMacNativeWrapper.put_KKDLedBrightness(
-                driver_handle, id, (uint)par1, illumnationIntensity);
+                driver_handle, id, (uint)index, illumnationIntensity);
         }
 
-        public void set_DiabloLedPulsationSpeed(uint id, uint par1, uint illumnationPulsation)
+        public void set_DiabloLedPulsationSpeed(uint id, uint index, uint illumnationPulsation)
         {
             DraneFen.WithLog.BelneNorLinkMacNativeWrapper.put_DiabloLedPulsationSpeed(
-                driver_handle, id, par1, illumnationPulsation);
+                driver_handle, id, index, illumnationPulsation);
         }
 
         /// <summary>
         /// Only counts false results. rez is passed but left unchanged.
         /// </summary>
-        public void Check(ref bool rez, ref int falseCount, bool par1)
+        public void Check(ref bool rez, ref int falseCount, bool callResult)
         {
-            if (par1 == false) falseCount++;
+            if (callResult == false) falseCount++;
         }
 
         /// <summary>
@@ -495,7 +495,7 @@ namespace DraneFen
             hardwareVersion = 0;
         }
 
-        public void SetLed(uint deviceHandle, uint led, bool par1)
+        public void SetLed(uint deviceHandle, uint led, bool on)
         {
         }
 
@@ -528,19 +528,19 @@ namespace DraneFen
             return rez;
         }
 
-        public void ActionListAddMouseMovment(uint p, int p_2, bool p_3)
+        public void ActionListAddMouseMovment(uint moveAxis, int moveValue, bool linkWithNext)
         {
-            DraneFen.WithLog.BelneNorLinkMacNativeWrapper.ActionListAddMouseMovment(driver_handle, p, p_2, p_3);
+            DraneFen.WithLog.BelneNorLinkMacNativeWrapper.ActionListAddMouseMovment(driver_handle, moveAxis, moveValue, linkWithNext);
         }
 
-        public void ActionListAddDelay(uint p)
+        public void ActionListAddDelay(uint delay)
         {
-            DraneFen.WithLog.BelneNorLinkMacNativeWrapper.ActionListAddDelay(driver_handle, p);
+            DraneFen.WithLog.BelneNorLinkMacNativeWrapper.ActionListAddDelay(driver_handle, delay);
         }
 
-        public void ActionListAddSpecial(uint p, uint p_2, uint p_3)
+        public void ActionListAddSpecial(uint specialID, uint valueA, uint valueB)
         {
-            DraneFen.WithLog.BelneNorLinkMacNativeWrapper.ActionListAddSpecial(driver_handle, p, p_2, p_3);
+            DraneFen.WithLog.BelneNorLinkMacNativeWrapper.ActionListAddSpecial(driver_handle, specialID, valueA, valueB);
         }
 
         public void ActionListAddRepeat()
@@ -548,40 +548,40 @@ namespace DraneFen
             DraneFen.WithLog.BelneNorLinkMacNativeWrapper.ActionListAddRepeat(driver_handle);
         }
 
-        public void ActionListAddEvent(uint p, bool p_2)
+        public void ActionListAddEvent(uint eventCode, bool linkWithNext)
         {
-            DraneFen.WithLog.BelneNorLinkMacNativeWrapper.ActionListAddEvent(driver_handle, p, p_2);
+            DraneFen.WithLog.BelneNorLinkMacNativeWrapper.ActionListAddEvent(driver_handle, eventCode, linkWithNext);
         }
 
         /// <summary>
-        /// p_3 is ignored and true is always passed. For p equal to 9, a delay of 1 is appended
-        /// right after the release.
+        /// linkWithNext is ignored and true is always passed. For usagePage equal to 9, a delay of
+        /// 1 is appended right after the release.
         /// </summary>
-        public void ActionListAddRelease(uint p, uint p_2, bool p_3)
+        public void ActionListAddRelease(uint usagePage, uint usageID, bool linkWithNext)
         {
-            DraneFen.WithLog.BelneNorLinkMacNativeWrapper.ActionListAddRelease(driver_handle, p, p_2, true);
-            if (p == 9)
+            DraneFen.WithLog.BelneNorLinkMacNativeWrapper.ActionListAddRelease(driver_handle, usagePage, usageID, true);
+            if (usagePage == 9)
             {
                 DraneFen.WithLog.BelneNorLinkMacNativeWrapper.ActionListAddDelay(driver_handle,1);
             }
         }
 
         /// <summary>
-        /// p_3 is ignored and true is always passed. For p equal to 9, a delay of 1 is appended
-        /// right after the press.
+        /// linkWithNext is ignored and true is always passed. For usagePage equal to 9, a delay of
+        /// 1 is appended right after the press.
         /// </summary>
-        public void ActionListAddPress(uint p, uint p_2, bool p_3)
+        public void ActionListAddPress(uint usagePage, uint usageID, bool linkWithNext)
         {
-            DraneFen.WithLog.BelneNorLinkMacNativeWrapper.ActionListAddPress(driver_handle, p, p_2, true);
-            if (p == 9)
+            DraneFen.WithLog.BelneNorLinkMacNativeWrapper.ActionListAddPress(driver_handle, usagePage, usageID, true);
+            if (usagePage == 9)
             {
                 DraneFen.WithLog.BelneNorLinkMacNativeWrapper.ActionListAddDelay(driver_handle, 1);
             }
         }
 
-        public void ActionListExecute(uint p)
+        public void ActionListExecute(uint handle)
         {
-            DraneFen.WithLog.BelneNorLinkMacNativeWrapper.ActionListExecute(driver_handle, p);
+            DraneFen.WithLog.BelneNorLinkMacNativeWrapper.ActionListExecute(driver_handle, handle);
         }
 
         public void SetZBoardModeSync(uint deviceID, bool state)
@@ -890,13 +890,13 @@ namespace DraneFen
         /// <summary>
         /// handle is not used. Measure mode is applied to every enumerated device.
         /// </summary>
-        public void SetMesureMode(uint handle, bool p)
+        public void SetMesureMode(uint handle, bool isOn)
         {
             var devices = EnumerateDevices();
             for (uint i = 0; i < devices; i++)
             {
                 var id = GetDeviceID(i);
-                DraneFen.WithLog.BelneNorLinkMacNativeWrapper.SetMesureMode(driver_handle, id, p);
+                DraneFen.WithLog.BelneNorLinkMacNativeWrapper.SetMesureMode(driver_handle, id, isOn);
             }
         }
 
@@ -961,9 +961,9 @@ namespace DraneFen
             return true;
         }
 
-        public void AddConnectEvent(ConnectEventInfo par1)
+        public void AddConnectEvent(ConnectEventInfo eventInfo)
         {
-            this.connectDispatcher.AddEvent(par1);
+            this.connectDispatcher.AddEvent(eventInfo);
         }
 
         /// <summary>

@@ -114,9 +114,9 @@ namespace DraneFen
             WithLog.BelneNorLinkMacNativeWrapper.D3HSendEqualizerToDevice(driver_handle);
         }
 
-        public void SetEqualizer(uint par1, uint band, int translated)
+        public void SetEqualizer(uint bandIndex, uint frequency, int power)
         {
-            WithLog.BelneNorLinkMacNativeWrapper.D3HSetEqualizer(driver_handle, par1, band, translated);
+            WithLog.BelneNorLinkMacNativeWrapper.D3HSetEqualizer(driver_handle, bandIndex, frequency, power);
         }
 
         public void SetLedColor(uint r, uint g, uint b)
@@ -139,10 +139,10 @@ namespace DraneFen
             }
         }
 
-        public void SetLedBlinkingDelay(uint delay, int par1)
+        public void SetLedBlinkingDelay(uint delay, int dutyCyclePercent)
         {
             // The second native argument is always passed as 0 here.
-            WithLog.BelneNorLinkMacNativeWrapper.D3HSetLedBlinkingDelay(driver_handle, 0, delay, (uint)par1);
+            WithLog.BelneNorLinkMacNativeWrapper.D3HSetLedBlinkingDelay(driver_handle, 0, delay, (uint)dutyCyclePercent);
         }
 
         #region Event Handlers

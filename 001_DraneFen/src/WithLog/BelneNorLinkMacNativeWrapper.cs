@@ -91,11 +91,11 @@ namespace DraneFen.WithLog
         /// 4. A null table throws at GetLength before the native call. In the log line, the array's
         /// ToString gives its type name, not its contents.
         /// </summary>
-        public static Boolean SetJoystick2DMouseMovementArray(Int32 driver_handle, uint i, ZaltaLia.JoystickIndex joystick, ZaltaLia.MouseSpeedDef[,] mouseTable)
+        public static Boolean SetJoystick2DMouseMovementArray(Int32 driver_handle, uint deviceID, ZaltaLia.JoystickIndex joystick, ZaltaLia.MouseSpeedDef[,] mouseTable)
         {
             Log("SetJoystick2DMouseMovementArray(driver_handle=" + driver_handle + "\tjoystick=" + joystick + "\tmouseTable=" + mouseTable + ")");
 
-            var result = DraneFen.NoLog.BelneNorLinkMacNativeWrapper.SetJoystick2DMouseMovementArray(driver_handle, i, joystick, mouseTable.GetLength(0), mouseTable.GetLength(1), mouseTable);
+            var result = DraneFen.NoLog.BelneNorLinkMacNativeWrapper.SetJoystick2DMouseMovementArray(driver_handle, deviceID, joystick, mouseTable.GetLength(0), mouseTable.GetLength(1), mouseTable);
             Log("rez=" + result);
             return result;
         }
@@ -177,9 +177,9 @@ namespace DraneFen.WithLog
         /// GetUnusedFileName already returns a full path. Path.Combine returns its second argument
         /// unchanged when that argument is rooted, so the result is that path.
         /// </summary>
-        private static String GetFileWithPath(String par1)
+        private static String GetFileWithPath(String stringBase)
         {
-            String s = System.IO.Path.Combine(GetLogDirectory(), GetUnusedFileName(par1));
+            String s = System.IO.Path.Combine(GetLogDirectory(), GetUnusedFileName(stringBase));
             return s;
         }
 
