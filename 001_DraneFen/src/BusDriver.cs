@@ -651,9 +651,9 @@ namespace DraneFen
         /// </summary>
         public string GetHIDDeviceName(uint deviceId)
         {
-            var ar = new System.Text.StringBuilder(255);
-            DraneFen.WithLog.BelneNorLinkMacNativeWrapper.GetHIDDeviceName(driver_handle, (int)deviceId, ar, 255);
-            return ar.ToString();
+            var deviceName = new System.Text.StringBuilder(255);
+            DraneFen.WithLog.BelneNorLinkMacNativeWrapper.GetHIDDeviceName(driver_handle, (int)deviceId, deviceName, 255);
+            return deviceName.ToString();
         }
 
         public ulong GetHIDDeviceGroup(uint ID)
@@ -867,13 +867,13 @@ namespace DraneFen
             DraneFen.WithLog.BelneNorLinkMacNativeWrapper.SetMesureMouseCallbackFnc(driver_handle,
                 mesureMouseCallback);
 
-            notifyCallback = Test;
+            notifyCallback = OnNotify;
             DraneFen.WithLog.BelneNorLinkMacNativeWrapper.CallMe(notifyCallback);
 
             SystemOutput.WriteLine("Callback5");
         }
 
-        void Test()
+        void OnNotify()
         {
             SystemOutput.WriteLine("Callback");
         }

@@ -45,7 +45,7 @@ namespace DraneFen
 
             // The dispatcher starts its background thread here, before the native callback is
             // registered.
-            connectDispatcher = new EventDispatcher<ConnectEventInfo>(ForwardActionEvent);
+            connectDispatcher = new EventDispatcher<ConnectEventInfo>(ForwardConnectEvent);
 
             Int64 d3_handle = 0;
             WithLog.BelneNorLinkMacNativeWrapper.CreateD3HeadsetDriver(ref d3_handle);
@@ -91,7 +91,7 @@ namespace DraneFen
             }
         }
 
-        void ForwardActionEvent(ConnectEventInfo e)
+        void ForwardConnectEvent(ConnectEventInfo e)
         {
             // Runs on the dispatcher thread, not the native callback thread, so subscribers must
             // handle that thread.
@@ -99,9 +99,9 @@ namespace DraneFen
                 Instance.Connect(e.DevicesNumber, HardwareID);
         }
 
-        public void SetLedFadeMode(FadeModes translatedFaceMode)
+        public void SetLedFadeMode(FadeModes fadeMode)
         {
-            WithLog.BelneNorLinkMacNativeWrapper.D3HSetLedFadeMode(driver_handle, translatedFaceMode);
+            WithLog.BelneNorLinkMacNativeWrapper.D3HSetLedFadeMode(driver_handle, fadeMode);
         }
 
         public void SetLedMode(bool triggerMode)
@@ -148,14 +148,14 @@ namespace DraneFen
         #region Event Handlers
         static void FireConnectEventHandler(bool Connect)
         {
-            uint b = 0;
+            uint devicesNumber = 0;
             // Maps the native flag to a count of 1 for connected and 0 for disconnected.
             if (Connect)
-                b = 1;
+                devicesNumber = 1;
             else
-                b = 0;
+                devicesNumber = 0;
 
-            Instance.connectDispatcher.AddEvent(new ConnectEventInfo(b));
+            Instance.connectDispatcher.AddEvent(new ConnectEventInfo(devicesNumber));
         }
         #endregion
 
@@ -173,10 +173,10 @@ namespace DraneFen
         }
 
         public uint WakeUp() {
-            uint metric = 0;
-            // The second argument is always 0; metric stays 0 unless the native call fills it.
-            NoLog.BelneNorLinkMacNativeWrapper.ResumeUSBDevice((int)driver_handle, 0, ref metric);
-            return (uint)metric;
+            uint errorCode = 0;
+            // The second argument is always 0; errorCode stays 0 unless the native call fills it.
+            NoLog.BelneNorLinkMacNativeWrapper.ResumeUSBDevice((int)driver_handle, 0, ref errorCode);
+            return (uint)errorCode;
         }
     }
 }

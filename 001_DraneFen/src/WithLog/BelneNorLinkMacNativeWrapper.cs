@@ -661,19 +661,19 @@ namespace DraneFen.WithLog
         }
 
         /// <summary>
-        /// The native method returns a second value in unknown2. This wrapper keeps it local and
+        /// The native method returns a USB error code in usbError. This wrapper keeps it local and
         /// only logs it; callers receive pVal alone.
         /// </summary>
         public static Boolean get_KKDFirmwareVersion2(Int32 driver_handle, uint ID, ref uint pVal)
         {
-            UInt32 unknown2 = 0;
+            UInt32 usbError = 0;
             Log("get_KKDFirmwareVersion2(driver_handle=" + driver_handle + "\tID=" + ID + "\tpVal=" + pVal + ")");
             Record("DraneFen.NoLog.BelneNorLinkMacNativeWrapper.get_KKDFirmwareVersion2(" + driver_handle + "," + ID + ",ref " + pVal + ");");
-            var result = DraneFen.NoLog.BelneNorLinkMacNativeWrapper.get_KKDFirmwareVersion2(driver_handle, ID, ref pVal,ref unknown2);
+            var result = DraneFen.NoLog.BelneNorLinkMacNativeWrapper.get_KKDFirmwareVersion2(driver_handle, ID, ref pVal,ref usbError);
             // Logged after the call, so this is the value the native side wrote, unlike the pVal
             // in the entry line.
             Log("pVal=" + pVal);
-            Log("pVal2=" + unknown2);
+            Log("pVal2=" + usbError);
             Log("rez=" + result);
             return result;
         }
