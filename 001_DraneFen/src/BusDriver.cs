@@ -1017,7 +1017,7 @@ namespace DraneFen
         /// </summary>
         public static bool FireConnectEventHandler(uint ID, bool IsConnect, int Device)
         {
-            Instance.AddConnectEvent(new ConnectEventInfo((int) ID, IsConnect, (int) Device));
+            Instance.AddConnectEvent(new ConnectEventInfo((int) ID, IsConnect, Device));
             Utilities.SystemOutput.WriteLine("Connect!");
             return true;
         }

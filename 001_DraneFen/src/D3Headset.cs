@@ -176,7 +176,7 @@ namespace DraneFen
             uint errorCode = 0;
             // The second argument is always 0; errorCode stays 0 unless the native call fills it.
             NoLog.BelneNorLinkMacNativeWrapper.ResumeUSBDevice((int)driver_handle, 0, ref errorCode);
-            return (uint)errorCode;
+            return errorCode;
         }
     }
 }

@@ -47,7 +47,7 @@ namespace WoWGoldPlugin
                     // the remaining devices.
                     try
                     {
-                        _wrapper.WoWGoldSetParams((uint)set.CPI, (uint)set.LedIntensity, (uint)set.LedPulsation,(uint)set.PollingRate, isInGameMode);
+                        _wrapper.WoWGoldSetParams(set.CPI, set.LedIntensity, set.LedPulsation,set.PollingRate, isInGameMode);
                     }
                     catch (Exception ex)
                     {
