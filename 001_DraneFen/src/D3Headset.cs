@@ -78,8 +78,7 @@ namespace DraneFen
         {
             get
             {
-                string m_strHwID = "1210";
-                return m_strHwID;
+                return "1210";
             }
         }
 

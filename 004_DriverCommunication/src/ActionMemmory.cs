@@ -48,9 +48,8 @@ namespace DriverCommunication
                 // Each slot starts at a fixed offset whatever the previous slot used. For example,
                 // slot 3 starts at word 1536, which is the same stride Parse reads with.
                 int startAdress = i*sizeOfSlot;
-                int currAdress = startAdress;
                 List<FunctionKeyAction> slot = allActions[i];
-                currAdress = SerializeSlot(serialized, currAdress, slot);
+                SerializeSlot(serialized, startAdress, slot);
             }
 
             return serialized;
@@ -285,16 +284,14 @@ namespace DriverCommunication
                 // Integer division shifts the wanted bit down to position 0, and "% 2" isolates
                 // it. For example, nr = 0x8000 and bit 15 give 0x8000 / 32768 = 1, which is odd,
                 // so the result is true.
-                bool answer = nr/pow%2 != 0;
-                return answer;
+                return nr/pow%2 != 0;
             }
 
             private static ushort MakeNumber(ushort nr, int lastBit)
             {
                 int pow = (int) Math.Pow(2, lastBit);
                 // This keeps only the bits below lastBit. For example, 0x81F4 % 32768 = 0x01F4.
-                int answer = nr%pow;
-                return (ushort)answer;
+                return (ushort)(nr%pow);
             }
 
             protected ushort MakeBitNr(int bit)
@@ -343,8 +340,7 @@ namespace DriverCommunication
                 // The length is added to bit 15 (32768), so it must stay at or below MaxValue
                 // (32767). A larger length would carry into bit 15 and overflow the ushort cast.
                 // For example, 500 becomes 33268 = 0x81F4.
-                int lenThing = bitNr + lenght;
-                return (ushort)lenThing;
+                return (ushort)(bitNr + lenght);
                 
             }
         }
@@ -396,8 +392,7 @@ namespace DriverCommunication
                 {
                     pressBit = MakeBitNr(pressReleaseBitNr);
                 }
-                int answer = pressBit + keyNr;
-                return (ushort) answer;
+                return (ushort)(pressBit + keyNr);
             }
         }
     }

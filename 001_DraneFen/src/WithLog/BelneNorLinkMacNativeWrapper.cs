@@ -179,8 +179,7 @@ namespace DraneFen.WithLog
         /// </summary>
         private static String GetFileWithPath(String stringBase)
         {
-            String s = System.IO.Path.Combine(GetLogDirectory(), GetUnusedFileName(stringBase));
-            return s;
+            return System.IO.Path.Combine(GetLogDirectory(), GetUnusedFileName(stringBase));
         }
 
         /// <summary>
