@@ -10,7 +10,7 @@ namespace DriverCommunication
     /// </summary>
     public class ActionMemmory
     {
-        private const int numberOrActions = 24;
+        private const int slotCount = 24;
         //every slot is 512 B long and has room for 256 actions, 
         //writes must be division of 1KB so write "sizeOfWriteSlot" B at a time
         private const int sizeOfSlot = 512;
@@ -39,11 +39,11 @@ namespace DriverCommunication
         {
             // The image holds 24 slots of 512 words each, 12288 words in total. Zeroing first
             // means everything after each slot's used part is written as 0.
-            ushort[] serialized = new ushort[sizeOfSlot*numberOrActions];
+            ushort[] serialized = new ushort[sizeOfSlot*slotCount];
 
             NullIt(serialized);
 
-            for (int i = 0; i < numberOrActions; i++)
+            for (int i = 0; i < slotCount; i++)
             {
                 // Each slot starts at a fixed offset whatever the previous slot used. For example,
                 // slot 3 starts at word 1536, which is the same stride Parse reads with.
@@ -95,7 +95,7 @@ namespace DriverCommunication
             }
         }
         
-        private static void WriteShort(ushort[] serialized, ref int currAdress, ushort p)
+        private static void WriteShort(ushort[] serialized, ref int currAdress, ushort value)
         {
             // A slot that overruns the buffer fails here rather than silently dropping its
             // remaining actions.
@@ -104,15 +104,15 @@ namespace DriverCommunication
                 throw new Exception("Index out of bounds");
             }
 
-            serialized[currAdress] = p;
+            serialized[currAdress] = value;
             currAdress++;
         }
 
         private List<FunctionKeyAction>[] Parse(ushort[] memory)
         {
-            List<FunctionKeyAction>[] parsedActions = new List<FunctionKeyAction>[numberOrActions];
+            List<FunctionKeyAction>[] parsedActions = new List<FunctionKeyAction>[slotCount];
 
-            for (int i = 0; i < numberOrActions; i++)
+            for (int i = 0; i < slotCount; i++)
             {
                 int startAdress = i*sizeOfSlot;
                 // Slot i is read starting at word i × 512. The memory passed in must therefore
@@ -178,15 +178,15 @@ namespace DriverCommunication
                 throw new Exception(new LString("{c82f5985-e35b-4d4f-9748-505ad660e87b}", "Memory sizes differ").Translated);
             }
 
-            List<ushort[]> sm1 = SplitMem(originalMem, sizeOfWriteSlot);
-            List<ushort[]> sm2 = SplitMem(modifiedMem, sizeOfWriteSlot);
+            List<ushort[]> originalBlocks = SplitMem(originalMem, sizeOfWriteSlot);
+            List<ushort[]> modifiedBlocks = SplitMem(modifiedMem, sizeOfWriteSlot);
             Dictionary<int, ushort[]> diffs = new Dictionary<int, ushort[]>();
 
 
-            for (int i = 0; i < sm1.Count; i++)
+            for (int i = 0; i < originalBlocks.Count; i++)
             {
-                ushort[] originalSlot = sm1[i];
-                ushort[] modifiedSlot = sm2[i];
+                ushort[] originalSlot = originalBlocks[i];
+                ushort[] modifiedSlot = modifiedBlocks[i];
                 bool isDifferent = CheckIsDifferent(originalSlot, modifiedSlot);
                 if (isDifferent)
                 {
@@ -213,19 +213,19 @@ namespace DriverCommunication
             return false;
         }
 
-        private List<ushort[]> SplitMem(ushort[] mem2, int sizeOfWriteSlot)
+        private List<ushort[]> SplitMem(ushort[] memory, int sizeOfWriteSlot)
         {
             // Integer division drops a trailing partial block. For example, 12288 words make
             // exactly 12 blocks of 1024, but a 12800-word image would still give 12 blocks, and
             // the last 512 words would never be compared.
-            int numberOfSlots = mem2.Length/sizeOfWriteSlot;
+            int numberOfSlots = memory.Length/sizeOfWriteSlot;
             List<ushort[]> slots = new List<ushort[]>();
 
             for (int i = 0; i < numberOfSlots; i++)
             {
                 ushort[] slot = new ushort[sizeOfWriteSlot];
                 int index = i*sizeOfWriteSlot;
-                Array.Copy(mem2, index, slot, 0, sizeOfWriteSlot);
+                Array.Copy(memory, index, slot, 0, sizeOfWriteSlot);
                 slots.Add(slot);
             }
             return slots;
@@ -278,9 +278,9 @@ namespace DriverCommunication
 
             }
 
-            private static bool GetBit(ushort nr, int typeBitNr)
+            private static bool GetBit(ushort nr, int bitNr)
             {
-                ushort pow = (ushort) Math.Pow(2, typeBitNr);
+                ushort pow = (ushort) Math.Pow(2, bitNr);
                 // Integer division shifts the wanted bit down to position 0, and "% 2" isolates
                 // it. For example, nr = 0x8000 and bit 15 give 0x8000 / 32768 = 1, which is odd,
                 // so the result is true.

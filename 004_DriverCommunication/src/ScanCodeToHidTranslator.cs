@@ -10,7 +10,7 @@ namespace DriverCommunication
 
             // Both tables are filled as locals and assigned to the fields only at the end, so the
             // fields never hold a half-filled table.
-            PopulateTable(out translationTable, out translationTable2);
+            PopulateTable(out translationTable, out reverseTranslationTable);
         }
 
         /// <summary>
@@ -300,16 +300,16 @@ namespace DriverCommunication
         /// Reordering rows in PopulateTable therefore changes which mapping wins. A row that is a
         /// duplicate in one direction can still add an entry in the other.
         /// </summary>
-        private void Add(Dictionary<ScanCode, HIDCode> t, Dictionary<HIDCode, ScanCode> t2, ScanCode scanCode, HIDCode hIDCode)
+        private void Add(Dictionary<ScanCode, HIDCode> to, Dictionary<HIDCode, ScanCode> from, ScanCode scanCode, HIDCode hidCode)
         {
-            if (!t.ContainsKey(scanCode))
+            if (!to.ContainsKey(scanCode))
             {
-                t.Add(scanCode, hIDCode);
+                to.Add(scanCode, hidCode);
                 
             }
-            if (!t2.ContainsKey(hIDCode))
+            if (!from.ContainsKey(hidCode))
             {
-                t2.Add(hIDCode, scanCode);
+                from.Add(hidCode, scanCode);
                 
             }
         }
@@ -323,11 +323,11 @@ namespace DriverCommunication
         internal uint GetScanCode(uint nr)
         {
             var hid = new HIDCode(0x07, nr);
-            if (translationTable2.ContainsKey(hid))
+            if (reverseTranslationTable.ContainsKey(hid))
             {
                 // An empty sequence would make Codes[0] throw, so it falls through to 0 instead.
-                if(translationTable2[hid].Codes.Length>0)
-                    return translationTable2[hid].Codes[0];
+                if(reverseTranslationTable[hid].Codes.Length>0)
+                    return reverseTranslationTable[hid].Codes[0];
             }
             return 0;
         }
@@ -343,7 +343,7 @@ namespace DriverCommunication
         /// <summary>
         /// Reverse table from a usage to the first sequence added for it.
         /// </summary>
-        private readonly Dictionary<HIDCode, ScanCode> translationTable2 =
+        private readonly Dictionary<HIDCode, ScanCode> reverseTranslationTable =
             new Dictionary<HIDCode, ScanCode>();
 
         /// <summary>
