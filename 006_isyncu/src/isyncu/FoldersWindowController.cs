@@ -314,8 +314,8 @@ namespace isyncu {
       // The item list is rebuilt from the finished menu, so it always matches its contents in
       // order.
       _menuItems = new List<NSMenuItem>();
-      for (int mqq = 0; mqq < menu.Count; mqq++) {
-        _menuItems.Add(menu.ItemAt(mqq));
+      for (int i = 0; i < menu.Count; i++) {
+        _menuItems.Add(menu.ItemAt(i));
       }
       _menu = menu;
       return menu;
@@ -402,14 +402,14 @@ namespace isyncu {
           return;
         }
         Folder f = list [mx];
-        string notion = volume_name(f.rem_path);
-        if (notion.Length == 0) {
+        string volume = volume_name(f.rem_path);
+        if (volume.Length == 0) {
           continue;
         }
         // Only folders whose remote path lies under /Volumes/<name> are ejected; the name is the
         // last one that succeeded, used in the single-volume message.
-        if (NSWorkspace.SharedWorkspace.UnmountAndEjectDevice ("/Volumes/" + notion)) {
-          nm = notion;
+        if (NSWorkspace.SharedWorkspace.UnmountAndEjectDevice ("/Volumes/" + volume)) {
+          nm = volume;
           ucnt++;
         }
       }
@@ -530,22 +530,22 @@ namespace isyncu {
         return this.outer.list.Count;
       }
 
-      static Dictionary<string, int> bd = null;
+      static Dictionary<string, int> column_index = null;
       [Export ("tableView:objectValueForTableColumn:row:")]
       public NSObject ObjectValueForTableColumn (NSTableView table, NSTableColumn col, int row) {
         Folder f = this.outer.list[row];
         string retv = "";
         string tx = col.Identifier as NSString;
         if (tx != null) {
-          if(bd == null) {
+          if(column_index == null) {
             // Column identifiers are mapped to small ints once and shared by all instances.
-            bd = new Dictionary<string, int>() {  { "files", 0 }, { "tosync", 1 }, { "state", 2 }, { "pct", 3 }, 
+            column_index = new Dictionary<string, int>() {  { "files", 0 }, { "tosync", 1 }, { "state", 2 }, { "pct", 3 }, 
               { "folder", 4 }, { "remote", 5 }, { "network", 6 }
             };
           }
-          int axx;
-          if(bd.TryGetValue(tx, out axx)) {
-            switch(axx) {
+          int column;
+          if(column_index.TryGetValue(tx, out column)) {
+            switch(column) {
             case 0:
               // Shown as file count/size, e.g. "1,204/3.2Mb" if nice_n gives "3.2M".
               retv = f.nfiles.ToString("#,##0.") + "/" + clib.nice_n(f.size) + "b";
@@ -570,11 +570,11 @@ namespace isyncu {
               break;
             case 4:
               retv = f.lclpath;
-              string tail = AppDelegate.osx_default_folder(AppDelegate.FldType.home);
+              string home = AppDelegate.osx_default_folder(AppDelegate.FldType.home);
               // A path under the home folder is shown with ~, for example /Users/x/Docs becomes
               // ~/Docs.
-              if(retv.StartsWith(tail)) {
-                retv = "~" + retv.Substring(tail.Length);
+              if(retv.StartsWith(home)) {
+                retv = "~" + retv.Substring(home.Length);
               }
               break;
             case 5:
