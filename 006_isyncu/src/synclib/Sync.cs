@@ -736,18 +736,18 @@ namespace synclib
             {
 
                 #region isdown
-                string svr_tmp = lcl_path + ".down_tmp";
+                string lcl_tmp = lcl_path + ".down_tmp";
                 clib.imsg("pool_updown: doing download {0}", svr_path);
-                if (File.Exists(svr_tmp))
+                if (File.Exists(lcl_tmp))
                 {
-                    clib.imsg("File EXISTS: {0}", svr_tmp);
+                    clib.imsg("File EXISTS: {0}", lcl_tmp);
                 }
                 if (!inside_folder(f.lclpath, lcl_path))
                 {
                     ti.f.log("remote:download skipped, outside local folder {0}", svr_path);
                     ti.f.nbad += 1;
                 }
-                else if (!ti.myrmt.download(svr_path, svr_tmp, out reason, ti.f, progressfunc, ti.finfo.size))
+                else if (!ti.myrmt.download(svr_path, lcl_tmp, out reason, ti.f, progressfunc, ti.finfo.size))
                 {
                     ti.f.log("remote:download failed {0} {1}", svr_path, reason);
                     ti.f.nbad += 1;
@@ -762,11 +762,11 @@ namespace synclib
                     try
                     {
                         if (File.Exists(lcl_path)) File.Delete(lcl_path);
-                        File.Move(svr_tmp, lcl_path);
+                        File.Move(lcl_tmp, lcl_path);
                     }
                     catch (Exception e)
                     {
-                        f.log("Rename failed {0} {1}", svr_tmp, e.Message);
+                        f.log("Rename failed {0} {1}", lcl_tmp, e.Message);
                     }
                     if (clib.file_size(lcl_path) != ti.finfo.size)
                     {
