@@ -264,7 +264,7 @@ namespace isyncu
 		void populate_folders (string[] folders)
 		{
 			ServerFolderDropdown.RemoveAllItems ();
-			bool any_iclouds = false;
+			bool found_isyncu = false;
 			// also choose isyncu if present
 			int choose_this_one = 0;
 			int i = 0;
@@ -276,14 +276,14 @@ namespace isyncu
 					f2 = f2.Substring (1);
 				if (f2 == "isyncu")
 				{
-					any_iclouds = true;
+					found_isyncu = true;
 					choose_this_one = i;
 				}
 				ServerFolderDropdown.AddItem (f2);
 				i += 1;
 			}
 			// add isyncu if not present
-			if (!any_iclouds)
+			if (!found_isyncu)
 			{
 				ServerFolderDropdown.AddItem ("isyncu");
 				// i equals the count of added items here, so this is the index of the appended
