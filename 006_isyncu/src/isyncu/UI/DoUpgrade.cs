@@ -12,7 +12,7 @@ namespace isyncu.UI
     public partial class DoUpgrade : Form
     {
         int gotbytes;
-        string zmsg = "Downloading";
+        string phase = "Downloading";
         public DoUpgrade()
         {
             InitializeComponent();
@@ -33,7 +33,7 @@ namespace isyncu.UI
             if (WebHelpers.get_file(Sync.update_server + "/ftp/isyncu/setup_isyncu.msi", clib.work("setup_isyncu.msi"), out gotbytes, out err))
             {
                 clib.imsg("upgrade_dowork, step2");
-                zmsg = "Installing";
+                phase = "Installing";
 
                 Process.Start(clib.work("setup_isyncu.msi"));
 
@@ -56,7 +56,7 @@ namespace isyncu.UI
 
         private void timer1_Tick(object sender, EventArgs e)
         {
-            info.Text = string.Format("{0} {1}", zmsg, clib.percent(gotbytes / 1600000.0));           
+            info.Text = string.Format("{0} {1}", phase, clib.percent(gotbytes / 1600000.0));           
 
             if (do_shutdown)
             {
@@ -68,10 +68,10 @@ namespace isyncu.UI
 
             if (failed != null)
             {
-                string xx = failed;
+                string message = failed;
                 failed = null;
 
-                MessageBox.Show(xx);
+                MessageBox.Show(message);
                 Close();
 
             }
