@@ -557,7 +557,7 @@ namespace isyncu {
               string std = f.get_state();
               // Fraction done. With a size of 0 this gives NaN or -infinity, which the range check
               // below then leaves out.
-              double pct = 1.0d - ((double)f.tosync / (double)f.size);
+              double pct = 1.0d - ((double)f.tosync / f.size);
               double spd = 1.0d - pct;
               // Progress is added only while a sync is in progress, between 0 and 99.9 percent.
               if(pct > 0 && pct < 0.999) {

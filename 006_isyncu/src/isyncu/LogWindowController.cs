@@ -83,7 +83,7 @@ namespace isyncu
 			// and the change is picked up once they scroll back down.
 			if (at_the_end) {
 				TextView.Value = str;
-				NSRange range = new NSRange (TextView.Value.Length, (int)0);
+				NSRange range = new NSRange (TextView.Value.Length, 0);
 				TextView.ScrollRangeToVisible (range);
 			}
 			ScrollView.FlashScrollers ();

@@ -208,7 +208,7 @@ namespace isyncu
 			else
 			{
 				// store original position, move far far away
-				store_posn = (float) ProgressIndicator.Frame.Left;
+				store_posn = ProgressIndicator.Frame.Left;
 				RectangleF rect = ProgressIndicator.Frame;
 				// Moving the indicator off screen at x = -200 hides it without changing Hidden;
 				// the old left edge is kept in store_posn first.

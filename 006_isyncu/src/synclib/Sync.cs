@@ -958,7 +958,7 @@ namespace synclib
                         f.oldrmt.delete(kvp.Key);
                         nsofar += kvp.Value.size;
                         long diff = clib.time() - startup_time + 1;
-                        clib.imsg("LOCAL Deleted {0} in {1} {2}k/s", nsofar, diff, ((double)nsofar / (double)diff) / 1000);
+                        clib.imsg("LOCAL Deleted {0} in {1} {2}k/s", nsofar, diff, ((double)nsofar / diff) / 1000);
                         f.nlcldel++;
                     }
 

@@ -177,7 +177,7 @@ namespace isyncu.UI
                 if (item.size > 0)
                 {
                     double n, dn;
-                    n = (double)1 - (double)item.tosync / (double)item.size;
+                    n = 1 - (double)item.tosync / item.size;
                     dn = 1 - n;
                     int wd = e.Bounds.Width - p.X;
                     Brush b = Brushes.LightGreen;
