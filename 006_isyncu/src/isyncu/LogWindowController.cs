@@ -112,8 +112,7 @@ namespace isyncu
 							fs.Seek (fs.Length - tail, SeekOrigin.Begin);
 					}
 					StreamReader sr = new StreamReader (fs);
-					String content = sr.ReadToEnd ();
-					return content;
+					return sr.ReadToEnd ();
 				}
 			} catch (Exception ex) {
 				clib.imsg ("EXCEPTION: in safe_read [{0}]", fname);

@@ -133,15 +133,13 @@ namespace synclib
     /// </summary>
     public bool download(string rmtpath, string lclpath, out string reason, Folder f, WebDavRequest.Progress prog, long sizewanted)
     {
-      string result;
       string url = stringextensions.path_add(f.url, rmtpath);
       clib.imsg("remote.download {0} to {1}", url, lclpath);
       clib.create_path_if(lclpath);
-      bool ok = WebDavRequest.get_file(url, lclpath, f.user, f.pass, out result, prog, sizewanted);
+      bool ok = WebDavRequest.get_file(url, lclpath, f.user, f.pass, out reason, prog, sizewanted);
       tot_out += HTTP_OVERHEAD;
       // Counts the size on disk after the get, so a partial file counts only what was written.
       tot_in += clib.file_size(lclpath) + HTTP_OVERHEAD;
-      reason = result;
       return ok;
     }
 

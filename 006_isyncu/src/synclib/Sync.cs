@@ -1536,9 +1536,8 @@ namespace synclib
                             if (send_changed)
                             {
                                 clib.imsg("Uploading isyncu_changed filed to notify other clients...");
-                                string localchange = isyncu_changed;
                                 File.WriteAllText(clib.work(isyncu_changed), "now");
-                                if (!myrmt.upload(clib.work(isyncu_changed), localchange, out reason, null))
+                                if (!myrmt.upload(clib.work(isyncu_changed), isyncu_changed, out reason, null))
                                 {
                                     clib.imsg("upload of .changed file failed {0}", reason);
                                 }

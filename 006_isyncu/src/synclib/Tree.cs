@@ -14,10 +14,7 @@ namespace synclib
         {
             Finfo one = new Finfo();
 
-            DateTime c = clib.last_change(f);
-
-         
-            one.setit(relname, c, f.Length, isfolder);
+            one.setit(relname, clib.last_change(f), f.Length, isfolder);
 
             add(one);
         }
@@ -25,10 +22,7 @@ namespace synclib
         {
             Finfo one = new Finfo();
 
-            DateTime c = f.LastWriteTime;
-
-
-            one.setit(relname, c, 0 , isfolder);
+            one.setit(relname, f.LastWriteTime, 0 , isfolder);
 
             add(one);
         }

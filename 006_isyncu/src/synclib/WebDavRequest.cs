@@ -147,8 +147,7 @@ if (timeout_disabled) request.ReadWriteTimeout = -1; // added test sat 8dec2018
 				request.PreAuthenticate = true;
 
 				if (headers != null) {
-					foreach (string xx in headers) {
-						string hdr = xx;
+					foreach (string hdr in headers) {
 						request.Headers.Add(hdr);
 					}
 				}
@@ -159,8 +158,7 @@ if (timeout_disabled) request.ReadWriteTimeout = -1; // added test sat 8dec2018
 					request.Headers.Add (string.Format ("If: (<{0}>)", locktoken));
 				}
 
-				foreach (string h in request.Headers) {
-					string hdr = h;
+				foreach (string hdr in request.Headers) {
 					clib.imsg("REQUEST_HEADER {0} {1}", hdr, request.Headers[hdr]);
 				}
 
@@ -503,8 +501,7 @@ if (timeout_disabled) request.ReadWriteTimeout = -1; // added test sat 8dec2018
 			// The token must be wrapped in angle brackets in the Lock-Token header.
 			headers.Add (string.Format ("Lock-Token: <{0}>", token));
 			clib.imsg ("SENDING UNLOCK {0}", token);
-			bool r = web_any ("UNLOCK", url, null, null, user, pass, out result, null, null, DateTime.Now, null, out xmlresponse, false, headers, null, 0);
-			return r;
+			return web_any ("UNLOCK", url, null, null, user, pass, out result, null, null, DateTime.Now, null, out xmlresponse, false, headers, null, 0);
 		}
 
 		// ---------------------

@@ -464,8 +464,7 @@ namespace isyncu.UI
             {
                 if (fstate == FState.good)
                 {
-                    Icon i = Properties.Resources.green;
-                    taskbar.Icon = i;               
+                    taskbar.Icon = Properties.Resources.green;
                 }
                 else
                 {
