@@ -1060,8 +1060,8 @@ namespace synclib
                 if (f.busy) return;
                 f.busy = true;
             }
-            ThreadPool.QueueUserWorkItem(new WaitCallback(w));
-            void w(Object obj) { sync_folder_thread(f); }
+            ThreadPool.QueueUserWorkItem(new WaitCallback(worker));
+            void worker(Object obj) { sync_folder_thread(f); }
         }
         // can't be in local because of ftp link requirements
         static Iface remote_choose(Folder f)
@@ -1149,7 +1149,7 @@ namespace synclib
 
             f.fix_gui = true;
             f.fix_count++;
-            lock (mylock)
+            lock (nbusy_lock)
             {
                 nbusy++;
             }
@@ -1221,7 +1221,7 @@ namespace synclib
             }
             myrmt.cleanup();
             clib.imsg("SYNC FUNCTION FINISHED");
-            lock (mylock)
+            lock (nbusy_lock)
             {
                 nbusy--;
             }
@@ -1574,7 +1574,7 @@ namespace synclib
             }
             return true;
         }
-        static string mylock = "test";
+        static string nbusy_lock = "test";
     }
 
 

@@ -29,14 +29,14 @@ namespace synclib
 
         public Tree clone()
         {
-            Tree newa = new Tree();
+            Tree copy = new Tree();
 
             lock (tree)
             {
                 foreach (KeyValuePair<string, Finfo> f in tree)
-                    newa.add(f.Value);
+                    copy.add(f.Value);
             }
-            return newa;
+            return copy;
         }
 
         public void delete(string key)

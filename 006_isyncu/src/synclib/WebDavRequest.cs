@@ -371,8 +371,8 @@ if (timeout_disabled) request.ReadWriteTimeout = -1; // added test sat 8dec2018
 						string r = rsp.GetResponseHeader ("DAV");
 						if (r == null || r.Length == 0)
 							dav_response = false;
-					} catch (Exception ex9) {
-						clib.imsg ("Exception in webexception {0} {1}", ex9.Message, ex9.ToString());
+					} catch (Exception ex) {
+						clib.imsg ("Exception in webexception {0} {1}", ex.Message, ex.ToString());
 					}
 				}
 				clib.imsg ("Idle time {0}, timeout was {1}", start.Subtract (DateTime.Now), timeout);

@@ -16,7 +16,7 @@ namespace isyncu.UI
         private static bool first_time = true;
         private synclib.FState barstate = synclib.FState.bad;
 
-        static Log xlog = null;
+        static Log log_window = null;
         public Mainform()
         {
             this.Font = SystemFonts.MessageBoxFont;
@@ -96,15 +96,15 @@ namespace isyncu.UI
         }
 
         /// <summary>
-        /// There is only ever one Log window; xlog is never cleared, so later calls do nothing even
+        /// There is only ever one Log window; log_window is never cleared, so later calls do nothing even
         /// after that window is closed.
         /// </summary>
         public static void open_log_window()
         {
-            if (xlog == null)
+            if (log_window == null)
             {
-                xlog = new Log();
-                xlog.Show();
+                log_window = new Log();
+                log_window.Show();
             }
         }
 
