@@ -1127,8 +1127,8 @@ namespace synclib
             Iface myrmt = remote_choose(f);
             f.oldlcl = new OldIdx(f.url, "lcl", f.user); // last lcl file sync
             f.oldrmt = new OldIdx(f.url, "rmt", f.user); // last svr file sync
-            f.uploading = new OldIdx(f.url, "up", f.user); // last svr file sync
-            f.downloading = new OldIdx(f.url, "down", f.user); // last svr file sync
+            f.uploading = new OldIdx(f.url, "up", f.user); // "up" index: loaded, not read by the sync
+            f.downloading = new OldIdx(f.url, "down", f.user); // "down" index: loaded, not read by the sync
 
             f.last_sync = DateTime.Now;
             if (!is_online)
