@@ -119,7 +119,7 @@ namespace isyncu
 			alert.AddButton ("Use Unique Name");
 			alert.AddButton ("Cancel");
 			alert.AddButton ("Merge folders");
-			alert.BeginSheet (View.Window, this, new Selector ("alertDidEnd:returnCode:contextInfo:"), new IntPtr (0));
+			alert.BeginSheet (View.Window, this, new Selector ("alertDidEnd:returnCode:contextInfo:"), IntPtr.Zero);
 		}
 
 		[Export ("alertDidEnd:returnCode:contextInfo:")]
