@@ -49,7 +49,7 @@ namespace BatchPDFCommand.Core
                 // This is the digit count of the number of output files, so names sort in order.
                 // For example, 250 pages at step 10 give 25 files, 2 digits, "Report - 01.pdf". A
                 // step of 0 or less never finishes.
-                var totalDigits = (int)Math.Floor(Math.Log10(Math.Ceiling((double)totalPages / (double)step))) + 1;
+                var totalDigits = (int)Math.Floor(Math.Log10(Math.Ceiling((double)totalPages / step))) + 1;
                 var numberFormat = "D" + totalDigits;
 
                 int start = 1;

@@ -49,7 +49,7 @@ namespace BatchPDFCommand.Core
 					appearance.SetVisibleSignature(new Rectangle(Option.X, Option.Y, Option.X + 150f, Option.Y + 50f), 1, signatureName);
 				}
 			}
-			PfxCertificate cert = (PfxCertificate)Option.Certificate;
+			PfxCertificate cert = Option.Certificate;
 			IExternalSignature pks = new PrivateKeySignature(cert.PrivateKey, "SHA-256");
 			// SHA-256, detached CMS, with no CRL, OCSP or timestamp. An estimated size of 0 lets
 			// iText choose the reserved space.
