@@ -47,12 +47,12 @@ namespace BatchPDFCommand.Core
                 _elementSize = ElementSize;
 
                 var stream = new MemoryStream();
-                var doc1 = new Document(_elementSize, 0, 0, 0, 0);
-                PdfWriter writer = PdfWriter.GetInstance(doc1, stream);
-                doc1.Open();
+                var document = new Document(_elementSize, 0, 0, 0, 0);
+                PdfWriter writer = PdfWriter.GetInstance(document, stream);
+                document.Open();
 
-                DrawMark(writer, doc1);
-                doc1.Close();
+                DrawMark(writer, document);
+                document.Close();
 
                 // Here, must copy the memory array out
                 _markPageData = stream.ToArray();
@@ -61,8 +61,8 @@ namespace BatchPDFCommand.Core
 
             // A new reader is needed for each call because an imported page is tied to the stamper
             // that imported it.
-            var reader1 = new PdfReader(_markPageData);
-            var page = Stamper.GetImportedPage(reader1, 1);
+            var reader = new PdfReader(_markPageData);
+            var page = Stamper.GetImportedPage(reader, 1);
 
             return page;
         }
