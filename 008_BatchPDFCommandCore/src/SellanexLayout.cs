@@ -89,7 +89,7 @@ namespace BatchPDFCommand.Core
             {
                 None,
                 Left,
-                Rigtht,
+                Right,
                 Center,
                 Top,
                 Bottom,
@@ -113,7 +113,7 @@ namespace BatchPDFCommand.Core
                 {
                     case LocationType.Left:
                         return pageSize.Width * HorizontalMarginRatio;
-                    case LocationType.Rigtht:
+                    case LocationType.Right:
                         return pageSize.Width - elementSize.Width - pageSize.Width * HorizontalMarginRatio;
                     case LocationType.Center:
                         return pageSize.Width / 2 - elementSize.Width / 2;
@@ -173,7 +173,7 @@ namespace BatchPDFCommand.Core
                         return LocationType.Left;
                     case SellanexLayoutKind.UpperRight:
                     case SellanexLayoutKind.LowerRight:
-                        return LocationType.Rigtht;
+                        return LocationType.Right;
                     case SellanexLayoutKind.UpperMiddle:
                     case SellanexLayoutKind.LowerMiddle:
                     case SellanexLayoutKind.Center:

@@ -122,8 +122,8 @@ namespace BatchPDFCommand.Core
         public static void DrawTextOntoPdfCanvas(PdfContentByte canvas, string[] lines, Font font, float lineSpacing, bool alignCenterVertically)
         {
             // The lines are reversed because y grows upward from the bottom of the mark.
-            string[] linesReveresed = Enumerable.Reverse(lines).ToArray();
-            Rectangle[] sizes = linesReveresed.Select(line => MeasureLineText(font, line)).ToArray();
+            string[] linesReversed = Enumerable.Reverse(lines).ToArray();
+            Rectangle[] sizes = linesReversed.Select(line => MeasureLineText(font, line)).ToArray();
             float maxLineWidth = sizes.Max(size => size.Width);
             
             canvas.SaveState();
@@ -145,7 +145,7 @@ namespace BatchPDFCommand.Core
             #endregion
 
 
-            foreach (var line in linesReveresed)
+            foreach (var line in linesReversed)
             {
                 Rectangle lineSize = sizes[index];
                 float x = (alignCenterVertically) ? (maxLineWidth - lineSize.Width) / 2 : 0;

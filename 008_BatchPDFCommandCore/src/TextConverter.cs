@@ -14,13 +14,13 @@ namespace BatchPDFCommand.Core
 			string sourceFile = WorkItem.Source;
 			string destFile = WorkItem.Destination;
 			Helper.VerifyItem(sourceFile, ref destFile);
-			Encoding readEndcoding = null;
+			Encoding readEncoding = null;
 			string enc = Option.Encoding;
 			if (enc.IsNullOrEmpty())
 			{
 				using (FileStream fs = File.OpenRead(sourceFile))
 				{
-					readEndcoding = DetectEncoding(fs);
+					readEncoding = DetectEncoding(fs);
 				}
 			}
 			else
@@ -30,15 +30,15 @@ namespace BatchPDFCommand.Core
 				int? codepage = enc.ParseInt();
 				if (codepage != null)
 				{
-					readEndcoding = Encoding.GetEncoding(codepage.Value);
+					readEncoding = Encoding.GetEncoding(codepage.Value);
 				}
 				else
 				{
-					readEndcoding = Encoding.GetEncoding(enc);
+					readEncoding = Encoding.GetEncoding(enc);
 				}
 			}
-			// A byte order mark in the file still overrides readEndcoding in StreamReader.
-			using (StreamReader reader = new StreamReader(sourceFile, readEndcoding))
+			// A byte order mark in the file still overrides readEncoding in StreamReader.
+			using (StreamReader reader = new StreamReader(sourceFile, readEncoding))
 			{
 				// Converter is static and shared, so these settings are written immediately before
 				// each Convert call.
