@@ -101,8 +101,7 @@ namespace BatchPDFCommand.Core
                 // Only the reader is closed in the finally block, not this stream directly.
                 var stream = File.OpenRead(pdfFileName);
                 reader = new PdfReader(stream);
-                var count = reader.NumberOfPages;
-                return count;
+                return reader.NumberOfPages;
             }
             catch
             {
@@ -191,9 +190,7 @@ namespace BatchPDFCommand.Core
             float maxLineWidth = sizes.Max(size => size.Width);
             float totalHeight = sizes.Sum(size => size.Height) + (lines.Length + 1) * lineSpacing;
 
-            var result = new Rectangle(maxLineWidth, totalHeight);
-
-            return result;
+            return new Rectangle(maxLineWidth, totalHeight);
         }
 
         /// <summary>
@@ -215,8 +212,7 @@ namespace BatchPDFCommand.Core
 
         private static PdfArray GetXBox(PdfDictionary page, PdfName boxName)
         {
-            var box = page.GetAsArray(boxName);
-            return box;
+            return page.GetAsArray(boxName);
         }
 
         private static Rectangle GetRectFromBox(PdfArray box)

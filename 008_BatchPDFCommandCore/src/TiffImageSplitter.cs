@@ -21,9 +21,7 @@ namespace BatchPDFCommand.Core
 		
 		public static int GetPageCount(Image img)
 		{
-			int retval = -1;
-			retval =img.GetFrameCount(FrameDimension.Page);
-			return retval;
+			return img.GetFrameCount(FrameDimension.Page);
 		}
 
 		public static MemoryStream GetTiffImage(string sourceFile, int pageNumber)
