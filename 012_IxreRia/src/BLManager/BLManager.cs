@@ -1162,12 +1162,12 @@ namespace IxreRia.BLManager
                     OnReloadMappingsEvent(false);
                 }
 
-                foreach (Mapping mapping in UserProfile.Profile.HotKeyLayers[((DriverCommunication.SSShiftFunctionKeyID)key).LayerNr])
+                foreach (Mapping mapping in UserProfile.Profile.HotKeyLayers[key.LayerNr])
                 {
                     // Converts the position back to its HID to find mappings bound to the recorded
                     // key, then selects them in the UI. Hotkeys of a device without hotkey hotspots
                     // have no HID.
-                    if (mapping.HID != null && mapping.HID.Contains(PositionToHID[((DriverCommunication.SSShiftFunctionKeyID)key).KeyNr]))
+                    if (mapping.HID != null && mapping.HID.Contains(PositionToHID[key.KeyNr]))
                     {
                         if (OnSelectActionEvent != null)
                         {
@@ -1515,7 +1515,7 @@ namespace IxreRia.BLManager
                 hk.Action.ID = (Guid)rdr["ActionID"];
                 hk.Action.State = ActionStateEnum.User;
                 hk.Action.Name = (string)rdr["Name"];
-                hk.Action.ActionLists = (ActionListCollection)ActionListCollection.Deserialize((byte[])rdr["Actions"]);
+                hk.Action.ActionLists = ActionListCollection.Deserialize((byte[])rdr["Actions"]);
                 hk.Action.ToolTip = rdr["ToolTip"] as string;
 
                 field = rdr["BackColor"];

@@ -161,12 +161,12 @@ namespace IxreRia.CommunicationsManager
                         uint hidId = key.KeyNr;
                         uint page = HIDChecker.GetPage(key.KeyNr);
                         string keyName = HardcodedHIDNames.GetName(new KeyIdentified(page,hidId));
-                        list.Add(new KeyboardAction(page, (uint)key.KeyNr, key.IsPress, keyName, false));
+                        list.Add(new KeyboardAction(page, key.KeyNr, key.IsPress, keyName, false));
                     }
                     else if (action is Delay)
                     {
                         Delay delay = (Delay)action;
-                        list.Add(new DelayAction((uint)delay.Lenght));
+                        list.Add(new DelayAction(delay.Lenght));
                     }
                     else
                     {

@@ -953,7 +953,7 @@ namespace IxreRia.CommunicationsManager
                 string sid = MakeFullSID(dev);
                 // Keyset ID 0 means the cover was removed, and it is reported as the device
                 // disconnecting.
-                if (KeysetID == (uint)zBoardEmptyCoverID)
+                if (KeysetID == zBoardEmptyCoverID)
                     this.FireDeviceStateChangeEvent(sid, ConnectedDevice.State.Disconnected, ConnectedDevice.State.Connected);
                 else
                     this.FireDeviceStateChangeEvent(sid, ConnectedDevice.State.Connected, ConnectedDevice.State.Disconnected);
@@ -2046,7 +2046,7 @@ namespace IxreRia.CommunicationsManager
                 {
                     uint eventIndex;
                     uint eventType;
-                    if (ConvertHIDTOEventIndexAndType((uint)singleKeyMapPress.HidId, (int)singleKeyMapPress.HidPage, out eventIndex, out eventType))
+                    if (ConvertHIDTOEventIndexAndType(singleKeyMapPress.HidId, (int)singleKeyMapPress.HidPage, out eventIndex, out eventType))
                     {
                         eventIndex = EventTypeToFunction(eventIndex);
                         return new X2KeyButtonMapping(buttonIndex, eventIndex, eventType);
@@ -2227,7 +2227,7 @@ namespace IxreRia.CommunicationsManager
             {
                 var ka = a as KeyboardAction;
                 uint eventIndex, eventType;
-                if (ConvertHIDTOEventIndexAndType((uint)ka.HidId, (int)ka.HidPage, out eventIndex, out eventType))
+                if (ConvertHIDTOEventIndexAndType(ka.HidId, (int)ka.HidPage, out eventIndex, out eventType))
                 {
                     // A make value of 0 marks a press and 1 marks a release; Convert(X2Macro)
                     // reads the value back the same way through ev.Make == 0.

@@ -44,7 +44,7 @@ namespace IxreRia.Devices
             // as a no-op.
             switch (presetID)
             {
-                case (Int32)0:
+                case 0:
                     // This layout lists no right joystick hotspots, so applying it leaves whatever
                     // actions those hotspots already had.
                     presetResult.PresetMappings =
@@ -78,7 +78,7 @@ namespace IxreRia.Devices
                     presetResult.Settings.RightJoystickType = 3;
                     presetResult.Settings.RightAccelerationMode = 2;
                     return presetResult;
-                case (Int32)1:
+                case 1:
                     // Unlike the shooter layout, every right joystick direction is listed here and
                     // set to "Disabled Key".
                     presetResult.PresetMappings =
@@ -118,7 +118,7 @@ namespace IxreRia.Devices
                     presetResult.Settings.LeftJoystickAutoCorners = true;
                     presetResult.Settings.RightJoystickType = 3;
                     return presetResult;
-                case (Int32)2:
+                case 2:
                     presetResult.PresetMappings =
                             new Dictionary<Guid, string>
                                     {
@@ -158,7 +158,7 @@ namespace IxreRia.Devices
                     // stick's directions carry key actions.
                     presetResult.Settings.RightJoystickType = 1;
                     return presetResult;
-                case (Int32)3:
+                case 3:
                     presetResult.PresetMappings =
                             new Dictionary<Guid, string>
                                     {
