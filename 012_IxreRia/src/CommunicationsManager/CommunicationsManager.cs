@@ -988,10 +988,10 @@ namespace IxreRia.CommunicationsManager
             // All four events use HID usage page 0x07 (keyboard). The press order is E3 then 19,
             // and the releases come in the reverse order, 19 then E3. The name strings do not
             // match the codes on the release lines.
-            shortcut.Add(new KeyboardAction((uint)0x07, 0xE3, true, "Win (Apple key)", false));
-            shortcut.Add(new KeyboardAction((uint)0x07, 0x19, true, "V", false));
-            shortcut.Add(new KeyboardAction((uint)0x07, 0x19, false, "Win (Apple key)", false));
-            shortcut.Add(new KeyboardAction((uint)0x07, 0xE3, false, "V", false));
+            shortcut.Add(new KeyboardAction(HardcodedHIDNames.KeyboardPage, 0xE3, true, "Win (Apple key)", false));
+            shortcut.Add(new KeyboardAction(HardcodedHIDNames.KeyboardPage, 0x19, true, "V", false));
+            shortcut.Add(new KeyboardAction(HardcodedHIDNames.KeyboardPage, 0x19, false, "Win (Apple key)", false));
+            shortcut.Add(new KeyboardAction(HardcodedHIDNames.KeyboardPage, 0xE3, false, "V", false));
             actions = CombineActionLists(actions, action.StartKey);
             // Each delay is cloned, so the combined list never holds the same action object twice.
             actions = CombineActionLists(actions, delayAction.Clone());

@@ -424,7 +424,7 @@ namespace IxreRia.CommunicationsManager
             // only when a page 7 key was remapped to the consumer page 0xC using the table. A
             // table entry of ignoreKeyCode (0) then yields 0, so the caller reports the key as
             // ignored.
-            if (UsagePage != 0x7)
+            if (UsagePage != HardcodedHIDNames.KeyboardPage)
                 return true;
 
             if (zboardMMToHIDValues.ContainsKey(UsageID))
@@ -724,7 +724,7 @@ namespace IxreRia.CommunicationsManager
                // In the armed states, any key other than a page 7 hotkey cancels recording.
                if (currentRecordState != RecordState.None)
                 {
-                    if (UsagePage == 0x07)
+                    if (UsagePage == HardcodedHIDNames.KeyboardPage)
                     {
                         if (!hotkeysToFunction.ContainsKey(UsageID))
                             SetNewRecordingState(RecordState.None);
