@@ -1490,26 +1490,12 @@ namespace IxreRia.CommunicationsManager
                 {
                     if (isSingleKeyMapping)
                     {
-                        var result1 = dev.Handle;
-                        var result2 = overrideAlternator;
-                        var result3 =  (uint)map.Page;
-                        var result4 = (uint)map.HID[j];
-                        var result5 = true;
-                        var result6 = singleKeyMapPress.HidPage;
-                        var result7 = singleKeyMapPress.HidId;
-                        var result8 = true;
-
                         // Single key mappings bypass action lists and are written as direct press
                         // and release remaps, which keeps them out of the driver's action list
                         // table.
-                        busDriver.SetDeviceEntryDirect(result1, result2, result3, result4, result5, result6, result7, result8);
+                        busDriver.SetDeviceEntryDirect(dev.Handle, overrideAlternator, (uint)map.Page, (uint)map.HID[j], true, singleKeyMapPress.HidPage, singleKeyMapPress.HidId, true);
 
-                        result5 = false;
-                        result6 = singleKeyMapRelease.HidPage;
-                        result7 = singleKeyMapRelease.HidId;
-                        result8 = false;
-
-                        busDriver.SetDeviceEntryDirect(result1, result2, result3, result4, result5, result6, result7, result8);
+                        busDriver.SetDeviceEntryDirect(dev.Handle, overrideAlternator, (uint)map.Page, (uint)map.HID[j], false, singleKeyMapRelease.HidPage, singleKeyMapRelease.HidId, false);
                     }
                     else
                     {
