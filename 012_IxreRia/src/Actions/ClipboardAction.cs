@@ -109,18 +109,18 @@ namespace IxreRia.Actions
             if(MyType != action.MyType)
                 return false;
 
-            var equey = (ClipboardAction)action;
-            if(Id != equey.Id)
+            var clipboardAction = (ClipboardAction)action;
+            if(Id != clipboardAction.Id)
                 return false;
-            if(Command != equey.Command)
+            if(Command != clipboardAction.Command)
                 return false;
-            if((StartKey != equey.StartKey))
+            if((StartKey != clipboardAction.StartKey))
                 return false;
-            if((EndKey != equey.EndKey))
+            if((EndKey != clipboardAction.EndKey))
                 return false;
-            if(Delay != equey.Delay)
+            if(Delay != clipboardAction.Delay)
                 return false;
-            if(ExecuteWithNext != equey.ExecuteWithNext)
+            if(ExecuteWithNext != clipboardAction.ExecuteWithNext)
                 return false;
             return true;
         }

@@ -546,14 +546,14 @@ namespace IxreRia.BLManager
 
         public static void ReadDeviceMacros(string devId)
         {
-            var singeledkeyDictionary = ComsManager.EnumerateDeviceFunctionKeys(devId);
+            var functionKeys = ComsManager.EnumerateDeviceFunctionKeys(devId);
 
-            if (singeledkeyDictionary == null)
+            if (functionKeys == null)
             {
                 return;
             }
 
-            foreach (var item in singeledkeyDictionary)
+            foreach (var item in functionKeys)
             {
                 foreach (HotKey hotKey in HotKeys)
                 {

@@ -524,8 +524,8 @@ namespace IxreRia.CommunicationsManager
                             // LEDs for the old layer are restored before the new layer is set. The
                             // record LED chosen for the new layer is then lit only while recording
                             // is active.
-                            var layeGotChanged = recordingToLayer != sw.Layer;
-                            if (layeGotChanged)
+                            var layerChanged = recordingToLayer != sw.Layer;
+                            if (layerChanged)
                             {
                                 RestoreLedState();
                             }
@@ -533,7 +533,7 @@ namespace IxreRia.CommunicationsManager
                             recordingToLayer = sw.Layer;
                             SetDeviceHotKeyLayer(sw.Layer);
 
-                            if (layeGotChanged)
+                            if (layerChanged)
                             {
                                 if (currentRecordState != RecordState.None)
                                 {
@@ -1543,7 +1543,7 @@ namespace IxreRia.CommunicationsManager
             var combined = actionListCollection.Combine();
 
             int nofKeys = 0;
-            int nofDleays = 0;
+            int nofDelays = 0;
             press = null;
             release = null;
 
@@ -1580,9 +1580,9 @@ namespace IxreRia.CommunicationsManager
                 else
                     if (exec is Actions.DelayAction)
                     {
-                        nofDleays++;
+                        nofDelays++;
 
-                        if (nofDleays > 1)
+                        if (nofDelays > 1)
                             return false;
                     }
                     else

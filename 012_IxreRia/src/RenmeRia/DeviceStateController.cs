@@ -42,17 +42,17 @@ namespace RenmeRia
             try
             {
                 uint batteryStatus = 0;
-                uint chareStatus = 0;
-                BusDriverWrapper.BusDriverInstance.WoWWirelessGetBatteryParams(ref chareStatus, ref batteryStatus);
+                uint chargingMode = 0;
+                BusDriverWrapper.BusDriverInstance.WoWWirelessGetBatteryParams(ref chargingMode, ref batteryStatus);
                 Thread.Sleep(50);
                 int wireless = 0;
                 int charging = 0;
                 BusDriverWrapper.BusDriverInstance.WoWWirelessGetWirelessParams(ref wireless, ref charging);
 
-                SystemOutput.WriteLine("Battery {0} {1}", batteryStatus, chareStatus);
+                SystemOutput.WriteLine("Battery {0} {1}", batteryStatus, chargingMode);
                 SystemOutput.WriteLine("Wireless {0} {1}", wireless, charging);
 
-                var newBatteryArgs = new BatterStateEventArgs(chareStatus, batteryStatus);
+                var newBatteryArgs = new BatterStateEventArgs(chargingMode, batteryStatus);
                 if(newBatteryArgs.Equals(oldBatteryArgs))
                     return;
                 if(WoWBatteryStateEvent != null)

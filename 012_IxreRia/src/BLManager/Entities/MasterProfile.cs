@@ -432,8 +432,8 @@ namespace IxreRia.BLManager.Entities
                 {
                     // A new record gets a unique name, trying up to 100 times; null means none was
                     // found and the save is abandoned.
-                    string na = BLManager.GetUniqueMasterProfileName(_name, 100);
-                    if (na == null)
+                    string uniqueName = BLManager.GetUniqueMasterProfileName(_name, 100);
+                    if (uniqueName == null)
                     {
                         if (!alreadyInTransaction)
                         {
@@ -441,7 +441,7 @@ namespace IxreRia.BLManager.Entities
                         }
                         return false;
                     }
-                    _name = na;
+                    _name = uniqueName;
 
                     parms = new SQLiteParameter[] { 
                         new SQLiteParameter("@id", _id),
@@ -477,8 +477,8 @@ namespace IxreRia.BLManager.Entities
 
                     if (((string)otherName).ToLowerInvariant() != _name.ToLowerInvariant())
                     {
-                        string na = BLManager.GetUniqueMasterProfileName(_name, 100);
-                        if (na == null)
+                        string uniqueName = BLManager.GetUniqueMasterProfileName(_name, 100);
+                        if (uniqueName == null)
                         {
                             if (!alreadyInTransaction)
                             {
@@ -486,7 +486,7 @@ namespace IxreRia.BLManager.Entities
                             }
                             return false;
                         }
-                        _name = na;
+                        _name = uniqueName;
                     }
 
 
@@ -713,7 +713,7 @@ namespace IxreRia.BLManager.Entities
                 }
                 // Hot-key entries are collected only for devices whose physical id starts with
                 // this prefix; for any other device an empty dictionary is sent.
-                Dictionary<Mapping, Guid> mrHKs = new Dictionary<Mapping, Guid>();
+                Dictionary<Mapping, Guid> hotkeyMacroIds = new Dictionary<Mapping, Guid>();
 
                 if (dev.PhysicalID.StartsWith("VID_1038&PID_1100", StringComparison.InvariantCultureIgnoreCase))
                 {
@@ -730,16 +730,16 @@ namespace IxreRia.BLManager.Entities
 
                         foreach (Mapping m in p.HotKeyLayers[layer.Key])
                         {
-                            Guid mr = p.getHotKeyMacroID(BLManager.HIDToPosition[m.HID[0]], m.Alternator);
+                            Guid macroId = p.getHotKeyMacroID(BLManager.HIDToPosition[m.HID[0]], m.Alternator);
 
-                            if (mr != Guid.Empty)
+                            if (macroId != Guid.Empty)
                             {
-                                mrHKs.Add(m, mr);
+                                hotkeyMacroIds.Add(m, macroId);
                             }
                             else
                             {
                                 // No macro to link, create a dummy entry
-                                mrHKs.Add(m, new Guid("ffffffffffffffffffffffffffffffff"));
+                                hotkeyMacroIds.Add(m, new Guid("ffffffffffffffffffffffffffffffff"));
                             }
                         }
                     }
@@ -751,7 +751,7 @@ namespace IxreRia.BLManager.Entities
                     p.StartupAction,
                     new List<CustomTrigger>(p.CustomTriggers),
                     mps,
-                    mrHKs,
+                    hotkeyMacroIds,
                     p.Settings,
                     p.IsInGameMode));
             }

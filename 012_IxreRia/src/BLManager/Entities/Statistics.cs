@@ -347,14 +347,14 @@ namespace IxreRia.BLManager.Entities
                 ev.TimeStamp = (int)rdr["Timestamp"];
                 // HardwareID and the custom trigger ID are not stored, so reloaded events have a
                 // null HardwareID and an empty trigger ID.
-                object tempo = rdr["HID"];
-                ev.HID = tempo != DBNull.Value ? (int)tempo : 0;
-                tempo = rdr["Page"];
-                ev.Page = tempo != DBNull.Value ? (int)tempo : 0;
-                tempo = rdr["GenericName"];
-                ev.GenericName = tempo != DBNull.Value ? (string)tempo : null;
-                tempo = rdr["CustomTriggerName"];
-                ev.CustomTriggerName = tempo != DBNull.Value ? (string)tempo : null;
+                object value = rdr["HID"];
+                ev.HID = value != DBNull.Value ? (int)value : 0;
+                value = rdr["Page"];
+                ev.Page = value != DBNull.Value ? (int)value : 0;
+                value = rdr["GenericName"];
+                ev.GenericName = value != DBNull.Value ? (string)value : null;
+                value = rdr["CustomTriggerName"];
+                ev.CustomTriggerName = value != DBNull.Value ? (string)value : null;
                 _data.Add(ev);
             }
             rdr.Close();
