@@ -1722,7 +1722,7 @@ namespace IxreRia.CommunicationsManager
         private ActionList MakeActionListOneHID(uint i, bool press)
         {
             ActionList list = new ActionList();
-            list.Add(new KeyboardAction(7, i, press, string.Empty, false));
+            list.Add(new KeyboardAction(HardcodedHIDNames.KeyboardPage, i, press, string.Empty, false));
             return list;
         }
         #endregion
@@ -1894,7 +1894,7 @@ namespace IxreRia.CommunicationsManager
             // entry; the release side stays cleared.
             for (uint shift = 0; shift < maxAlternatorLayersInDriver; shift++)
             {
-                uint page = 7;
+                uint page = HardcodedHIDNames.KeyboardPage;
                 busDriver.ClearDeviceEntry(dev.Handle, shift, page, key, true);
                 busDriver.ClearDeviceEntry(dev.Handle, shift, page, key, false);
                 busDriver.SetDeviceEntry(dev.Handle, shift, page, key, true, listHandle);
@@ -2087,7 +2087,7 @@ namespace IxreRia.CommunicationsManager
             scanCode = 0;
             function = 0;
 
-            if (page == 0x7)
+            if (page == HardcodedHIDNames.KeyboardPage)
             {
                 function = 1;
                 scanCode = hid;
@@ -2317,7 +2317,7 @@ namespace IxreRia.CommunicationsManager
                 {
                     var kba = action as KeyboardAction;
 
-                    if( kba.HidPage == 7)
+                    if( kba.HidPage == HardcodedHIDNames.KeyboardPage)
                         return true;
                     else
                         if (kba.HidPage == 9)
@@ -2374,7 +2374,7 @@ namespace IxreRia.CommunicationsManager
             // any other type is skipped by the caller.
             if (ev.EventType == 1)
             {
-                return new KeyIdentified(7, ev.Action);
+                return new KeyIdentified(HardcodedHIDNames.KeyboardPage, ev.Action);
             }
              else if(ev.EventType == 16)
             {
