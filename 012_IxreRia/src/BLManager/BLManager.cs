@@ -1286,8 +1286,7 @@ namespace IxreRia.BLManager
             }
 
             // we find a unique name
-            string returned = BLManager.GetUniqueProfileName(baseName, maxLength, nameList, 1);
-            return returned;
+            return BLManager.GetUniqueProfileName(baseName, maxLength, nameList, 1);
         }
 
         internal static string GetUniqueProfileName(string baseName, int maxLength, List<string> lst, int startIndex)
@@ -1342,8 +1341,7 @@ namespace IxreRia.BLManager
             }
 
             // we find a unique name
-            string returned = BLManager.GetUniqueMasterProfileName(baseName, maxLength, nameList, 1);
-            return returned;
+            return BLManager.GetUniqueMasterProfileName(baseName, maxLength, nameList, 1);
         }
 
         private static string GetUniqueMasterProfileName(string baseName, int maxLength, List<string> lst, int startIndex)
@@ -1451,8 +1449,7 @@ namespace IxreRia.BLManager
 
         private static List<DeviceInfoStruct> getAvailableDevices()
         {
-            List<DeviceInfoStruct> retval = Device.loadDevicesFromDB();
-            return retval;
+            return Device.loadDevicesFromDB();
         }
 
         public static MasterProfile UserProfile { get; set; }

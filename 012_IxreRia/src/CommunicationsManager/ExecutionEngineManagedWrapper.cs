@@ -2262,15 +2262,13 @@ namespace IxreRia.CommunicationsManager
         internal Dictionary<uint, ProfileMapping> X2LoadMappings(uint nr)
         {
             var loaded = busDriver.X2LoadMappings(nr - 1);
-            var converted = Convert(loaded);
-            return converted;
+            return Convert(loaded);
         }
 
         internal System.Collections.Generic.Dictionary<uint, ProfileMapping> MLGLoadMappings(uint nr)
         {
             var loaded = busDriver.MLGLoadMappings(nr - 1);
-            var converted = Convert(loaded);
-            return converted;
+            return Convert(loaded);
         }
 
 
