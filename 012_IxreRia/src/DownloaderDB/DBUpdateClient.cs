@@ -137,9 +137,9 @@ namespace IxreRia.DownloaderDB
 
         public static bool HasNewVersions(List<ItemVersion> latest, List<ItemVersion> local)
         {
-            foreach (ItemVersion item1 in latest)
+            foreach (ItemVersion latestItem in latest)
             {
-                if (NeedsUpdate(item1, local))
+                if (NeedsUpdate(latestItem, local))
                 {
                     return true;
                 }
@@ -185,10 +185,10 @@ namespace IxreRia.DownloaderDB
         public static bool DownloadUpdate(OnProgress onProgress)
         {
             string tempDir = GetTempDirectory();
-            string ver = Path.Combine(tempDir, versionsFileName);
-            var md = DownloadVersionFile(ver);
+            string versionFile = Path.Combine(tempDir, versionsFileName);
+            var metadata = DownloadVersionFile(versionFile);
 
-            if (md == null)
+            if (metadata == null)
             {
                 return false;
             }
@@ -263,11 +263,11 @@ namespace IxreRia.DownloaderDB
                         int currentLength = input.ReadInt32();
 
                         byte[] currentRead = input.ReadBytes(currentLength);
-                        long valDb = input.ReadInt64();
+                        long storedCRC = input.ReadInt64();
 
                         long computedCRC = ComputeCRC(currentRead);
 
-                        if (valDb != computedCRC)
+                        if (storedCRC != computedCRC)
                         {
                             throw new Exception("CRC has error. Transmission was corrupted.");
                         }
@@ -296,24 +296,24 @@ namespace IxreRia.DownloaderDB
 
         private static long ComputeCRC(byte[] val)
         {
-            long crc32Table = 0;
+            long crc = 0;
 
             const UInt32 poly = 4225;
 
             foreach (byte b in val)
             {
-                UInt32 temp1 = (UInt32)(crc32Table >> 4);
+                UInt32 shifted = (UInt32)(crc >> 4);
 
-                UInt32 temp2 = (UInt32)((crc32Table ^ b) & 0x0f);
-                crc32Table = (temp1 ^ (temp2 * poly));
+                UInt32 nibble = (UInt32)((crc ^ b) & 0x0f);
+                crc = (shifted ^ (nibble * poly));
 
-                temp1 = (UInt32)(crc32Table >> 4);
+                shifted = (UInt32)(crc >> 4);
 
-                temp2 = (UInt32)((crc32Table ^ (b >> 4)) & 0x0f);
-                crc32Table = (temp1 ^ (temp2 * poly));
+                nibble = (UInt32)((crc ^ (b >> 4)) & 0x0f);
+                crc = (shifted ^ (nibble * poly));
             }
 
-            return crc32Table;
+            return crc;
         }
         
         private static bool WriteUpdate(OnProgress onProgress, string toDatabaseFile,
