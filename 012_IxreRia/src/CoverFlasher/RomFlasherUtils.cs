@@ -105,7 +105,7 @@ namespace IxreRia.CoverFlasher
             }
            
             List<UInt32> outdatedDevices = GetOutdatedDevices();
-            bool iFlashingFailed = false;
+            bool flashingFailed = false;
             // Set before the empty-list check, so it stays true even on that early return.
             BusDriverWrapper.IsFlashed = true;
             if (outdatedDevices.Count <= 0)
@@ -138,9 +138,9 @@ namespace IxreRia.CoverFlasher
                     // finished on the dispatcher's thread.
                     d.Invoke(DispatcherPriority.Normal, (Action)InnerReconnect);
 
-                    iFlashingFailed |= CheckIfUpgradeFailed();
+                    flashingFailed |= CheckIfUpgradeFailed();
                 }
-                return !iFlashingFailed;
+                return !flashingFailed;
             }
         }
 
@@ -170,9 +170,9 @@ namespace IxreRia.CoverFlasher
 
         private static Boolean CheckIfUpgradeFailed()
         {
-            bool iHaveFailed = false;
+            bool failed = false;
 
-            return iHaveFailed;
+            return failed;
         }
         #endregion
 
