@@ -72,7 +72,7 @@ namespace IxreRia.CoverFlasher
 
                 try
                 {
-                    Process fixProcess = Process.Start(UpgradeFixTool);
+                    Process.Start(UpgradeFixTool);
                 }
                 catch (Exception ex)
                 {
