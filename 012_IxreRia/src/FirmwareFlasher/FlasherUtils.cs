@@ -45,8 +45,7 @@ namespace IxreRia.FirmwareFlasher
             // firmware images.
             String allSetupsFolder = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), SteelSeriesSubfolderInAppData);
 
-            String assemblyFolder = Path.Combine(allSetupsFolder, FirmwareFolder); 
-            return assemblyFolder;
+            return Path.Combine(allSetupsFolder, FirmwareFolder);
         }
 
         /// <summary>
@@ -150,7 +149,7 @@ namespace IxreRia.FirmwareFlasher
                 {
                     // The tool is found by its bare file name; any launch failure is logged and
                     // reported instead of thrown.
-                    Process p = Process.Start(UpgradeFixTool);
+                    Process.Start(UpgradeFixTool);
                 }
                 catch (Exception ex)
                 {
