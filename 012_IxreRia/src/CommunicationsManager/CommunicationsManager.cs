@@ -621,9 +621,9 @@ namespace IxreRia.CommunicationsManager
             return executionEngine.Combine(actionList1, actionList2);
         }
 
-        public void ExecuteActionList(ActionList actionList, DeviceCoverID cod)
+        public void ExecuteActionList(ActionList actionList, DeviceCoverID deviceCoverID)
         {
-            executionEngine.ExecuteActionList(actionList, cod);
+            executionEngine.ExecuteActionList(actionList, deviceCoverID);
         }
 
         /// <summary>

@@ -1823,10 +1823,10 @@ namespace IxreRia.CommunicationsManager
             busDriver.ActionListExecute(actionListHandle);
         }
 
-         internal void ExecuteActionList(Actions.ActionList actionList, DeviceCoverID cod)
+         internal void ExecuteActionList(Actions.ActionList actionList, DeviceCoverID deviceCoverID)
         {
             var pl = GetActionIfIsLayerChange(actionList);
-            foreach (var dev in FilterDevices(cod))
+            foreach (var dev in FilterDevices(deviceCoverID))
             {
                 if ((dev != null) && (pl != null))
                     busDriver.SetLayerAndLed(dev.Handle, pl.LayerTo, pl.LedsOn, pl.LedsOff);
@@ -2336,11 +2336,11 @@ namespace IxreRia.CommunicationsManager
 
         }
 
-        private ActionListCollection ConvertActions(X2Macro x2Macro, X2Macro x2Macro_2)
+        private ActionListCollection ConvertActions(X2Macro pressMacro, X2Macro releaseMacro)
         {
             ActionListCollection res = new ActionListCollection();
-            res.Add(ActionListCollection.ActionListType.KeyPress, Convert(x2Macro));
-            res.Add(ActionListCollection.ActionListType.KeyRelease, Convert(x2Macro_2));
+            res.Add(ActionListCollection.ActionListType.KeyPress, Convert(pressMacro));
+            res.Add(ActionListCollection.ActionListType.KeyRelease, Convert(releaseMacro));
             return res;
         }
 
