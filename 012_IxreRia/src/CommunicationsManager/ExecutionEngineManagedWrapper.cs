@@ -1317,13 +1317,13 @@ namespace IxreRia.CommunicationsManager
                     {
                         uint rfDeviceID = device.Handle;
 
-                        var replaced_sid = busDriver.GetHardwareIDDontReplace(device.Handle);
+                        var hardwareId = busDriver.GetHardwareIDDontReplace(device.Handle);
 
                         // A WoW wireless handle stands for the base station. Its device is
                         // reported only when the base reports that the wireless device is
                         // connected, while a non-base handle always reports it. Either way the
                         // device appears at most once, after the loop.
-                        if (BusDriverWrapper.DeviceIsWoWWirelessBase(new DeviceHID(replaced_sid)))
+                        if (BusDriverWrapper.DeviceIsWoWWirelessBase(new DeviceHID(hardwareId)))
                         {
                             if (BusDriverWrapper.BusDriverInstance.GetWirelessDeviceState(rfDeviceID) == BusDriverWrapper.WirelessDeviceState.Connected)
                             {
