@@ -146,9 +146,7 @@ namespace Localization
 
             string languageFile = Path.Combine( locFolder, fileName );
 
-            Dictionary<Guid, string> dict = LoadTranslationsFromFile(languageFile);
-
-            return dict;
+            return LoadTranslationsFromFile(languageFile);
         }
 
         /// <summary>

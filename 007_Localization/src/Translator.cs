@@ -70,8 +70,7 @@ namespace Localization
         {
             if (!_TranslateFrom.ContainsKey(id))
             {
-                string key = text;
-                _TranslateFrom[id] = key;
+                _TranslateFrom[id] = text;
             }
         }
 
