@@ -76,11 +76,11 @@ namespace Localization
 
             // Matching a locale stores the key spelling, not the caller's, so later dictionary
             // lookups succeed.
-            foreach (string trial in locales)
-                foreach (string trueVal in _Localizations.Keys)
-                    if (trueVal.ToLowerInvariant() == trial.ToLowerInvariant())
+            foreach (string locale in locales)
+                foreach (string knownLocale in _Localizations.Keys)
+                    if (knownLocale.ToLowerInvariant() == locale.ToLowerInvariant())
                     {
-                        currentLocale = trueVal;
+                        currentLocale = knownLocale;
                         return;
                     }
         }
@@ -128,19 +128,19 @@ namespace Localization
             return new List<string>(_Localizations.Keys);
         }
 
-        public static Dictionary<System.Guid, string> LoadLanguage(string item)
+        public static Dictionary<System.Guid, string> LoadLanguage(string locale)
         {
             if (isInDesign)
                 return new Dictionary<Guid, string>();
 
             string dataFolder = GetDataFolder();
 
-            if (item == null)
-                item = defaultLanguageReg;
+            if (locale == null)
+                locale = defaultLanguageReg;
 
-            // A null item means "en", but any other code without a file entry makes this lookup
+            // A null locale means "en", but any other code without a file entry makes this lookup
             // throw.
-            string fileName = _Localizations[item];
+            string fileName = _Localizations[locale];
 
             string locFolder = Path.Combine( dataFolder, localizationFolder );
 
@@ -180,9 +180,9 @@ namespace Localization
 								return new Dictionary<Guid, string>();
 							}
 
-							string ws = lineWords[0];
+							string idText = lineWords[0];
 							string tagValue = lineWords[1];
-							System.Guid id = new System.Guid( ws );
+							System.Guid id = new System.Guid( idText );
 
 							// When an identifier repeats, the first occurrence is kept.
 							if (!dict.ContainsKey(id))
