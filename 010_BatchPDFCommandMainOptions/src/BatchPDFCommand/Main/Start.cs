@@ -77,8 +77,7 @@ namespace BatchPDFCommand.Main
 				// lines whole on the console.
 				lock (Locker)
 				{
-					var msg = "Start processing item " + args.Item;
-				    Console.WriteLine(msg);
+					Console.WriteLine("Start processing item " + args.Item);
 				}
 			};
 			VirtualActor.ItemFinished += (sender, args) =>
@@ -106,8 +105,7 @@ namespace BatchPDFCommand.Main
 
 		private static void PrintReport(ActionReport report)
 		{
-			var reportString = $"{report.DoneItemsCount} items done, {report.ErrorItemsCount} items failed, {report.UndoneItemsCount} items not processed";
-			Console.WriteLine(reportString);
+			Console.WriteLine($"{report.DoneItemsCount} items done, {report.ErrorItemsCount} items failed, {report.UndoneItemsCount} items not processed");
 		}
 
 		#region helpers
