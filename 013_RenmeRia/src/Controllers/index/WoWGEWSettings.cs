@@ -367,15 +367,15 @@ namespace RenmeRia.Controllers.index
             {
                 // Stored rate codes run opposite to scrollbar positions; this must stay the exact
                 // inverse of ConvertScrollbarValueToPollingRate.
-                case 1: // 125Hz
+                case 1: // 1000Hz
                     return 3;
-                case 2: // 250Hz
+                case 2: // 500Hz
                     return 2;
-                case 3: // 500Hz
+                case 3: // 250Hz
                     return 1;
-                case 4: // 1000Hz
+                case 4: // 125Hz
                     return 0;
-                default: // unknown, set to 125Hz
+                default: // unknown, set to 1000Hz
                     return 3;
             }
         }
@@ -396,15 +396,15 @@ namespace RenmeRia.Controllers.index
             {
                 // Inverse of ConvertPollingRateToScrollbarValue; any position outside 0 to 3 is
                 // saved as code 1.
-                case 0: // 1000Hz
+                case 0: // 125Hz
                     return 4;
-                case 1: // 500Hz
+                case 1: // 250Hz
                     return 3;
-                case 2: // 250Hz
+                case 2: // 500Hz
                     return 2;
-                case 3: // 125Hz
+                case 3: // 1000Hz
                     return 1;
-                default: // unknown, set to 125Hz
+                default: // unknown, set to 1000Hz
                     return 1;
             }
         }
