@@ -255,8 +255,7 @@ namespace RenmeRia.Controllers.index
 		/// </summary>
 		private int Revert(int val)
 		{
-			int invalue = 100;
-			return invalue - val;
+			return 100 - val;
 		}
 
 		/// <summary>

@@ -152,8 +152,7 @@ namespace RenmeRia.Controllers.index
 				double start = 180 / count;
 				double end = 540 / count;
 				for (int i = 0; i < _Paths.Length; i++) {
-					string newD = CreatePartOfCircle (x, y, 2, r2, start, end);
-					_Paths[i].D = newD;
+					_Paths[i].D = CreatePartOfCircle (x, y, 2, r2, start, end);
 					start = end;
 					end = end + 360 / count;	
 				}

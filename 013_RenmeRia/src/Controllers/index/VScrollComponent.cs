@@ -118,8 +118,7 @@ namespace RenmeRia.Controllers.index
             // The background covers the unfilled part, so it shrinks as the value grows: 146 at 0,
             // 0 at full range.
             int scrollBackgroundWidth = (int)Math.Round(_ScrollbarWidth - newWidth, 0);
-            int sbbvInt = scrollBackgroundWidth;
-            _ScrollBarBg.Width = sbbvInt;
+            _ScrollBarBg.Width = scrollBackgroundWidth;
         }
 
         /// <summary>
