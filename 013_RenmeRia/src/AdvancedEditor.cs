@@ -81,13 +81,13 @@ namespace RenmeRia
 		{
 			var activeWebView = this.editorWebView;
 
-			var buttonCell = activeWebView.MainFrameDocument;
+			var document = activeWebView.MainFrameDocument;
 
-            var htmlNodes = buttonCell.GetElementsByTagName("html");
+            var htmlNodes = document.GetElementsByTagName("html");
             // Assumes the document has an html element; the first one is taken.
-            var handerNodeElement = htmlNodes[0] as DomHtmlElement;
+            var htmlElement = htmlNodes[0] as DomHtmlElement;
 
-            string htmlCode = handerNodeElement.OuterHTML;
+            string htmlCode = htmlElement.OuterHTML;
 
 			return htmlCode;
 		}
@@ -97,16 +97,16 @@ namespace RenmeRia
 		/// </summary>
 		public String MakeUnique(String path, String fn, String ext)
 		{
-			String fullpath = String.Format("{0}.{1}",fn,ext);
-			var nn = Path.Combine(path, fullpath);
+			String fileName = String.Format("{0}.{1}",fn,ext);
+			var uniquePath = Path.Combine(path, fileName);
 			int cnt = 0;
-			while(File.Exists(nn))
+			while(File.Exists(uniquePath))
 			{
-				fullpath = String.Format("{0}{2}.{1}", fn, ext,cnt);
-				nn = Path.Combine(path, fullpath);
+				fileName = String.Format("{0}{2}.{1}", fn, ext,cnt);
+				uniquePath = Path.Combine(path, fileName);
 				cnt++;
 			}
-			return nn;
+			return uniquePath;
 		}
 
 		public void DumpHTMLAndShow()
@@ -153,9 +153,9 @@ namespace RenmeRia
             NSApplication.SharedApplication.RunModalForWindow(this);
 
 			visible = false;
-			var btnResP = mainWindow.GetResult();
+			var result = mainWindow.GetResult();
             // Only OK returns the edited list; Cancel or closing returns null.
-            return (btnResP == IxreRia.WPFMessageBoxResult.OK) ?  mainWindow.Save() : null;
+            return (result == IxreRia.WPFMessageBoxResult.OK) ?  mainWindow.Save() : null;
 		}
 
 		public void installClickHandlers()
@@ -185,7 +185,7 @@ namespace RenmeRia
 
 			// Each call adds another FinishedLoad handler; the _BindDom check under the lock makes
 			// only the first one bind.
-			mainWebView.FinishedLoad += delegate(object ssd,WebFrameEventArgs h) { 
+			mainWebView.FinishedLoad += delegate(object sender,WebFrameEventArgs h) { 
                 this.BeginInvokeOnMainThread(delegate
                     {
                         lock (_LockObject)

@@ -142,11 +142,11 @@ namespace RenmeRia
         /// <summary>
         /// Removes a trailing ".app" in any letter case. For example, "Foo.APP" becomes "Foo".
         /// </summary>
-        static string RemoveAPP(string par1)
+        static string RemoveAPP(string name)
         {
-            if (par1.ToLower().EndsWith(".app"))
-                return par1.Substring(0, par1.Length - 4);
-            return par1;
+            if (name.ToLower().EndsWith(".app"))
+                return name.Substring(0, name.Length - 4);
+            return name;
         }
 
         /// <summary>

@@ -349,17 +349,17 @@ namespace RenmeRia {
                 DomElement result = FindBoundNode(inner, type, name);
                 if (result != null)
                     return result;
-                DomElement inode = inner as DomElement;
-                if (inode == null)
+                DomElement innerElement = inner as DomElement;
+                if (innerElement == null)
                     continue;
-               string innerType = inode.GetAttribute("data-type");
+               string innerType = innerElement.GetAttribute("data-type");
                 // An element without data-type matches only when no type is requested.
                 if (string.IsNullOrEmpty(innerType)) {
                     if (!string.IsNullOrEmpty(type))
                         continue;
                 } else if (!HtmlUtils.IsOfType(type, innerType))
                     continue;
-                string innerName = inode.GetAttribute("data-name");
+                string innerName = innerElement.GetAttribute("data-name");
                 // Likewise, an element without data-name matches only an empty name; otherwise the
                 // names must be equal, case-sensitively.
                 if (string.IsNullOrEmpty(innerName)) {
@@ -368,7 +368,7 @@ namespace RenmeRia {
                 } else if (innerName != name)
                     continue;
 
-                return inode;
+                return innerElement;
             }
             return null;
         }

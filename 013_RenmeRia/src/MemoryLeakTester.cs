@@ -54,7 +54,7 @@ namespace RenmeRia
 		/// <summary>
         /// Test results
         /// </summary>
-		static string rez = "";
+		static string results = "";
 
 		/// <summary>
         /// Selets the next device for memory test
@@ -92,7 +92,7 @@ namespace RenmeRia
 			GC.Collect(GC.MaxGeneration);
 			// Each line is iteration and working-set bytes, tab-separated, for pasting into a
 			// sheet.
-			rez += string.Format("{0}\t{1}\r", totalCount, Process.GetCurrentProcess().WorkingSet64);
+			results += string.Format("{0}\t{1}\r", totalCount, Process.GetCurrentProcess().WorkingSet64);
 
 			Console.WriteLine("Iteration: {0}", totalCount);
 			// Stops after iteration 60 or when fewer than two devices leave nothing to switch
@@ -101,10 +101,10 @@ namespace RenmeRia
 			{
 				runner.Stop();
 
-				Console.WriteLine("{0}", rez);
+				Console.WriteLine("{0}", results);
 				var pboard = NSPasteboard.GeneralPasteboard;
 				pboard.DeclareTypes(new string[] { NSPasteboard.NSStringType }, null);
-				pboard.SetStringForType(rez, NSPasteboard.NSStringType);
+				pboard.SetStringForType(results, NSPasteboard.NSStringType);
 
 				Console.WriteLine("Connected devices: {0}", BLManager.ConnectedDevices.Count);
 			}

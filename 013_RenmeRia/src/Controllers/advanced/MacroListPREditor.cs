@@ -312,14 +312,14 @@ namespace RenmeRia.Controllers.advanced
             {
                 return;
             }
-            var objAa = obj as ActionAbstract;
-            if (objAa is DelayAction)
+            var action = obj as ActionAbstract;
+            if (action is DelayAction)
             {
-                ShowDelayActionEditor(objAa as DelayAction, editor);
+                ShowDelayActionEditor(action as DelayAction, editor);
             }
             else
             {
-                ShowOtherEditor(objAa, editor);
+                ShowOtherEditor(action, editor);
             }
         }
         public void HandlePressClick(object sender, ListBox.ListItemEventArgs ea)

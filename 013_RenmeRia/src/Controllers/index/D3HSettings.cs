@@ -82,8 +82,8 @@ namespace RenmeRia.Controllers.index
 		/// </summary>
 		private void HandleEqPresetsOnChange(object sender, ControlEventHandlerArgs e)
 		{
-			var intTest = ((DropDownButtonCMB) e.Ctl).Value;
-			switch (intTest)
+			var presetIndex = ((DropDownButtonCMB) e.Ctl).Value;
+			switch (presetIndex)
 			{
 				case 0://FLAT
 					PresetMixer(50, 50, 50, 50, 50);

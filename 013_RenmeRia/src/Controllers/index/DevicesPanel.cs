@@ -52,14 +52,14 @@ namespace RenmeRia.Controllers.index
                        
             protected override void Bind(DomDocument document)
             {
-                DomElement div1 = document.CreateElement("div");
-                div1.SetAttribute("class", "item-container-device");
-                Bound.AppendChild(div1);
+                DomElement deviceContainer = document.CreateElement("div");
+                deviceContainer.SetAttribute("class", "item-container-device");
+                Bound.AppendChild(deviceContainer);
 
                 if (BusDriverWrapper.DeviceIsWoWWireless(new DeviceHID(_DeviceInfo.PhysicalID)))
                 {
-	                DomElement divBatteryIndicator1 = document.CreateElement("div");
-	                divBatteryIndicator1.SetAttribute("class", "battery-indicator");
+	                DomElement batteryIndicatorDiv = document.CreateElement("div");
+	                batteryIndicatorDiv.SetAttribute("class", "battery-indicator");
 
 	                // Unregisters any earlier indicator before a rebind creates a new one, so the
 	                // old one stops receiving events.
@@ -67,15 +67,15 @@ namespace RenmeRia.Controllers.index
 	                {
 		                _IndicatorClass.UnregisterEvents();
 	                }
-	                _IndicatorClass = new BatteryIndicator(divBatteryIndicator1);
+	                _IndicatorClass = new BatteryIndicator(batteryIndicatorDiv);
 	                _IndicatorClass.SetTypeAndName("CustomPanel.BatteryIndicator", MakeUniqueChildName<BatteryIndicator>("BatteryIndicator"));
-	                div1.AppendChild(divBatteryIndicator1);
+	                deviceContainer.AppendChild(batteryIndicatorDiv);
 	                _IndicatorClass.BindControl(document);
                 }
 
                 DomElement p = document.CreateElement("p");
-                div1.AppendChild(p);
-                div1.AddEventListener("click", _click, true);
+                deviceContainer.AppendChild(p);
+                deviceContainer.AddEventListener("click", _click, true);
                 
 	            // Device names longer than MaxTextLength (18) are cut and get an ellipsis.
 	            DomText textNode = document.CreateTextNode(_string.TrimEndAndAddEllipsisIfTooLong(MaxTextLength));
@@ -131,8 +131,8 @@ namespace RenmeRia.Controllers.index
                 }
                 else
                 {
-	                bool device1Present = filteredDevices.Exists(deviceInfo => deviceInfo.ID == EventController.Instance.Device.ID);
-	                if (device1Present)
+	                bool currentDevicePresent = filteredDevices.Exists(deviceInfo => deviceInfo.ID == EventController.Instance.Device.ID);
+	                if (currentDevicePresent)
 	                {
 		                selectedDevice = EventController.Instance.Device;
 		                // The list is rebuilt here and when the filtered list is empty; other paths rely on setting
