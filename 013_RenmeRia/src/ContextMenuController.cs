@@ -290,8 +290,8 @@ namespace RenmeRia
             
             // Reads the left edge of the header element from the page, nudged 2 px right so the
             // simulated click lands inside it rather than on its border.
-            float x = (((WebScriptObject)GlobalUIController.Instance.MainWindowHeader.Bound).EvaluateWebScript(String.Format("$('#{0}').offset().left+2;", GlobalUIController.Instance.MainWindowHeader.Id)) as NSNumber).FloatValue;
-            float y = (((WebScriptObject)GlobalUIController.Instance.MainWindowHeader.Bound).EvaluateWebScript(String.Format("var o=$('#{0}');o.offset().top+o.height();", GlobalUIController.Instance.MainWindowHeader.Id)) as NSNumber).FloatValue;
+            float x = (GlobalUIController.Instance.MainWindowHeader.Bound.EvaluateWebScript(String.Format("$('#{0}').offset().left+2;", GlobalUIController.Instance.MainWindowHeader.Id)) as NSNumber).FloatValue;
+            float y = (GlobalUIController.Instance.MainWindowHeader.Bound.EvaluateWebScript(String.Format("var o=$('#{0}');o.offset().top+o.height();", GlobalUIController.Instance.MainWindowHeader.Id)) as NSNumber).FloatValue;
             // Turns the header's bottom edge, measured down from the top of the page, into a
             // height above the screen origin. For example, with a window Y of 100, a height of 600
             // and a header bottom of 40, this gives 100 + 600 - 40 = 660.

@@ -166,7 +166,7 @@ namespace RenmeRia.HtmlControls
 
 			NSNumber num = (NSNumber)obj;
 			int x = (int)num;
-			int absX = (int)x;
+			int absX = x;
 
 			evalText = string.Format("$(window.document.getElementById('{0}')).offset().top", Id);
 			obj = bound.EvaluateWebScript(evalText);
@@ -179,7 +179,7 @@ namespace RenmeRia.HtmlControls
 			x = (int)num;
 			// Add the element height so that the point is the bottom-left corner of the field, not
 			// the top-left.
-			int absY = (int)x + bound.ClientHeight;
+			int absY = x + bound.ClientHeight;
 
 			return new Point(absX, absY);
 		}
@@ -198,7 +198,7 @@ namespace RenmeRia.HtmlControls
 
 			// Flip Y, because the page measures from the top and Cocoa window coordinates measure
 			// from the bottom.
-			PointF newPoint = win.ConvertBaseToScreen(new PointF(absPosition.X, (float)win.ContentView.Bounds.Height - (float)absPosition.Y));
+			PointF newPoint = win.ConvertBaseToScreen(new PointF(absPosition.X, (float)win.ContentView.Bounds.Height - absPosition.Y));
 			return new Point((int)newPoint.X, (int)newPoint.Y);
 		}
 
@@ -311,7 +311,7 @@ namespace RenmeRia.HtmlControls
 
 			bool isTextboxFocused = RecodingState ();
 
-			Utilities.SystemOutput.WriteLine("New recording state {0}", (object)isTextboxFocused);
+			Utilities.SystemOutput.WriteLine("New recording state {0}", isTextboxFocused);
 
 			// Nothing to do when the hook already matches the wanted state. This keeps StartHook
 			// and EndHook from being called twice.

@@ -422,7 +422,7 @@ namespace RenmeRia.HtmlControls
             List<string> names = objects.ConvertAll(
                 delegate(object obj)
                 {
-                    return (string)obj.ToString();
+                    return obj.ToString();
                 }
             );
             ShowListItems(document, objects, names, styleClass);

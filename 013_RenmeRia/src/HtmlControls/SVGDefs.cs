@@ -95,7 +95,7 @@ namespace RenmeRia.HtmlControls
                     // Dividing by the colour count, not count minus one, means the last stop sits
                     // one step short of endPoint; for 4 colours over 0 to 100 the offsets are 0,
                     // 25, 50, 75.
-                    double linearInc = (double)(endPoint - startPoint) / (double)colorArray.Length;
+                    double linearInc = (double)(endPoint - startPoint) / colorArray.Length;
                     for (int x = 0; x < colorArray.Length; x++)
                     {
                         int val = (int)Math.Round(startPoint + (x * linearInc));
@@ -157,7 +157,7 @@ namespace RenmeRia.HtmlControls
                     break;
                 case GradientType.Linear:
                 default:  // if it's just gradient type, we just add a bunch of linear color changes
-                    double linearInc = (double)(endPoint - startPoint) / (double)_RGStops.Length;
+                    double linearInc = (double)(endPoint - startPoint) / _RGStops.Length;
                     for (int x = 0; x < _RGStops.Length; x++)
                     {
                         int val = (int)Math.Round(startPoint + (x * linearInc));

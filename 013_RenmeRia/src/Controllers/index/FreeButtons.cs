@@ -82,7 +82,7 @@ namespace RenmeRia.Controllers.index
 
 			// Rebuilds only when the changed action is assigned to a listed button, so unrelated
 			// action edits leave the list alone.
-			var listItem = _List.Find(button => button.Mapping.Action.ID == ((Entities.Action)e.Item).ID);
+			var listItem = _List.Find(button => button.Mapping.Action.ID == e.Item.ID);
 			if (listItem != null)
 				UpdateButtonsList(EventController.Instance.Profile);
 		}
@@ -109,10 +109,10 @@ namespace RenmeRia.Controllers.index
 
 			// Several buttons can share one action, so every match is renamed in place rather than
 			// rebuilding the list.
-			var items = _List.FindAll(listItem => listItem.Mapping.Action.ID == ((Entities.Action)e.Item).ID);
+			var items = _List.FindAll(listItem => listItem.Mapping.Action.ID == e.Item.ID);
 			foreach (var item in items)
 			{
-				item.Button.Value = ((Entities.Action)e.Item).Name;
+				item.Button.Value = e.Item.Name;
 			}
 		}
 

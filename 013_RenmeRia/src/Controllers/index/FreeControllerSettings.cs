@@ -102,8 +102,8 @@ namespace RenmeRia.Controllers.index
                 // The layout is set before the values, since the circle layout reads the drawing's
                 // Acceleration.
                 SetJoystickLayout(leftJoystickSettings, settings.LeftJoystickType -1);
-                leftJoystickSettings.SetSettingsValues((int)settings.LeftSpeedMin, (int)settings.LeftSpeedMax, (int)settings.LeftDeadZone, settings.LeftYInvert, settings.LeftAccelerationMode);
-                rightJoystickSettings.SetSettingsValues((int)settings.RightSpeedMin, (int)settings.RightSpeedMax, (int)settings.RightDeadZone, settings.RightYInvert, settings.RightAccelerationMode);
+                leftJoystickSettings.SetSettingsValues((int)settings.LeftSpeedMin, (int)settings.LeftSpeedMax, settings.LeftDeadZone, settings.LeftYInvert, settings.LeftAccelerationMode);
+                rightJoystickSettings.SetSettingsValues((int)settings.RightSpeedMin, (int)settings.RightSpeedMax, settings.RightDeadZone, settings.RightYInvert, settings.RightAccelerationMode);
             }
             else
             {
@@ -219,7 +219,7 @@ namespace RenmeRia.Controllers.index
             SetJoystickLayout(rightJoystickSettings, e.Item);
 
             FREESettings settings = GetSettingsFromProfileOrCreateNew();
-            rightJoystickSettings.SetSettingsValues((int)settings.RightSpeedMin, (int)settings.RightSpeedMax, (int)settings.RightDeadZone, settings.RightYInvert, settings.RightAccelerationMode);
+            rightJoystickSettings.SetSettingsValues((int)settings.RightSpeedMin, (int)settings.RightSpeedMax, settings.RightDeadZone, settings.RightYInvert, settings.RightAccelerationMode);
         }
 
         private void HandleOnLJoystickIndexChanged(object sender, ComboBoxIndexChangedEventArgs e)
@@ -227,7 +227,7 @@ namespace RenmeRia.Controllers.index
             SetJoystickLayout(leftJoystickSettings, e.Item);
 
             FREESettings settings = GetSettingsFromProfileOrCreateNew();
-            leftJoystickSettings.SetSettingsValues((int)settings.LeftSpeedMin, (int)settings.LeftSpeedMax, (int)settings.LeftDeadZone, settings.LeftYInvert, settings.LeftAccelerationMode);
+            leftJoystickSettings.SetSettingsValues((int)settings.LeftSpeedMin, (int)settings.LeftSpeedMax, settings.LeftDeadZone, settings.LeftYInvert, settings.LeftAccelerationMode);
         }
 
         /// <summary>

@@ -102,11 +102,11 @@ namespace RenmeRia.Controllers.index
 
 			// Every list item bound to the renamed action gets the new name, since several
 			// mappings can share one action.
-			var faItems = _List.FindAll(faItem => faItem.Mapping.Action.ID == ((IxreRia.BLManager.Entities.Action)e.Item).ID);
+			var faItems = _List.FindAll(faItem => faItem.Mapping.Action.ID == e.Item.ID);
 
 			foreach(var faItem in faItems)
 			{
-				faItem.Button.Value = ((IxreRia.BLManager.Entities.Action)e.Item).Name;
+				faItem.Button.Value = e.Item.Name;
 			}
 		}
 

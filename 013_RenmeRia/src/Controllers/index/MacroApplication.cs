@@ -120,7 +120,7 @@ namespace RenmeRia.Controllers.index
 			// rejected even when the first one is an ExternalAction.
 			if (actions.Count == 1 )
 			{ 
-				ActionAbstract action = actions[0] as ActionAbstract; 
+				ActionAbstract action = actions[0]; 
 				if (action is ExternalAction)
 					return true;
 			} 

@@ -584,7 +584,7 @@ namespace RenmeRia.Controllers.index
 			// reported in the list-changed event.
 			if (action.State == ActionStateEnum.Locked)
 			{
-                ProfileAction unlockedAction = (ProfileAction)((ProfileAction)action).Clone();
+                ProfileAction unlockedAction = (ProfileAction)action.Clone();
                 
 				unlockedAction.IsFresh = true;
 				unlockedAction.State = ActionStateEnum.Locked;

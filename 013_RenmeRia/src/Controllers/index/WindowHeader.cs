@@ -32,7 +32,7 @@ namespace RenmeRia.Controllers.index
         #region Global mouse Events registration
         private void ElapsedEventHandler (Object sender, GlobalMousePositionMonitor.MousePositionEventArgs e)
         {
-            ((NSObject)Bound).BeginInvokeOnMainThread(delegate {
+            Bound.BeginInvokeOnMainThread(delegate {
                 GlobalEventMouseMove(this, EventArgs.Empty);
             });
         }
