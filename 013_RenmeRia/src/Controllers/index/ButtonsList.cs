@@ -19,7 +19,7 @@ namespace RenmeRia.Controllers.index
 		public class ButtonsListItem
 		{
 			/// <summary>
-			/// The same limit is also written as the literal 13 in AddButtonItem.
+			/// AddButtonItem and Mappings trim the button text to this limit.
 			/// </summary>
 			public const int MaxTextLength = 13;
 			private Mapping _Mapping;
@@ -254,7 +254,7 @@ namespace RenmeRia.Controllers.index
 			bound.SetAttribute("type", "button");
 			// Action names longer than 13 characters are shortened with an ellipsis to fit the
 			// button.
-			bound.SetAttribute("value", mapping.Action.Name.TrimEndAndAddEllipsisIfTooLong(13));
+			bound.SetAttribute("value", mapping.Action.Name.TrimEndAndAddEllipsisIfTooLong(ButtonsListItem.MaxTextLength));
 			// The mapping ID is stored on the element; lookups by mapping go through _Buttons, not
 			// this attribute.
 			bound.SetAttribute(DataIdString, mapping.ID.ToString());

@@ -174,7 +174,7 @@ namespace RenmeRia.Controllers.index
 
             // The initial text has no count suffix, so the name is trimmed to the full 25
             // characters.
-            string buttonText = mapping.Action.Name.TrimEndAndAddEllipsisIfTooLong(25);
+            string buttonText = mapping.Action.Name.TrimEndAndAddEllipsisIfTooLong(ButtonsListItem.MaxTextLength);
             DomElement buttonElement = _Document.CreateElement("input");
             buttonElement.SetAttribute("class", "button");
             buttonElement.SetAttribute("type", "button");

@@ -272,7 +272,7 @@ namespace RenmeRia.Controllers.index
                     if (buttonItem.Mapping.Action.ID == (e.Item).ID)
                     {
 						listButtonItem = buttonItem;
-						listButtonItem.Button.Value = ((e.Item).Name).TrimEndAndAddEllipsisIfTooLong(13);
+						listButtonItem.Button.Value = ((e.Item).Name).TrimEndAndAddEllipsisIfTooLong(ButtonsList.ButtonsListItem.MaxTextLength);
 					}
 				}
 			}
