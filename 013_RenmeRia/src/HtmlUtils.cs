@@ -118,12 +118,12 @@ namespace RenmeRia {
         }
 
 
-        /*/Function Name        : SetStringAttributeValueJSByID2/
+        /*/Function Name        : SetStringAttributeValueJSByIDViaSetAttribute/
         /Description          : Alternative method to SetStringAttributeValueJSByID, using setAttribute.
         /Parameters           : bound, ID of element, attribute and its value.
         /Returns              : Nothing
          */
-        public static void SetStringAttributeValueJSByID2(DomElement bound, string id, string attrib, string val) {
+        public static void SetStringAttributeValueJSByIDViaSetAttribute(DomElement bound, string id, string attrib, string val) {
             string tmpStr = val.Replace(@"\", @"\\").Replace("'", @"\'");
             string command = string.Format("window.document.getElementById('{0}').setAttribute('{1}','{2}');", id, attrib, tmpStr);
 

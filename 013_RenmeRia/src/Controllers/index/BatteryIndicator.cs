@@ -153,7 +153,7 @@ namespace RenmeRia.Controllers.index
 			{
 				// Driver events may arrive off the main thread, while the web view may only be
 				// touched on it.
-				HtmlUtils.SetStringAttributeValueJSByID2(
+				HtmlUtils.SetStringAttributeValueJSByIDViaSetAttribute(
 					this.bound,
 					this.Id, 
 					"class", 

@@ -139,7 +139,7 @@ namespace RenmeRia.Controllers.index
         {
             var elementClass = KmModeToElementClass(kmMode);
             // The class "on" or "off" drives the button's look.
-            HtmlUtils.SetStringAttributeValueJSByID2(control.Bound, control.Id, "class", elementClass);
+            HtmlUtils.SetStringAttributeValueJSByIDViaSetAttribute(control.Bound, control.Id, "class", elementClass);
         }
 
         private String KmModeToElementClass(Boolean kmMode)
