@@ -391,8 +391,7 @@ namespace RenmeRia
 						}
 						else
 						{
-							var uiApp = NSApplication.SharedApplication;
-							uiApp.BeginInvokeOnMainThread(invokePostLoadCheck);
+							NSApplication.SharedApplication.BeginInvokeOnMainThread(invokePostLoadCheck);
 						}
 					}
 					else
@@ -421,8 +420,7 @@ namespace RenmeRia
 				throw new Exception(new LString("c8dd1089-d618-4007-9fab-b49f84a44587", "Main interface file not found").Translated);
 			}
 
-			var uiApp2 = NSApplication.SharedApplication;
-			uiApp2.BeginInvokeOnMainThread(() =>
+			NSApplication.SharedApplication.BeginInvokeOnMainThread(() =>
 			{
 				Utilities.SystemOutput.WriteLine("Start application load");
 				mainWebView.MainFrame.LoadRequest(new NSUrlRequest(pathUri));
