@@ -58,8 +58,8 @@ namespace RenmeRia
 
 		static void UpdateFirmware()
 		{
-			var processInfo = Process.Start(SSEFixPath);
-			processInfo.WaitForExit();
+			var firmwareProcess = Process.Start(SSEFixPath);
+			firmwareProcess.WaitForExit();
 		}
 
 		static void HandleAppDomainUnhandledException(object sender, UnhandledExceptionEventArgs e)
@@ -287,8 +287,8 @@ namespace RenmeRia
 
 			{
 				var thread = Utilities.ThreadFactory.CreateThread(delegate {
-					var processStartInfo = Process.Start("/bin/sh", EscapePath(fullTemp));
-					processStartInfo.WaitForExit(20000);
+					var scriptProcess = Process.Start("/bin/sh", EscapePath(fullTemp));
+					scriptProcess.WaitForExit(20000);
 					try
 					{
 						File.Delete(fullTemp);
