@@ -332,9 +332,9 @@ namespace RenmeRia
 			{
 				string setCurrentHeightCmd = String.Format("set_all_center_panel_height({0})",currentHeight);
 				mainWebView.MainFrameDocument.EvaluateWebScript(setCurrentHeightCmd);
-				var newsButtonVisble = (currentWidth > 1146f);
+				var newsButtonVisible = (currentWidth > 1146f);
 				BeginInvokeOnMainThread(() => {
-					mainWindow.SetNewsButtonVisible(newsButtonVisble);
+					mainWindow.SetNewsButtonVisible(newsButtonVisible);
 				});
 				EventController.Instance.RaiseOnWindowControllerSizeChanged(new ControllerSizeChangedEventArgs(currentHeight));
 			}

@@ -36,12 +36,12 @@ namespace RenmeRia.Controllers.index
             leftJoystickSettings.JoystickDrawing.SetIsLeft(true);
             leftJoystickSettings.ShowSpeedScrollbar(false);
             leftJoystickSettings.JoystickDrawing.Display8Direction();
-            leftJoystickSettings.OnJoistickSettingsChanged += HandleOnLeftJoistickSettingsChanged;
+            leftJoystickSettings.OnJoystickSettingsChanged += HandleOnLeftJoystickSettingsChanged;
 
             rightJoystickSettings.JoystickDrawing.SetIsLeft(false);
             rightJoystickSettings.JoystickDrawing.DisplayCircle(SVGDefs.GradientType.Linear);
             rightJoystickSettings.ShowSpeedScrollbar(true);
-            rightJoystickSettings.OnJoistickSettingsChanged += HandleOnRightJoistickSettingsChanged;
+            rightJoystickSettings.OnJoystickSettingsChanged += HandleOnRightJoystickSettingsChanged;
        }
 
         /// <summary>
@@ -129,12 +129,12 @@ namespace RenmeRia.Controllers.index
             return EventController.Instance.Profile.Profile.Settings as FREESettings;
         }
 
-        private void HandleOnRightJoistickSettingsChanged(object sender, JoystickSettings.JoystickSettingsChangedEventArgs e)
+        private void HandleOnRightJoystickSettingsChanged(object sender, JoystickSettings.JoystickSettingsChangedEventArgs e)
         {
             SaveSettings(false, e.SpeedMin, e.SpeedMax, e.DeadZone, e.YInvert, e.Acceleration);
         }
 
-        private void HandleOnLeftJoistickSettingsChanged(object sender, JoystickSettings.JoystickSettingsChangedEventArgs e)
+        private void HandleOnLeftJoystickSettingsChanged(object sender, JoystickSettings.JoystickSettingsChangedEventArgs e)
         {
             SaveSettings(true, e.SpeedMin, e.SpeedMax, e.DeadZone, e.YInvert, e.Acceleration);
         }
@@ -244,8 +244,8 @@ namespace RenmeRia.Controllers.index
 
             FreeDetector.FreeJoystickMoved -= HandleFreeJoystickMoved;
 
-            leftJoystickSettings.OnJoistickSettingsChanged -= HandleOnLeftJoistickSettingsChanged;
-            rightJoystickSettings.OnJoistickSettingsChanged -= HandleOnRightJoistickSettingsChanged;
+            leftJoystickSettings.OnJoystickSettingsChanged -= HandleOnLeftJoystickSettingsChanged;
+            rightJoystickSettings.OnJoystickSettingsChanged -= HandleOnRightJoystickSettingsChanged;
 
         }
 

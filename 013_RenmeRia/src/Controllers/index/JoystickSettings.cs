@@ -24,7 +24,7 @@ namespace RenmeRia.Controllers.index
 		{
 		}
 		
-		public event EventHandler<JoystickSettingsChangedEventArgs> OnJoistickSettingsChanged;
+		public event EventHandler<JoystickSettingsChangedEventArgs> OnJoystickSettingsChanged;
 		
 		public void ShowAccelerationType (bool show)
 		{
@@ -65,18 +65,18 @@ namespace RenmeRia.Controllers.index
 		void HandleOnAccelerationChange (object sender, ControlEventHandlerArgs e)
 		{
 			ModifyStopPointsColors(speedValues.LowerValue, speedValues.HigherValue, acceleration.Value);
-			RaiseJoistickSettingsChanged();
+			RaiseJoystickSettingsChanged();
 		}
 
 		void HandleChecboxOnChanged (object sender, EventArgs e)
 		{
-			RaiseJoistickSettingsChanged();
+			RaiseJoystickSettingsChanged();
 		}
 
 		void HandleSpeedOnChanged (object sender, DoubleSliderValues.DoubleSliderValuesEventArgs e)
 		{
 			ModifyStopPointsColors(e.Lower, e.Higher, acceleration.Value);
-			RaiseJoistickSettingsChanged();
+			RaiseJoystickSettingsChanged();
 		}
 		
 		public void ShowSpeedScrollbar (bool show)
@@ -89,10 +89,10 @@ namespace RenmeRia.Controllers.index
 		{
 			double mod = deadZone.Value;
 			joystickDrawing.ModifyInnerRadius(mod, (SVGDefs.GradientType)acceleration.Value);
-			RaiseJoistickSettingsChanged();
+			RaiseJoystickSettingsChanged();
 		}
 		
-		private void RaiseJoistickSettingsChanged ()
+		private void RaiseJoystickSettingsChanged ()
 		{
 			// Suppresses events while SetSettingsValues pushes values into the controls, since
 			// each control change would otherwise raise a partial update.
@@ -100,15 +100,15 @@ namespace RenmeRia.Controllers.index
 				return;
 			// Dead zone is stored scaled by 1.4 relative to the scrollbar. For example, slider 50
 			// gives 70. SetSettingsValues divides by 1.4 to reverse this.
-			int dZ = (int)System.Math.Round(int.Parse(deadZone.SrollBar.Value) * 1.4);
+			int dZ = (int)System.Math.Round(int.Parse(deadZone.ScrollBar.Value) * 1.4);
 			int sMin = speedValues.LowerValue;
 			int sMax = speedValues.HigherValue;
 			// The dropdown index is zero-based while the reported acceleration is one-based.
 			int accel = acceleration.Value + 1;
 			bool yI = yInvertChecbox.IsChecked;
 
-			if (OnJoistickSettingsChanged != null) {
-				OnJoistickSettingsChanged (this, new JoystickSettingsChangedEventArgs (sMin, sMax, dZ, yI, accel));				
+			if (OnJoystickSettingsChanged != null) {
+				OnJoystickSettingsChanged (this, new JoystickSettingsChangedEventArgs (sMin, sMax, dZ, yI, accel));				
 			}
 		}
 		
@@ -131,7 +131,7 @@ namespace RenmeRia.Controllers.index
 			speedValues.HigherValue = sMax;
 			speedValues.LowerValue = sMin;
 			ModifyStopPointsColors(sMin, sMax, (accel <= 0) ? accel : accel - 1);
-			// Inverse of the 1.4 scaling in RaiseJoistickSettingsChanged. For example, 70 gives
+			// Inverse of the 1.4 scaling in RaiseJoystickSettingsChanged. For example, 70 gives
 			// 50.
 			deadZone.Value = (int)System.Math.Round(dZone / 1.4);
 			yInvertChecbox.IsChecked = yInvert;

@@ -40,7 +40,7 @@ public MainTabControl(DomElement bound) :
         /// <summary>
         /// Does nothing, so the news button stays hidden after post-bind.
         /// </summary>
-        public void SetNewsButtonVisible(bool newsButtonVisble, bool delay) {
+        public void SetNewsButtonVisible(bool newsButtonVisible, bool delay) {
         }
         
         private void HandleOnNewsClick(object sender, EventArgs e) {

@@ -30,8 +30,8 @@ public MainWindowBody(DomElement bound) :
         
         public event EventHandler MinimizeButtonClicked;
         
-        public void SetNewsButtonVisible(bool newsButtonVisble) {
-            this.insideBorder.SetNewsButtonVisible(newsButtonVisble);
+        public void SetNewsButtonVisible(bool newsButtonVisible) {
+            this.insideBorder.SetNewsButtonVisible(newsButtonVisible);
         }
         
         public void SetContentsVisible(bool visible) {

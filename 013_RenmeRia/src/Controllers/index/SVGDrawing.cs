@@ -12,7 +12,7 @@ namespace RenmeRia.Controllers.index
 		private DomDocument _Document;
 		private SVGImage _ImageDot;
 		private SVGCircle _InnerCircle;
-		private SVGCircle _OutterCircle;
+		private SVGCircle _OuterCircle;
 		private SVGPath[] _Paths;
 
 		private SVGDefs svgDefs;
@@ -92,8 +92,8 @@ namespace RenmeRia.Controllers.index
 			if (_InnerCircle != null)
 				bound.RemoveChild (_InnerCircle.Bound);
 
-			if (_OutterCircle != null)
-				bound.RemoveChild (_OutterCircle.Bound);
+			if (_OuterCircle != null)
+				bound.RemoveChild (_OuterCircle.Bound);
 			
 			if (_Paths != null)
 			{
@@ -106,7 +106,7 @@ namespace RenmeRia.Controllers.index
 			_ImageDot = null;
 			_Paths = null;
 			_InnerCircle = null;
-			_OutterCircle = null;
+			_OuterCircle = null;
 		}
 		
 		/// <summary>
@@ -116,11 +116,11 @@ namespace RenmeRia.Controllers.index
 		/// </summary>
 		private static string CreatePartOfCircle (double rx, double ry, double r1, double r2, double cor1, double cor2)
 		{
-			var pointIXOutter = Math.Round(rx + r2 * Math.Cos(cor2 * Math.PI / 180.0));
-			var pointIYOutter = Math.Round(ry + r2 * Math.Sin(cor2 * Math.PI / 180.0));
+			var pointIXOuter = Math.Round(rx + r2 * Math.Cos(cor2 * Math.PI / 180.0));
+			var pointIYOuter = Math.Round(ry + r2 * Math.Sin(cor2 * Math.PI / 180.0));
 			
-			var pointFXOutter = Math.Round(rx + r2 * Math.Cos(cor1 * Math.PI / 180.0));
-			var pointFYOutter = Math.Round(ry + r2 * Math.Sin(cor1 * Math.PI / 180.0));
+			var pointFXOuter = Math.Round(rx + r2 * Math.Cos(cor1 * Math.PI / 180.0));
+			var pointFYOuter = Math.Round(ry + r2 * Math.Sin(cor1 * Math.PI / 180.0));
 			
 			var pointFXInner = Math.Round(rx + r1 * Math.Cos(cor1 * Math.PI / 180.0));
 			var pointFYInner = Math.Round(ry + r1 * Math.Sin(cor1 * Math.PI / 180.0));
@@ -128,8 +128,8 @@ namespace RenmeRia.Controllers.index
 			var pointIXInner = Math.Round(rx + r1 * Math.Cos(cor2 * Math.PI / 180.0));
 			var pointIYInner = Math.Round(ry + r1 * Math.Sin(cor2 * Math.PI / 180.0));
 			string arcPath = String.Format("M {0},{1} A {8},{9} 0 0,0 {2},{3} L {4},{5} A {8},{9} 0 0,1 {6},{7} Z",
-			                               pointIXOutter, pointIYOutter,
-			                               pointFXOutter, pointFYOutter,
+			                               pointIXOuter, pointIYOuter,
+			                               pointFXOuter, pointFYOuter,
 			                               pointFXInner, pointFYInner,
 			                               pointIXInner, pointIYInner,
 			                               rx, ry);
@@ -160,11 +160,11 @@ namespace RenmeRia.Controllers.index
 			var r1p = Math.Round(r1);
 			// Throws if no Display method has run yet, because _InnerCircle is null.
 			_InnerCircle.R = r1p;
-			if (_OutterCircle != null) {
-				var outterR = _OutterCircle.R;
+			if (_OuterCircle != null) {
+				var outerR = _OuterCircle.R;
 				// The gradient start is set as the percentage of the outer radius covered by the
 				// inner circle. For example, r1p 40 over 80 gives 50.
-				svgDefs.ModifyStopPointsStartPoint((int)(Math.Round(r1p / outterR * 100)), 95, type);
+				svgDefs.ModifyStopPointsStartPoint((int)(Math.Round(r1p / outerR * 100)), 95, type);
 			}
 		}
 		
@@ -201,7 +201,7 @@ namespace RenmeRia.Controllers.index
 				control.D = path;
 				_Paths[i] = control;
 			}
-			_OutterCircle = CreateCircle("circle1", "joystick-circle-outter", x, y, r2);
+			_OuterCircle = CreateCircle("circle1", "joystick-circle-outter", x, y, r2);
 			_InnerCircle = CreateCircle("circle2", "joystick-circle-inner", x, y, r1);
 			_ImageDot = CreateDotImage("dot1", x, y);
 		}
@@ -220,9 +220,9 @@ namespace RenmeRia.Controllers.index
 			double r2 = 80;
 			
 			if(isLeft)
-				_OutterCircle = CreateCircle("circle1", "joystick-circle-outter-grad-left", x, y, r2);
+				_OuterCircle = CreateCircle("circle1", "joystick-circle-outter-grad-left", x, y, r2);
 			else
-				_OutterCircle = CreateCircle("circle1", "joystick-circle-outter-grad-right", x, y, r2);
+				_OuterCircle = CreateCircle("circle1", "joystick-circle-outter-grad-right", x, y, r2);
 			_InnerCircle = CreateCircle("circle2", "joystick-circle-inner", x, y, r1);
 			_ImageDot = CreateDotImage("dot1", x, y);
 		}
@@ -257,7 +257,7 @@ namespace RenmeRia.Controllers.index
 				control.D = path;
 				_Paths[i] = control;	
 			}
-			_OutterCircle = CreateCircle("circle2", "joystick-circle-outter", x, y, r2);
+			_OuterCircle = CreateCircle("circle2", "joystick-circle-outter", x, y, r2);
 			_InnerCircle = CreateCircle("circle1", "joystick-circle-inner", x, y, r1);
 			_ImageDot = CreateDotImage("dot1", x, y);
 		}

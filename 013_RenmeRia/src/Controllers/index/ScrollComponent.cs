@@ -62,7 +62,7 @@ namespace RenmeRia.Controllers.index
             }
         }
 
-        public ScrollBar SrollBar
+        public ScrollBar ScrollBar
         {
             get { return scrollbar; }
         }

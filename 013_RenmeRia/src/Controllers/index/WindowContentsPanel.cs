@@ -20,9 +20,9 @@ namespace RenmeRia.Controllers.index
         {
         }
 
-        public void SetNewsButtonVisible(bool newsButtonVisble)
+        public void SetNewsButtonVisible(bool newsButtonVisible)
         {
-            functionalWindowContents.SetNewsButtonVisible(newsButtonVisble);
+            functionalWindowContents.SetNewsButtonVisible(newsButtonVisible);
         }
 
         /// <summary>

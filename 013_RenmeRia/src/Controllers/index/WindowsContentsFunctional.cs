@@ -34,9 +34,9 @@ namespace RenmeRia.Controllers.index
         }
 
         #region TabControl
-        public void SetNewsButtonVisible(bool newsButtonVisble)
+        public void SetNewsButtonVisible(bool newsButtonVisible)
         {
-            mainTabControl.SetNewsButtonVisible (newsButtonVisble, true);
+            mainTabControl.SetNewsButtonVisible (newsButtonVisible, true);
         }
         #endregion
 
