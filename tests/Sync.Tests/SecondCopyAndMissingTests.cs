@@ -14,7 +14,8 @@ namespace Sync.Tests
     [Fact]
     public void SecondStart_OnTheSameHomeEndsItselfWhileTheFirstKeepsSyncing()
     {
-      string lcl = dir("lcl", "a.txt"), target = dir("target");
+      string lcl = dir("lcl", "a.txt"), target = dir("target"), config = Path.Combine(work, "config.dat");
+      File.WriteAllText(config, "paused=false\r\n");
       start(new Folder { lclpath = lcl, rem_url = target });
       main.WindowState = FormWindowState.Normal;
       main.Show();
@@ -31,29 +32,12 @@ namespace Sync.Tests
         if (!second.HasExited) second.Kill();
       }
       Assert.Contains("Unable to get main.lock - so exiting", File.ReadAllText(Path.Combine(work, "imsg.log")));
+      // the running copy's settings stay as they were
+      Assert.Equal("paused=false\r\n", File.ReadAllText(config));
       File.WriteAllText(Path.Combine(lcl, "b.txt"), "b");
       ((Button)main.Controls["m_sync"]).PerformClick();
       Assert.True(wait_for(() => File.Exists(Path.Combine(target, "b.txt"))));
       Assert.False(main.IsDisposed);
-    }
-
-    [Fact]
-    public void SecondStart_LeavesTheRunningCopysSettingsFileAsItIs()
-    {
-      string config = Path.Combine(work, "config.dat");
-      File.WriteAllText(config, "paused=false\r\n");
-      start();
-      Process second = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "isyncu.exe") + "\"") { UseShellExecute = false });
-      try
-      {
-        Assert.True(second.WaitForExit(20000));
-      }
-      finally
-      {
-        if (!second.HasExited) second.Kill();
-      }
-      Assert.Contains("Unable to get main.lock - so exiting", File.ReadAllText(Path.Combine(work, "imsg.log")));
-      Assert.Equal("paused=false\r\n", File.ReadAllText(config));
     }
 
     [Fact]
