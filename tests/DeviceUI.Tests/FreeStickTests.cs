@@ -15,6 +15,17 @@ namespace DeviceUI.Tests
         readonly AppFixture app;
         public FreeStickTests(AppFixture app) { this.app = app; }
 
+        /// <summary>A dead zone typed into a stick's box and committed with a change event; the box.</summary>
+        static DomElement TypeDeadZone(DomElement stick, string value)
+        {
+            var box = Find(Find(stick, "ScrollComponent", "deadZone"), "TextBox", "scrollbarValue");
+            Input(box, value);
+            var change = MainPage.CreateEvent("Event");
+            change.InitEvent("change", true, false);
+            box.DispatchEvent(change);
+            return box;
+        }
+
         /// <summary>A dead zone typed into the left stick's box is shown as typed, sizes the stick
         /// circle and, saved, reaches the device and the database.</summary>
         [Fact]
@@ -25,11 +36,7 @@ namespace DeviceUI.Tests
                 SelectDevice("FREE Controller");
                 Click(Find(MainPage, "Button", "freeControllerSettings"));
                 var left = Find(MainPage, "JoystickSettings", "leftJoystickSettings");
-                var box = Find(Find(left, "ScrollComponent", "deadZone"), "TextBox", "scrollbarValue");
-                Input(box, "30");
-                var change = MainPage.CreateEvent("Event");
-                change.InitEvent("change", true, false);
-                box.DispatchEvent(change);
+                var box = TypeDeadZone(left, "30");
                 Assert.Equal("30", box.GetAttribute("value"));
                 Assert.Equal("24", left.GetElementsByTagName("circle").OfType<DomElement>().Single(c => c.ClassName == "joystick-circle-inner").GetAttribute("r"));
                 Click(Find(MainPage, "Button", "save"));
@@ -48,19 +55,11 @@ namespace DeviceUI.Tests
                 SelectDevice("FREE Controller");
                 Click(Find(MainPage, "Button", "freeControllerSettings"));
                 var right = Find(MainPage, "JoystickSettings", "rightJoystickSettings");
-                var box = Find(Find(right, "ScrollComponent", "deadZone"), "TextBox", "scrollbarValue");
-                void DeadZone(string value)
-                {
-                    Input(box, value);
-                    var change = MainPage.CreateEvent("Event");
-                    change.InitEvent("change", true, false);
-                    box.DispatchEvent(change);
-                }
-                DeadZone("20");
+                TypeDeadZone(right, "20");
                 var acceleration = Find(right, "DropDownButtonCMB", "acceleration");
                 Click(Find(acceleration, "Button", "dropButton"));
                 Click(Find(acceleration, "ComboBoxDropDownList", "list").GetElementsByTagName("a").OfType<DomElement>().First(a => a.TextContent == "Low"));
-                DeadZone("40");
+                TypeDeadZone(right, "40");
                 Assert.Equal("40%", right.GetElementsByTagName("stop").OfType<DomElement>().First().GetAttribute("offset"));
             });
         }

@@ -20,6 +20,19 @@ namespace Sync.Tests
       return Folder.fromstring(File.ReadAllLines(Path.Combine(work, "sync.dat")).Single());
     }
 
+    /// <summary>The cloud editor logged in to the server, the server's folder of that name chosen.</summary>
+    SettingsWindowController open_cloud_folder(Peer dav, string name)
+    {
+      Directory.CreateDirectory(dav.Dir + "/www/dav/" + name);
+      var settings = open_editor("Connect to Existing Cloud Folder (WebDAV or FTP)");
+      var editor = (SettingsManyController)get(settings, "wiz_vc");
+      type_login(editor, dav, "pw");
+      click(settings.Window, "Login");
+      Assert.True(run_until(() => ((NSButton)get(editor, "SaveButton")).Enabled));
+      ((NSPopUpButton)get(editor, "RSPathPopup")).ChooseItem(0);
+      return settings;
+    }
+
     [Fact]
     public void CloudRule_LoginThenSaveKeepsTheFolderUnderTheChosenBase()
     {
@@ -28,13 +41,8 @@ namespace Sync.Tests
       using (Peer dav = Peer.Dav("u", "pw"))
         try
         {
-          Directory.CreateDirectory(dav.Dir + "/www/dav/" + name);
-          var settings = open_editor("Connect to Existing Cloud Folder (WebDAV or FTP)");
+          var settings = open_cloud_folder(dav, name);
           var editor = (SettingsManyController)get(settings, "wiz_vc");
-          type_login(editor, dav, "pw");
-          click(settings.Window, "Login");
-          Assert.True(run_until(() => ((NSButton)get(editor, "SaveButton")).Enabled));
-          ((NSPopUpButton)get(editor, "RSPathPopup")).ChooseItem(0);
           ((NSPopUpButton)get(editor, "LSPathPopup")).ChooseItem(1);
           click(settings.Window, "Save");
 
@@ -56,13 +64,8 @@ namespace Sync.Tests
       using (Peer dav = Peer.Dav("u", "pw"))
         try
         {
-          Directory.CreateDirectory(dav.Dir + "/www/dav/" + name);
-          var settings = open_editor("Connect to Existing Cloud Folder (WebDAV or FTP)");
+          var settings = open_cloud_folder(dav, name);
           var editor = (SettingsManyController)get(settings, "wiz_vc");
-          type_login(editor, dav, "pw");
-          click(settings.Window, "Login");
-          Assert.True(run_until(() => ((NSButton)get(editor, "SaveButton")).Enabled));
-          ((NSPopUpButton)get(editor, "RSPathPopup")).ChooseItem(0);
           // Other...: the local folder is typed
           ((NSPopUpButton)get(editor, "LSPathPopup")).ChooseItem(2);
           ((NSTextField)get(editor, "LPathInput")).TypeText(lcl);
