@@ -380,10 +380,9 @@ namespace DraneFen.NoLog
         public static extern Boolean RegisterHotSpot(Int32 driver_handle, UInt32 ID, JoystickIndex index, Int32 x, Int32 y, UInt32 usageId);
 
         /// <summary>
-        /// Binds to the native DefineDeadzone export with rectangle bounds; the DefineDeadzone
-        /// method below uses a radius instead.
+        /// Rectangle bounds; the DefineDeadzone method below uses a radius instead.
         /// </summary>
-        [DllImport("BelneNorLinkMac.dll", EntryPoint = "DefineDeadzone")]
+        [DllImport("BelneNorLinkMac.dll")]
         public static extern Boolean SetDeadZone(Int32 driver_handle, UInt32 ID, JoystickIndex index, Int32 left, Int32 top, Int32 bottom, Int32 right);
 
         [DllImport("BelneNorLinkMac.dll")]
