@@ -541,7 +541,7 @@ namespace IxreRia.DownloaderDB
         {
             byte[] bytes = File.ReadAllBytes(localFileName);
 
-            using (FileStream fsOut = File.OpenWrite(decompressFile))
+            using (FileStream fsOut = File.Create(decompressFile))
             {
                 fsOut.Write(bytes, 0, bytes.Length);
             }
