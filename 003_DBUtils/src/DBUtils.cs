@@ -732,7 +732,7 @@ namespace IxreRia.DBUtils
                     }
                     else if (fieldType == typeof(double))
                     {
-                        prms.Add(new SQLiteParameter(prmName, double.Parse(fld.InnerText)));
+                        prms.Add(new SQLiteParameter(prmName, XmlConvert.ToDouble(fld.InnerText)));
                     }
                     else if (fieldType == typeof(bool))
                     {

@@ -227,6 +227,29 @@ namespace Device.Tests
         }
 
         [Fact]
+        public void BaseSyncReadsFractionsAsWrittenUnderACommaDecimalCulture()
+        {
+            string baseDb = Path.Combine(TempDir(), "SS.db");
+            File.Copy(BaseDb, baseDb);
+            Sql(baseDb, "update DeviceActions set FontSize = 10.5; update Devices set Version = 2 where PhysID = 'VID_1038&PID_1362'");
+            string user = Path.Combine(TempDir(), "SS.db");
+            File.Copy(BaseDb, user);
+
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                DBUtils.UpdateUserDatabase(baseDb, user);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
+
+            Assert.Equal(10.5, Sql(user, "select min(FontSize) from DeviceActions a join Devices d on d.id = a.DeviceID where d.PhysID = 'VID_1038&PID_1362'"));
+        }
+
+        [Fact]
         public void AnOlderUserDatabaseIsUpgradedBeforeItIsSynced()
         {
             string user = Path.Combine(TempDir(), "SS.db");
