@@ -200,6 +200,26 @@ namespace Device.Tests
         }
 
         [Fact]
+        public void TheKeyboardIsFedWhenAHotkeyHasNoHotspotOnIt()
+        {
+            DeviceCore.Start();
+            const string hwid = "USB\\VID_1038&PID_1100&MI_00";
+            // Hotkey 8 drawn as a plain key: hotkey position 7 has no hotspot on the keyboard.
+            const string hotkey8 = "update DeviceHotspots set IsHotKey = {0} where Name = 'Hotkey 8'";
+            BLManager.DBM.ExecuteNonQuery(string.Format(hotkey8, 0));
+            try
+            {
+                uint kb = Plug(hwid, true);
+                Until(() => Get(kb, "entry.kind", SimEntryKey(0, 7, 145, true)) == 1);
+            }
+            finally
+            {
+                BLManager.DBM.ExecuteNonQuery(string.Format(hotkey8, 1));
+                Plug(hwid, false);
+            }
+        }
+
+        [Fact]
         public void ExternalAndClipboardActionsOnMouseButtonsReachTheirHandlers()
         {
             DeviceCore.Start();

@@ -660,6 +660,8 @@ namespace IxreRia.BLManager.Entities
                         if (!HotKeyLayers.Keys.Contains(hotKeyLayerId.Key)) continue;
                         foreach (var mapping in HotKeyLayers[hotKeyLayerId.Key])
                         {
+                            // A hotkey that matched no hotspot has no HID and is left out.
+                            if (mapping.HID == null) continue;
                             // The first HID of the mapping is turned into a position and matched
                             // with its layer to find the macro.
                             var macroGuid = getHotKeyMacroID(BLManager.HIDToPosition[mapping.HID[0]], mapping.Alternator);
@@ -833,8 +835,7 @@ namespace IxreRia.BLManager.Entities
                 }                
 
                 // A hotkey whose position matches no hotspot still adds this bare mapping, and it
-                // has no HID. SetActive reads HID[0] for every mapping in a layer, so it will
-                // throw when it reaches one of these.
+                // has no HID. SetActive leaves such mappings out of the hotkey macros it sends.
                 ProfileMapping m = new ProfileMapping();
                 m.ID = Guid.NewGuid();
                 m.Parent = hk;

@@ -730,6 +730,8 @@ namespace IxreRia.BLManager.Entities
 
                         foreach (Mapping m in p.HotKeyLayers[layer.Key])
                         {
+                            // A hotkey that matched no hotspot has no HID and is left out.
+                            if (m.HID == null) continue;
                             Guid macroId = p.getHotKeyMacroID(BLManager.HIDToPosition[m.HID[0]], m.Alternator);
 
                             if (macroId != Guid.Empty)
