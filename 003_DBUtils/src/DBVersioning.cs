@@ -43,8 +43,8 @@ namespace IxreRia.DBUtils
         private static void updateDB(int version, SQLiteConnection sqlConn)
         {
             // Each case passes on to the next with goto, so a database at version N runs every
-            // later step in order up to 4. A new schema step needs its own case, its own version
-            // update and a goto from the step before it. A version outside -1..4 matches no case
+            // later step in order up to 5. A new schema step needs its own case, its own version
+            // update and a goto from the step before it. A version outside -1..5 matches no case
             // and is left as it is.
             switch (version)
             {
@@ -189,8 +189,34 @@ namespace IxreRia.DBUtils
                         cmd.ExecuteNonQuery();
                     }
                     goto case 4;
-                // 4 is the newest schema version, so there is nothing more to apply.
                 case 4:
+                    {
+                        //statistics events keep their device and custom trigger
+                        var cmd = sqlConn.CreateCommand();
+                        cmd.CommandText = "select HardwareID, CustomTriggerID from StatisticsEvents";
+                        try
+                        {
+                            var drRead = cmd.ExecuteReader();
+                            drRead.Close();
+                        }
+                        catch (Exception e1)
+                        {
+                            Utilities.LogWriter.LogSystem(e1.ToString());
+                            cmd = sqlConn.CreateCommand();
+                            cmd.CommandText = "alter table StatisticsEvents add column HardwareID text";
+                            cmd.ExecuteNonQuery();
+                            cmd = sqlConn.CreateCommand();
+                            cmd.CommandText = "alter table StatisticsEvents add column CustomTriggerID uniqueidentifier";
+                            cmd.ExecuteNonQuery();
+                        }
+
+                        cmd = sqlConn.CreateCommand();
+                        cmd.CommandText = "update DBInfo set Version = 5";
+                        cmd.ExecuteNonQuery();
+                    }
+                    goto case 5;
+                // 5 is the newest schema version, so there is nothing more to apply.
+                case 5:
                     break;
             }
         }

@@ -5,11 +5,11 @@
 -- Declared types decide what Mono.Data.Sqlite reads back: uniqueidentifier -> Guid (ids are
 -- stored as 16-byte blobs in Guid.ToByteArray order, as the code's parameters bind them),
 -- int -> Int32, bit -> Boolean, image -> byte[], float -> Double, datetime -> DateTime.
--- DBInfo.Version 4 is the newest schema DBVersioning knows, so the check on open changes nothing.
+-- DBInfo.Version 5 is the newest schema DBVersioning knows, so the check on open changes nothing.
 -- Actions blobs are ActionListCollection.Serialize output (a key press list and a release list).
 
 create table DBInfo(Version int NOT NULL DEFAULT 0);
-insert into DBInfo(Version) values(4);
+insert into DBInfo(Version) values(5);
 
 create table Devices(id uniqueidentifier PRIMARY KEY NOT NULL, PhysID text NOT NULL, Name text NOT NULL, [Image] image, DeviceType int NOT NULL DEFAULT 0, Region uniqueidentifier, PluginDLL text, ZTranslation image, StartupAction image, Version int NOT NULL DEFAULT 0);
 create table DeviceAlternators(id int NOT NULL, DeviceID uniqueidentifier NOT NULL, Name text);
@@ -33,7 +33,7 @@ create table Hotkeys(id uniqueidentifier PRIMARY KEY NOT NULL, Layer int NOT NUL
 create table HotKeyActions(id uniqueidentifier PRIMARY KEY NOT NULL, Name text, Actions image, ToolTip text, BackColor int, ForeColor int, FontFamily text, FontSize float, FontWeight text, FontStyle text, Icon uniqueidentifier);
 
 create table [Statistics](id uniqueidentifier PRIMARY KEY NOT NULL, CollectionDate datetime NOT NULL);
-create table StatisticsEvents(StatisticsID uniqueidentifier NOT NULL, Timestamp int NOT NULL, HID int, Page int, GenericName text, CustomTriggerName text);
+create table StatisticsEvents(StatisticsID uniqueidentifier NOT NULL, Timestamp int NOT NULL, HID int, Page int, GenericName text, CustomTriggerName text, HardwareID text, CustomTriggerID uniqueidentifier);
 
 create table UserSettings([Key] text PRIMARY KEY NOT NULL, Value image);
 

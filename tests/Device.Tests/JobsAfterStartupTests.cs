@@ -139,6 +139,21 @@ namespace Device.Tests
         }
 
         [Fact]
+        public void AStoredStatisticsSessionCountsAsItDidBeforeItWasSaved()
+        {
+            DeviceCore.Start();
+            Guid trigger = Guid.NewGuid();
+            var stats = new Statistics { ColectionDate = new DateTime(2001, 1, 1), Data = new List<StatisticsEvent> {
+                new StatisticsEvent("Mouse Button 1", 10, "VID_1038&PID_1311", 1, 9, true),
+                new StatisticsEvent("Combo", 20, "VID_1038&PID_1311", trigger) } };
+            stats.Save();
+
+            Statistics saved = Statistics.GetAllStatistics().Values.Single(s => s.ID == stats.ID);
+            Assert.Equal(1, saved.GetActivationCount("VID_1038&PID_1311", new[] { 1 }, 9));
+            Assert.Equal(1, saved.GetActivationCount(trigger));
+        }
+
+        [Fact]
         public void RecordingOnTheKeyboardStoresTheMacroOnItAndInTheHotkeyTables()
         {
             DeviceCore.Start();

@@ -258,11 +258,12 @@ namespace Device.Tests
             Sql(user, @"drop table DBInfo; drop table CustomDeviceData;
                 alter table Devices drop column Version; alter table DeviceHotspots drop column HotspotType;
                 alter table Profiles drop column Version; alter table Profiles drop column IsLeftHanded;
-                alter table Profiles drop column IsInGameMode");
+                alter table Profiles drop column IsInGameMode; alter table StatisticsEvents drop column HardwareID;
+                alter table StatisticsEvents drop column CustomTriggerID");
 
             DBUtils.UpdateUserDatabase(BaseDb, user);
 
-            Assert.Equal(4, new DBUtils().GetDBVersion2(user));
+            Assert.Equal(5, new DBUtils().GetDBVersion2(user));
             // The added columns start at their defaults, so the base's newer items replace the old.
             Assert.Equal((long)16, Sql(user, "select count(*) from DeviceHotspots where HotspotType > 0"));
             Assert.Equal((long)1, Sql(user, "select min(Version) from Profiles"));

@@ -209,7 +209,9 @@ namespace IxreRia.BLManager.Entities
                         new SQLiteParameter("@hid", ev.HID),
                         new SQLiteParameter("@page", ev.Page),
                         new SQLiteParameter("@genericName", ev.GenericName),
-                        new SQLiteParameter("@triggerName", ev.CustomTriggerName)
+                        new SQLiteParameter("@triggerName", ev.CustomTriggerName),
+                        new SQLiteParameter("@hardwareId", ev.HardwareID),
+                        new SQLiteParameter("@triggerId", ev.CustomTriggerID)
                     };
                     // A value of zero or less for HID or Page is stored as NULL. loadData turns
                     // NULL back into 0, so 0 and negative values both come back as 0.
@@ -238,13 +240,24 @@ namespace IxreRia.BLManager.Entities
                         prms[5].Value = DBNull.Value;
                     prms[5].DbType = DbType.String;
 
+                    if (ev.HardwareID != null)
+                        prms[6].Value = ev.HardwareID;
+                    else
+                        prms[6].Value = DBNull.Value;
+                    prms[6].DbType = DbType.String;
+
+                    // Only a custom trigger event stores its trigger ID; loadData makes one again
+                    // from a row that has it.
+                    if (!ev.IsCustomTrigger)
+                        prms[7].Value = DBNull.Value;
+
                     BLManager.DBM.ExecuteNonQuery(
                         @"
                         insert into 
                             StatisticsEvents
-                                (StatisticsID, Timestamp, HID, Page, GenericName, CustomTriggerName)
+                                (StatisticsID, Timestamp, HID, Page, GenericName, CustomTriggerName, HardwareID, CustomTriggerID)
                         Values 
-                                (@statId, @timestamp, @hid, @page, @genericName, @triggerName)",
+                                (@statId, @timestamp, @hid, @page, @genericName, @triggerName, @hardwareId, @triggerId)",
                         prms);
                 }
                 BLManager.DBM.CommitTransaction();
@@ -342,12 +355,13 @@ namespace IxreRia.BLManager.Entities
                         where StatisticsID = @id", prms) as DbDataReader;
             while (rdr.Read())
             {
-                StatisticsEvent ev = new StatisticsEvent();
+                object value = rdr["CustomTriggerID"];
+                StatisticsEvent ev = value != DBNull.Value ? new StatisticsEvent(null, 0, null, (Guid)value) : new StatisticsEvent();
                 // Timestamp is cast directly to int, so a NULL in that column would throw here.
                 ev.TimeStamp = (int)rdr["Timestamp"];
-                // HardwareID and the custom trigger ID are not stored, so reloaded events have a
-                // null HardwareID and an empty trigger ID.
-                object value = rdr["HID"];
+                value = rdr["HardwareID"];
+                ev.HardwareID = value != DBNull.Value ? (string)value : null;
+                value = rdr["HID"];
                 ev.HID = value != DBNull.Value ? (int)value : 0;
                 value = rdr["Page"];
                 ev.Page = value != DBNull.Value ? (int)value : 0;
