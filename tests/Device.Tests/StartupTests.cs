@@ -205,6 +205,17 @@ namespace Device.Tests
         }
 
         [Fact]
+        public void ADeviceThatCannotBeStoredAgainIsReportedAndStaysAsItWas()
+        {
+            DeviceCore.Start();
+            Guid mouse = BLManager.AvailableDevices.First(d => d.PhysicalID == "VID_1038&PID_1362").ID;
+            // The Devices table needs a name.
+            var device = new IxreRia.BLManager.Entities.Device(mouse) { Name = null };
+            Assert.False(device.Modify());
+            Assert.Equal("D3 Mouse", new IxreRia.BLManager.Entities.Device(mouse).Name);
+        }
+
+        [Fact]
         public void BaseSyncImportsNewAndNewerItemsAndKeepsTheUsers()
         {
             string user = Path.Combine(TempDir(), "SS.db");

@@ -310,10 +310,10 @@ namespace IxreRia.BLManager.Entities
 
         /// <summary>
         /// Rewrites the device in one transaction: the Devices row is deleted and inserted again,
-        /// then every mapping of each alternator is saved inside the same transaction. Any
-        /// exception rolls back everything.
+        /// then every mapping of each alternator is saved inside the same transaction. A failed
+        /// save or any exception rolls back everything; errors are logged and reported as false.
         /// </summary>
-        public void Modify()
+        public bool Modify()
         {
             bool ok = false;
             try
@@ -333,7 +333,7 @@ namespace IxreRia.BLManager.Entities
                 {
                     foreach (Mapping mapping in Mappings[entry.Key])
                     {
-                        mapping.Save(false);
+                        if (!mapping.Save(false)) ok = false;
                     }
                 }
 
@@ -341,11 +341,13 @@ namespace IxreRia.BLManager.Entities
                     BLManager.DBM.CommitTransaction();
                 else
                     BLManager.DBM.RollbackTransaction();
-
+                return ok;
             }
-            catch
+            catch (Exception ex)
             {
+                Utilities.LogWriter.LogSystem(ex.ToString());
                 BLManager.DBM.RollbackTransaction();
+                return false;
             }
         }
 #endregion
