@@ -80,6 +80,23 @@ namespace Device.Tests
             Assert.True(ActionListCollection.AreEqual(source.ActionLists, copy.ActionLists));
         }
 
+        [Fact]
+        public void ACopyKeepsEachStepsNameAndExecuteWithNextFlag()
+        {
+            ActionList steps = new ActionList { new ActionChangeLayer(1), new DelayAction(5), new MouseMoveAction(1, 2),
+                new SetLedAction(true, 1), new RepeatAction(), new ExternalAction("x", false),
+                new ClipboardAction(new ActionList(), new ActionList(), "y", 5, false), new SpecialAction(1, 2, 3, false) };
+            foreach (ActionAbstract step in steps)
+            {
+                step.GenericName = "step";
+                step.ExecuteWithNext = true;
+            }
+            ProfileAction source = new ProfileAction();
+            source.ActionLists.press = steps;
+
+            Assert.Equal(ActionList.Serialize(steps), ActionList.Serialize(source.Clone().ActionLists.press));
+        }
+
         static ProfileMapping Button(int hid, int alternator, string action)
         {
             return new ProfileMapping { ID = Guid.NewGuid(), Page = 9, HID = new[] { hid }, Alternator = alternator, Action = new ProfileAction { Name = action } };

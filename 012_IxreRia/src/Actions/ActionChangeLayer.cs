@@ -120,7 +120,7 @@ namespace IxreRia.Actions
 
     public override ActionAbstract Clone()
     {
-      return new ActionChangeLayer(this.layerTo, this.ledsOn, this.ledsOff);
+      return new ActionChangeLayer(this.layerTo, this.ledsOn, this.ledsOff) { GenericName = this.genericName, ExecuteWithNext = this.ExecuteWithNext };
     }
 
     public override bool Equals(ActionAbstract other)

@@ -96,7 +96,7 @@ namespace IxreRia.Actions
 
         public override ActionAbstract Clone()
         {
-            return new ClipboardAction(startKey, endKey, command, delay, ExecuteWithNext);
+            return new ClipboardAction(startKey, endKey, command, delay, ExecuteWithNext) { GenericName = genericName };
         }
 
         public override bool Equals(ActionAbstract other)

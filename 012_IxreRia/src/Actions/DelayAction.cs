@@ -99,7 +99,7 @@ namespace IxreRia.Actions
 
     public override ActionAbstract Clone()
     {
-      return new DelayAction(this.miliseconds);
+      return new DelayAction(this.miliseconds) { GenericName = this.genericName, ExecuteWithNext = this.ExecuteWithNext };
     }
 
     public override bool Equals(ActionAbstract other)

@@ -116,7 +116,7 @@ namespace IxreRia.Actions
 		/// </summary>
 		public override ActionAbstract Clone()
 		{
-			return new ExternalAction(command, ExecuteWithNext);
+			return new ExternalAction(command, ExecuteWithNext) { GenericName = genericName };
 		}
 	}
 }

@@ -117,12 +117,12 @@ namespace IxreRia.Actions
 			write.Write(deltaY);
 		}
 		/// <summary>
-		/// The copy is built without ExecuteWithNext, so an original with that flag set does not
-		/// compare equal to its clone.
+		/// The copy takes ExecuteWithNext and the generic name from the original, so it compares
+		/// equal to it.
 		/// </summary>
 		public override ActionAbstract Clone()
 		{
-			return new MouseMoveAction(deltaX, deltaY);
+			return new MouseMoveAction(deltaX, deltaY) { GenericName = genericName, ExecuteWithNext = ExecuteWithNext };
 		}
 	}
 }

@@ -46,11 +46,11 @@ namespace IxreRia.Actions
 			SerializeRest(write);
 		}
 		/// <summary>
-		/// Built fresh, so the copy loses genericName and a set ExecuteWithNext.
+		/// Built fresh, with the original's genericName and ExecuteWithNext.
 		/// </summary>
 		public override ActionAbstract Clone()
 		{
-			return new RepeatAction();
+			return new RepeatAction() { GenericName = genericName, ExecuteWithNext = ExecuteWithNext };
 		}
 		public override bool Equals(ActionAbstract other)
 		{

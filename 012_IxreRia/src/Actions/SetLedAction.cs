@@ -88,7 +88,7 @@ namespace IxreRia.Actions
 		}
 		public override ActionAbstract Clone()
 		{
-			return new SetLedAction(state, led);
+			return new SetLedAction(state, led) { GenericName = genericName, ExecuteWithNext = ExecuteWithNext };
 		}
 		public override bool Equals(ActionAbstract other)
 		{

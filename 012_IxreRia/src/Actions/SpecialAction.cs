@@ -127,7 +127,7 @@ namespace IxreRia.Actions
 		}
 		public override ActionAbstract Clone()
 		{
-			return new SpecialAction(specialHidID, a, b, ExecuteWithNext);
+			return new SpecialAction(specialHidID, a, b, ExecuteWithNext) { GenericName = genericName };
 		}
 		public override bool Equals(ActionAbstract other)
 		{
