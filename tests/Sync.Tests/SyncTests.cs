@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Threading;
 using FenneRo;
 using synclib;
 using Xunit;
@@ -135,6 +136,25 @@ namespace Sync.Tests
         Assert.Equal("b local, longer", read(side + "/b.txt"));
         Assert.Equal("b remote", read(side + b_rmt));
       }
+    }
+
+    [Fact]
+    public void LocalRemote_DownloadThatFailsInThePoolEndsTheSync()
+    {
+      Folder f = add("", rmt);
+      write(rmt + "/a.txt", "a", T);
+      sync(f);
+      // the local file is replaced by a folder of the same name, and the server's copy changes
+      File.Delete(lcl + "/a.txt");
+      Directory.CreateDirectory(lcl + "/a.txt");
+      write(rmt + "/a.txt", "a remote", T.AddHours(1));
+      // as the sync loop starts it: in the pool, the folder busy until the sync ends
+      synclib.Sync.start_all();
+      synclib.Sync.sync_folder(f);
+      for (int i = 0; i < 300 && f.busy; i++) Thread.Sleep(100);
+      Assert.False(f.busy);
+      Assert.Equal(FState.bad, f.fstate);
+      Assert.True(Directory.Exists(lcl + "/a.txt"));
     }
 
     [Fact]

@@ -694,155 +694,164 @@ namespace synclib
             string svr_path = f.svrpath_none().path_add(clib.myurl_encode(ti.rmtpath));
             string lcl_path = f.lclpath.path_add(ti.lclpath);
 
-            ti.f.update_stats(ti.myrmt);
-            if (ti.isdelete)
+            try
             {
-                clib.imsg("pool_updown: doing delete {0}", svr_path);
-                f.nrmtdel++;
-                // intro backintime move the file
-                if (f.is_backintime)
+                ti.f.update_stats(ti.myrmt);
+                if (ti.isdelete)
                 {
-                    string back;
-                    remote_backintime(ti, svr_path, out back);
-                    if (back != null)
-                    {
-                        ti.myrmt.rename(svr_path, back, out reason);
-                        f.log("remote: backintime: Moved file {0} {1}", back, reason);
-                    }
-                }
-
-                if (!ti.myrmt.delete(svr_path, out reason))
-                {
-                    if (!reason.Contains("(404)"))
-                    {
-                        f.log("remote: Delete failed {0} {1}", svr_path, reason);
-                        ti.f.nbad += 1;
-                    }
-                    else
-                    {
-                        f.log("remote: Delete fail but didn't exist, so probably ok.  {0} {1}", svr_path, reason);
-                        f.oldlcl.delete(ti.lclpath);
-                        f.oldrmt.delete(ti.lclpath);
-                    }
-                }
-                else
-                {
-                    f.oldlcl.delete(ti.lclpath);
-                    f.oldrmt.delete(ti.lclpath);
-                    f.log("remote: Deleted {0}", svr_path);
-                }
-            }
-            else if (ti.isdown)
-            {
-
-                #region isdown
-                string lcl_tmp = lcl_path + ".down_tmp";
-                clib.imsg("pool_updown: doing download {0}", svr_path);
-                if (File.Exists(lcl_tmp))
-                {
-                    clib.imsg("File EXISTS: {0}", lcl_tmp);
-                }
-                if (!inside_folder(f.lclpath, lcl_path))
-                {
-                    ti.f.log("remote:download skipped, outside local folder {0}", svr_path);
-                    ti.f.nbad += 1;
-                }
-                else if (!ti.myrmt.download(svr_path, lcl_tmp, out reason, ti.f, progressfunc, ti.finfo.size))
-                {
-                    ti.f.log("remote:download failed {0} {1}", svr_path, reason);
-                    ti.f.nbad += 1;
-                }
-                else
-                {
-                    // success, copy into the real file now.
+                    clib.imsg("pool_updown: doing delete {0}", svr_path);
+                    f.nrmtdel++;
+                    // intro backintime move the file
                     if (f.is_backintime)
                     {
-                        move_backintime(ti.f, lcl_path);
-                    }
-                    try
-                    {
-                        if (File.Exists(lcl_path)) File.Delete(lcl_path);
-                        File.Move(lcl_tmp, lcl_path);
-                    }
-                    catch (Exception e)
-                    {
-                        f.log("Rename failed {0} {1}", lcl_tmp, e.Message);
-                    }
-                    if (clib.file_size(lcl_path) != ti.finfo.size)
-                    {
-                        f.log("remote: Downloaded file is the wrong size {0} instead of {1} so deleting it", clib.file_size(lcl_path), ti.finfo.size);
-                        File.Delete(lcl_path);
-                        f.oldlcl.delete(ti.lclpath);
-                        f.oldrmt.delete(ti.lclpath);
-                    }
-                    else
-                    {
-                        File.SetLastWriteTime(lcl_path, ti.finfo.modified);
-                        f.oldrmt.add(ti.finfo);
-                        f.oldlcl.add(ti.finfo);
-                        clib.imsg("remote: Downloaded {0}", lcl_path);
-                        f.log("remote: Downloaded {0}", lcl_path);
-                        f.oldlcl.test("TESTING STEP1");
-                    }
-                    ti.f.update_stats(ti.myrmt);
-                    ti.f.ndownloaded++;
-
-                }
-                #endregion
-
-            }
-            else
-            {
-                string rmtmove = null;
-
-                clib.imsg("pool_updown: doing upload {0} {1}", svr_path, ti.exists);
-
-                //////////////////
-                // Upload
-                //////////////////
-                // if its overwriting a file, backup first.
-                if (f.is_backintime && ti.exists)
-                {
-                    remote_backintime(ti, svr_path, out rmtmove);
-                }
-                {
-                    string svr_tmp = svr_path + String.Format("{0}", random.Next(0, 9000)) + clib.isyncu_temp();
-                    if (!ti.myrmt.upload(lcl_path, svr_tmp, out reason, progressfunc))
-                    {
-                        clib.imsg("myrmt.upload failed ");
-                        ti.f.log("remote:upload failed {0} {1}", svr_path, reason);
-                        ti.f.nbad += 1;
-                    }
-                    else
-                    {
-                        if (rmtmove != null)
+                        string back;
+                        remote_backintime(ti, svr_path, out back);
+                        if (back != null)
                         {
-                            ti.myrmt.rename(svr_path, rmtmove, out reason);
-                            f.log("remote: backintime Moved file {0} {1}", rmtmove, reason);
+                            ti.myrmt.rename(svr_path, back, out reason);
+                            f.log("remote: backintime: Moved file {0} {1}", back, reason);
                         }
-                        if (!ti.myrmt.rename(svr_tmp, svr_path, out reason))
+                    }
+
+                    if (!ti.myrmt.delete(svr_path, out reason))
+                    {
+                        if (!reason.Contains("(404)"))
                         {
-                            clib.imsg("myrmt.upload/rename failed {0} {1}", svr_path, reason);
+                            f.log("remote: Delete failed {0} {1}", svr_path, reason);
+                            ti.f.nbad += 1;
                         }
                         else
                         {
-                            if (!ti.myrmt.set_date(svr_path, ti.finfo.modified, out reason))
-                            {
-                                clib.imsg("myrmt.set_date {0} {1}", svr_path, reason);
-                            }
+                            f.log("remote: Delete fail but didn't exist, so probably ok.  {0} {1}", svr_path, reason);
+                            f.oldlcl.delete(ti.lclpath);
+                            f.oldrmt.delete(ti.lclpath);
+                        }
+                    }
+                    else
+                    {
+                        f.oldlcl.delete(ti.lclpath);
+                        f.oldrmt.delete(ti.lclpath);
+                        f.log("remote: Deleted {0}", svr_path);
+                    }
+                }
+                else if (ti.isdown)
+                {
 
-                            ti.f.update_stats(ti.myrmt);
-                            clib.imsg("myrmt.upload worked ");
-                            clib.imsg("ti upload worked {0}", ti.lclpath);
-                            f.oldlcl.add(ti.finfo);
-                            f.oldlcl.test("TESTING STEP2");
+                    #region isdown
+                    string lcl_tmp = lcl_path + ".down_tmp";
+                    clib.imsg("pool_updown: doing download {0}", svr_path);
+                    if (File.Exists(lcl_tmp))
+                    {
+                        clib.imsg("File EXISTS: {0}", lcl_tmp);
+                    }
+                    if (!inside_folder(f.lclpath, lcl_path))
+                    {
+                        ti.f.log("remote:download skipped, outside local folder {0}", svr_path);
+                        ti.f.nbad += 1;
+                    }
+                    else if (!ti.myrmt.download(svr_path, lcl_tmp, out reason, ti.f, progressfunc, ti.finfo.size))
+                    {
+                        ti.f.log("remote:download failed {0} {1}", svr_path, reason);
+                        ti.f.nbad += 1;
+                    }
+                    else
+                    {
+                        // success, copy into the real file now.
+                        if (f.is_backintime)
+                        {
+                            move_backintime(ti.f, lcl_path);
+                        }
+                        try
+                        {
+                            if (File.Exists(lcl_path)) File.Delete(lcl_path);
+                            File.Move(lcl_tmp, lcl_path);
+                        }
+                        catch (Exception e)
+                        {
+                            f.log("Rename failed {0} {1}", lcl_tmp, e.Message);
+                        }
+                        if (clib.file_size(lcl_path) != ti.finfo.size)
+                        {
+                            f.log("remote: Downloaded file is the wrong size {0} instead of {1} so deleting it", clib.file_size(lcl_path), ti.finfo.size);
+                            File.Delete(lcl_path);
+                            f.oldlcl.delete(ti.lclpath);
+                            f.oldrmt.delete(ti.lclpath);
+                        }
+                        else
+                        {
+                            File.SetLastWriteTime(lcl_path, ti.finfo.modified);
                             f.oldrmt.add(ti.finfo);
-                            ti.f.nuploaded++;
-                            f.log("remote: Uploaded {0}", lcl_path);
+                            f.oldlcl.add(ti.finfo);
+                            clib.imsg("remote: Downloaded {0}", lcl_path);
+                            f.log("remote: Downloaded {0}", lcl_path);
+                            f.oldlcl.test("TESTING STEP1");
+                        }
+                        ti.f.update_stats(ti.myrmt);
+                        ti.f.ndownloaded++;
 
+                    }
+                    #endregion
+
+                }
+                else
+                {
+                    string rmtmove = null;
+
+                    clib.imsg("pool_updown: doing upload {0} {1}", svr_path, ti.exists);
+
+                    //////////////////
+                    // Upload
+                    //////////////////
+                    // if its overwriting a file, backup first.
+                    if (f.is_backintime && ti.exists)
+                    {
+                        remote_backintime(ti, svr_path, out rmtmove);
+                    }
+                    {
+                        string svr_tmp = svr_path + String.Format("{0}", random.Next(0, 9000)) + clib.isyncu_temp();
+                        if (!ti.myrmt.upload(lcl_path, svr_tmp, out reason, progressfunc))
+                        {
+                            clib.imsg("myrmt.upload failed ");
+                            ti.f.log("remote:upload failed {0} {1}", svr_path, reason);
+                            ti.f.nbad += 1;
+                        }
+                        else
+                        {
+                            if (rmtmove != null)
+                            {
+                                ti.myrmt.rename(svr_path, rmtmove, out reason);
+                                f.log("remote: backintime Moved file {0} {1}", rmtmove, reason);
+                            }
+                            if (!ti.myrmt.rename(svr_tmp, svr_path, out reason))
+                            {
+                                clib.imsg("myrmt.upload/rename failed {0} {1}", svr_path, reason);
+                            }
+                            else
+                            {
+                                if (!ti.myrmt.set_date(svr_path, ti.finfo.modified, out reason))
+                                {
+                                    clib.imsg("myrmt.set_date {0} {1}", svr_path, reason);
+                                }
+
+                                ti.f.update_stats(ti.myrmt);
+                                clib.imsg("myrmt.upload worked ");
+                                clib.imsg("ti upload worked {0}", ti.lclpath);
+                                f.oldlcl.add(ti.finfo);
+                                f.oldlcl.test("TESTING STEP2");
+                                f.oldrmt.add(ti.finfo);
+                                ti.f.nuploaded++;
+                                f.log("remote: Uploaded {0}", lcl_path);
+
+                            }
                         }
                     }
                 }
+            }
+            catch (Exception e)
+            {
+                // a throw here would skip the counts below, and the updown loop waits on them
+                f.log("remote: transfer failed {0} {1}", lcl_path, e.Message);
+                ti.f.nbad += 1;
             }
             lock (ti.f)
             {
