@@ -84,6 +84,7 @@ namespace synclib
 
                 TextWriter fd = new StreamWriter(saveto);
 
+                lock (list)
                 foreach (Folder info in list)
                 {
                     fd.Write(info.tofile()+"\n");
@@ -183,6 +184,7 @@ namespace synclib
         {
             List<Folder> newlist = new List<Folder>();
 
+            lock (list)
             foreach (Folder f in list)
             {
                 if (f.remove)
@@ -347,6 +349,7 @@ namespace synclib
         public static bool fix_gui() {
             bool x = false;
             
+            lock (list)
             foreach (Folder f in list)
             {
                 if (f.fix_gui)
@@ -369,6 +372,7 @@ namespace synclib
             
             last_online_check = DateTime.Now.Subtract(TimeSpan.FromDays(4));
             clib.imsg("sync_start event");
+            lock (list)
             foreach (Folder f in list)
             {
                 f.needsync = true;
@@ -380,6 +384,7 @@ namespace synclib
         {
             last_online_check = DateTime.Now.Subtract(TimeSpan.FromDays(4));
             clib.imsg("sync_start event (fast)");
+            lock (list)
             foreach (Folder f in list)
             {
                 f.needsync = true;
