@@ -144,11 +144,11 @@ namespace RenmeRia.Controllers.index
 		/// </summary>
 		private void PopulateItemsFrom(string pathToApps)
 		{
-			// The folder is scanned on a worker thread; the UI list is read here, and changes are
-			// passed back to the main thread.
+			// The UI list is read here on the main thread, the folder is scanned on a worker
+			// thread, and changes are passed back to the main thread.
+			List<string> currApps = applicationList.GetApplicationList();
 			Thread thread = Utilities.ThreadFactory.CreateThread(() =>
 			{
-				List<string> currApps = applicationList.GetApplicationList();
 				var appsDict = MakeDict(currApps);
 				var changed = false;
 				try
