@@ -588,7 +588,7 @@ namespace RenmeRia
 			return false;
 		}
 		
-		[Export("reportJSError:")]
+		[Export("reportJSError:url:line:")]
 		public void ReportJSError(NSString error, NSString url, NSString line)
 		{
 			var alert = new NSAlert();
@@ -634,7 +634,7 @@ namespace RenmeRia
 			alert.RunModal();
 		}
 		
-		[Export("setValue:")]
+		[Export("setValue:value:")]
 		public void SetValueJS(NSString key, NSString val)
 		{
 			try
